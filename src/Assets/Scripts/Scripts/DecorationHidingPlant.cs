@@ -1,0 +1,7 @@
+using UnityEngine;
+using static lib.utils.Common;
+using UnityEngine.Assertions;
+
+public class DecorationHidingPlantClass : DecorationThreeLayerPlantClass
+{
+}

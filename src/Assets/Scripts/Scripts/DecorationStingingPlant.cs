@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+
+public class DecorationStingingPlantClass : DecorationThreeLayerPlantClass
+{
+
+}

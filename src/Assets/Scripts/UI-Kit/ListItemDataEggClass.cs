@@ -1,0 +1,5 @@
+public class ListItemDataEggClass : ListItemDataBaseClass
+{
+    public EggDataClass Egg;
+    public int EggCount;
+}

@@ -1,0 +1,11 @@
+public class ListItemDataFishSlotClass : ListItemDataBaseClass
+{
+	public GeneticsClass Genetics;
+	public bool Unlocked;
+
+    public ListItemDataFishSlotClass(GeneticsClass inGenetics, bool inUnlocked)
+    {
+        Genetics = inGenetics;
+        Unlocked = inUnlocked;
+    }
+}

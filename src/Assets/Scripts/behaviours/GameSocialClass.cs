@@ -1,0 +1,20 @@
+using UnityEngine;
+using SimpleJSON;
+using lib;
+using lib.utils;
+using lib.iOS;
+using lib.android;
+using AssetBundles;
+
+public class GameSocialClass : MonoBehaviour
+{
+	// Use this for initialization
+	void Start()
+	{
+	}
+	
+	// Update is called once per frame
+	void Update()
+	{	
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using lib.utils;
+using SimpleJSON;
+
+
+public class PreyJelly2Class : PreyJellyClass
+{
+	public PreyJelly2Class()
+	{
+	}
+}

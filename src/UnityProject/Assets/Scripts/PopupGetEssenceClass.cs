@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class PopupGetEssenceClass : PopupGetCurrencyBaseClass 
+{
+	#region OVERRIDE
+	#endregion OVERRIDE
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ShareBarClass : MonoBehaviour {
+
+	void Start () 
+	{
+	
+	}
+	
+	void Update () 
+	{
+	
+	}
+}

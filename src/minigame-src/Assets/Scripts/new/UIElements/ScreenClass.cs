@@ -1,0 +1,8 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class ScreenClass : MonoBehaviour
+{
+	public delegate void				backButtonHandlerDelegate();
+	protected backButtonHandlerDelegate	backButtonHandler = null;
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.UI;
+using lib;
+using SimpleJSON;
+using lib.locale;
+using lib.torus;
+using lib.torus.ui;
+using lib.utils;
+using Facebook.Unity;
+
+using lib.iap;
+using lib.iosnativeiap;
+using AssetBundles;
+using PopupMessage = PopupMessageClass.PopupMessage;
+
+public class ListItemEssenceClass : ListItemPremiumBaseClass
+{
+	protected override Sprite DefaultSprite()
+	{
+		return AssetBundleManager.LoadSprite("zkassets", "essence-smallest", false);
+	}
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using UnityEngine.UI;
+using lib;
+
+using lib.torus;
+using lib.torus.ui;
+
+using lib.locale;
+using Facebook.Unity;
+
+using PopupMessage = PopupMessageClass.PopupMessage;
+
+public class ListItemShopItemClass : ListItemBaseClass 
+{
+	[SerializeField]
+	private Image _iconImage;
+	
+	[SerializeField]
+	private Text _nameLabel;
+	
+	[SerializeField]
+	private Text _priceLabel;
+
+	public override void Initialise()
+	{
+		base.Initialise();
+		
+		if (Data != null)
+		{
+			ListItemDataShopItemClass data = (ListItemDataShopItemClass)Data;
+			
+			_nameLabel.text = data.Label;
+			_priceLabel.text = data.Price + "";
+			
+			if (data.Icon != null)
+			{
+				_iconImage.sprite = data.Icon;
+			}
+		}
+	}
+}
