@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using lib.easing;
 using lib.utils;
 
 public class SnapScrollViewClass : EasyMonoBehaviour, IBeginDragHandler, IEndDragHandler

@@ -4,8 +4,6 @@ using UnityEngine.UI;
 using SimpleJSON;
 
 using lib.locale;
-using lib.net;
-using lib.audio;
 using lib.utils;
 
 

@@ -10,7 +10,6 @@ using UnityEngine.UI;
 using SimpleJSON;
 
 using lib.utils;
-using lib.net;
 using lib.locale;
 
 

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using lib.utils;
-using lib.net;
-using lib.audio;
 using lib.locale;
 
 

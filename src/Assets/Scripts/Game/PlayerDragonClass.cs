@@ -1,7 +1,6 @@
 using UnityEngine;
 using lib.utils;
 using System;
-using FixedPointy;
 using AssetBundles;
 
 public class PlayerDragonClass : DragonControlClass {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine.UI;
-using lib.gameMenu;
 using lib.locale;
 using lib.inGameStore;
 

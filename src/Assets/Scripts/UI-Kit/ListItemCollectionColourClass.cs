@@ -1,5 +1,4 @@
 using UnityEngine;
-using lib.gameMenu;
 using lib.locale;
 using lib.utils;
 using UnityEngine.UI;

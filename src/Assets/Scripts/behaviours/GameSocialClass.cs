@@ -2,8 +2,6 @@ using UnityEngine;
 using SimpleJSON;
 using lib;
 using lib.utils;
-using lib.iOS;
-using lib.android;
 using AssetBundles;
 
 public class GameSocialClass : MonoBehaviour

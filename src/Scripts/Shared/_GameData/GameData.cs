@@ -1,6 +1,5 @@
 using SimpleJSON;
 using lib.utils;
-using lib.url3.urlvariables;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using lib.anim;
 using lib.locale;
-using lib.platform.storage;
-using lib.resources;
 using lib.utils;
 
 ////////////////////////////////////////////////////////////////////////////////////////////////////

@@ -1,7 +1,6 @@
 using lib.utils;
 using UnityEngine;
 using System.Collections.Generic;
-using ZooCommon.OnlineGames;
 
 public class PondSessionClass :ModelClass<PondSessionClass>
 {

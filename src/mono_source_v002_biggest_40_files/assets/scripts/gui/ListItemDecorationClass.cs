@@ -2,10 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using SimpleJSON;
 using lib.locale;
-using lib.torus;
-using lib.torus.audio;
-using lib.audio;
-using lib.bluetooth;
 using AssetBundles;
 
 public class ListItemDecorationClass : ListItemBaseClass

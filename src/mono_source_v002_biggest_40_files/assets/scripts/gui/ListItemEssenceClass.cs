@@ -3,13 +3,9 @@ using UnityEngine.UI;
 using lib;
 using SimpleJSON;
 using lib.locale;
-using lib.torus;
-using lib.torus.ui;
 using lib.utils;
 using Facebook.Unity;
 
-using lib.iap;
-using lib.iosnativeiap;
 using AssetBundles;
 using PopupMessage = PopupMessageClass.PopupMessage;
 

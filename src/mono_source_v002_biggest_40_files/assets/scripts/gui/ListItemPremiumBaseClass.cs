@@ -11,11 +11,7 @@ using lib;
 using SimpleJSON;
 
 using lib.locale;
-using lib.torus;
-using lib.torus.ui;
 using lib.utils;
-using lib.iap;
-using lib.audio;
 using AssetBundles;
 
 using PopupMessage = PopupMessageClass.PopupMessage;

@@ -3,11 +3,7 @@ using UnityEngine.UI;
 using lib;
 using SimpleJSON;
 using lib.locale;
-using lib.torus;
-using lib.torus.ui;
 using lib.utils;
-using lib.bluetooth;
-using lib.iap;
 using Facebook.Unity;
 using AssetBundles;
 

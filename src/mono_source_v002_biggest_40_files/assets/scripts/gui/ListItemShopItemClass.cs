@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using lib;
 
-using lib.torus;
-using lib.torus.ui;
 
 using lib.locale;
 using Facebook.Unity;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using lib.utils;
-using lib.managers;
 
 public class DragonControlClass : MovingObject
 {

@@ -3,32 +3,9 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System;
 using System.Linq;
-using lib.state;
-using orkCommon;
-using zkCommon;
-using orkCommon.messaging.skeevee.request.boosts;
-using lib.sharding;
 using lib.utils;
 using lib.locale;
-using lib.networking;
 using AssetBundles;
-using lib.utils.crypt;
-using lib.utils.net;
-using lib.utils.net.commandPool;
-using lib.meta;
-using lib.security;
-using lib.mobile;
-using lib.mobile.misc;
-using lib.mobile.input;
-using lib.mobile.screenUtilities;
-using lib.mobile.screenUtilities.drawer;
-using lib.mobile.input.floatingImages;
-using lib.mobile.misc.optionsHUD;
-using lib.mobile.animation;
-using lib.mobile.graphics;
-using lib.mobile.physics;
-using lib.mobile.object3d;
-using lib.mobile.sound;
 
 
 public class ScreenMainMenuClass : ScreenPanelBaseClass

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using lib.utils;
-using lib.data.serverInterfaces.zalnoTor.serverObjects;
 
 public class ScreenNavigator : MonoBehaviour
 {

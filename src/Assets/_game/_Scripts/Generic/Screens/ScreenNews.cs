@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 
-using lib.data.serverInterfaces.zalnoTor.serverObjects;
-using lib.data.serverInterfaces.zalnoTor;
 
 public class ScreenNewsClass : ScreenPanelListClass
 {
