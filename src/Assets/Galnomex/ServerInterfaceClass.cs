@@ -93,6 +93,8 @@ public class ServerInterfaceClass
 	
 	public static string RootURL {
 		get {
+			if( _rootUrl == null )
+				_rootUrl = Environment.GetEnvironmentVariable( "ZENKOI_ROOT_URL" ); // the host's setting: points the client at another server
 			if( _rootUrl == "offline" )
 				return null;
 			
