@@ -1,6 +1,4 @@
-using DG.Tweening;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 public class Gauge : MonoBehaviour
 {
