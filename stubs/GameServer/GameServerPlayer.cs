@@ -1,0 +1,338 @@
+// Stand-in for the game's PHP server: the one player's state it keeps, and how the scripts read and change it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public class GameServerPlayer
+	{
+		private const string NEW_ATTRIBUTE = "1^10^1";
+		private const string NEW_GEMS = "1-0^0-0^0-0^0-0";
+		private const int DAY_SECONDS = 86400;
+
+		private readonly JsonNode _pondData;
+		private readonly JsonNode _itemData;
+		private readonly Random _random = new Random();
+		private HashSet<string> _sessionsDone;
+		private int _nextFid;
+		private int _loginDays;
+		private int _lastLoginDay;
+
+		public bool IsNew;
+		public int Created, Flags, DragonPoints, Pearls, Essence, Awakens, Ascends, RewardedAdViews, FishSlots, CurrentFishId, BoostAgility, BoostSpeed, ZenPondVersion;
+		public string Uid, FacebookUid, Achievements, ZenPondData, SupportEmail;
+		public SortedDictionary<int, string> Fish;
+		public Dictionary<int, string> FishNames;
+		public List<string> Inbox;
+		public SortedDictionary<int, int> DecorationsOwned;
+		public Dictionary<string, string> Friends;
+		public JsonArray SupportMessages;
+
+		public GameServerPlayer(JsonNode inPondData, JsonNode inItemData)
+		{
+			_pondData = inPondData;
+			_itemData = inItemData;
+			Reset();
+		}
+
+		public static int Now
+		{
+			get { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+		}
+
+		public void Reset()
+		{
+			IsNew = true;
+			Created = Now;
+			Uid = "1";
+			Flags = 3;
+			DragonPoints = Essence = Awakens = Ascends = RewardedAdViews = BoostAgility = BoostSpeed = ZenPondVersion = 0;
+			Pearls = 20;
+			FishSlots = 3;
+			FacebookUid = Achievements = ZenPondData = SupportEmail = string.Empty;
+			Fish = new SortedDictionary<int, string>();
+			FishNames = new Dictionary<int, string>();
+			Inbox = new List<string> { "NORRATRA__pearls_10_" + Created };
+			DecorationsOwned = new SortedDictionary<int, int>();
+			Friends = new Dictionary<string, string>();
+			SupportMessages = new JsonArray();
+			_sessionsDone = new HashSet<string>();
+			_nextFid = 1;
+			_loginDays = 0;
+			_lastLoginDay = -1;
+			CurrentFishId = NewFish(0, 0, 0);
+		}
+
+		public void AddStartData(List<KeyValuePair<string, string>> inReply, bool inMayBeNew)
+		{
+			inReply[0] = GameServerStandIn.Pair("result", IsNew && inMayBeNew ? "ok_newUser" : "ok");
+			IsNew = false;
+			string login = Login();
+			Add(inReply, "t", Now, "flags", Flags, "dp", DragonPoints, "pc", Pearls, "ec", Essence, "aw", Awakens, "asc", Ascends,
+				"travc", RewardedAdViews, "fishSlots", FishSlots, "currentFishID", CurrentFishId, "created", Created,
+				"boostA", BoostAgility, "boostS", BoostSpeed, "lastAskPlayerRateUsTime", 0, "zenPondVersion", ZenPondVersion);
+			inReply.Add(GameServerStandIn.Pair("fishList", new JsonArray(Fish.Values.Select(FishJson).ToArray()).ToJsonString()));
+			inReply.Add(GameServerStandIn.Pair("eggs", "[]"));
+			inReply.Add(GameServerStandIn.Pair("collection", "[]"));
+			inReply.Add(GameServerStandIn.Pair("dragons", "[]"));
+			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
+			inReply.Add(GameServerStandIn.Pair("FacebookUid", FacebookUid));
+			inReply.Add(GameServerStandIn.Pair("GooglePlayUid", string.Empty));
+			inReply.Add(GameServerStandIn.Pair("friendsProfiles", new JsonArray(Friends.Select(p => (JsonNode)new JsonObject { ["PlatformId"] = p.Key, ["Uid"] = p.Value }).ToArray()).ToJsonString()));
+			inReply.Add(GameServerStandIn.Pair("achievements", Achievements));
+			inReply.Add(GameServerStandIn.Pair("login", login));
+			inReply.Add(GameServerStandIn.Pair("decoOwned", string.Join("|", DecorationsOwned.Select(p => p.Key + "*" + p.Value))));
+			inReply.Add(GameServerStandIn.Pair("zenPondData", ZenPondData));
+		}
+
+		// The day's login reward is given once, on the first start of each day (UTC).
+		private string Login()
+		{
+			JsonArray rewards = _pondData["dailyLogin"].AsArray();
+			int today = Now / DAY_SECONDS;
+			bool isNewDay = today != _lastLoginDay;
+			if (isNewDay)
+			{
+				_lastLoginDay = today;
+				++_loginDays;
+			}
+			int index = (_loginDays - 1) % rewards.Count;
+			if (isNewDay)
+			{
+				string prize = (string)rewards[index]["prize"];
+				int count = (int)rewards[index]["count"];
+				Pearls += prize == "pearls" ? count : 0;
+				BoostSpeed += prize == "boost_speed" || prize == "boost_speed_and_agility" ? count : 0;
+				BoostAgility += prize == "boost_agility" || prize == "boost_speed_and_agility" ? count : 0;
+			}
+			int week = rewards.Count > 1 ? 1 : 0;
+			return (isNewDay ? "1" : "0") + "^1^" + _loginDays + "^" + index + "^" + (index + 1) % rewards.Count + "^" + week + "^"
+				+ (_loginDays % 7) + "^7^" + (rewards.Count - 1) + "^" + (_loginDays % 30) + "^30";
+		}
+
+		public void ApplySessions(string inSessions, List<KeyValuePair<string, string>> inReply)
+		{
+			List<string> ids = new List<string>();
+			foreach (JsonNode item in JsonNode.Parse(inSessions).AsArray())
+			{
+				JsonNode session = item["class PondSessionClass"];
+				string id = session["clientStart"] + "^" + session["start"];
+				ids.Add(id);
+				if (_sessionsDone.Add(id))
+				{
+					int xp = session["food"].AsArray().Sum(f => (int)f["Count"] * PreyXp((int)f["Type"]));
+					KeepFish((string)session["fish"], xp);
+					foreach (JsonNode action in session["actions"].AsArray())
+					{
+						ApplyAction((string)action, inReply);
+					}
+				}
+			}
+			Add(inReply, "t", Now, "flags", Flags);
+			inReply.Add(GameServerStandIn.Pair("sessions", string.Join("~", ids)));
+		}
+
+		private int PreyXp(int inType)
+		{
+			JsonNode prey = _pondData["prey"].AsArray().FirstOrDefault(p => (int)p["id"] == inType);
+			return prey == null ? 0 : (int)prey["xp"];
+		}
+
+		// The fish as it was at the session's start, with the experience of what it ate in the session.
+		private void KeepFish(string inFish, int inXp)
+		{
+			string[] parts = (inFish ?? string.Empty).Split('~');
+			int fid;
+			if (parts.Length == 14 && int.TryParse(parts[0], out fid) && Fish.ContainsKey(fid))
+			{
+				parts[8] = (int.Parse(parts[8]) + inXp).ToString();
+				parts[11] = Now.ToString();
+				Fish[fid] = string.Join("~", parts);
+				CurrentFishId = fid;
+			}
+		}
+
+		private void ApplyAction(string inAction, List<KeyValuePair<string, string>> inReply)
+		{
+			string[] parts = inAction.Split('|');
+			string rest = inAction.Substring(parts[0].Length).TrimStart('|');
+			switch (parts[0])
+			{
+			case "SET_USER_FLAGS": Flags = int.Parse(parts[1]); break;
+			case "SET_FACEBOOK_ID": FacebookUid = parts[1]; break;
+			case "CHANGE_NAME": FishNames[int.Parse(parts[1])] = parts[2]; break;
+			case "CLAIM_ESSENCE": Essence += int.Parse(parts[1]); break;
+			case "CLAIM_FIRST_DECORATION": Own((int)_itemData["FirstFreeDecorationId"]); break;
+			case "CLAIM_INCENTIVISED_REWARD": ++RewardedAdViews; break;
+			case "NUKE_INBOX_ITEM": Inbox.Remove(rest); break;
+			case "CLAIM_INBOX_ITEM": ClaimInboxItem(rest, inReply); break;
+			case "BUY": Buy(parts, inReply); break;
+			}
+		}
+
+		private void ClaimInboxItem(string inItem, List<KeyValuePair<string, string>> inReply)
+		{
+			string[] parts = inItem.Split('_');
+			string claimed = "failed";
+			if (parts.Length == 5 && Inbox.Remove(inItem))
+			{
+				if (parts[2] == "fish")
+				{
+					int fid = _nextFid++;
+					Fish[fid] = fid + "~" + parts[3] + "~0";
+					claimed = "fish|SLOTS|" + Fish[fid];
+				}
+				else
+				{
+					Pearls += parts[2] == "pearls" ? int.Parse(parts[3]) : 0;
+					Essence += parts[2] == "essence" ? int.Parse(parts[3]) : 0;
+					claimed = parts[2] + "|" + parts[3];
+				}
+			}
+			inReply.Add(GameServerStandIn.Pair("CLAIM_INBOX_ITEM", claimed));
+			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
+		}
+
+		// BUY|id[|data]: the price is taken as the client took it; a koi bought is made here and sent back.
+		private void Buy(string[] inParts, List<KeyValuePair<string, string>> inReply)
+		{
+			string id = inParts[1];
+			JsonNode item = _itemData["items"].AsArray().FirstOrDefault(i => (string)i["id"] == id);
+			int fid = -1;
+			switch (id)
+			{
+			case "SLT":
+				string[] prices = ((string)item["price"]).Split(',');
+				Pearls -= int.Parse(prices[Math.Min(FishSlots, prices.Length - 1)]);
+				++FishSlots;
+				break;
+			case "HCH":
+				Pearls -= int.Parse(inParts[3]);
+				break;
+			case "DCO":
+				Essence -= int.Parse(inParts[3]);
+				Own(int.Parse(inParts[2]));
+				break;
+			case "CLC":
+			case "CLR":
+				Pearls -= (int)item["price"];
+				fid = NewFish(int.Parse(inParts[2]), int.Parse(inParts[3]), int.Parse(inParts[4]));
+				break;
+			case "NKO":
+			case "NRK":
+			case "CKO":
+			case "CRK":
+				Pearls -= (int)item["price"];
+				bool rare = id == "NRK" || id == "CRK";
+				fid = NewFish(int.Parse(inParts[2]), _random.Next(4), rare ? 4 + _random.Next(4) : _random.Next(4));
+				break;
+			default:
+				if (item != null)
+				{
+					Pearls -= (int)item["price"];
+					BoostAgility += (string)item["category"] == "a_boost" ? 1 : 0;
+					BoostSpeed += (string)item["category"] == "s_boost" ? 1 : 0;
+				}
+				break;
+			}
+			if (fid >= 0)
+			{
+				inReply.Add(GameServerStandIn.Pair("BOUGHT_FISH", "SLOTS|" + Fish[fid]));
+			}
+		}
+
+		private int NewFish(int inPattern, int inBase, int inSpot)
+		{
+			int fid = _nextFid++;
+			Fish[fid] = fid + "~" + inPattern + "~" + inBase + "~" + inSpot + "~" + NEW_ATTRIBUTE + "~" + NEW_ATTRIBUTE + "~0^0^0~" + NEW_ATTRIBUTE
+				+ "~0~100~0~" + Now + "~" + NEW_GEMS + "~0";
+			return fid;
+		}
+
+		private void Own(int inDecoration)
+		{
+			int count;
+			DecorationsOwned.TryGetValue(inDecoration, out count);
+			DecorationsOwned[inDecoration] = count + 1;
+		}
+
+		private JsonNode FishJson(string inFish)
+		{
+			string[] p = inFish.Split('~');
+			string name;
+			FishNames.TryGetValue(int.Parse(p[0]), out name);
+			return new JsonObject
+			{
+				["fid"] = int.Parse(p[0]), ["skin"] = int.Parse(p[1]), ["colour"] = int.Parse(p[2]), ["spot"] = int.Parse(p[3]),
+				["maxVelocity"] = p[4], ["agilityBonus"] = p[5], ["boosts"] = p[6], ["intelligence"] = p[7], ["xp"] = int.Parse(p[8]),
+				["giftCount"] = int.Parse(p[10]), ["lastUpdate"] = int.Parse(p[11]), ["gems"] = p[12], ["ascended"] = int.Parse(p[13]),
+				["alt_name"] = name ?? string.Empty
+			};
+		}
+
+		public bool GiveFishToFriend(string inFriendFbid, string inFid)
+		{
+			int fid = int.Parse(inFid);
+			if (!Friends.ContainsKey(inFriendFbid) || !Fish.Remove(fid))
+			{
+				return false;
+			}
+			CurrentFishId = CurrentFishId == fid ? Fish.Keys.FirstOrDefault() : CurrentFishId;
+			return true;
+		}
+
+		// Friends are the social ids the player added; each is given a server uid of its own.
+		public void UpdateFriends(string inAction, string inUid, string inFbid, List<KeyValuePair<string, string>> inReply)
+		{
+			if (inAction == "add")
+			{
+				Friends[inFbid] = "f" + inFbid;
+				inReply.Add(GameServerStandIn.Pair("friends_uid", Friends[inFbid]));
+				inReply.Add(GameServerStandIn.Pair("friends_fbid", inFbid));
+			}
+			else
+			{
+				foreach (string fbid in Friends.Where(p => p.Value == inUid).Select(p => p.Key).ToList())
+				{
+					Friends.Remove(fbid);
+				}
+			}
+		}
+
+		public string FriendsJson()
+		{
+			return new JsonArray(Friends.Select(p => (JsonNode)new JsonObject { ["uid"] = p.Value, ["fbid"] = p.Key, ["score"] = 0 }).ToArray()).ToJsonString();
+		}
+
+		// A friend's pond holds no decorations or koi yet; the player's own uid gives the player's pond.
+		public void AddFriendsPond(string inUid, List<KeyValuePair<string, string>> inReply)
+		{
+			bool isOwn = inUid == Uid;
+			if (!isOwn && !Friends.ContainsValue(inUid))
+			{
+				inReply[0] = GameServerStandIn.Pair("result", "ok_fail_friendNotFound");
+				return;
+			}
+			inReply.Add(GameServerStandIn.Pair("friendUid", inUid));
+			inReply.Add(GameServerStandIn.Pair("zenPondVersion", (isOwn ? ZenPondVersion : 0).ToString()));
+			inReply.Add(GameServerStandIn.Pair("zenPondData", isOwn ? ZenPondData : string.Empty));
+			inReply.Add(GameServerStandIn.Pair("fishData", string.Join("|", new[] { "1" }.Concat(isOwn ? Fish.Values : Enumerable.Empty<string>()))));
+		}
+
+		public void AddSupportMessage(string inEmail, string inText)
+		{
+			SupportEmail = inEmail;
+			SupportMessages.Add(new JsonObject { ["admin"] = 0, ["text"] = inText, ["created"] = Now });
+		}
+
+		private static void Add(List<KeyValuePair<string, string>> inReply, params object[] inPairs)
+		{
+			for (int i = 0; i < inPairs.Length; i += 2)
+			{
+				inReply.Add(GameServerStandIn.Pair((string)inPairs[i], inPairs[i + 1].ToString()));
+			}
+		}
+	}
+}
