@@ -97,6 +97,8 @@ namespace UnityEngine
 		public void Translate( Vector3 v ) { localPosition += rotation * v; }
 		public void Rotate( Vector3 eulers ) { localRotation = localRotation * Quaternion.Euler( eulers ); }
 		public void Rotate( float x, float y, float z ) { Rotate( new Vector3( x, y, z ) ); }
+		public void Rotate( Vector3 axis, float angle ) { localRotation = localRotation * Quaternion.AngleAxis( angle, axis ); }
+		public void Translate( float x, float y, float z ) { Translate( new Vector3( x, y, z ) ); }
 
 		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf( this ); }
 

@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine (UnityEngine): the animator keeps its parameter values and the state last played;
+// with no animation clips, a state runs for one second per loop at the animator's speed.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class Animator : Behaviour
+	{
+		private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
+		private string _state = "";
+		private float _normalizedTime;
+		private float _lastTime;
+		private float _speed = 1f;
+
+		public bool isInitialized { get { return isActiveAndEnabled; } }
+		public float speed { get { return _speed; } set { Advance(); _speed = value; } }
+
+		public static int StringToHash( string name )
+		{
+			uint hash = 2166136261;
+			foreach( char c in name )
+				hash = ( hash ^ c ) * 16777619;
+			return (int)hash;
+		}
+
+		private float Advance()
+		{
+			_normalizedTime += ( Time.time - _lastTime ) * _speed;
+			_lastTime = Time.time;
+			return _normalizedTime;
+		}
+
+		private T Get<T>( int id ) { object v; return _parameters.TryGetValue( id, out v ) && v is T t ? t : default( T ); }
+
+		public void SetTrigger( string name ) { SetTrigger( StringToHash( name ) ); }
+		public void SetTrigger( int id ) { _parameters[id] = true; }
+		public void ResetTrigger( string name ) { ResetTrigger( StringToHash( name ) ); }
+		public void ResetTrigger( int id ) { _parameters[id] = false; }
+		public void SetBool( string name, bool value ) { _parameters[StringToHash( name )] = value; }
+		public void SetInteger( string name, int value ) { _parameters[StringToHash( name )] = value; }
+		public int GetInteger( string name ) { return Get<int>( StringToHash( name ) ); }
+
+		public void Play( string stateName )
+		{
+			Advance();
+			if( stateName != _state )
+				_normalizedTime = 0f;
+			_state = stateName;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo( int layerIndex )
+		{
+			return new AnimatorStateInfo { shortNameHash = StringToHash( _state ), normalizedTime = Advance() };
+		}
+	}
+
+	public struct AnimatorStateInfo
+	{
+		public int shortNameHash { get; internal set; }
+		public float normalizedTime { get; internal set; }
+	}
+
+	public abstract class StateMachineBehaviour : Object
+	{
+		public virtual void OnStateEnter( Animator animator, AnimatorStateInfo stateInfo, int layerIndex ) { }
+		public virtual void OnStateUpdate( Animator animator, AnimatorStateInfo stateInfo, int layerIndex ) { }
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in for the Unity engine (UnityEngine): a sprite, a rectangle of a texture.
+namespace UnityEngine
+{
+	public sealed class Sprite : Object
+	{
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Vector2 pivot { get; private set; }
+		public float pixelsPerUnit { get; private set; } = 100f;
+
+		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot ) { return Create( texture, rect, pivot, 100f ); }
+
+		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit )
+		{
+			return new Sprite { texture = texture, rect = rect, pivot = new Vector2( pivot.x * rect.width, pivot.y * rect.height ), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+		}
+	}
+}
