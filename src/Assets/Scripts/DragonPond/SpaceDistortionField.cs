@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Rendering;
 using AssetBundles;
 
 public class SpaceDistortionField : EasyMonoBehaviour {
