@@ -1,0 +1,13 @@
+// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): why an ad did not load.
+using System;
+
+namespace GoogleMobileAds.Api
+{
+	public class AdFailedToLoadEventArgs : EventArgs
+	{
+		// Every request of this stand-in goes unfilled.
+		internal static readonly AdFailedToLoadEventArgs NoFill = new AdFailedToLoadEventArgs { Message = "No fill" };
+
+		public string Message { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): where a banner sits.
+namespace GoogleMobileAds.Api
+{
+	public enum AdPosition
+	{
+		Top,
+		Bottom,
+		TopLeft,
+		TopRight,
+		BottomLeft,
+		BottomRight,
+		Center
+	}
+}

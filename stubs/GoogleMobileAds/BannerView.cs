@@ -1,0 +1,39 @@
+// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): a banner that is never filled.
+using System;
+
+namespace GoogleMobileAds.Api
+{
+	public class BannerView
+	{
+		public BannerView(string inAdUnitId, AdSize inSize, AdPosition inPosition)
+		{
+		}
+
+		public event EventHandler<EventArgs> OnAdLoaded;
+		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+		public event EventHandler<EventArgs> OnAdClosed;
+		public event EventHandler<EventArgs> OnAdLeavingApplication;
+
+		public bool IsShown { get; private set; }
+
+		public void LoadAd(AdRequest inRequest)
+		{
+			OnAdFailedToLoad?.Invoke(this, AdFailedToLoadEventArgs.NoFill);
+		}
+
+		public void Show()
+		{
+			IsShown = true;
+		}
+
+		public void Hide()
+		{
+			IsShown = false;
+		}
+
+		public void Destroy()
+		{
+			IsShown = false;
+		}
+	}
+}

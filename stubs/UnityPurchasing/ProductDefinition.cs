@@ -1,0 +1,19 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a product's id and type.
+namespace UnityEngine.Purchasing
+{
+	public class ProductDefinition
+	{
+		public ProductDefinition(string inId, ProductType inType)
+		{
+			id = inId;
+			storeSpecificId = inId;
+			type = inType;
+		}
+
+		public string id { get; }
+
+		public string storeSpecificId { get; }
+
+		public ProductType type { get; }
+	}
+}
