@@ -20,7 +20,5 @@ namespace Facebook.Unity
 		public string RawResult { get; }
 
 		public bool Cancelled { get; }
-
-		public AccessToken AccessToken { get { return null; } }
 	}
 }

@@ -4,12 +4,6 @@ namespace Firebase
 	public enum DependencyStatus
 	{
 		Available,
-		UnavailableDisabled,
-		UnavailableInvalid,
-		UnavailableMissing,
-		UnavailablePermission,
-		UnavailableUpdating,
-		UnavailableUpdaterequired,
 		UnavailableOther
 	}
 }

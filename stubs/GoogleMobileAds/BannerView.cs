@@ -14,8 +14,6 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> OnAdClosed;
 		public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-		public bool IsShown { get; private set; }
-
 		public void LoadAd(AdRequest inRequest)
 		{
 			OnAdFailedToLoad?.Invoke(this, AdFailedToLoadEventArgs.NoFill);
@@ -23,17 +21,14 @@ namespace GoogleMobileAds.Api
 
 		public void Show()
 		{
-			IsShown = true;
 		}
 
 		public void Hide()
 		{
-			IsShown = false;
 		}
 
 		public void Destroy()
 		{
-			IsShown = false;
 		}
 	}
 }

@@ -3,8 +3,6 @@ namespace GoogleMobileAds.Api
 {
 	public enum Gender
 	{
-		Unknown,
-		Male,
-		Female
+		Unknown
 	}
 }

@@ -38,23 +38,6 @@ namespace SimpleJSON
 			_list.Add(inItem);
 		}
 
-		public override JSONNode Remove(int inIndex)
-		{
-			if (inIndex < 0 || inIndex >= _list.Count)
-			{
-				return null;
-			}
-			JSONNode removed = _list[inIndex];
-			_list.RemoveAt(inIndex);
-			return removed;
-		}
-
-		public override JSONNode Remove(JSONNode inNode)
-		{
-			_list.Remove(inNode);
-			return inNode;
-		}
-
 		internal override void Write(StringBuilder inBuilder)
 		{
 			inBuilder.Append('[');

@@ -47,29 +47,6 @@ namespace SimpleJSON
 			_dict[inKey ?? System.Guid.NewGuid().ToString()] = inItem;
 		}
 
-		public override JSONNode Remove(string inKey)
-		{
-			JSONNode node;
-			return _dict.Remove(inKey, out node) ? node : null;
-		}
-
-		public override JSONNode Remove(int inIndex)
-		{
-			return inIndex < 0 || inIndex >= _dict.Count ? null : Remove(_dict.ElementAt(inIndex).Key);
-		}
-
-		public override JSONNode Remove(JSONNode inNode)
-		{
-			foreach (KeyValuePair<string, JSONNode> pair in _dict)
-			{
-				if (ReferenceEquals(pair.Value, inNode))
-				{
-					return Remove(pair.Key);
-				}
-			}
-			return null;
-		}
-
 		internal override void Write(StringBuilder inBuilder)
 		{
 			inBuilder.Append('{');

@@ -31,21 +31,6 @@ namespace SimpleJSON
 			Add(null, inItem);
 		}
 
-		public virtual JSONNode Remove(string inKey)
-		{
-			return null;
-		}
-
-		public virtual JSONNode Remove(int inIndex)
-		{
-			return null;
-		}
-
-		public virtual JSONNode Remove(JSONNode inNode)
-		{
-			return inNode;
-		}
-
 		protected virtual void SetData(string inData, bool inRaw)
 		{
 		}
@@ -63,12 +48,6 @@ namespace SimpleJSON
 		public float AsFloat
 		{
 			get { float v; return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f; }
-			set { SetData(value.ToString("R", CultureInfo.InvariantCulture), true); }
-		}
-
-		public double AsDouble
-		{
-			get { double v; return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0.0; }
 			set { SetData(value.ToString("R", CultureInfo.InvariantCulture), true); }
 		}
 
@@ -122,16 +101,6 @@ namespace SimpleJSON
 		public static bool operator !=(JSONNode inA, object inB)
 		{
 			return !(inA == inB);
-		}
-
-		public override bool Equals(object inOther)
-		{
-			return this == inOther;
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
 		}
 	}
 }

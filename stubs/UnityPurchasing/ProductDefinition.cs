@@ -7,13 +7,10 @@ namespace UnityEngine.Purchasing
 		{
 			id = inId;
 			storeSpecificId = inId;
-			type = inType;
 		}
 
 		public string id { get; }
 
 		public string storeSpecificId { get; }
-
-		public ProductType type { get; }
 	}
 }

@@ -3,7 +3,6 @@ namespace UnityEngine.Purchasing
 {
 	public enum AndroidStore
 	{
-		NotSpecified,
 		GooglePlay,
 		AmazonAppStore,
 		CloudMoolah,
@@ -12,9 +11,7 @@ namespace UnityEngine.Purchasing
 
 	public enum ProductType
 	{
-		Consumable,
-		NonConsumable,
-		Subscription
+		Consumable
 	}
 
 	public enum PurchaseProcessingResult
