@@ -9,7 +9,7 @@ namespace Facebook.Unity
 		{
 			Error = inError;
 			Cancelled = inCancelled;
-			RawResult = inCancelled ? "{\"cancelled\":true}" : "{\"error\":\"" + inError + "\"}";
+			RawResult = inCancelled ? "{\"cancelled\":true}" : string.Empty;
 			ResultDictionary = inCancelled ? new Dictionary<string, object> { { "cancelled", true } } : new Dictionary<string, object> { { "error", inError } };
 		}
 
