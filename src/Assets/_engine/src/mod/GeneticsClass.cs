@@ -3,7 +3,6 @@ using System ;
 using System.Collections.Generic ;
 using Random = lib.utils.RandomClass ;
 using SimpleJSON ;
-using lib.localstorage ;
 using lib.locale;
 
 /*

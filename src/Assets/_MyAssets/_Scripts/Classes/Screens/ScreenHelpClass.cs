@@ -2,7 +2,6 @@ using UnityEngine ;
 using UnityEngine.UI ;
 using UnityEngine.Purchasing ;
 using UnityEngine.Events ;
-using LightJson ;
 using lib.locale ;
 using lib.utils ;
 
