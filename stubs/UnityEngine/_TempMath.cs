@@ -1,8 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine): temporary value types, replaced by the full maths files.
 namespace UnityEngine {
-public struct Vector2 { public float x,y; public Vector2(float a,float b){x=a;y=b;} public static implicit operator Vector3(Vector2 v){return new Vector3(v.x,v.y,0);} public static implicit operator Vector2(Vector3 v){return new Vector2(v.x,v.y);} }
+public struct Vector2 { public float x,y; public Vector2(float a,float b){x=a;y=b;} public static Vector2 zero=>default; public static Vector2 operator+(Vector2 a,Vector2 b){return new Vector2(a.x+b.x,a.y+b.y);} public static Vector2 operator*(Vector2 a,float d){return new Vector2(a.x*d,a.y*d);} public static implicit operator Vector3(Vector2 v){return new Vector3(v.x,v.y,0);} public static implicit operator Vector2(Vector3 v){return new Vector2(v.x,v.y);} }
 public struct Vector3 { public float x,y,z; public Vector3(float a,float b,float c){x=a;y=b;z=c;} public static Vector3 one=>new Vector3(1,1,1); public static Vector3 Scale(Vector3 a,Vector3 b){return new Vector3(a.x*b.x,a.y*b.y,a.z*b.z);} public static Vector3 operator+(Vector3 a,Vector3 b){return new Vector3(a.x+b.x,a.y+b.y,a.z+b.z);} public static Vector3 operator-(Vector3 a,Vector3 b){return new Vector3(a.x-b.x,a.y-b.y,a.z-b.z);} }
 public struct Quaternion { public static Quaternion identity=>new Quaternion(); public Vector3 eulerAngles=>default; public static Quaternion Euler(Vector3 v){return default;} public static Quaternion Inverse(Quaternion q){return q;} public static Quaternion operator*(Quaternion a,Quaternion b){return a;} public static Vector3 operator*(Quaternion a,Vector3 b){return b;} }
-public struct Rect { public Rect(float a,float b,float c,float d){} }
-public static class Mathf { public static int Clamp(int v,int a,int b){return v<a?a:v>b?b:v;} }
+public struct Rect { public float x,y,width,height; public Rect(float a,float b,float c,float d){x=a;y=b;width=c;height=d;} public float xMin=>x; public float yMin=>y; public float xMax=>x+width; public float yMax=>y+height; }
+public struct Color { public float r,g,b,a; public Color(float r,float g,float b,float a){this.r=r;this.g=g;this.b=b;this.a=a;} public static Color white=>new Color(1,1,1,1); }
+public class Sprite : Object { }
+public class Texture : Object { }
+public class Material : Object { }
+public static class Mathf { public static int Clamp(int v,int a,int b){return v<a?a:v>b?b:v;} public static float Clamp(float v,float a,float b){return v<a?a:v>b?b:v;} public static float Clamp01(float v){return Clamp(v,0f,1f);} public static float Max(float a,float b){return System.Math.Max(a,b);} public static int Max(int a,int b){return System.Math.Max(a,b);} public static float Min(float a,float b){return System.Math.Min(a,b);} public static int CeilToInt(float v){return (int)System.Math.Ceiling(v);} public static float Pow(float a,float b){return (float)System.Math.Pow(a,b);} public static float Abs(float v){return System.Math.Abs(v);} }
 }
