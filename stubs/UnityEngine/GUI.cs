@@ -9,19 +9,6 @@ namespace UnityEngine
 		ScaleToFit
 	}
 
-	public enum TextAnchor
-	{
-		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
-		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight
-	}
-
 	public class GUIContent
 	{
 		public GUIContent( string text ) { this.text = text; }
