@@ -1,0 +1,4 @@
+namespace AssetBundles
+{
+	public delegate void ABBuildSpriteDictionaryEventHandler(float inProgress);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace AssetBundles
+{
+	public delegate void OnAssetBundleLoadedHandler(AssetBundle inAssetBundle, string inError);
+}

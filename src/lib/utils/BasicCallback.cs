@@ -1,0 +1,4 @@
+namespace lib.utils
+{
+	public delegate void BasicCallback();
+}

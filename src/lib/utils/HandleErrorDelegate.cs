@@ -1,0 +1,4 @@
+namespace lib.utils
+{
+	public delegate void HandleErrorDelegate(string inMessage, bool inSilent);
+}

@@ -1,0 +1,4 @@
+namespace lib.utils
+{
+	public delegate void OutputAppendTextDelegate(string inText, uint inLevel);
+}
