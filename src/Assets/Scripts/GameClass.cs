@@ -22,6 +22,8 @@ public class GameClass
     public const string ZK2_PREFABS_ASSETBUNDLE_NAME = "zk2_prefabs";
     public const string POND_ASSETBUNDLE_NAME = "zkpond";
     public const string ASSETS_ASSETBUNDLE_NAME = "zkassets";
+    public const string SceneName = "main";
+    public const int MAX_EGG_SLOTS = 8;
 
     // treasure types
     public const int ETYPE_PARTNER = 1;

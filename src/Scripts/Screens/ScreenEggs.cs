@@ -35,7 +35,7 @@ ScreenEggsClass : ScreenPanelListClass
     {       		
 		base.FadeInComplete(direction, inMode);
         
-		if(direction == ScreenNavigator.Direction.Back
+		if(direction == ScreenNavigator.Direction.In
 			&& inMode == ScreenPanelBaseClass.Mode.Add
 			&& GameController.Obj.screenNavigator.CheckPreviousScreenType(typeof(PopupNewEggClass)))
         {

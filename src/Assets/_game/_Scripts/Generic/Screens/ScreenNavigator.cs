@@ -15,7 +15,7 @@ public class ScreenNavigator : MonoBehaviour
     private OnTransitionUpdate _fromTransitionUpdateCallback;
     private OnTransitionComplete _fromTransitionCompleteCallback;
     //
-    public enum Direction { In, Out }
+    public enum Direction { In, Out, IN = In }
     public delegate void OnTransitionUpdate(Direction direction, float t);
     public delegate void OnTransitionComplete(Direction direction, ScreenPanelBaseClass.Mode mode);
     //
@@ -324,7 +324,7 @@ public class ScreenNavigator : MonoBehaviour
         PushScreen(screen, false);
     }
 
-    public void PushScreen(ScreenPanelBaseClass inScreen, bool isImmediate)
+    public void PushScreen(ScreenPanelBaseClass inScreen, bool isImmediate = false)
     {
         Common.OutputAppendText("ScreenNavigator.cs::Push():Start");
 
@@ -698,7 +698,7 @@ public class ScreenNavigator : MonoBehaviour
     
     #endregion
 
-    public void ShowNoInternetReachabilityAlert(UnityAction inCallback)
+    public void ShowNoInternetReachabilityAlert(UnityAction inCallback = null)
     {
         var message = lib.locale.Loc.T("Cannot connect to game server. Please check your internet connection and retry.", "IDS_GAMESTART_CONNECT_SERVER");
         AlertManager.ShowAlertOk(message, lib.locale.Loc.T("Connection failed", "IDS_CONNECTION_FAILED"), AlertClass.Type.ALERT_INFO, inCallback);
