@@ -189,7 +189,7 @@ public class PopupNewEggClass : PopupBaseClass
         PondClass.Obj.Egg.Initialise(gameData.NewEgg, EggClass.EggMode.HATCH_TO_FISH);
         gameData.NewEgg = null;
         StartHide();
-        PondClass.Obj.Egg.LaunchNewEgg(PondClass.Obj);
+        PondClass.Obj.Egg.LaunchNewEgg(PondClass.Obj, null, null);
     }
 
     public void ReleaseEggButtonHandler()

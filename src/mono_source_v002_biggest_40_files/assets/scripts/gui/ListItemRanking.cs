@@ -9,7 +9,6 @@ using lib.utils;
 using Facebook.Unity;
 using AssetBundles;
 
-using PopupMessage = PopupMessageClass.PopupMessage;
 
 public class ListItemRanking : ListItemFriendBaseClass
 {
