@@ -17,6 +17,10 @@ namespace UnityEngine
 		}
 
 		public Vector2 size { get { return new Vector2(width, height); } }
+		public float xMin { get { return x; } }
+		public float yMin { get { return y; } }
+		public float xMax { get { return x + width; } }
+		public float yMax { get { return y + height; } }
 		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
 	}
 }
