@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 
-// The messages waiting to be sent to the game server, first in first out. Each is sent with the
-// sequence id that the server expects next: the head of the queue carries SequenceId, the next one
-// SequenceId + 1, and so on; the id moves on when the server has answered the head.
+// The messages waiting to be sent to the game server, first in first out. Only the head is sent; it
+// carries SequenceId, which moves on when the server has answered the head (or is set anew by the server).
 public class ServerMessageQueueClass
 {
 	private readonly List<QueuedServerMessageClass> _messages = new List<QueuedServerMessageClass>();
@@ -20,7 +19,6 @@ public class ServerMessageQueueClass
 
 	public void QueueMessage( QueuedServerMessageClass inMessage )
 	{
-		inMessage.ScriptVars.checkSeq = _sequenceId + (uint)_messages.Count;
 		_messages.Add( inMessage );
 	}
 
@@ -41,7 +39,5 @@ public class ServerMessageQueueClass
 	public void ResetSequenceId( uint inSequenceId )
 	{
 		_sequenceId = inSequenceId;
-		for( int i = 0; i < _messages.Count; ++i )
-			_messages[i].ScriptVars.checkSeq = _sequenceId + (uint)i;
 	}
 }
