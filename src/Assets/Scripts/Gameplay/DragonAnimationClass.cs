@@ -707,6 +707,18 @@ public partial class DragonAnimationClass : EasyMonoBehaviour {
 	}
 
 	#region COLLISION MATHS	
+
+	// Where the line through inPoint1 and inPoint2 meets the circle of inRadius round inCentre: returns how many points (0, 1 or 2).
+	public static int FindLineCircleIntersections(Vector2 inCentre, float inRadius, Vector2 inPoint1, Vector2 inPoint2, out Vector2 outIntersection1, out Vector2 outIntersection2)
+	{
+		Vector2 d = inPoint2 - inPoint1, f = inPoint1 - inCentre;
+		float a = Vector2.Dot(d, d), b = 2 * Vector2.Dot(f, d), det = b * b - 4 * a * (Vector2.Dot(f, f) - inRadius * inRadius);
+		if (a <= 0.0000001f || det < 0) { outIntersection1 = outIntersection2 = new Vector2(float.NaN, float.NaN); return 0; }
+		float root = Mathf.Sqrt(det);
+		outIntersection1 = inPoint1 + d * ((-b + root) / (2 * a));
+		outIntersection2 = inPoint1 + d * ((-b - root) / (2 * a));
+		return det == 0 ? 1 : 2;
+	}
 		
 	public static bool CheckIfIntersectionIsBetweenSegmentPoints(Vector2 inIntersectionPoint, Vector2 inSegmentStart, Vector2 inSegmentEnd)
 	{
@@ -772,6 +784,8 @@ public partial class DragonAnimationClass : EasyMonoBehaviour {
 	#endregion
 
 	public bool Initialised { get { return _initialised; } }
+
+	public enum eSpine { Head = BODY_BONE_LEADER_INDEX }
 
 	public Transform[] GetBones() { return _bodyBones; }
 

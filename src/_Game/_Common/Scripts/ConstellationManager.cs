@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Essence = RandomEssenceSpawnClass;
+using RandomEssenceSpawnClass = Essence;
 using lib.utils;
 
 public class ConstellationManager : MonoBehaviour 
