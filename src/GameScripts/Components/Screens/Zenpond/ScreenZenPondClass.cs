@@ -57,7 +57,7 @@ public class ScreenZenPondClass : ScreenPanelBaseClass
 	/// <summary>
 	/// Sets the data to be shown on the pond.
 	/// </summary>
-	public void SetContext(string inUid, int? inTid, List<ZenPondDecorationDataClass> inDecoData, List<GeneticsClass> inFishData)
+	public void SetContext(string inUid, int? inTid, List<ZenPondDecorationDataClass> inDecoData = null, List<GeneticsClass> inFishData = null)
 	{
 		if (_currentParams == null)
 		{
