@@ -61,7 +61,7 @@ public class ListItemDecorationClass : ListItemBaseClass
 		}
 		
 		zenPondScreen.SetContext(null, decorationIndex, null, null);
-		GameController.Obj.screenNavigator.PushScreen(zenPondScreen);
+		GameController.Obj.screenNavigator.PushScreen(zenPondScreen, false);
 		
 		ScreenShopClass shopScreen = GameController.Obj.screenNavigator.GetScreen<ScreenShopClass>();
 		// if shop screen is not in the stack then we need to re-order the stack

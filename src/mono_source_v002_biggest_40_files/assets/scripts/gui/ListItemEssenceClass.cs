@@ -7,7 +7,6 @@ using lib.utils;
 using Facebook.Unity;
 
 using AssetBundles;
-using PopupMessage = PopupMessageClass.PopupMessage;
 
 public class ListItemEssenceClass : ListItemPremiumBaseClass
 {

@@ -14,7 +14,6 @@ using lib.locale;
 using lib.utils;
 using AssetBundles;
 
-using PopupMessage = PopupMessageClass.PopupMessage;
 using Fish = FishClass.Fish;
 
 public abstract class ListItemPremiumBaseClass : ListItemBaseClass

@@ -6,7 +6,6 @@ using lib;
 using lib.locale;
 using Facebook.Unity;
 
-using PopupMessage = PopupMessageClass.PopupMessage;
 
 public class ListItemShopItemClass : ListItemBaseClass 
 {
