@@ -197,7 +197,7 @@ public class ZenPondClass : MonoBehaviour
             int fishCount = _fishList.Count;
 
             for (int i = fishCount - 1; i >= 0; i--)
-                _fishList[i].RemoteFrameUpdate(inElapsedSeconds, inTicks);
+                _fishList[i].RemoteFrameUpdate(inElapsedSeconds, inTicks, null, false);
 
             // Camera velocity stuff
             if (_velocity != Vector2.zero)

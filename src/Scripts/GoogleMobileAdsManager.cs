@@ -60,7 +60,7 @@ public class GoogleMobileAdsManager {
 		if (inParameters.ContainsKey("AdMobRewardVideoUnitIdAndroid")) {
 			_rewardVideoUnitId = (string)inParameters["AdMobRewardVideoUnitIdAndroid"];
 		} else {
-			GameClass.HandleError("inParameters key: \"AdMobRewardVideoUnitIdAndroid\" not found. Defaulting to live Android Ad unit ID.", isRecordable: true);
+			GameClass.HandleError("inParameters key: \"AdMobRewardVideoUnitIdAndroid\" not found. Defaulting to live Android Ad unit ID.");
 			_rewardVideoUnitId = "ca-app-pub-0000000000000000/3333333333";
 		}
 

@@ -63,7 +63,7 @@ public class PopupClaimRewardsClass : PopupBaseClass {
         if (inType == DailyRewardType.MISSING_KOI || isMysteryKoiReward) {
             string koiType = inTodaysRewardInfo.Substring(inTodaysRewardInfo.LastIndexOf('_') + 1);
 
-            if (!_uiKoi.TryInitialise(koiType)) {
+            if (!_uiKoi.TryInitialise(koiType, true)) {
                 success = false;
             } else {
                 if (isMysteryKoiReward) {

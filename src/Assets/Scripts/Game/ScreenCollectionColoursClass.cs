@@ -165,7 +165,7 @@ public class ScreenCollectionColoursClass : ScreenPanelListClass {
 
 		if (Application.internetReachability == NetworkReachability.NotReachable) 
 		{
-			GameController.Obj.screenNavigator.ShowNoInternetReachabilityAlert();
+			GameController.Obj.screenNavigator.ShowNoInternetReachabilityAlert(null);
 		}
 		else
 		{

@@ -83,7 +83,7 @@ public class ScreenShopCategoryBaseClass : ScreenPanelListClass
 
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            GameController.Obj.screenNavigator.ShowNoInternetReachabilityAlert();
+            GameController.Obj.screenNavigator.ShowNoInternetReachabilityAlert(null);
         }
         else
         {

@@ -106,7 +106,7 @@ public class ListItemCollectionPatternClass : ListItemFishBaseClass
 		{
 			ScreenCollectionColoursClass lScreen = GameController.Obj.GetScreen<ScreenCollectionColoursClass>();
 			lScreen.SetContext(lData);
-			GameController.Obj.screenNavigator.PushScreen(lScreen);
+			GameController.Obj.screenNavigator.PushScreen(lScreen, false);
 		}
 	}
 }

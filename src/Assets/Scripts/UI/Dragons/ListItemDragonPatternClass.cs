@@ -108,8 +108,8 @@ public class ListItemDragonPatternClass : ListItemDragonBaseClass
 		if (lPatternMask != 0)
 		{
 			ScreenDragonsColoursClass lScreen = GameController.Obj.GetScreen<ScreenDragonsColoursClass>();
-			lScreen.SetContext(lData);
-			GameController.Obj.screenNavigator.PushScreen(lScreen);
+			lScreen.SetContext(lData.Index, lPatternMask, lData.Rare, 0, lData.Rare ? 4 : 0);
+			GameController.Obj.screenNavigator.PushScreen(lScreen, false);
 		}
 	}
 }

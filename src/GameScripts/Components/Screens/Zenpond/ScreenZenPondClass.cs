@@ -194,7 +194,7 @@ public class ScreenZenPondClass : ScreenPanelBaseClass
 
 	private void TransitionCompleteHandler(ScreenNavigator.Direction direction, ScreenPanelBaseClass.Mode mode)
 	{
-		if (direction == ScreenNavigator.Direction.IN)
+		if (direction == ScreenNavigator.Direction.In)
 		{
 			_myPond.SetTouchHandlerActiveTo(true);
 		}
