@@ -1,5 +1,3 @@
-using GoogleMobileAds.Api;
-
 /// <summary>
 /// Told when a rewarded video could not be loaded, with the ad network's reason.
 /// </summary>
