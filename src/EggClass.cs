@@ -157,7 +157,7 @@ public class EggClass : EasyMonoBehaviour
     }
 
 	/* Start a new running instance of this egg. */
-	public void LaunchNewEgg( PondClass inPond, FishControlClass inParent1, FishControlClass inParent2 ) {
+	public void LaunchNewEgg( PondClass inPond, FishControlClass inParent1 = null, FishControlClass inParent2 = null ) {
 		transform.SetParent( PondClass.Obj.GetHolder( PondClass.eHolder.OtherFish ).transform ) ;
 		z	= 1.0f;
 

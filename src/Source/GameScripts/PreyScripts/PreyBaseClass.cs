@@ -73,8 +73,9 @@ public abstract class PreyBaseClass : MovingObject
 	float _cos;
 	JSONClass _preyData;
 
-	public abstract float width();
-	public abstract float height();
+	public virtual float width() { throw new NotSupportedException(); }
+	public virtual float height() { throw new NotSupportedException(); }
+	public virtual float size { get { throw new NotSupportedException(); } }
 
 	protected PreyBaseClass ()
 	{

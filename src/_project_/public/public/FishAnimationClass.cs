@@ -55,7 +55,7 @@ public class FishAnimationClass : EasyMonoBehaviour {
 	private float _initialOrientationInRadiansAnticlockwiseFrom3oClock;
 	private bool _shouldAutoAnimate;
 
-	public bool TryInitialise(string inPatternString, bool inShouldAutoAnimate, float inInitialOrientationInRadiansAnticlockwiseFrom3oClock = 0f) {
+	public bool TryInitialise(string inPatternString, bool inShouldAutoAnimate = true, float inInitialOrientationInRadiansAnticlockwiseFrom3oClock = 0f) {
 		if (inPatternString.Contains("~")) {
 			var bits = inPatternString.Split('~');
 			bool isCorrectlyConstructed = bits.Length == 3;
@@ -73,7 +73,7 @@ public class FishAnimationClass : EasyMonoBehaviour {
 		return false;
 	}
 	
-	public void Initialise(int inSkinPatternIndex, int inColourBaseIndex, int inColourSpotIndex, bool inHasAgilityBoost, bool inHasSpeedBoost, bool inShouldAutoAnimate, float inInitialOrientationInRadiansAnticlockwiseFrom3oClock = 0f) {
+	public void Initialise(int inSkinPatternIndex, int inColourBaseIndex, int inColourSpotIndex, bool inHasAgilityBoost, bool inHasSpeedBoost = false, bool inShouldAutoAnimate = true, float inInitialOrientationInRadiansAnticlockwiseFrom3oClock = 0f) {
 		Transform[] bones = this.SkinRenderer.bones;
 		if (!this._initialised) {
 			this._initialOrientationInRadiansAnticlockwiseFrom3oClock = inInitialOrientationInRadiansAnticlockwiseFrom3oClock;

@@ -145,7 +145,7 @@ public class ZenPondFishClass : FishControlClass
         _fishWanderInView = false ;
         _targetPoint = GetNewPointOutsideView() ;
     }
-    public override void RemoteFrameUpdate( float inElapsedSeconds , int inCurrentUpdateTick , Vec2 inControlTarget , bool inForceFlowMode , float inTargetSpeed = - 1.0f )
+    public override void RemoteFrameUpdate( float inElapsedSeconds , int inCurrentUpdateTick , Vec2 inControlTarget = null , bool inForceFlowMode = false , float inTargetSpeed = - 1.0f )
     {
         if( this.isActiveAndEnabled && this.alpha != 0.0f )
         {
