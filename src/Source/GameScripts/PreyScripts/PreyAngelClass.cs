@@ -4,6 +4,8 @@ public class PreyAngelClass : PreyBaseClass
 	private static string _defaultAnimationName = "AngelfishAnimation";
 	private static string _fastAnimationName = "AngelfishAnimationFast";
 
+	private string _playing;
+
 	protected virtual string defaultAnimationName
 	{
 		get { return _defaultAnimationName; }
@@ -25,8 +27,9 @@ public class PreyAngelClass : PreyBaseClass
 		if (_animation != null)
 		{
 			string wanted = _status == NORMAL ? defaultAnimationName : fastAnimationName;
-			if (!_animation.IsPlaying(wanted))
+			if (_playing != wanted)
 			{
+				_playing = wanted;
 				_animation.Play(wanted);
 			}
 		}

@@ -91,7 +91,7 @@ public class OrbClass : EasyMonoBehaviour
 			_angle += inElapsedSeconds * FOLLOW_SPEED;
 			Vector3 centre = _following.transform.position;
 			Vector3 wanted = new Vector3(centre.x + Mathf.Cos(_angle) * FOLLOW_DISTANCE, centre.y + Mathf.Sin(_angle) * FOLLOW_DISTANCE, position.z);
-			transform.position = Vector3.Lerp(position, wanted, Mathf.Clamp01(inElapsedSeconds * FOLLOW_SPEED));
+			transform.position = position + (wanted - position) * Mathf.Clamp01(inElapsedSeconds * FOLLOW_SPEED);
 		}
 		else if (_destination != null || _onArrived != null)
 		{
