@@ -1,7 +1,7 @@
 using lib.utils;
 
 // A koi stat (speed, agility, intelligence): Base is what the koi was born with, Value what it has now
-// (Base plus the level points spent on it), Cap the most it can reach. Kept in the fish string as "value^base^cap".
+// (Base plus the level points spent on it), Cap the most it can reach. Kept in the fish string as "base^cap^value".
 public class Attribute
 {
 	private int _base;
@@ -48,21 +48,18 @@ public class Attribute
 	public void InitialiseFromString(string inData)
 	{
 		string[] parts = inData.Split('^');
-		int value = int.Parse(parts[0]);
-		if (parts.Length >= 3)
+		if (parts.Length < 3)
 		{
-			_base = int.Parse(parts[1]);
-			_cap = int.Parse(parts[2]);
+			Value = int.Parse(parts[0]);
+			return;
 		}
-		else if (_base > value)
-		{
-			_base = value;
-		}
-		Value = value;
+		_base = int.Parse(parts[0]);
+		_cap = int.Parse(parts[1]);
+		Value = int.Parse(parts[2]);
 	}
 
 	public string toData()
 	{
-		return _value + "^" + _base + "^" + _cap;
+		return _base + "^" + _cap + "^" + _value;
 	}
 }
