@@ -12,6 +12,11 @@ namespace UnityEngine
 			this.keys = keys;
 		}
 
+		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+		}
+
 		public Keyframe[] keys
 		{
 			get { return (Keyframe[])_keys.Clone(); }

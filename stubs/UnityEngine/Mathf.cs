@@ -41,6 +41,13 @@ namespace UnityEngine
 			return value < 0f ? 0f : (value > 1f ? 1f : value);
 		}
 
+		public static float SmoothStep(float from, float to, float t)
+		{
+			t = Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
+
 		public static float Lerp(float a, float b, float t)
 		{
 			return a + (b - a) * Clamp01(t);
