@@ -224,7 +224,7 @@ public static class FirebaseAnalyticsClass
 	}
 
 	//Log an exception. 
-	public static void LogException(string inErrorMessage, bool inIsSilent, int inId)
+	public static void LogException(string inErrorMessage, bool inIsSilent, int inId = 0)
 	{
 		if(Initialized)
 		{

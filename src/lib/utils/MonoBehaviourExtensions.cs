@@ -4,7 +4,7 @@ using UnityEngine;
 public static class MonoBehaviourExtensions
 {
 	// The T components on the object's direct children (not deeper), in child order.
-	public static T[] GetComponentsInImmediateChildren<T>(this GameObject inObject, bool inIncludeInactive) where T : Component
+	public static T[] GetComponentsInImmediateChildren<T>(this GameObject inObject, bool inIncludeInactive = false) where T : Component
 	{
 		List<T> result = new List<T>();
 		foreach (Transform child in inObject.transform)
@@ -16,5 +16,10 @@ public static class MonoBehaviourExtensions
 			}
 		}
 		return result.ToArray();
+	}
+
+	public static T[] GetComponentsInImmediateChildren<T>(this Component inComponent, bool inIncludeInactive = false) where T : Component
+	{
+		return inComponent.gameObject.GetComponentsInImmediateChildren<T>(inIncludeInactive);
 	}
 }

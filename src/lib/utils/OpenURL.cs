@@ -23,6 +23,11 @@ namespace lib.utils
 			OpenURLScheme("https://www.instagram.com/" + inUserName + "/");
 		}
 
+		public static void OpenFacebookNote(string inNoteId)
+		{
+			OpenURLScheme("https://www.facebook.com/notes/" + inNoteId);
+		}
+
 		public static void OpenFacebookPage(string inPageId)
 		{
 			OpenURLScheme("https://www.facebook.com/" + inPageId);

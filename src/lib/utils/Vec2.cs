@@ -37,6 +37,11 @@ namespace lib.utils
 			return this;
 		}
 
+		public Vec2 Set(UnityEngine.Vector2 inVector)
+		{
+			return Set(inVector.x, inVector.y);
+		}
+
 		public Vec2 Copy(Vec2 inOther)
 		{
 			return Set(inOther.x, inOther.y);
@@ -56,6 +61,11 @@ namespace lib.utils
 		public Vec2 Scale(float inFactor)
 		{
 			return Set(x * inFactor, y * inFactor);
+		}
+
+		public Vec2 Sum(Vec2 inOther)
+		{
+			return Set(x + inOther.x, y + inOther.y);
 		}
 
 		public Vec2 Subtract(Vec2 inOther)
