@@ -213,29 +213,37 @@ public class ZenPondTouchHandlerClass : MonoBehaviour
 		_dragMode = DragMode.Camera;
 		if (_currentDecoration != null)
 		{
+			// a handle is taken when the press is on it and nearer to it than to the decoration's centre
 			float handleRadius = HANDLE_RADIUS * _editingTool.UiZoomScale;
-			if (Vector2.Distance(world, _editingTool.RotationKnobPosition) < handleRadius)
+			float toCentre = Vector2.Distance(world, _currentDecoration.transform.position);
+			if (IsOnHandle(world, _editingTool.RotationKnobPosition, handleRadius, toCentre))
 			{
 				_dragMode = DragMode.RotateAndScale;
 			}
-			else if (_editingTool.UpButtonActive && Vector2.Distance(world, _editingTool.UpButtonPosition) < handleRadius)
+			else if (_editingTool.UpButtonActive && IsOnHandle(world, _editingTool.UpButtonPosition, handleRadius, toCentre))
 			{
 				ZenPondDecorationManagerClass.MoveDecorationUp(_currentDecoration);
 				_editingTool.UpdateZButtons(_currentDecoration);
 				_dragMode = DragMode.None;
 			}
-			else if (_editingTool.DownButtonActive && Vector2.Distance(world, _editingTool.DownButtonPosition) < handleRadius)
+			else if (_editingTool.DownButtonActive && IsOnHandle(world, _editingTool.DownButtonPosition, handleRadius, toCentre))
 			{
 				ZenPondDecorationManagerClass.MoveDecorationDown(_currentDecoration);
 				_editingTool.UpdateZButtons(_currentDecoration);
 				_dragMode = DragMode.None;
 			}
-			else if (Vector2.Distance(world, _currentDecoration.transform.position) < Mathf.Max(_currentDecoration.Radius, handleRadius))
+			else if (toCentre < Mathf.Max(_currentDecoration.Radius, handleRadius))
 			{
 				_dragMode = DragMode.Move;
 				_moveOffset = (Vector2)_currentDecoration.transform.position - world;
 			}
 		}
+	}
+
+	private static bool IsOnHandle(Vector2 inWorld, Vector2 inHandle, float inHandleRadius, float inDistanceToCentre)
+	{
+		float distance = Vector2.Distance(inWorld, inHandle);
+		return distance < inHandleRadius && distance < inDistanceToCentre;
 	}
 
 	private void Drag(Camera inCamera, Vector2 inScreenPosition, float inElapsedSeconds)
