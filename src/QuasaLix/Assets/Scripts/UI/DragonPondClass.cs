@@ -25,7 +25,7 @@ public class DragonPondClass : MonoBehaviour
 	[SerializeField] private GameObject _hintHolder;
 	[SerializeField] private GameObject _essenceTrailHolder;
 
-	[SerializeField] private PlayerDragonClass _playerDragon;
+	[SerializeField] private GameObject _playerDragonPrefab;
 	[SerializeField] private Camera _dragonPondCamera;
 	[SerializeField] private ClickTapClass _dragonClickTap;
 	[SerializeField] private DragonPondBoundaryClass _pondBoundary;
@@ -59,10 +59,12 @@ public class DragonPondClass : MonoBehaviour
 
 	private bool _hasInit;
 	private StarsManagerClass _starsManager;
+	private PlayerDragonClass _playerDragon;
 	private float _currentTimeMilliseconds;
 	private int _numCollectedEssences;
 	private int _numTotalEssences;
 	private bool _zoomingOut;
+	private bool _inRealm;
 	private float _defaultOrthographicSize;
 	private Vector3 _defaultCameraPosition;
 	private Vec2 _tap = new Vec2(0, 0);
@@ -112,9 +114,15 @@ public class DragonPondClass : MonoBehaviour
 			gameObject.SetActive(true);
 			if (inMode == ScreenPanelBaseClass.Mode.Add)
 			{
+				_inRealm = true;
 				ResetRealm();
 				GeneticsClass genetics = new GeneticsClass();
 				genetics.InitialiseFromSkinForDragon(inPatternIndex, inBaseColourIndex, inSpotColourIndex);
+				if (_playerDragon != null)
+				{
+					Destroy(_playerDragon.gameObject);
+				}
+				_playerDragon = Instantiate(_playerDragonPrefab).GetComponent<PlayerDragonClass>();
 				_playerDragon.Initialise(genetics, 0, 0, START_ANGLE);
 				_starsManager.ShowStars();
 			}
@@ -125,12 +133,14 @@ public class DragonPondClass : MonoBehaviour
 		else
 		{
 			Paused = true;
-			_distortionEffect.SetActive(false);
-			if (inMode == ScreenPanelBaseClass.Mode.Remove)
+			// covered by a popup (the share popup shows over the zoomed out realm): stays in view, paused
+			if (inMode == ScreenPanelBaseClass.Mode.Remove || !_inRealm)
 			{
+				_inRealm = false;
+				_distortionEffect.SetActive(false);
 				ResetRealm();
+				gameObject.SetActive(false);
 			}
-			gameObject.SetActive(false);
 		}
 	}
 
@@ -213,7 +223,7 @@ public class DragonPondClass : MonoBehaviour
 
 	public void FrameUpdate(float inElapsedSeconds, int inTicks)
 	{
-		if (!isActiveAndEnabled || Paused)
+		if (!isActiveAndEnabled || Paused || _playerDragon == null)
 		{
 			return;
 		}
