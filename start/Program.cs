@@ -1,0 +1,86 @@
+// The host's part, as Unity would play it: starts the game server stand-in on this machine, points the game's
+// root URL at it, builds the loading scene's object (ScreenLoadingClass and the UI its serialized fields name),
+// runs frames and prints what the game shows, until the game waits for what only a scene or a device gives.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+	public static int Main()
+	{
+		GameServer.GameServerStandIn server = new GameServer.GameServerStandIn();
+		server.Start();
+		Environment.SetEnvironmentVariable( "ZENKOI_ROOT_URL", server.RootURL );
+		Application.streamingAssetsPath = "file://" + Path.Combine( AppContext.BaseDirectory, "StreamingAssets" );
+		Application.persistentDataPath = Path.Combine( Path.GetTempPath(), "ZenKoi-" + Environment.ProcessId );
+		Directory.CreateDirectory( Application.persistentDataPath );
+		Console.WriteLine( "Game server stand-in at " + server.RootURL );
+
+		ScreenLoadingClass loading = BuildLoadingScene();
+		Slider bar = (Slider)Field( loading, "_progressBar" );
+		Text text = (Text)Field( loading, "_displayText" );
+		string lastText = null;
+		float lastProgress = -1f;
+		bool mainSceneAsked = false;
+		for( int frame = 0; frame < 3000 && Engine.Exceptions.Count == 0; ++frame )
+		{
+			Engine.Frame();
+			Thread.Sleep( 2 );
+			if( text.text != lastText )
+				Console.WriteLine( "Loading text: " + ( lastText = text.text ) );
+			if( bar.value != lastProgress )
+				Console.WriteLine( "Progress: " + Mathf.RoundToInt( ( lastProgress = bar.value ) * 100f ) + "%" );
+			if( !mainSceneAsked && SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ).isLoaded )
+			{
+				mainSceneAsked = true;
+				Console.WriteLine( "The main scene was asked for and loaded (empty: engine scenes are not part of this project)." );
+			}
+			if( mainSceneAsked && GameController.Obj == null )
+				break;
+		}
+		Console.WriteLine( mainSceneAsked
+			? "The start ends here: the game waits for the main scene's objects (GameController and the pond), which only Unity's scene would give."
+			: "The start ends here: the main scene was not reached." );
+		server.Stop();
+		return Engine.Exceptions.Count == 0 ? 0 : 1;
+	}
+
+	private static ScreenLoadingClass BuildLoadingScene()
+	{
+		SceneManager.CreateScene( "loadingScreen" );
+		GameObject root = new GameObject( "Canvas", typeof( Canvas ) );
+		GameObject screenCanvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
+		GameObject alertCanvas = new GameObject( "AlertCanvas", typeof( Canvas ) );
+		GameObject screen = new GameObject( "ScreenLoading" );
+		screen.SetActive( false );
+		screen.transform.SetParent( root.transform );
+		screenCanvas.transform.SetParent( root.transform );
+		alertCanvas.transform.SetParent( root.transform );
+		ScreenLoadingClass loading = screen.AddComponent<ScreenLoadingClass>();
+		SetField( loading, "_screenCanvas", screenCanvas.GetComponent<Canvas>() );
+		SetField( loading, "_alertCanvas", alertCanvas.GetComponent<Canvas>() );
+		SetField( loading, "_loadingScreenBg", Child<Image>( screen, "Background" ) );
+		SetField( loading, "_progressBar", Child<Slider>( screen, "ProgressBar" ) );
+		SetField( loading, "_displayText", Child<Text>( screen, "DisplayText" ) );
+		SetField( loading, "_fillImage", Child<Image>( screen, "Fill" ) );
+		SetField( loading, "_bgImage", Child<Image>( screen, "FillBackground" ) );
+		screen.SetActive( true );
+		return loading;
+	}
+
+	private static T Child<T>( GameObject parent, string name ) where T : Component
+	{
+		GameObject go = new GameObject( name );
+		go.transform.SetParent( parent.transform );
+		return go.AddComponent<T>();
+	}
+
+	private static FieldInfo Info( object target, string name ) { return target.GetType().GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ); }
+	private static object Field( object target, string name ) { return Info( target, name ).GetValue( target ); }
+	private static void SetField( object target, string name, object value ) { Info( target, name ).SetValue( target, value ); }
+}
