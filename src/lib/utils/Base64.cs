@@ -26,8 +26,9 @@ public class Base64
 	 * 
 	 * @return Base64 encoded string.
 	 */
-	public static string encode(string data, bool URLSafe) 
+	public static string encode(string data, bool URLSafe = false, bool translateCRLF_ = false) 
 	{
+		if (translateCRLF_) data = data.Replace("\r\n", "\n");
 		Byte[] bytes = Encoding.UTF8.GetBytes(data);
 		return encodeByteArray(bytes, URLSafe);
 	}
@@ -78,7 +79,7 @@ public class Base64
 	 * 
 	 * @return Decoded data.
 	 */
-	public static string decode(string data, bool URLSafe) 
+	public static string decode(string data, bool URLSafe = false) 
 	{
 		Byte[] bytes = decodeToByteArray(data, URLSafe);
 		return Encoding.UTF8.GetString(bytes);	

@@ -29,9 +29,9 @@ namespace lib.utils
 			get { return _flags.Length; }
 		}
 
-		public bool IsEmpty
+		public bool IsEmpty()
 		{
-			get { return NumberOfSetFlags == 0; }
+			return NumberOfSetFlags == 0;
 		}
 
 		public int NumberOfSetFlags

@@ -27,5 +27,10 @@ namespace lib.utils
 		{
 			OpenURLScheme("https://www.facebook.com/" + inPageId);
 		}
+
+		public static void OpenFacebookNote(string inNoteId)
+		{
+			OpenURLScheme("https://www.facebook.com/notes/" + inNoteId);
+		}
 	}
 }

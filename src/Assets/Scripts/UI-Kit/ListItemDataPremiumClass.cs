@@ -68,7 +68,7 @@ public class ListItemDataPremiumClass : ListItemDataBaseClass
             
         if (textBase.Contains("{0:koiName}"))
         {
-            string koiName = lib.gameMenu.FishNamesClass.PatternName(inJsonData["koi"].AsInt);
+            string koiName = FishNamesClass.PatternName(inJsonData["koi"].AsInt);
             textBase = textBase.Replace("{0:koiName}", koiName);
             descriptionInserts.Add(koiName);
         }

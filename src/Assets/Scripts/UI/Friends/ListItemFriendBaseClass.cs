@@ -46,7 +46,7 @@ public class ListItemFriendBaseClass : ListItemBaseClass
 		{
 			if (inSprite == null)
 			{
-				inSprite = AssetBundleManager.LoadSprite("zkassets", "profileImgDefault", sharedGroup: false);
+				inSprite = AssetBundleManager.LoadSprite("zkassets", "profileImgDefault");
 			}
 
 			_friendImage.sprite = inSprite;

@@ -255,7 +255,7 @@ public class ScreenMainMenuClass : ScreenPanelBaseClass
 
     private void InitialiseFooterButton(Button button, System.Type screenType, string displayName, UnityAction action = null)
     {
-        button.GetComponentsInImmediateChildren<Text>()[0].text = Loc.T(displayName, "IDS_" + displayName.ToUpper());
+        button.gameObject.GetComponentsInImmediateChildren<Text>(false)[0].text = Loc.T(displayName, "IDS_" + displayName.ToUpper());
 
         button.onClick.AddListener(() =>
             {

@@ -21,7 +21,7 @@ public static class AlertManager
 
 	public static bool IsWaitingForServer { get { return _waitingForServerAlert != null; } }
 
-	public static AlertClass ShowAlert( string inMessage, string inTitle, AlertClass.Type inType, ButtonSpecifier[] inButtons,
+	public static AlertClass ShowAlert( string inMessage, string inTitle, AlertClass.Type inType, ButtonSpecifier[] inButtons = null,
 		UnityAction inCloseCallback = null, bool inHasCloseButton = true )
 	{
 		AlertClass alert = MakeAlert();
