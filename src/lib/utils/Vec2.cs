@@ -58,6 +58,16 @@ namespace lib.utils
 			return Set(x * inFactor, y * inFactor);
 		}
 
+		public Vec2 Set(UnityEngine.Vector2 inVector)
+		{
+			return Set(inVector.x, inVector.y);
+		}
+
+		public Vec2 Sum(Vec2 inOther)
+		{
+			return Set(x + inOther.x, y + inOther.y);
+		}
+
 		public Vec2 Subtract(Vec2 inOther)
 		{
 			return Set(x - inOther.x, y - inOther.y);
