@@ -155,7 +155,7 @@ public class PopupRewardsClass : PopupBaseClass {
 
 			int colourIndex = inIsRare ? 3 : 0;
 			int spotColourIndex = inIsRare ? 7 : 3;
-			_fish.Initialise(inPatternIndex, colourIndex, spotColourIndex, isInteractive: false, inIsChasing: false, swimForever: true);
+			_fish.Initialise(inPatternIndex, colourIndex, spotColourIndex, inHasAgilityBoost: false, inHasSpeedBoost: false, inShouldAutoAnimate: true);
 			_fish.gameObject.SetActive(true);
 		}
 	}

@@ -73,7 +73,7 @@ public class ZKNativeShare : MonoBehaviour
 
         _koiObject.gameObject.SetActive(true);
 
-        _fish.Initialise(inGenetics.SkinPatternIndex, inGenetics.ColourBaseIndex, inGenetics.ColourSpotIndex, inGenetics.GetBoostSeconds(0) != 0, inGenetics.GetBoostSeconds(1) != 0, isShopFish: true);
+        _fish.Initialise(inGenetics.SkinPatternIndex, inGenetics.ColourBaseIndex, inGenetics.ColourSpotIndex, inGenetics.GetBoostSeconds(0) != 0, inGenetics.GetBoostSeconds(1) != 0, inShouldAutoAnimate: true);
 
         _fish.Update();
         _fish.ScaleByLevel(inGenetics.Level, 0.8f);
