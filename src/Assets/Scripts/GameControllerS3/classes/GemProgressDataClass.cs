@@ -134,7 +134,7 @@ public class GemProgressDataClass
 	{
 		get
 		{
-			if (_level == null || _level.Level != _portalLevel)
+			if (_level == null || _level.Level != _portalLevel || _level.rows.Count == 0)
 			{
 				LoadData();
 			}
