@@ -32,10 +32,5 @@ namespace lib.utils
 		{
 			OpenURLScheme("https://www.facebook.com/" + inPageId);
 		}
-
-		public static void OpenFacebookNote(string inNoteId)
-		{
-			OpenURLScheme("https://www.facebook.com/notes/" + inNoteId);
-		}
 	}
 }
