@@ -15,13 +15,11 @@ public static class Program
 	{
 		GameServer.GameServerStandIn server = new GameServer.GameServerStandIn();
 		server.Start();
-		Environment.SetEnvironmentVariable( "ZENKOI_ROOT_URL", server.RootURL );
-		Application.streamingAssetsPath = "file://" + Path.Combine( AppContext.BaseDirectory, "StreamingAssets" );
-		Application.persistentDataPath = Path.Combine( Path.GetTempPath(), "ZenKoi-" + Environment.ProcessId );
-		Directory.CreateDirectory( Application.persistentDataPath );
 		Console.WriteLine( "Game server stand-in at " + server.RootURL );
 
-		ScreenLoadingClass loading = BuildLoadingScene();
+		ZKGameInitialiser.ScreenLoadingEvent += PrintPhase;
+		GameClass.LoadingScreenEvent += PrintPhase;
+		ScreenLoadingClass loading = LoadLoadingScene( server.RootURL );
 		Slider bar = (Slider)Field( loading, "_progressBar" );
 		Text text = (Text)Field( loading, "_displayText" );
 		string lastText = null;
@@ -39,6 +37,7 @@ public static class Program
 			{
 				mainSceneAsked = true;
 				Console.WriteLine( "The main scene was asked for and loaded (empty: engine scenes are not part of this project)." );
+				Console.WriteLine( "GetGameStartData waits in the server message queue for GameController's frames: " + GameClass.Obj.ServerPhp.DoesServerMessageQueueContainGetGameStartData() );
 			}
 			if( mainSceneAsked && GameController.Obj == null )
 				break;
@@ -50,8 +49,21 @@ public static class Program
 		return Engine.Exceptions.Count == 0 ? 0 : 1;
 	}
 
-	private static ScreenLoadingClass BuildLoadingScene()
+	private static void PrintPhase( LoadingPhase inPhase, float inProgress )
 	{
+		if( inProgress >= 1f )
+			Console.WriteLine( "Phase done: " + inPhase );
+	}
+
+	// Points the game at the server and at this build's streaming assets and a temporary data folder, then opens the
+	// loading scene as Unity would: its ScreenLoadingClass boots the game.
+	public static ScreenLoadingClass LoadLoadingScene( string inRootUrl )
+	{
+		Environment.SetEnvironmentVariable( "ZENKOI_ROOT_URL", inRootUrl );
+		Application.streamingAssetsPath = "file://" + Path.Combine( AppContext.BaseDirectory, "StreamingAssets" );
+		Application.persistentDataPath = Path.Combine( Path.GetTempPath(), "ZenKoi-" + Environment.ProcessId );
+		Directory.CreateDirectory( Application.persistentDataPath );
+
 		SceneManager.CreateScene( "loadingScreen" );
 		GameObject root = new GameObject( "Canvas", typeof( Canvas ) );
 		GameObject screenCanvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
@@ -73,14 +85,23 @@ public static class Program
 		return loading;
 	}
 
-	private static T Child<T>( GameObject parent, string name ) where T : Component
+	public static T Child<T>( GameObject parent, string name ) where T : Component
 	{
 		GameObject go = new GameObject( name );
 		go.transform.SetParent( parent.transform );
 		return go.AddComponent<T>();
 	}
 
-	private static FieldInfo Info( object target, string name ) { return target.GetType().GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ); }
-	private static object Field( object target, string name ) { return Info( target, name ).GetValue( target ); }
-	private static void SetField( object target, string name, object value ) { Info( target, name ).SetValue( target, value ); }
+	private static FieldInfo Info( object target, string name )
+	{
+		for( Type type = target.GetType(); type != null; type = type.BaseType )
+		{
+			FieldInfo info = type.GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly );
+			if( info != null )
+				return info;
+		}
+		return null;
+	}
+	public static object Field( object target, string name ) { return Info( target, name ).GetValue( target ); }
+	public static void SetField( object target, string name, object value ) { Info( target, name ).SetValue( target, value ); }
 }

@@ -62,12 +62,17 @@ namespace GameServer
 			get { return _player; }
 		}
 
-		public void Start()
+		// Listens on the given port of this machine, or on a free one.
+		public void Start(int inPort = 0)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = inPort;
+			if (port == 0)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+			}
 			_listener = new HttpListener();
 			_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			_listener.Start();
