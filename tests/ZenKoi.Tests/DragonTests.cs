@@ -1,0 +1,288 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Anima2D;
+using Xunit;
+
+// Jobs 6 and 7: a koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
+// the results popup banks them; dragon and koi collections and achievements list their state and give their rewards.
+public class DragonTests : IDisposable
+{
+	private static DragonPondClass _realm;
+	private static GameController _controller;
+	private static ScreenNavigator _navigator;
+	private readonly GameController _previousController;
+
+	public DragonTests()
+	{
+		Player();
+		Scene();
+		_previousController = GameController.Obj;
+		GameController.Obj = _controller;
+		_navigator.gameObject.SetActive( true );
+		_navigator.ResetStackToScreen( typeof( ScreenPanelBaseClass ) );
+	}
+
+	public void Dispose()
+	{
+		Input.SetMouseButton( 0, false );
+		while( AlertManager.Alerts.Count > 0 )
+			AlertManager.Alerts[0].Close();
+		_navigator.ResetStackToScreen( typeof( ScreenPanelBaseClass ) );
+		_navigator.gameObject.SetActive( false );
+		GameController.Obj = _previousController;
+	}
+
+	// The player's data reaches GameDataClass only when the main scene's GameController runs (not built here): the
+	// server's start data is fetched and loaded by the game's own code, as GameClass.CheckForDataAndAssetsLoadComplete does.
+	private static GameDataClass Player()
+	{
+		TestGame.Boot();
+		GameDataClass data = GameClass.Obj.GameData;
+		if( data.DragonCollection == null )
+		{
+			Assert.True( TestGame.RunUntil( () => { GameClass.Obj.ServerPhp.FrameUpdate(); return data.HasPendingData; }, 600 ) );
+			data.LoadPendingData();
+		}
+		return data;
+	}
+
+	private static T Make<T>( GameObject inParent, string inName ) where T : Component
+	{
+		return Program.Child<T>( inParent, inName );
+	}
+
+	private static T WithMaterial<T>( T inRenderer ) where T : Renderer
+	{
+		inRenderer.sharedMaterial = new Material( Shader.Find( "Standard" ) );
+		return inRenderer;
+	}
+
+	// A chain of Anima2D bones under a sprite mesh, each one inLength along its parent.
+	private static SpriteMeshInstance Part( GameObject inParts, int inBones )
+	{
+		SpriteMeshInstance part = Make<SpriteMeshInstance>( inParts, "Part" );
+		part.sharedMaterial = new Material( Shader.Find( "Standard" ) );
+		GameObject parent = part.gameObject;
+		for( int i = 0; i < inBones; ++i )
+		{
+			Bone2D bone = Make<Bone2D>( parent, "Bone" + i );
+			bone.length = 20f;
+			bone.transform.localPosition = i == 0 ? Vector3.zero : new Vector3( 20f, 0f, 0f );
+			part.bones.Add( bone );
+			parent = bone.gameObject;
+		}
+		return part;
+	}
+
+	// The dragon prefab: rig (arms, whiskers, body, horns, eyes), trail and glow, as DragonAnimationClass reads them.
+	private static GameObject DragonPrefab( GameObject inPrefabs )
+	{
+		GameObject dragon = Make<PlayerDragonClass>( inPrefabs, "PlayerDragon" ).gameObject;
+		DragonAnimationClass animation = dragon.AddComponent<DragonAnimationClass>();
+		dragon.AddComponent<Animator>();
+		GameObject parts = Make<Transform>( Make<Transform>( dragon, "Rig" ).gameObject, "Parts" ).gameObject;
+		foreach( int bones in new[] { 1, 1, 1, 1, 4, 4, 8, 0, 0, 1 } )
+			Part( parts, bones );
+		Program.SetField( animation, "_trailRenderer", Make<TrailRenderer>( dragon, "Trail" ) );
+		Program.SetField( animation, "_trailParticleSystem", Make<ParticleSystem>( dragon, "TrailParticles" ) );
+		return dragon;
+	}
+
+	// The dragon realm as the main scene holds it: holders, camera, space effects and the prefabs it spawns from.
+	private static DragonPondClass Realm()
+	{
+		if( _realm != null )
+			return _realm;
+		GameObject root = new GameObject( "DragonPond" );
+		root.SetActive( false );
+		GameObject prefabs = Make<Transform>( root, "Prefabs" ).gameObject;
+		DragonPondClass realm = root.AddComponent<DragonPondClass>();
+		foreach( string holder in new[] { "_playerDragonHolder", "_essenceHolder", "_constellationHolder", "_interstellarLineHolder", "_hintHolder", "_essenceTrailHolder" } )
+			Program.SetField( realm, holder, Make<Transform>( root, holder ).gameObject );
+		Camera camera = Make<Camera>( root, "Camera" );
+		camera.orthographicSize = 380f;
+		camera.aspect = 570f / 760f;
+		Program.SetField( realm, "_dragonPondCamera", camera );
+		ClickTapClass clickTap = Make<ClickTapClass>( root, "ClickTap" );
+		Program.SetField( clickTap, "_material", new Material( Shader.Find( "Sprites/Default" ) ) );
+		Program.SetField( realm, "_dragonClickTap", clickTap );
+		DragonPondBoundaryClass boundary = Make<DragonPondBoundaryClass>( root, "Boundary" );
+		WithMaterial( boundary.gameObject.AddComponent<MeshRenderer>() );
+		Program.SetField( realm, "_pondBoundary", boundary );
+		foreach( Type type in new[] { typeof( SpaceGradient ), typeof( SpaceDistortionField ) } )
+		{
+			GameObject space = new GameObject( type.Name, typeof( MeshFilter ) );
+			space.transform.SetParent( root.transform );
+			WithMaterial( space.AddComponent<MeshRenderer>() );
+			Program.SetField( realm, type == typeof( SpaceGradient ) ? "_spaceGradient" : "_distortionField", space.AddComponent( type ) );
+		}
+		SpaceDistortionEffect effect = Make<Camera>( root, "SpaceCamera" ).gameObject.AddComponent<SpaceDistortionEffect>();
+		Program.SetField( effect, "_dragonPondCam", camera );
+		Program.SetField( effect, "_distortionCam", Make<Camera>( root, "DistortionCamera" ) );
+		Program.SetField( effect, "_spaceDistortionMat", new Material( Shader.Find( "SpaceDistortion" ) ) );
+		Program.SetField( realm, "_distortionEffect", effect );
+		ParticleSystem stars = Make<ParticleSystem>( root, "Stars" );
+		WithMaterial( stars.gameObject.AddComponent<ParticleSystemRenderer>() );
+		Program.SetField( realm, "_starsHolder", stars.gameObject );
+
+		Program.SetField( realm, "_playerDragonPrefab", DragonPrefab( prefabs ) );
+		Essence essence = Make<Essence>( prefabs, "Essence" );
+		essence.gameObject.AddComponent<Animator>();
+		Program.SetField( realm, "_essencePrefab", essence.gameObject );
+		Program.SetField( realm, "_hintPrefab", Make<EasyMonoBehaviour>( prefabs, "Hint" ).gameObject );
+		Program.SetField( realm, "_essenceTrailPrefab", Make<AcceleratorV2>( prefabs, "EssenceTrail" ).gameObject );
+		foreach( string prefab in new[] { "_hintPrefab", "_essenceTrailPrefab" } )
+			( (GameObject)Program.Field( realm, prefab ) ).AddComponent<ParticleSystem>();
+		ConstellationStar star = Make<ConstellationStar>( prefabs, "Star" );
+		star.gameObject.AddComponent<Animator>();
+		Program.SetField( realm, "_starPrefab", star.gameObject );
+		Program.SetField( realm, "_interstellarLinePrefab", Make<LineRenderer>( prefabs, "Line" ).gameObject );
+		root.SetActive( true );
+		return _realm = realm;
+	}
+
+	private static T Screen<T>( GameObject inCanvas, string inName ) where T : ScreenPanelBaseClass
+	{
+		T screen = Make<T>( inCanvas, inName );
+		if( screen is PopupBaseClass )
+			screen.gameObject.AddComponent<CanvasGroup>();
+		return screen;
+	}
+
+	private static RipplingButtonClass Button( GameObject inParent, string inName )
+	{
+		RipplingButtonClass button = Make<RipplingButtonClass>( inParent, inName );
+		Make<Text>( button.gameObject, "Label" );
+		return button;
+	}
+
+	// The main scene's objects the dragon realm's screens use: the game controller with its navigator, input and screens.
+	private static void Scene()
+	{
+		if( _controller != null )
+			return;
+		GameObject host = new GameObject( "GameController" );
+		host.SetActive( false );
+		_controller = host.AddComponent<GameController>();
+		Program.SetField( _controller, "_inputSystem", Make<EventSystem>( host, "EventSystem" ) );
+		GameObject uiImage = Make<Image>( PrefabInstantiator.Obj.gameObject, "UiImage" ).gameObject;
+		uiImage.AddComponent<EasyMonoBehaviour>();
+		GameObject[] prefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage } ).ToArray() );
+
+		GameObject canvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
+		canvas.SetActive( false );
+		_navigator = canvas.AddComponent<ScreenNavigator>();
+		Program.SetField( _navigator, "_canvases", new[] { canvas.GetComponent<Canvas>() } );
+		Program.SetField( _controller, "_screenNavigator", _navigator );
+		Screen<ScreenPanelBaseClass>( canvas, "Screen_MainMenu" );
+		Screen<PopupRewardsClass>( canvas, "Popup_Rewards" );
+
+		ScreenDragonPondClass pond = Screen<ScreenDragonPondClass>( canvas, "Screen_DragonPond" );
+		Program.SetField( pond, "_dragonPond", Realm() );
+		Make<TextRiser>( pond.gameObject, "TextRiser" ).gameObject.AddComponent<Text>();
+		Program.SetField( pond, "_backButton", Button( pond.gameObject, "Back" ) );
+		ScreenDragonPondHeaderClass header = Make<ScreenDragonPondHeaderClass>( pond.gameObject, "Header" );
+		Program.SetField( header, "_headerButtons", new Button[] { Button( header.gameObject, "Back" ) } );
+		Program.SetField( pond, "_dragonPondHeader", header );
+		Animator awaken = Make<Animator>( canvas, "DragonAwaken" );
+		awaken.gameObject.AddComponent<CutsceneDragonAwakenClass>();
+		awaken.gameObject.SetActive( false );
+		Program.SetField( pond, "_dragonAwakenAnimation", awaken );
+
+		PopupShareClass share = Screen<PopupShareClass>( canvas, "Popup_Share" );
+		foreach( string button in new[] { "_shareButton", "_continueButton" } )
+			Program.SetField( share, button, Button( share.gameObject, button ) );
+		Program.SetField( share, "_continueText", Make<Text>( share.gameObject, "ContinueText" ) );
+		Program.SetField( share, "_raycastBlocker", Make<Image>( share.gameObject, "RaycastBlocker" ) );
+		Program.SetField( share, "_footerBar", Make<Image>( share.gameObject, "Footer" ) );
+
+		PopupDragonRealmResults results = Screen<PopupDragonRealmResults>( canvas, "Popup_DragonRealmResults" );
+		foreach( string text in new[] { "_title", "_subtitle", "_essencesCollectedText", "_essenceCounterText" } )
+			Program.SetField( results, text, Make<Text>( results.gameObject, text ) );
+		Program.SetField( results, "_continueButton", Button( results.gameObject, "Continue" ) );
+		DragonImageClass dragon = Make<DragonImageClass>( results.gameObject, "Dragon" );
+		foreach( string image in new[] { "_baseImage", "_patternImage", "_overlayImage" } )
+			Program.SetField( dragon, image, Make<Image>( dragon.gameObject, image ) );
+		Program.SetField( results, "_dragon", dragon );
+		HeaderEssenceClass essence = Make<HeaderEssenceClass>( results.gameObject, "Essence" );
+		Program.SetField( essence, "_label", Make<Text>( essence.gameObject, "Label" ) );
+		Program.SetField( essence, "_currencyImageAnimator", essence.gameObject.AddComponent<Animator>() );
+		Program.SetField( results, "_currencyBox", essence );
+		Program.SetField( results, "_startTransformForEssenceCounting", Make<Transform>( results.gameObject, "Start" ) );
+		Program.SetField( results, "_endTransformForEssenceCounting", Make<Transform>( results.gameObject, "End" ) );
+		GameObject trail = Make<AcceleratorV2>( results.gameObject, "EssenceTrail" ).gameObject;
+		trail.AddComponent<ParticleSystem>();
+		Program.SetField( results, "inEssenceTrailPrefab", trail );
+	}
+
+	// Unity's animator calls a clip's events by their method names.
+	private static void AnimationEvent( MonoBehaviour inTarget, string inMethod )
+	{
+		inTarget.GetType().GetMethod( inMethod, BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( inTarget, null );
+	}
+
+	// Runs frames with the dragon realm updated each one as GameClass.FrameUpdate updates it, the finger held on
+	// the nearest essence left (or lifted once none is left).
+	private static bool Fly( Func<bool> inUntil, int inMaxFrames )
+	{
+		DragonPondClass realm = DragonPondClass.Obj;
+		return TestGame.RunUntil( () =>
+		{
+			if( inUntil() )
+				return true;
+			Vector2 dragon = realm.PlayerDragon.transform.position;
+			Essence next = realm.GetHolder( DragonPondClass.eHolder.Essence ).GetComponentsInChildren<Essence>()
+				.OrderBy( e => ( (Vector2)e.transform.position - dragon ).sqrMagnitude ).FirstOrDefault();
+			Input.SetMouseButton( 0, next != null );
+			if( next != null )
+				Input.mousePosition = realm.DragonPondCamera.WorldToScreenPoint( next.transform.position );
+			realm.FrameUpdate( Engine.FrameStep, Time.frameCount );
+			return false;
+		}, inMaxFrames );
+	}
+
+	[Fact]
+	public void AwakenedDragonGathersTheEssencesAndTheResultsPopupBanksThem()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		data.Awakens = 1;
+		int essenceBefore = data.EssenceCurrency;
+		bool zoomedOut = false;
+		DragonPondClass.ZoomEventHandler onZoomOut = () => zoomedOut = true;
+		DragonPondClass.OnZoomOutComplete += onZoomOut;
+
+		// The colours screen's Awaken button plays the awakening, whose clip's events take the dragon into the realm.
+		ScreenDragonPondClass screen = _controller.GetScreen<ScreenDragonPondClass>();
+		screen.PlayAwakenDragonCutscene( 3, 1, 2 );
+		CutsceneDragonAwakenClass cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).GetComponent<CutsceneDragonAwakenClass>();
+		Assert.True( cutscene.isActiveAndEnabled );
+		foreach( string clipEvent in new[] { "PlayAwakeningSound", "GoToDragonPond", "DisperseEssence", "DisableAwakenGameObject" } )
+			AnimationEvent( cutscene, clipEvent );
+		Assert.Same( screen, _navigator.activeScreen );
+		DragonPondClass realm = DragonPondClass.Obj;
+		int total = realm.NumTotalEssences;
+		Assert.InRange( total, 3, 6 );
+
+		Assert.True( Fly( () => zoomedOut, 9000 ) );
+		DragonPondClass.OnZoomOutComplete -= onZoomOut;
+		Assert.Equal( total, realm.NumCollectedEssences );
+		Assert.Equal( total, realm.GetHolder( DragonPondClass.eHolder.Constellation ).GetComponentsInChildren<ConstellationStar>().Length );
+
+		PopupShareClass share = _controller.GetPopup<PopupShareClass>();
+		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
+		( (RipplingButtonClass)Program.Field( share, "_continueButton" ) ).onClick.Invoke();
+		PopupDragonRealmResults results = _controller.GetPopup<PopupDragonRealmResults>();
+		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + total, 600 ) );
+		Assert.Equal( 0, data.Awakens );
+		Assert.Equal( total + "/" + total, ( (Text)Program.Field( results, "_essenceCounterText" ) ).text );
+		Assert.True( data.CurrentSession.IsActionAlreadyAdded( "CLAIM_ESSENCE|" + total ) );
+		Engine.Frame();
+		Assert.Equal( data.EssenceCurrency.ToString(), ( (Text)Program.Field( results.CurrencyBox, "_label" ) ).text );
+		Assert.False( realm.gameObject.activeSelf );
+	}
+}
