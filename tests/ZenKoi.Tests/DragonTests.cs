@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Anima2D;
+using SimpleJSON;
 using Xunit;
 
 // Jobs 6 and 7: a koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
@@ -246,6 +247,24 @@ public class DragonTests : IDisposable
 		}, inMaxFrames );
 	}
 
+	// The colours screen's Awaken button plays the awakening, whose clip's events take the dragon into the realm.
+	private static ScreenDragonPondClass Awaken()
+	{
+		ScreenDragonPondClass screen = _controller.GetScreen<ScreenDragonPondClass>();
+		screen.PlayAwakenDragonCutscene( 3, 1, 2 );
+		CutsceneDragonAwakenClass cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).GetComponent<CutsceneDragonAwakenClass>();
+		Assert.True( cutscene.isActiveAndEnabled );
+		foreach( string clipEvent in new[] { "PlayAwakeningSound", "GoToDragonPond", "DisperseEssence", "DisableAwakenGameObject" } )
+			AnimationEvent( cutscene, clipEvent );
+		Assert.False( cutscene.gameObject.activeSelf );
+		return screen;
+	}
+
+	private static void Tap( ScreenPanelBaseClass inScreen, string inButton )
+	{
+		( (Button)Program.Field( inScreen, inButton ) ).onClick.Invoke();
+	}
+
 	[Fact]
 	public void AwakenedDragonGathersTheEssencesAndTheResultsPopupBanksThem()
 	{
@@ -256,13 +275,7 @@ public class DragonTests : IDisposable
 		DragonPondClass.ZoomEventHandler onZoomOut = () => zoomedOut = true;
 		DragonPondClass.OnZoomOutComplete += onZoomOut;
 
-		// The colours screen's Awaken button plays the awakening, whose clip's events take the dragon into the realm.
-		ScreenDragonPondClass screen = _controller.GetScreen<ScreenDragonPondClass>();
-		screen.PlayAwakenDragonCutscene( 3, 1, 2 );
-		CutsceneDragonAwakenClass cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).GetComponent<CutsceneDragonAwakenClass>();
-		Assert.True( cutscene.isActiveAndEnabled );
-		foreach( string clipEvent in new[] { "PlayAwakeningSound", "GoToDragonPond", "DisperseEssence", "DisableAwakenGameObject" } )
-			AnimationEvent( cutscene, clipEvent );
+		ScreenDragonPondClass screen = Awaken();
 		Assert.Same( screen, _navigator.activeScreen );
 		DragonPondClass realm = DragonPondClass.Obj;
 		int total = realm.NumTotalEssences;
@@ -275,7 +288,7 @@ public class DragonTests : IDisposable
 
 		PopupShareClass share = _controller.GetPopup<PopupShareClass>();
 		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-		( (RipplingButtonClass)Program.Field( share, "_continueButton" ) ).onClick.Invoke();
+		Tap( share, "_continueButton" );
 		PopupDragonRealmResults results = _controller.GetPopup<PopupDragonRealmResults>();
 		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + total, 600 ) );
 		Assert.Equal( 0, data.Awakens );
@@ -284,5 +297,91 @@ public class DragonTests : IDisposable
 		Engine.Frame();
 		Assert.Equal( data.EssenceCurrency.ToString(), ( (Text)Program.Field( results.CurrencyBox, "_label" ) ).text );
 		Assert.False( realm.gameObject.activeSelf );
+	}
+
+	[Fact]
+	public void LeavingTheRealmEarlyAsksFirstAndCountsWhatWasGathered()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		data.Awakens = 1;
+		int essenceBefore = data.EssenceCurrency;
+		ScreenDragonPondClass screen = Awaken();
+		DragonPondClass realm = DragonPondClass.Obj;
+		GameObject back = ( (Button)Program.Field( screen, "_backButton" ) ).gameObject;
+		Assert.False( back.activeSelf );
+		Assert.True( Fly( () => realm.NumCollectedEssences == 1, 3000 ) );
+		Assert.True( back.activeSelf );
+
+		// Cancel: the realm was paused while asked (no time passes, the dragon holds still) and plays on.
+		Tap( screen, "_backButton" );
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count == 1, 30 ) );
+		Assert.True( DragonPondClass.Paused );
+		Vector3 held = realm.PlayerDragon.transform.position;
+		int time = realm.GetCurrentTime();
+		Fly( () => false, 10 );
+		Assert.Equal( held, realm.PlayerDragon.transform.position );
+		Assert.Equal( time, realm.GetCurrentTime() );
+		AlertManager.Alerts[0].PressButton( "Cancel" );
+		Assert.False( DragonPondClass.Paused );
+
+		// Ok: the results count the one essence gathered of all.
+		Tap( screen, "_backButton" );
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count == 1, 30 ) );
+		AlertManager.Alerts[0].PressButton( "Ok" );
+		PopupDragonRealmResults results = _controller.GetPopup<PopupDragonRealmResults>();
+		Assert.Same( results, _navigator.activeScreen );
+		Assert.Equal( "1/" + realm.NumTotalEssences, ( (Text)Program.Field( results, "_essenceCounterText" ) ).text );
+		Assert.Equal( 0, data.Awakens );
+		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + 1, 300 ) );
+	}
+
+	[Fact]
+	public void ACoveredRealmStaysInViewPausedAndLeavingItResetsIt()
+	{
+		DragonPondClass realm = Realm();
+		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( 0, 0 );
+		realm.SetPondActive( true, 5, 0, 4, ScreenPanelBaseClass.Mode.Add );
+		realm.DisperseEssences();
+		Assert.Equal( 1, realm.NumTotalEssences );
+		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( 4, 2 );
+		realm.DisperseEssences();
+		Assert.Equal( 4, realm.NumTotalEssences );
+		JSONNode pondData = GameClass.Obj.PondData;
+		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( pondData["dragonRealmMinEssence"].AsInt, pondData["dragonRealmMaxEssence"].AsInt );
+		PlayerDragonClass dragon = realm.PlayerDragon;
+		Assert.Equal( 5, dragon.Genetics.SkinPatternIndex );
+		Assert.True( Fly( () => realm.NumCollectedEssences == 1, 3000 ) );
+
+		// Covered by a popup: in view, paused, as it was.
+		realm.SetPondActive( false, 5, 0, 4, ScreenPanelBaseClass.Mode.None );
+		Assert.True( realm.gameObject.activeSelf );
+		Vector3 held = dragon.transform.position;
+		Fly( () => false, 10 );
+		Assert.Equal( held, dragon.transform.position );
+		realm.SetPondActive( true, 5, 0, 4, ScreenPanelBaseClass.Mode.None );
+		Fly( () => false, 10 );
+		Assert.NotEqual( held, dragon.transform.position );
+		Assert.Equal( 1, realm.NumCollectedEssences );
+
+		// Left: the essences, stars and counts are cleared and the realm hides.
+		realm.SetPondActive( false, 5, 0, 4, ScreenPanelBaseClass.Mode.Remove );
+		Assert.False( realm.gameObject.activeSelf );
+		Assert.Equal( 0, realm.NumTotalEssences );
+		Essence[] essences = realm.GetHolder( DragonPondClass.eHolder.Essence ).GetComponentsInChildren<Essence>( true );
+		ConstellationStar[] stars = realm.GetHolder( DragonPondClass.eHolder.Constellation ).GetComponentsInChildren<ConstellationStar>( true );
+		Assert.True( essences.Length >= 4 && essences.All( e => !e.gameObject.activeSelf ) );
+		Assert.True( stars.Length >= 1 && stars.All( s => !s.gameObject.activeSelf ) );
+	}
+
+	[Fact]
+	public void ADragonPastTheRealmsEdgeTurnsBackToItsMiddle()
+	{
+		DragonPondClass realm = Realm();
+		realm.SetPondActive( true, 0, 0, 0, ScreenPanelBaseClass.Mode.Add );
+		PlayerDragonClass dragon = realm.PlayerDragon;
+		dragon.SetXY( 0f, realm.WorldMoveLimit + 50f );
+		float Distance() { return ( (Vector2)dragon.transform.localPosition ).magnitude; }
+		Assert.True( TestGame.RunUntil( () => { realm.FrameUpdate( Engine.FrameStep, Time.frameCount ); return Distance() < realm.WorldMoveLimit; }, 900 ) );
+		realm.SetPondActive( false, 0, 0, 0, ScreenPanelBaseClass.Mode.Remove );
 	}
 }
