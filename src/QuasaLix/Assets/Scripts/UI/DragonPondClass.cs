@@ -169,7 +169,7 @@ public class DragonPondClass : MonoBehaviour
 		Vector2 dragonV2 = _playerDragon.transform.position;
 		Essence.ResetAndSpawn(count, _essencePrefab, _essenceHolder.transform, dragonV2,
 			dragonV2 + _firstEssenceBtmLeftBounds, dragonV2 + _firstEssenceTopRightBounds,
-			_worldMoveLimit * 0.8f, _disperseCurve, _disperseMinDuration, _disperseMaxDuration);
+			_worldMoveLimit * 0.7f, _disperseCurve, _disperseMinDuration, _disperseMaxDuration); // the spread's corners stay inside the edge
 	}
 
 	private void OnEssencesSpawnedHandler(int inNumEssences)
