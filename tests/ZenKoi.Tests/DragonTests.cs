@@ -29,6 +29,7 @@ public class DragonTests : IDisposable
 
 	public void Dispose()
 	{
+		Engine.Exceptions.Clear();
 		Input.SetMouseButton( 0, false );
 		while( AlertManager.Alerts.Count > 0 )
 			AlertManager.Alerts[0].Close();
@@ -60,6 +61,14 @@ public class DragonTests : IDisposable
 	{
 		inRenderer.sharedMaterial = new Material( Shader.Find( "Standard" ) );
 		return inRenderer;
+	}
+
+	// The short-lived particles of an essence's trail or hint.
+	private static GameObject Particles( GameObject inPrefab )
+	{
+		ParticleSystem.MainModule main = inPrefab.AddComponent<ParticleSystem>().main;
+		main.startLifetime = 0.3f;
+		return inPrefab;
 	}
 
 	// A chain of Anima2D bones under a sprite mesh, each one inLength along its parent.
@@ -137,7 +146,7 @@ public class DragonTests : IDisposable
 		Program.SetField( realm, "_hintPrefab", Make<EasyMonoBehaviour>( prefabs, "Hint" ).gameObject );
 		Program.SetField( realm, "_essenceTrailPrefab", Make<AcceleratorV2>( prefabs, "EssenceTrail" ).gameObject );
 		foreach( string prefab in new[] { "_hintPrefab", "_essenceTrailPrefab" } )
-			( (GameObject)Program.Field( realm, prefab ) ).AddComponent<ParticleSystem>();
+			Particles( (GameObject)Program.Field( realm, prefab ) );
 		ConstellationStar star = Make<ConstellationStar>( prefabs, "Star" );
 		star.gameObject.AddComponent<Animator>();
 		Program.SetField( realm, "_starPrefab", star.gameObject );
@@ -161,6 +170,34 @@ public class DragonTests : IDisposable
 		return button;
 	}
 
+	private static DragonImageClass DragonImage( GameObject inParent )
+	{
+		DragonImageClass dragon = Make<DragonImageClass>( inParent, "Dragon" );
+		foreach( string image in new[] { "_baseImage", "_patternImage", "_overlayImage" } )
+			Program.SetField( dragon, image, Make<Image>( dragon.gameObject, image ) );
+		return dragon;
+	}
+
+	// The dragons screen's list item prefab: labels, ticks, its reward icons (each with its count) and dragon image.
+	private static GameObject DragonPatternItem()
+	{
+		ListItemDragonPatternClass item = Make<ListItemDragonPatternClass>( PrefabInstantiator.Obj.gameObject, "ListItemDragonPattern" );
+		item.gameObject.AddComponent<Button>();
+		foreach( string text in new[] { "_completionLabel", "_rarityLabel", "_fishNameLabel" } )
+			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
+		foreach( string image in new[] { "_completionTick", "_gotoFishImage", "_redDot" } )
+			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+		RewardsPanelClass rewards = Make<RewardsPanelClass>( item.gameObject, "Rewards" );
+		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
+		{
+			Program.SetField( rewards, image, Make<Image>( rewards.gameObject, image ) );
+			Make<Text>( ( (Image)Program.Field( rewards, image ) ).gameObject, "Count" );
+		}
+		Program.SetField( item, "_rewardsPanel", rewards );
+		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
+		return item.gameObject;
+	}
+
 	// The main scene's objects the dragon realm's screens use: the game controller with its navigator, input and screens.
 	private static void Scene()
 	{
@@ -173,7 +210,7 @@ public class DragonTests : IDisposable
 		GameObject uiImage = Make<Image>( PrefabInstantiator.Obj.gameObject, "UiImage" ).gameObject;
 		uiImage.AddComponent<EasyMonoBehaviour>();
 		GameObject[] prefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
-		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage } ).ToArray() );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage, DragonPatternItem() } ).ToArray() );
 
 		GameObject canvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
 		canvas.SetActive( false );
@@ -182,6 +219,9 @@ public class DragonTests : IDisposable
 		Program.SetField( _controller, "_screenNavigator", _navigator );
 		Screen<ScreenPanelBaseClass>( canvas, "Screen_MainMenu" );
 		Screen<PopupRewardsClass>( canvas, "Popup_Rewards" );
+		ScreenDragonsPatternsClass patterns = Screen<ScreenDragonsPatternsClass>( canvas, "Screen_DragonsPatterns" );
+		Program.SetField( patterns, "_noDragonsMessageLabel", Make<Text>( patterns.gameObject, "NoDragons" ) );
+		Make<ListCollectionBaseClass>( patterns.gameObject, "List" );
 
 		ScreenDragonPondClass pond = Screen<ScreenDragonPondClass>( canvas, "Screen_DragonPond" );
 		Program.SetField( pond, "_dragonPond", Realm() );
@@ -206,19 +246,14 @@ public class DragonTests : IDisposable
 		foreach( string text in new[] { "_title", "_subtitle", "_essencesCollectedText", "_essenceCounterText" } )
 			Program.SetField( results, text, Make<Text>( results.gameObject, text ) );
 		Program.SetField( results, "_continueButton", Button( results.gameObject, "Continue" ) );
-		DragonImageClass dragon = Make<DragonImageClass>( results.gameObject, "Dragon" );
-		foreach( string image in new[] { "_baseImage", "_patternImage", "_overlayImage" } )
-			Program.SetField( dragon, image, Make<Image>( dragon.gameObject, image ) );
-		Program.SetField( results, "_dragon", dragon );
+		Program.SetField( results, "_dragon", DragonImage( results.gameObject ) );
 		HeaderEssenceClass essence = Make<HeaderEssenceClass>( results.gameObject, "Essence" );
 		Program.SetField( essence, "_label", Make<Text>( essence.gameObject, "Label" ) );
 		Program.SetField( essence, "_currencyImageAnimator", essence.gameObject.AddComponent<Animator>() );
 		Program.SetField( results, "_currencyBox", essence );
 		Program.SetField( results, "_startTransformForEssenceCounting", Make<Transform>( results.gameObject, "Start" ) );
 		Program.SetField( results, "_endTransformForEssenceCounting", Make<Transform>( results.gameObject, "End" ) );
-		GameObject trail = Make<AcceleratorV2>( results.gameObject, "EssenceTrail" ).gameObject;
-		trail.AddComponent<ParticleSystem>();
-		Program.SetField( results, "inEssenceTrailPrefab", trail );
+		Program.SetField( results, "inEssenceTrailPrefab", Particles( Make<AcceleratorV2>( results.gameObject, "EssenceTrail" ).gameObject ) );
 	}
 
 	// Unity's animator calls a clip's events by their method names.
@@ -281,7 +316,7 @@ public class DragonTests : IDisposable
 		int total = realm.NumTotalEssences;
 		Assert.InRange( total, 3, 6 );
 
-		Assert.True( Fly( () => zoomedOut, 9000 ) );
+		Assert.True( Fly( () => zoomedOut, 3000 ) );
 		DragonPondClass.OnZoomOutComplete -= onZoomOut;
 		Assert.Equal( total, realm.NumCollectedEssences );
 		Assert.Equal( total, realm.GetHolder( DragonPondClass.eHolder.Constellation ).GetComponentsInChildren<ConstellationStar>().Length );
@@ -383,5 +418,62 @@ public class DragonTests : IDisposable
 		float Distance() { return ( (Vector2)dragon.transform.localPosition ).magnitude; }
 		Assert.True( TestGame.RunUntil( () => { realm.FrameUpdate( Engine.FrameStep, Time.frameCount ); return Distance() < realm.WorldMoveLimit; }, 900 ) );
 		realm.SetPondActive( false, 0, 0, 0, ScreenPanelBaseClass.Mode.Remove );
+	}
+
+	private static GeneticsClass Dragon( int inPattern, int inBase, int inSpot )
+	{
+		GeneticsClass genetics = new GeneticsClass();
+		genetics.InitialiseFromSkinForDragon( inPattern, inBase, inSpot );
+		return genetics;
+	}
+
+	[Fact]
+	public void CompletingADragonCollectionGivesItsRewardAndTheDragonsScreenListsIt()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		uint[] collection = data.DragonCollection;
+		uint kept = collection[0];
+		collection[0] = 0;
+		int points = data.DragonPoints;
+		int pearls = data.PremiumCurrency;
+		try
+		{
+			// Ascended koi register their dragons: the sixteenth common colour of Kohaku completes its collection.
+			for( int colour = 0; colour < 15; ++colour )
+				data.RegisterDragonInCollection( Dragon( 0, colour / 4, colour % 4 ) );
+			data.RegisterDragonInCollection( Dragon( 0, 2, 5 ) );
+			Assert.Equal( points, data.DragonPoints );
+			data.RegisterDragonInCollection( Dragon( 0, 3, 3 ) );
+			Assert.Equal( points + 5, data.DragonPoints );
+			Assert.Equal( pearls + 3, data.PremiumCurrency );
+			Assert.Contains( 0, data.DragonCollectionsRecentlyCompleted );
+			data.RegisterDragonInCollection( Dragon( 0, 3, 3 ) );
+			Assert.Equal( points + 5, data.DragonPoints );
+
+			// The main menu's Dragons button: its list shows Kohaku's common and rare collections.
+			_navigator.Push( typeof( ScreenDragonsPatternsClass ) );
+			ScreenDragonsPatternsClass screen = _controller.GetScreen<ScreenDragonsPatternsClass>();
+			Func<bool, ListItemDragonPatternClass> item = rare => screen.GetComponentsInChildren<ListItemDragonPatternClass>()
+				.FirstOrDefault( i => i.Data is ListItemDataPatternClass d && d.Index == 0 && d.Rare == rare );
+			Assert.True( TestGame.RunUntil( () => item( true ) != null, 120 ) );
+			Assert.False( ( (Text)Program.Field( screen, "_noDragonsMessageLabel" ) ).gameObject.activeSelf );
+			Func<bool, string, string> text = ( rare, field ) => ( (Text)Program.Field( item( rare ), field ) ).text;
+			Func<bool, string, bool> shown = ( rare, field ) => ( (Image)Program.Field( item( rare ), field ) ).gameObject.activeSelf;
+			Assert.Equal( "Kohaku", text( false, "_fishNameLabel" ) );
+			Assert.Equal( "16/16", text( false, "_completionLabel" ) );
+			Assert.True( shown( false, "_redDot" ) );
+			Assert.Equal( "1/16", text( true, "_completionLabel" ) );
+			Assert.False( shown( true, "_redDot" ) );
+			Assert.True( shown( true, "_gotoFishImage" ) );
+			RewardsPanelClass rewards = (RewardsPanelClass)Program.Field( item( false ), "_rewardsPanel" );
+			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardDragon" ) ).GetComponentInChildren<Text>().text );
+		}
+		finally
+		{
+			collection[0] = kept;
+			data.DragonPoints = points;
+			data.PremiumCurrency = pearls;
+			data.DragonCollectionsRecentlyCompleted.Remove( 0 );
+		}
 	}
 }
