@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Anima2D;
 using SimpleJSON;
+using lib.utils;
 using Xunit;
 
 // Jobs 6 and 7: a koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
@@ -170,6 +171,30 @@ public class DragonTests : IDisposable
 		return button;
 	}
 
+	private static RewardsPanelClass Rewards( GameObject inItem )
+	{
+		RewardsPanelClass rewards = Make<RewardsPanelClass>( inItem, "Rewards" );
+		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
+		{
+			Program.SetField( rewards, image, Make<Image>( rewards.gameObject, image ) );
+			Make<Text>( ( (Image)Program.Field( rewards, image ) ).gameObject, "Count" );
+		}
+		Program.SetField( inItem.GetComponent<ListItemBaseClass>(), "_rewardsPanel", rewards );
+		return rewards;
+	}
+
+	// The awards screen's list item prefab.
+	private static GameObject AchievementItem()
+	{
+		ListItemAchievementsClass item = Make<ListItemAchievementsClass>( PrefabInstantiator.Obj.gameObject, "ListItemAchievement" );
+		foreach( string text in new[] { "_nameText", "_descText" } )
+			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
+		foreach( string image in new[] { "_achievementImage", "_tickImage", "_redDotImage" } )
+			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+		Rewards( item.gameObject );
+		return item.gameObject;
+	}
+
 	private static DragonImageClass DragonImage( GameObject inParent )
 	{
 		DragonImageClass dragon = Make<DragonImageClass>( inParent, "Dragon" );
@@ -187,13 +212,7 @@ public class DragonTests : IDisposable
 			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
 		foreach( string image in new[] { "_completionTick", "_gotoFishImage", "_redDot" } )
 			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
-		RewardsPanelClass rewards = Make<RewardsPanelClass>( item.gameObject, "Rewards" );
-		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
-		{
-			Program.SetField( rewards, image, Make<Image>( rewards.gameObject, image ) );
-			Make<Text>( ( (Image)Program.Field( rewards, image ) ).gameObject, "Count" );
-		}
-		Program.SetField( item, "_rewardsPanel", rewards );
+		Rewards( item.gameObject );
 		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
 		return item.gameObject;
 	}
@@ -210,7 +229,7 @@ public class DragonTests : IDisposable
 		GameObject uiImage = Make<Image>( PrefabInstantiator.Obj.gameObject, "UiImage" ).gameObject;
 		uiImage.AddComponent<EasyMonoBehaviour>();
 		GameObject[] prefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
-		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage, DragonPatternItem() } ).ToArray() );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage, DragonPatternItem(), AchievementItem() } ).ToArray() );
 
 		GameObject canvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
 		canvas.SetActive( false );
@@ -222,6 +241,13 @@ public class DragonTests : IDisposable
 		ScreenDragonsPatternsClass patterns = Screen<ScreenDragonsPatternsClass>( canvas, "Screen_DragonsPatterns" );
 		Program.SetField( patterns, "_noDragonsMessageLabel", Make<Text>( patterns.gameObject, "NoDragons" ) );
 		Make<ListCollectionBaseClass>( patterns.gameObject, "List" );
+		HeaderAwakenClass awakens = Make<HeaderAwakenClass>( patterns.gameObject, "Awakens" );
+		awakens.gameObject.AddComponent<Button>();
+		Program.SetField( awakens, "_label", Make<Text>( awakens.gameObject, "Label" ) );
+		Program.SetField( awakens, "_currencyImageAnimator", awakens.gameObject.AddComponent<Animator>() );
+		Program.SetField( awakens, "_tooltipText", Make<Text>( Make<Image>( awakens.gameObject, "Tooltip" ).gameObject, "Text" ) );
+		Program.SetField( patterns, "_currencyBox", awakens );
+		Make<ListCollectionAchievementsClass>( Screen<ScreenAchievementsClass>( canvas, "Screen_Achievements" ).gameObject, "List" );
 
 		ScreenDragonPondClass pond = Screen<ScreenDragonPondClass>( canvas, "Screen_DragonPond" );
 		Program.SetField( pond, "_dragonPond", Realm() );
@@ -286,7 +312,7 @@ public class DragonTests : IDisposable
 	private static ScreenDragonPondClass Awaken()
 	{
 		ScreenDragonPondClass screen = _controller.GetScreen<ScreenDragonPondClass>();
-		screen.PlayAwakenDragonCutscene( 3, 1, 2 );
+		screen.PlayAwakenDragonCutscene( 1, 1, 2 );
 		CutsceneDragonAwakenClass cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).GetComponent<CutsceneDragonAwakenClass>();
 		Assert.True( cutscene.isActiveAndEnabled );
 		foreach( string clipEvent in new[] { "PlayAwakeningSound", "GoToDragonPond", "DisperseEssence", "DisableAwakenGameObject" } )
@@ -375,7 +401,7 @@ public class DragonTests : IDisposable
 	{
 		DragonPondClass realm = Realm();
 		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( 0, 0 );
-		realm.SetPondActive( true, 5, 0, 4, ScreenPanelBaseClass.Mode.Add );
+		realm.SetPondActive( true, 1, 0, 4, ScreenPanelBaseClass.Mode.Add );
 		realm.DisperseEssences();
 		Assert.Equal( 1, realm.NumTotalEssences );
 		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( 4, 2 );
@@ -384,22 +410,22 @@ public class DragonTests : IDisposable
 		JSONNode pondData = GameClass.Obj.PondData;
 		DragonPondClass.SetDragonRealmMinMaxEssenceCounts( pondData["dragonRealmMinEssence"].AsInt, pondData["dragonRealmMaxEssence"].AsInt );
 		PlayerDragonClass dragon = realm.PlayerDragon;
-		Assert.Equal( 5, dragon.Genetics.SkinPatternIndex );
+		Assert.Equal( 4, dragon.Genetics.ColourSpotIndex );
 		Assert.True( Fly( () => realm.NumCollectedEssences == 1, 3000 ) );
 
 		// Covered by a popup: in view, paused, as it was.
-		realm.SetPondActive( false, 5, 0, 4, ScreenPanelBaseClass.Mode.None );
+		realm.SetPondActive( false, 1, 0, 4, ScreenPanelBaseClass.Mode.None );
 		Assert.True( realm.gameObject.activeSelf );
 		Vector3 held = dragon.transform.position;
 		Fly( () => false, 10 );
 		Assert.Equal( held, dragon.transform.position );
-		realm.SetPondActive( true, 5, 0, 4, ScreenPanelBaseClass.Mode.None );
+		realm.SetPondActive( true, 1, 0, 4, ScreenPanelBaseClass.Mode.None );
 		Fly( () => false, 10 );
 		Assert.NotEqual( held, dragon.transform.position );
 		Assert.Equal( 1, realm.NumCollectedEssences );
 
 		// Left: the essences, stars and counts are cleared and the realm hides.
-		realm.SetPondActive( false, 5, 0, 4, ScreenPanelBaseClass.Mode.Remove );
+		realm.SetPondActive( false, 1, 0, 4, ScreenPanelBaseClass.Mode.Remove );
 		Assert.False( realm.gameObject.activeSelf );
 		Assert.Equal( 0, realm.NumTotalEssences );
 		Essence[] essences = realm.GetHolder( DragonPondClass.eHolder.Essence ).GetComponentsInChildren<Essence>( true );
@@ -420,7 +446,7 @@ public class DragonTests : IDisposable
 		realm.SetPondActive( false, 0, 0, 0, ScreenPanelBaseClass.Mode.Remove );
 	}
 
-	private static GeneticsClass Dragon( int inPattern, int inBase, int inSpot )
+	private static GeneticsClass Skin( int inPattern, int inBase, int inSpot )
 	{
 		GeneticsClass genetics = new GeneticsClass();
 		genetics.InitialiseFromSkinForDragon( inPattern, inBase, inSpot );
@@ -436,18 +462,19 @@ public class DragonTests : IDisposable
 		collection[0] = 0;
 		int points = data.DragonPoints;
 		int pearls = data.PremiumCurrency;
+		int awakens = data.Awakens;
 		try
 		{
 			// Ascended koi register their dragons: the sixteenth common colour of Kohaku completes its collection.
 			for( int colour = 0; colour < 15; ++colour )
-				data.RegisterDragonInCollection( Dragon( 0, colour / 4, colour % 4 ) );
-			data.RegisterDragonInCollection( Dragon( 0, 2, 5 ) );
+				data.RegisterDragonInCollection( Skin( 0, colour / 4, colour % 4 ) );
+			data.RegisterDragonInCollection( Skin( 0, 2, 5 ) );
 			Assert.Equal( points, data.DragonPoints );
-			data.RegisterDragonInCollection( Dragon( 0, 3, 3 ) );
+			data.RegisterDragonInCollection( Skin( 0, 3, 3 ) );
 			Assert.Equal( points + 5, data.DragonPoints );
 			Assert.Equal( pearls + 3, data.PremiumCurrency );
 			Assert.Contains( 0, data.DragonCollectionsRecentlyCompleted );
-			data.RegisterDragonInCollection( Dragon( 0, 3, 3 ) );
+			data.RegisterDragonInCollection( Skin( 0, 3, 3 ) );
 			Assert.Equal( points + 5, data.DragonPoints );
 
 			// The main menu's Dragons button: its list shows Kohaku's common and rare collections.
@@ -467,13 +494,119 @@ public class DragonTests : IDisposable
 			Assert.True( shown( true, "_gotoFishImage" ) );
 			RewardsPanelClass rewards = (RewardsPanelClass)Program.Field( item( false ), "_rewardsPanel" );
 			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardDragon" ) ).GetComponentInChildren<Text>().text );
+
+			// Its header counts the Awaken orbs; a tap shows what they are for.
+			data.Awakens = 2;
+			Engine.Frame();
+			Assert.Equal( "2", ( (Text)Program.Field( screen.CurrencyBox, "_label" ) ).text );
+			GameObject tooltip = screen.CurrencyBox.transform.Find( "Tooltip" ).gameObject;
+			Assert.False( tooltip.activeSelf );
+			screen.CurrencyBox.GetComponent<Button>().onClick.Invoke();
+			Assert.True( tooltip.activeSelf );
 		}
 		finally
 		{
+			data.Awakens = awakens;
 			collection[0] = kept;
 			data.DragonPoints = points;
 			data.PremiumCurrency = pearls;
 			data.DragonCollectionsRecentlyCompleted.Remove( 0 );
+		}
+	}
+
+	[Fact]
+	public void KoiCollectionsTellTheirFirstAndCompletingKoiAndDragonPointsPastACollectorsMarkUnlockItsPattern()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		uint[] koi = data.FishCollection;
+		uint kept = koi[1];
+		int points = data.DragonPoints;
+		int pearls = data.PremiumCurrency;
+		koi[1] = 0;
+		try
+		{
+			// Each Showa koi that hatches or arrives registers in the collection, as GameClass.AddNewFishToSlots does.
+			Func<int, int, int> arrive = ( colourBase, spot ) =>
+			{
+				int collectionEvent = data.RegisterFishInCollection( Skin( 1, colourBase, spot ) );
+				GameClass.Obj.DisplayFishCollectionEvent( collectionEvent, 1, spot, colourBase );
+				return collectionEvent;
+			};
+			Assert.Equal( GameDataClass.COLLECTION_FIRST_FOR_PATTERN_COMMON, arrive( 0, 0 ) );
+			Assert.Equal( GameDataClass.COLLECTION_FIRST_FOR_PATTERN_RARE, arrive( 0, 4 ) );
+			for( int colour = 0; colour < 15; ++colour )
+				Assert.Equal( GameDataClass.COLLECTION_NONE, arrive( colour / 4, colour % 4 ) );
+			data.DragonPoints = 96;
+			Assert.Equal( GameDataClass.COLLECTION_PATTERN_COMMON_COMPLETE, arrive( 3, 3 ) );
+			Assert.Equal( pearls + 3, data.PremiumCurrency );
+			Assert.Equal( 101, data.DragonPoints );
+			Assert.Contains( 2, data.CollectionsRecentlyCompleted );
+			Assert.Empty( data.CollectorsPatternIndexRecentlyUnlocked );
+
+			// A player with no Showa koi passing the collector's mark of dragon points unlocks that pattern.
+			koi[1] = 0;
+			data.DragonPoints = 96;
+			data.GiveRewards( "dragonCommon00" );
+			Assert.Equal( new[] { 1 }, data.CollectorsPatternIndexRecentlyUnlocked );
+		}
+		finally
+		{
+			koi[1] = kept;
+			data.DragonPoints = points;
+			data.PremiumCurrency = pearls;
+			data.CollectionsRecentlyCompleted.Remove( 2 );
+			data.CollectorsPatternIndexRecentlyUnlocked.Clear();
+		}
+	}
+
+	[Fact]
+	public void AnUnlockedAchievementGivesItsRewardAndTheAwardsScreenListsItDone()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		object achievements = Program.Field( data, "_achievements" );
+		Program.SetField( data, "_achievements", new FlagsClass() );
+		int pearls = data.PremiumCurrency;
+		int points = data.DragonPoints;
+		// The pond screen with its info panels (the pond itself is not built here): the awards screen clears its award panels.
+		ScreenPondClass pondScreen = ScreenPondClass.Obj;
+		GameObject pond = new GameObject( "Screen_Pond" );
+		pond.SetActive( false );
+		ScreenPondClass.Obj = pond.AddComponent<ScreenPondClass>();
+		InfoPanelControllerClass infoPanels = Make<InfoPanelControllerClass>( pond, "InfoPanels" );
+		Program.SetField( infoPanels, "_infoPanelList", new System.Collections.Generic.LinkedList<InfoPanelClass>() );
+		Program.SetField( ScreenPondClass.Obj, "_infoPanelController", infoPanels );
+		InfoPanelNewAchievementClass panel = null;
+		try
+		{
+			// The server's answer names the newly unlocked achievements; GameClass hands them on.
+			data.AddNewlyUnlockedAchievements( new FlagsClass( "1" ) );
+			Assert.Equal( pearls + 5, data.PremiumCurrency );
+			Assert.Equal( points + 5, data.DragonPoints );
+			Assert.Equal( 1f, data.GetAchievementProgress( 0 ) );
+			panel = UnityEngine.Object.FindObjectOfType<InfoPanelNewAchievementClass>();
+			Assert.Equal( new[] { "New Award!", "First Steps" }, panel.GetComponentsInChildren<Text>().Select( t => t.text ) );
+
+			// The award panel's tap opens the awards screen, which lists the achievement done, with its reward.
+			_navigator.Push( typeof( ScreenAchievementsClass ) );
+			ScreenAchievementsClass screen = _controller.GetScreen<ScreenAchievementsClass>();
+			Assert.True( TestGame.RunUntil( () => screen.GetComponentInChildren<ListItemAchievementsClass>() != null, 60 ) );
+			ListItemAchievementsClass item = screen.GetComponentInChildren<ListItemAchievementsClass>();
+			Assert.Equal( "First Steps", ( (Text)Program.Field( item, "_nameText" ) ).text );
+			Assert.Equal( "Reach level 2", ( (Text)Program.Field( item, "_descText" ) ).text );
+			Assert.True( ( (Image)Program.Field( item, "_tickImage" ) ).enabled );
+			RewardsPanelClass rewards = (RewardsPanelClass)Program.Field( item, "_rewardsPanel" );
+			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardPearl" ) ).GetComponentInChildren<Text>().text );
+			Assert.True( data.GetAchievementsRecentlyUnlocked().IsEmpty() );
+		}
+		finally
+		{
+			Program.SetField( data, "_achievements", achievements );
+			data.PremiumCurrency = pearls;
+			data.DragonPoints = points;
+			ScreenPondClass.Obj = pondScreen;
+			UnityEngine.Object.DestroyImmediate( pond );
+			if( panel != null )
+				UnityEngine.Object.DestroyImmediate( panel.gameObject );
 		}
 	}
 }
