@@ -22,7 +22,9 @@ namespace UnityEngine
 	[AttributeUsage( AttributeTargets.Class, AllowMultiple = true )]
 	public sealed class RequireComponent : Attribute
 	{
-		public RequireComponent( Type requiredComponent ) { }
+		public readonly Type m_Type0;
+
+		public RequireComponent( Type requiredComponent ) { m_Type0 = requiredComponent; }
 	}
 }
 

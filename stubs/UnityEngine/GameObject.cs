@@ -52,6 +52,9 @@ namespace UnityEngine
 		{
 			if( typeof( Transform ).IsAssignableFrom( type ) )
 				return transform;
+			foreach( RequireComponent required in type.GetCustomAttributes( typeof( RequireComponent ), true ) )
+				if( GetComponent( required.m_Type0 ) == null )
+					AddComponent( required.m_Type0 );
 			Component c = (Component)Activator.CreateInstance( type, true );
 			c._gameObject = this;
 			components.Add( c );

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	[RequireComponent( typeof( ParticleSystemRenderer ) )]
 	public sealed class ParticleSystem : Component
 	{
 		private readonly List<Particle> _particles = new List<Particle>();

@@ -76,5 +76,6 @@ namespace UnityEngine
 
 	public sealed class ParticleSystemRenderer : Renderer
 	{
+		public ParticleSystemRenderer() { sharedMaterial = new Material( Shader.Find( "Particles/Default" ) ); }
 	}
 }
