@@ -60,6 +60,9 @@ namespace UnityEngine
 			foreach( MonoBehaviour mb in Live() )
 				if( mb._started && mb.isActiveAndEnabled )
 					Call( mb, "LateUpdate" );
+			foreach( MonoBehaviour mb in Live() )
+				if( mb._started && mb.isActiveAndEnabled )
+					Call( mb, "OnGUI" );
 			StepCoroutines( true );
 			for( int i = 0; i < _destroyQueue.Count; ++i )
 				if( _destroyQueue[i].Value <= Time.time )

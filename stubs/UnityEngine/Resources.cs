@@ -15,7 +15,8 @@ namespace UnityEngine
 
 		public static T Load<T>( string path ) where T : Object { return (T)Load( path, typeof( T ) ); }
 
-		public static Object Load( string path ) { return Load( path, typeof( Object ) ); }
+		// An untyped load takes the type that its folder holds: the game's sounds lie in Audio/.
+		public static Object Load( string path ) { return Load( path, path.StartsWith( "Audio/" ) ? typeof( AudioClip ) : typeof( Object ) ); }
 
 		public static Object Load( string path, Type systemTypeInstance )
 		{
