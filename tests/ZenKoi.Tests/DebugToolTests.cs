@@ -1,0 +1,66 @@
+// Job 20: debug tools; the overlay shows the frame time, memory, scene and the game's debug output, and its switches act.
+using System;
+using System.Reflection;
+using lib.Consts;
+using lib.utils;
+using UnityEngine;
+using Xunit;
+
+public class DebugToolTests : IDisposable
+{
+	private readonly GameObject _tools = new GameObject( "DebugTools" );
+	private readonly DebugToolUnity _unity;
+
+	// The overlay and its tools on one object, as the scene holds them; the panel is switched on.
+	public DebugToolTests()
+	{
+		_tools.AddComponent<DebugToolOverlay>();
+		_tools.AddComponent<DebugToolMs>();
+		_unity = _tools.AddComponent<DebugToolUnity>();
+		DebugToolOverlay.IsPanelActive = true;
+		Engine.Frame();
+	}
+
+	public void Dispose()
+	{
+		UiTests.Unhook( typeof( Application ), null, _unity );
+		UnityEngine.Object.DestroyImmediate( _tools );
+		DebugToolOverlay.ClearAllDebuggingInfo( 1 );
+		DebugToolOverlay.ClearAllDebuggingInfo( 2 );
+	}
+
+	[Fact]
+	public void TheOverlayShowsFrameTimeMemorySceneAndTheDebugOutput()
+	{
+		Common.OutputAppendText( "Koi fed", (uint)LogLevel.FORCE_CONSOLE );
+		Engine.Frame();
+		string shown = Shown( "_guiFrameString" );
+		Assert.Contains( "Frame Time(ms):33", shown );
+		Assert.Contains( "Total Memory Used / Reserved: ", shown );
+		Assert.Contains( "Current Scene: ", shown );
+		Assert.Contains( "Log: Koi fed", Shown( "_guiLoggingString" ) );
+	}
+
+	[Fact]
+	public void ThePanelSwitchesShowTheirListsAndAnErrorEndsTheCapture()
+	{
+		DebugToolOverlay.AddValueToDetailedKey( "Fish: ", "3" );
+		DebugToolOverlay.IsDetailedPanelActive = true;
+		Engine.Frame();
+		Assert.Contains( "Fish: 3", Shown( "_guiFrameString" ) );
+		Assert.DoesNotContain( "Frame Time", Shown( "_guiFrameString" ) );
+
+		DebugToolOverlay.ClearAllDebuggingInfo( 1 );
+		Debug.LogError( "Pond broken" );
+		Common.OutputAppendText( "After the error", (uint)LogLevel.FORCE_CONSOLE );
+		DebugToolOverlay.IsDetailedPanelActive = false;
+		Engine.Frame();
+		Assert.Contains( "Error: Pond broken", Shown( "_guiLoggingString" ) );
+		Assert.DoesNotContain( "After the error", Shown( "_guiLoggingString" ) );
+	}
+
+	private static string Shown( string inField )
+	{
+		return (string)typeof( DebugToolOverlay ).GetField( inField, BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
+	}
+}
