@@ -6,6 +6,17 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
+[assembly: TestCollectionOrderer( "PlayLastOrderer", "ZenKoi.Tests" )]
+
+// The played game keeps running in the background of the process: the tests that play it (collection
+// "Played game") run last.
+public class PlayLastOrderer : ITestCollectionOrderer
+{
+	public IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections( IEnumerable<Xunit.Abstractions.ITestCollection> inCollections )
+	{
+		return inCollections.OrderBy( c => c.DisplayName == "Played game" ).ThenBy( c => c.DisplayName );
+	}
+}
 
 // The game boots once per test run, as the start boots it, but with the game server stand-in down at first:
 // the game shows its retry alert, the server comes up and Retry carries the boot on to the main scene.
@@ -58,7 +69,7 @@ public static class TestGame
 		Program.SetField( Controller, "_pondObj", Pond( main ) );
 		Program.Child<UnityEngine.UI.Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
 		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>();
-		Prefab<UnityEngine.UI.Image>( "UiImage" );
+		Prefab<UnityEngine.UI.Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		Koi();
 		DragonRealm( main );
 		foreach( Type screen in typeof( ScreenPanelBaseClass ).Assembly.GetTypes().Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract ) )
@@ -73,9 +84,10 @@ public static class TestGame
 		bool started = false;
 		GameClass.Obj.StartGameEvent += ( o, e ) => started = true;
 		main.SetActive( true );
-		Assert.True( RunUntil( () => started || AlertManager.Alerts.Count > 0, 3000 ) );
+		Func<AlertClass> purchasesNote = () => AlertManager.Alerts.Find( a => a.Title == "In-App Purchases" );
+		Assert.True( RunUntil( () => started || purchasesNote() != null, 3000 ), string.Join( "; ", AlertManager.Alerts.Select( a => a.Message ) ) );
 		if( !started )	// a new player is told first that the game holds in-app purchases
-			AlertManager.Alerts[0].PressButton( 0 );
+			purchasesNote().PressButton( 0 );
 		Assert.True( RunUntil( () => started, 300 ) );
 		Engine.Frames( 10 );
 		Assert.Empty( Engine.Exceptions );
