@@ -70,6 +70,7 @@ public static class TestGame
 		Program.Child<UnityEngine.UI.Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
 		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>();
 		Prefab<UnityEngine.UI.Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
+		Prefab<EggClass>( "EggForScene" );
 		Koi();
 		DragonRealm( main );
 		foreach( Type screen in typeof( ScreenPanelBaseClass ).Assembly.GetTypes().Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract ) )
@@ -118,6 +119,14 @@ public static class TestGame
 		body.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
 		Transform bone = Program.Child<Transform>( koi.gameObject, "Spine" );
 		body.bones = Enumerable.Range( 0, 12 ).Select( i => bone = Program.Child<Transform>( bone.gameObject, "Bone" + i ) ).ToArray();
+		foreach( Transform each in body.bones.Skip( 1 ) )
+			each.localPosition = new Vector3( -0.1f, 0f, 0f );
+		Program.Child<SpriteRenderer>( body.bones[0].gameObject, "EyeSpriteClosed" );
+		Program.Child<SpriteRenderer>( body.bones[0].gameObject, "EyeSpriteOpen" );
+		Fill( Program.Child<FishFinClass>( body.bones[1].gameObject, "FinSprite1" ) );
+		Fill( Program.Child<FishFinClass>( body.bones[1].gameObject, "FinSprite2" ) );
+		Transform tail = Program.Child<SpriteRenderer>( Program.Child<Transform>( bone.gameObject, "TailHolder" ).gameObject, "TailClass" ).transform;
+		Program.Child<SpriteRenderer>( tail.gameObject, "TailGlow" );
 	}
 
 	private static void DragonRealm( GameObject inParent )
@@ -146,8 +155,8 @@ public static class TestGame
 	private static PondClass Pond( GameObject inParent )
 	{
 		PondClass pond = Program.Child<PondClass>( inParent, "Pond" );
-		pond.gameObject.SetActive( false );	// the pond waits hidden until its screen shows it
 		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( pond.gameObject, "PondBoundary" ) );
+		Program.SetField( pond, "_clickTapHolder", Fill( Program.Child<ClickTapClass>( pond.gameObject, "ClickTap" ) ).gameObject );
 		return Fill( pond );
 	}
 
@@ -186,17 +195,22 @@ public static class TestGame
 
 	// Gives each empty serialized field what the scene would: a child object, one component of each type
 	// (shared, as scene references are), blank art, empty strings, arrays and lists.
+	private static int _fillDepth;
+
 	public static T Fill<T>( T inComponent ) where T : Component
 	{
+		++_fillDepth;
+		try { return FillFields( inComponent ); } finally { --_fillDepth; }
+	}
+
+	private static T FillFields<T>( T inComponent ) where T : Component
+	{
 		_sceneParts[inComponent.GetType()] = inComponent;
-		int depth = 0;
-		for( Transform t = inComponent.transform; t != null; t = t.parent )
-			++depth;
 		Type[] askedOf;
 		IEnumerable<KeyValuePair<Type, bool>> parts = AskedParts( inComponent.GetType() );
 		if( _askedOf.TryGetValue( inComponent.GetType(), out askedOf ) )
 			parts = parts.Concat( askedOf.Select( t => new KeyValuePair<Type, bool>( t, true ) ) );
-		foreach( KeyValuePair<Type, bool> asked in parts.Where( a => !FromPrefab( a.Key ) && depth < 6 ).Distinct().ToList() )
+		foreach( KeyValuePair<Type, bool> asked in parts.Where( a => !FromPrefab( a.Key ) && _fillDepth < 4 ).Distinct().ToList() )
 		{
 			if( asked.Value && !inComponent.GetComponentsInChildren<Component>( true ).Any( c => asked.Key.IsInstanceOfType( c ) ) )
 				Part( asked.Key, inComponent.gameObject, asked.Key.Name, true );
