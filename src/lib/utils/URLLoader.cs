@@ -42,10 +42,11 @@ public class URLLoader
 			}
 			WWW request = inForm != null ? new WWW(_url, inForm) : new WWW(_url);
 			float giveUpTime = Time.realtimeSinceStartup + inTimeout;
-			while (!request.isDone && Time.realtimeSinceStartup < giveUpTime)
+			do
 			{
-				yield return null;
+				yield return null; // as in Unity, an answer comes no sooner than the next frame, never inside the caller's call
 			}
+			while (!request.isDone && Time.realtimeSinceStartup < giveUpTime);
 			bool succeeded = request.isDone && string.IsNullOrEmpty(request.error);
 			if (succeeded || attempt >= inMaxAttempts)
 			{
