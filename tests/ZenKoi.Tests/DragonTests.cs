@@ -16,7 +16,9 @@ public class DragonTests : IDisposable
 	private static DragonPondClass _realm;
 	private static GameController _controller;
 	private static ScreenNavigator _navigator;
+	private static GameObject _prefabs;
 	private readonly GameController _previousController;
+	private readonly GameObject[] _knownPrefabs;
 
 	public DragonTests()
 	{
@@ -24,10 +26,14 @@ public class DragonTests : IDisposable
 		Scene();
 		_previousController = GameController.Obj;
 		GameController.Obj = _controller;
+		_knownPrefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", _knownPrefabs.Concat( _prefabs.transform.Cast<Transform>().Select( t => t.gameObject ) ).ToArray() );
 		_navigator.gameObject.SetActive( true );
+		_navigator.Initialise();
 		_navigator.ResetStackToScreen( typeof( ScreenPanelBaseClass ) );
 	}
 
+	// The navigator's screens are static: the next scene's navigator finds its own.
 	public void Dispose()
 	{
 		Engine.Exceptions.Clear();
@@ -36,11 +42,14 @@ public class DragonTests : IDisposable
 			AlertManager.Alerts[0].Close();
 		_navigator.ResetStackToScreen( typeof( ScreenPanelBaseClass ) );
 		_navigator.gameObject.SetActive( false );
+		typeof( ScreenNavigator ).GetField( "_screenLookup", BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null, null );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", _knownPrefabs );
 		GameController.Obj = _previousController;
 	}
 
-	// The player's data reaches GameDataClass only when the main scene's GameController runs (not built here): the
-	// server's start data is fetched and loaded by the game's own code, as GameClass.CheckForDataAndAssetsLoadComplete does.
+	// The player's data reaches GameDataClass when the main scene's GameController runs (TestGame.Play(), whose tests
+	// run last): here the server's start data is fetched and loaded by the game's own code, as LoadPendingData loads
+	// it, but left pending for the main scene's start.
 	private static GameDataClass Player()
 	{
 		TestGame.Boot();
@@ -48,7 +57,7 @@ public class DragonTests : IDisposable
 		if( data.DragonCollection == null )
 		{
 			Assert.True( TestGame.RunUntil( () => { GameClass.Obj.ServerPhp.FrameUpdate(); return data.HasPendingData; }, 600 ) );
-			data.LoadPendingData();
+			data.Load( (URLVariables)Program.Field( data, "_pendingData" ) );
 		}
 		return data;
 	}
@@ -184,15 +193,14 @@ public class DragonTests : IDisposable
 	}
 
 	// The awards screen's list item prefab.
-	private static GameObject AchievementItem()
+	private static void AchievementItem()
 	{
-		ListItemAchievementsClass item = Make<ListItemAchievementsClass>( PrefabInstantiator.Obj.gameObject, "ListItemAchievement" );
+		ListItemAchievementsClass item = Make<ListItemAchievementsClass>( _prefabs, "ListItemAchievement" );
 		foreach( string text in new[] { "_nameText", "_descText" } )
 			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
 		foreach( string image in new[] { "_achievementImage", "_tickImage", "_redDotImage" } )
 			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
 		Rewards( item.gameObject );
-		return item.gameObject;
 	}
 
 	private static DragonImageClass DragonImage( GameObject inParent )
@@ -204,9 +212,9 @@ public class DragonTests : IDisposable
 	}
 
 	// The dragons screen's list item prefab: labels, ticks, its reward icons (each with its count) and dragon image.
-	private static GameObject DragonPatternItem()
+	private static void DragonPatternItem()
 	{
-		ListItemDragonPatternClass item = Make<ListItemDragonPatternClass>( PrefabInstantiator.Obj.gameObject, "ListItemDragonPattern" );
+		ListItemDragonPatternClass item = Make<ListItemDragonPatternClass>( _prefabs, "ListItemDragonPattern" );
 		item.gameObject.AddComponent<Button>();
 		foreach( string text in new[] { "_completionLabel", "_rarityLabel", "_fishNameLabel" } )
 			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
@@ -214,7 +222,6 @@ public class DragonTests : IDisposable
 			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
 		Rewards( item.gameObject );
 		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
-		return item.gameObject;
 	}
 
 	// The main scene's objects the dragon realm's screens use: the game controller with its navigator, input and screens.
@@ -226,10 +233,12 @@ public class DragonTests : IDisposable
 		host.SetActive( false );
 		_controller = host.AddComponent<GameController>();
 		Program.SetField( _controller, "_inputSystem", Make<EventSystem>( host, "EventSystem" ) );
-		GameObject uiImage = Make<Image>( PrefabInstantiator.Obj.gameObject, "UiImage" ).gameObject;
-		uiImage.AddComponent<EasyMonoBehaviour>();
-		GameObject[] prefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
-		Program.SetField( PrefabInstantiator.Obj, "_prefabs", prefabs.Concat( new[] { uiImage, DragonPatternItem(), AchievementItem() } ).ToArray() );
+		_prefabs = new GameObject( "DragonPrefabs" );
+		_prefabs.SetActive( false );
+		UnityEngine.Object.DontDestroyOnLoad( _prefabs );
+		Make<Image>( _prefabs, "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
+		DragonPatternItem();
+		AchievementItem();
 
 		GameObject canvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
 		canvas.SetActive( false );
