@@ -19,6 +19,7 @@ public class DragonTests : IDisposable
 	private static GameObject _prefabs;
 	private readonly GameController _previousController;
 	private readonly GameObject[] _knownPrefabs;
+	private readonly AlertClass[] _alerts = AlertManager.Alerts.ToArray();
 
 	public DragonTests()
 	{
@@ -38,8 +39,8 @@ public class DragonTests : IDisposable
 	{
 		Engine.Exceptions.Clear();
 		Input.SetMouseButton( 0, false );
-		while( AlertManager.Alerts.Count > 0 )
-			AlertManager.Alerts[0].Close();
+		foreach( AlertClass alert in AlertManager.Alerts.Except( _alerts ).ToArray() )
+			alert.Destroy();
 		_navigator.ResetStackToScreen( typeof( ScreenPanelBaseClass ) );
 		_navigator.gameObject.SetActive( false );
 		typeof( ScreenNavigator ).GetField( "_screenLookup", BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null, null );
@@ -224,6 +225,17 @@ public class DragonTests : IDisposable
 		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
 	}
 
+	// The dragon colours screen's list item prefab.
+	private static void DragonColourItem()
+	{
+		ListItemDragonColourClass item = Make<ListItemDragonColourClass>( _prefabs, "ListItemDragonColour" );
+		item.gameObject.AddComponent<LayoutElement>();
+		Program.SetField( item, "_fishNameLabel", Make<Text>( item.gameObject, "Name" ) );
+		foreach( string image in new[] { "_baseColourIndicator", "_spotColourIndicator" } )
+			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
+	}
+
 	// The main scene's objects the dragon realm's screens use: the game controller with its navigator, input and screens.
 	private static void Scene()
 	{
@@ -238,6 +250,7 @@ public class DragonTests : IDisposable
 		UnityEngine.Object.DontDestroyOnLoad( _prefabs );
 		Make<Image>( _prefabs, "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		DragonPatternItem();
+		DragonColourItem();
 		AchievementItem();
 
 		GameObject canvas = new GameObject( "ScreenCanvas", typeof( Canvas ) );
@@ -257,6 +270,18 @@ public class DragonTests : IDisposable
 		Program.SetField( awakens, "_tooltipText", Make<Text>( Make<Image>( awakens.gameObject, "Tooltip" ).gameObject, "Text" ) );
 		Program.SetField( patterns, "_currencyBox", awakens );
 		Make<ListCollectionAchievementsClass>( Screen<ScreenAchievementsClass>( canvas, "Screen_Achievements" ).gameObject, "List" );
+		ScreenDragonsColoursClass colours = Screen<ScreenDragonsColoursClass>( canvas, "Screen_DragonsColours" );
+		foreach( string button in new[] { "_shareButton", "_awakenButton" } )
+		{
+			Button each = Make<Button>( colours.gameObject, button );
+			each.gameObject.AddComponent<Image>();
+			Make<Text>( each.gameObject, "Label" );
+			Program.SetField( colours, button, each );
+		}
+		Program.SetField( colours, "_pageToggleIndicator", Enumerable.Range( 0, 16 ).Select( i => Make<Image>( colours.gameObject, "Page" ).gameObject.AddComponent<ToggleIndicator>() ).ToList() );
+		Program.SetField( colours, "_toggleGroup", Make<Transform>( colours.gameObject, "Pages" ).gameObject );
+		ScrollRect scroll = Make<ScrollRect>( colours.gameObject, "Scroll" );
+		scroll.content = Make<ListCollectionBaseClass>( scroll.gameObject, "List" ).GetComponent<RectTransform>();
 
 		ScreenDragonPondClass pond = Screen<ScreenDragonPondClass>( canvas, "Screen_DragonPond" );
 		Program.SetField( pond, "_dragonPond", Realm() );
@@ -317,20 +342,32 @@ public class DragonTests : IDisposable
 		}, inMaxFrames );
 	}
 
-	// The colours screen's Awaken button plays the awakening, whose clip's events take the dragon into the realm.
+	// Opens a dragon collection's colours screen, as its item on the dragons screen does.
+	private static ScreenDragonsColoursClass Colours( int inPattern, uint inMask )
+	{
+		ScreenDragonsColoursClass colours = _controller.GetScreen<ScreenDragonsColoursClass>();
+		colours.SetContext( inPattern, inMask, false, 0, 0 );
+		_navigator.Push( typeof( ScreenDragonsColoursClass ) );
+		Assert.True( TestGame.RunUntil( () => colours.ListCollection.Count == 16 && ( (Button)Program.Field( colours, "_awakenButton" ) ).gameObject.activeSelf, 60 ) );
+		return colours;
+	}
+
+	// The colours screen's Awaken button plays the awakening, whose clip's events take Showa's dragon into the realm.
 	private static ScreenDragonPondClass Awaken()
 	{
+		Tap( Colours( 1, 1u ), "_awakenButton" );
 		ScreenDragonPondClass screen = _controller.GetScreen<ScreenDragonPondClass>();
-		screen.PlayAwakenDragonCutscene( 1, 1, 2 );
 		CutsceneDragonAwakenClass cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).GetComponent<CutsceneDragonAwakenClass>();
 		Assert.True( cutscene.isActiveAndEnabled );
 		foreach( string clipEvent in new[] { "PlayAwakeningSound", "GoToDragonPond", "DisperseEssence", "DisableAwakenGameObject" } )
 			AnimationEvent( cutscene, clipEvent );
 		Assert.False( cutscene.gameObject.activeSelf );
+		Assert.Same( screen, _navigator.activeScreen );
+		Assert.Equal( 1, DragonPondClass.Obj.PlayerDragon.Genetics.SkinPatternIndex );
 		return screen;
 	}
 
-	private static void Tap( ScreenPanelBaseClass inScreen, string inButton )
+	private static void Tap( Component inScreen, string inButton )
 	{
 		( (Button)Program.Field( inScreen, inButton ) ).onClick.Invoke();
 	}
@@ -346,7 +383,6 @@ public class DragonTests : IDisposable
 		DragonPondClass.OnZoomOutComplete += onZoomOut;
 
 		ScreenDragonPondClass screen = Awaken();
-		Assert.Same( screen, _navigator.activeScreen );
 		DragonPondClass realm = DragonPondClass.Obj;
 		int total = realm.NumTotalEssences;
 		Assert.InRange( total, 3, 6 );
@@ -503,6 +539,17 @@ public class DragonTests : IDisposable
 			Assert.True( shown( true, "_gotoFishImage" ) );
 			RewardsPanelClass rewards = (RewardsPanelClass)Program.Field( item( false ), "_rewardsPanel" );
 			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardDragon" ) ).GetComponentInChildren<Text>().text );
+
+			// Kohaku's common item opens its colours, each a dragon collected; without an Awaken orb its button says so.
+			item( false ).ButtonEvent.Invoke();
+			ScreenDragonsColoursClass colours = _controller.GetScreen<ScreenDragonsColoursClass>();
+			Assert.True( TestGame.RunUntil( () => colours.ListCollection.Count == 16 && !_navigator.IsInTransition, 60 ) );
+			Assert.Equal( Enumerable.Repeat( ListItemDataColourClass.CollectionStatus.DRAGON_COLLECTED, 16 ),
+				colours.GetComponentsInChildren<ListItemDragonColourClass>().Select( c => ( (ListItemDataColourClass)c.Data ).CollectStatus ) );
+			data.Awakens = 0;
+			Tap( colours, "_awakenButton" );
+			Assert.Equal( "You need more Awaken Orbs", AlertManager.Alerts.Last().Title );
+			_navigator.Pop( colours, true );
 
 			// Its header counts the Awaken orbs; a tap shows what they are for.
 			data.Awakens = 2;
