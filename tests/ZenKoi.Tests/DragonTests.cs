@@ -11,6 +11,8 @@ using Xunit;
 
 // Jobs 6 and 7: a koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
 // the results popup banks them; dragon and koi collections and achievements list their state and give their rewards.
+// They build the screens and the one dragon realm they use (the realm feeds static essence pools and constellation
+// handlers once), and run before the played game's collection.
 public class DragonTests : IDisposable
 {
 	private static DragonPondClass _realm;
