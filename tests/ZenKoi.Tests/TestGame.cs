@@ -193,8 +193,9 @@ public static class TestGame
 		return inType.IsSubclassOf( typeof( ListItemBaseClass ) ) || inType.IsSubclassOf( typeof( CutsceneBaseClass ) ) || inType == typeof( ZenPondDecorationClass );
 	}
 
-	// Gives each empty serialized field what the scene would: a child object, one component of each type
-	// (shared, as scene references are), blank art, empty strings, arrays and lists.
+	// Gives each empty serialized field what the scene would: a child object, one component of each of the game's
+	// types (shared, as scene references to its managers are; its buttons and other UI parts each their own),
+	// blank art, empty strings, arrays and lists.
 	private static int _fillDepth;
 
 	public static T Fill<T>( T inComponent ) where T : Component
@@ -252,7 +253,7 @@ public static class TestGame
 			return new Material( Shader.Find( "Sprites/Default" ) );
 		if( !typeof( Component ).IsAssignableFrom( inType ) || inType.IsAbstract || FromPrefab( inType ) )
 			return null;
-		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
+		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
 			return shared;
 		GameObject child = new GameObject( inName );
 		child.SetActive( false );
