@@ -1,0 +1,243 @@
+// Job 5: the koi slots list the player's koi; a koi's details show its stats and pattern name; a koi is renamed, chosen
+// for the pond, released, or gifted to a friend through the game server stand-in.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection( "Played game" )]
+public class KoiSlotsTests
+{
+	[Fact]
+	public void SlotsListTheKoiAndAKoiIsRenamedAndChosenFromItsDetails()
+	{
+		Scene();
+		GeneticsClass hatched = Hatched();
+		ScreenFishDetailsClass details = Details( 0 );
+		GameDataClass data = GameClass.Obj.GameData;
+		ScreenFishSlotsClass slots = GameController.Obj.GetScreen<ScreenFishSlotsClass>();
+		List<GeneticsClass> koi = data.FishList.OrderBy( f => f.Fid ).ToList();
+		Assert.Equal( data.FishSlotCount + 1, slots.ListCollection.Count );
+		for( int i = 0; i < data.FishSlotCount; ++i )
+		{
+			Assert.Equal( i < koi.Count, ( (GameObject)Program.Field( slots.ListCollection.GetItem( i ), "_slotData" ) ).activeSelf );
+			Assert.Equal( i >= koi.Count, ( (GameObject)Program.Field( slots.ListCollection.GetItem( i ), "_slotEmpty" ) ).activeSelf );
+		}
+		Assert.Equal( koi[0].DisplayName, Label( slots.ListCollection.GetItem( 0 ), "_nameText" ) );
+		Assert.Equal( "RedPurple Showa", Label( slots.ListCollection.GetItem( Slot( hatched ) ), "_nameText" ) );	// colours and pattern named by the pond data
+		ListItemBaseClass add = slots.ListCollection.GetItem( data.FishSlotCount );
+		Assert.True( ( (RipplingButtonClass)Program.Field( add, "_slotAdd" ) ).gameObject.activeSelf );
+		Assert.Equal( GameShopClass.NextFishSlotPrice().ToString(), Label( add, "_costText" ) );
+
+		// The details: the koi's name, its abilities against their caps and the points it may still spend.
+		Assert.Equal( koi[0].DisplayName, Label( details, "FishNameLabel" ) );
+		Text agility = ( (List<Text>)Program.Field( details, "ProgressValueMax" ) )[0];
+		Assert.Equal( "<color=#FFFFFFFF>" + koi[0].AgilityAttribute.Value + "</color> / " + koi[0].AgilityAttribute.Cap, agility.text );
+		Assert.Equal( ( koi[0].Level - koi[0].AttributePointsSpent ).ToString(), Label( details, "AbilityPointsLabel" ) );
+
+		// Renamed: the koi's own name moves under the new name.
+		details.FishNameLabelTouchTriggeredHandler();
+		details.FishNameTextEnterKeyHandler( "Goldie" );
+		Assert.Equal( "Goldie", Label( details, "FishNameLabel" ) );
+		Assert.Equal( "WhiteWhite Kohaku", Label( details, "FishNameSubLabel" ) );
+
+		// Chosen: the koi swims in the pond, and the new name reaches the server with the next communications tick.
+		( (RipplingButtonClass)Program.Field( details, "PlayButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenPondClass, 300 ) );
+		Assert.Same( koi[0], data.CurrentPondFish );
+		Assert.Same( koi[0], PondClass.Obj.Fish.Genetics );
+		GameClass.Obj.CommunicationsTickHandler();
+		string name = null;
+		Assert.True( TestGame.RunUntil( () => TestGame.Server.Player.FishNames.TryGetValue( koi[0].Fid, out name ), 300 ) );
+		Assert.Equal( "Goldie", Base64.decode( name, true ) );
+	}
+
+	[Fact]
+	public void AKoiIsGiftedToAFriendThroughTheServer()
+	{
+		Scene();
+		GameDataClass data = GameClass.Obj.GameData;
+		if( PondClass.Obj.Fish == null )	// the first koi's intro breeding holds the pond's communications: another koi swims
+		{
+			Choose( Hatched() );
+		}
+		GeneticsClass spare = data.FishList.FirstOrDefault( f => f.Fid != 1 && TestGame.Server.Player.Fish.ContainsKey( f.Fid ) ) ?? BoughtKoi();
+		UserProfileClass friend = data.FriendsProfiles.FirstOrDefault( f => TestGame.Server.Player.Friends.ContainsKey( f.PlatformId ) ) ?? NewFriend();
+		ScreenFishDetailsClass details = Details( Slot( spare ) );
+
+		// Gifting asks for Facebook first, which cannot sign in here: the gifting screen is entered as the signed-in
+		// player would enter it.
+		details.GiftButtonTriggered();
+		Assert.Equal( "You need to connect to Facebook to gift koi. Connect now?", Answer( "No" ) );
+		ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
+		gifting.SetContext( spare );
+		GameController.Obj.screenNavigator.PushScreen( gifting );
+		ListCollectionBaseClass friends = (ListCollectionBaseClass)Program.Field( gifting, "_listCollection" );
+		ListItemAddFriendClass item = null;
+		Assert.True( TestGame.RunUntil( () => ( item = friends.GetComponentsInChildren<ListItemAddFriendClass>().FirstOrDefault( i => ( (ListItemDataFriendClass)i.Data )?.UserProfile == friend ) ) != null, 300 ) );
+		Assert.Equal( spare.DisplayName, Label( gifting, "_giftNameLabelText" ) );
+
+		item.ActionButtonHandler();
+		Assert.Equal( "The koi was successfully delivered", Answer( "Ok" ) );
+		Assert.DoesNotContain( spare, data.FishList );
+		Assert.False( TestGame.Server.Player.Fish.ContainsKey( spare.Fid ) );
+		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+	}
+
+	[Fact]
+	public void KoiThatMayNotGoAreKeptAndAReleasedKoiGoes()
+	{
+		Scene();
+		GameDataClass data = GameClass.Obj.GameData;
+		ScreenFishDetailsClass details = Details( Slot( data.GetFish( 1 ) ) );
+		bool last = data.FishList.Count == 1;
+		details.ReleaseButtonTriggered();
+		Assert.Equal( last ? "You cannot release your last koi!" : "You cannot release this Koi, it was a gift!", Answer( "Ok" ) );
+		details.GiftButtonTriggered();
+		Assert.Equal( last ? "You cannot give away your last koi!" : "You cannot give away this Koi, it was a gift!", Answer( "Ok" ) );
+
+		GeneticsClass hatched = Hatched();
+		details = Details( Slot( hatched ) );
+		details.GiftButtonTriggered();
+		Assert.Equal( "Only level 10 or lower koi can be gifted!", Answer( "Ok" ) );
+		details.ReleaseButtonTriggered();
+		Assert.Equal( "This koi will be permanently removed. Do you wish to release this koi?", Answer( "Yes" ) );
+		Assert.DoesNotContain( hatched, data.FishList );
+		Assert.NotSame( hatched, data.CurrentPondFish );
+		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+	}
+
+	// A koi hatched from an egg, given to the game as the server's hatch answer gives it (the server stand-in does not
+	// hatch eggs), at a level too high to be gifted: the game adds it to the slots.
+	private static GeneticsClass Hatched()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		GeneticsClass hatched = data.FishList.FirstOrDefault( f => f.Fid >= 1000 );
+		if( hatched == null )
+		{
+			Assert.True( data.FishList.Count < data.FishSlotCount );
+			hatched = GeneticsClass.MakeFromString( "1000~1~2~5~1^10^1~1^10^1~0^0^0~1^10^1~100000~100~0~" + GameClass.Obj.ServerTimeNow + "~1-0^0-0^0-0^0-0~0" );
+			GameClass.Obj.AddNewFishToSlots( hatched );
+		}
+		return hatched;
+	}
+
+	private static int Slot( GeneticsClass inKoi )
+	{
+		return GameClass.Obj.GameData.FishList.OrderBy( f => f.Fid ).ToList().IndexOf( inKoi );
+	}
+
+	// The koi chosen from its details swims in the pond.
+	private static void Choose( GeneticsClass inKoi )
+	{
+		( (RipplingButtonClass)Program.Field( Details( Slot( inKoi ) ), "PlayButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish != null && PondClass.Obj.Fish.Genetics == inKoi, 300 ) );
+	}
+
+	// The alert shown: its message, after pressing the given button.
+	private static string Answer( string inButton )
+	{
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Buttons.Length > 0 ), 300 ) );
+		AlertClass alert = AlertManager.Alerts.Last( a => a.Buttons.Length > 0 );
+		alert.PressButton( inButton );
+		return alert.Message;
+	}
+
+	private static string Label( Component inOwner, string inField )
+	{
+		return ( (Text)Program.Field( inOwner, inField ) ).text;
+	}
+
+	// A random koi bought as the shop buys one: the server makes it and the game adds it to the slots.
+	private static GeneticsClass BoughtKoi()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		List<GeneticsClass> before = data.FishList.ToList();
+		Assert.NotNull( GameShopClass.BuyItem( "NKO", "|0", GameClass.Obj.ItemData["items"].Children.First( i => i["id"].Value == "NKO" )["price"].AsInt, -1, ServerInterfaceClass.DeliveryType.Guaranteed ) );
+		Assert.True( TestGame.RunUntil( () => data.FishList.Count > before.Count, 300 ) );
+		return data.FishList.Except( before ).Single();
+	}
+
+	// A friend added as the add-friends popup adds one: the server pairs the social id with a player.
+	private static UserProfileClass NewFriend()
+	{
+		GameFriendsClass.AddFriend( "koi-friend" );
+		Assert.StartsWith( "You have added", Answer( "Ok" ) );
+		return GameClass.Obj.GameData.FriendsProfiles.Single( f => f.PlatformId == "koi-friend" );
+	}
+
+	// The slots screen, then the details of the koi in the given slot, tapped.
+	private static ScreenFishDetailsClass Details( int inSlot )
+	{
+		Scene();
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		ScreenFishSlotsClass slots = GameController.Obj.GetScreen<ScreenFishSlotsClass>();
+		nav.ResetStackToScreen( typeof( ScreenPondClass ) );
+		nav.Push( typeof( ScreenFishSlotsClass ) );
+		Assert.True( TestGame.RunUntil( () => slots.ListCollection.NumItemsWithData == GameClass.Obj.GameData.FishSlotCount + 1, 300 ) );
+		slots.ListCollection.GetItem( inSlot ).ButtonEvent.Invoke();
+		Assert.True( TestGame.RunUntil( () => !nav.IsInTransition && nav.activeScreen is ScreenFishDetailsClass, 300 ) );
+		return (ScreenFishDetailsClass)nav.activeScreen;
+	}
+
+	// What the scene and prefabs give these screens that the filled scene does not: their own koi pictures, images,
+	// lists of parts and list items.
+	private static void Scene()
+	{
+		TestGame.Play();
+		if( ( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ) ).Any( p => p.name == "ListItemFishSlot" ) )
+			return;
+		ListItemFishSlotClass slot = TestGame.Prefab<ListItemFishSlotClass>( "ListItemFishSlot" );
+		slot.gameObject.AddComponent<LayoutElement>();
+		Koi( slot, "_uiKoi" );
+		foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ).Where( g => g.GetComponent<Image>() == null ) )
+			gauge.gameObject.AddComponent<Image>();
+		ScreenFishDetailsClass details = GameController.Obj.GetScreen<ScreenFishDetailsClass>();
+		Koi( details, "_fish" );
+		( (InputField)Program.Field( details, "FishNameTextInput" ) ).gameObject.AddComponent<Image>();
+		Parts<Toggle>( details, "PortalSymbols", 8 );
+		Parts<Button>( details, "AbilityBoostButtons", 2 );
+		Parts<Toggle>( details, "AbilityInfoButtons", 3 );
+		foreach( StatBarClass bar in Parts<StatBarClass>( details, "ProgressBarList", 3 ) )
+			( (RectTransform)Program.Field( bar, "ValueBar" ) ).gameObject.AddComponent<Image>();
+		Parts<Text>( details, "ProgressValueMax", 3 );
+		foreach( PulsingButtonClass point in Parts<PulsingButtonClass>( details, "ProgressAddPoint", 3 ) )
+			Program.Child<Text>( point.gameObject, "Plus" );
+		PulsingButtonClass reset = (PulsingButtonClass)Program.Field( details, "AbilityPointsResetButton" );
+		reset.gameObject.AddComponent<Image>();
+		Program.Child<Image>( reset.gameObject, "Icon" );
+		ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
+		Koi( gifting, "_fish" );
+		ListCollectionFriendsClass friends = (ListCollectionFriendsClass)Program.Field( gifting, "_listCollection" );
+		ListItemAddFriendClass friend = TestGame.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" );
+		friend.gameObject.AddComponent<LayoutElement>();
+		Program.SetField( friends, "_listItemFriendPrefab", friend.gameObject );
+		foreach( ListCollectionBaseClass list in new[] { GameController.Obj.GetScreen<ScreenFishSlotsClass>().ListCollection, friends } )
+		{
+			list.Initialise();
+			foreach( ListItemBaseClass item in list.GetComponentsInChildren<ListItemBaseClass>( true ).Where( i => i.GetType() == typeof( ListItemBaseClass ) ) )
+			{
+				list.RemoveItem( item );
+				Object.DestroyImmediate( item.gameObject );
+			}
+		}
+	}
+
+	// The koi drawn in the interface: a copy of the koi prefab.
+	private static void Koi( Component inOwner, string inField )
+	{
+		Transform koi = PrefabInstantiator.Obj.MakeKoi().transform;
+		koi.SetParent( inOwner.transform );
+		Program.SetField( inOwner, inField, koi.GetComponent<FishAnimationClass>() );
+	}
+
+	// A list the scene fills with the screen's own parts.
+	private static List<T> Parts<T>( Component inScreen, string inField, int inCount ) where T : Component
+	{
+		List<T> parts = (List<T>)Program.Field( inScreen, inField );
+		for( int i = parts.Count; i < inCount; ++i )
+			parts.Add( TestGame.Fill( Program.Child<T>( inScreen.gameObject, inField + i ) ) );
+		return parts;
+	}
+}
