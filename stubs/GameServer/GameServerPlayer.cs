@@ -167,6 +167,7 @@ namespace GameServer
 			case "CLAIM_FIRST_DECORATION": Own((int)_itemData["FirstFreeDecorationId"]); break;
 			case "CLAIM_INCENTIVISED_REWARD": ++RewardedAdViews; break;
 			case "NUKE_INBOX_ITEM": Inbox.Remove(rest); break;
+			case "NUKE_FISH": Fish.Remove(int.Parse(parts[1])); break;
 			case "CLAIM_INBOX_ITEM": ClaimInboxItem(rest, inReply); break;
 			case "BUY": Buy(parts, inReply); break;
 			}

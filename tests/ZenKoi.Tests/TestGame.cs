@@ -190,7 +190,7 @@ public static class TestGame
 
 	private static bool FromPrefab( Type inType )
 	{
-		return inType.IsSubclassOf( typeof( ListItemBaseClass ) ) || inType.IsSubclassOf( typeof( CutsceneBaseClass ) ) || inType == typeof( ZenPondDecorationClass );
+		return typeof( ListItemBaseClass ).IsAssignableFrom( inType ) || inType.IsSubclassOf( typeof( CutsceneBaseClass ) ) || inType == typeof( ZenPondDecorationClass );
 	}
 
 	// Gives each empty serialized field what the scene would: a child object, one component of each of the game's
