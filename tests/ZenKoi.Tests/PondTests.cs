@@ -6,87 +6,77 @@ using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
-// Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up) and the main scene the pond jobs share.
+// Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up), and the pond's parts the pond jobs share.
 public static class PondScene
 {
-	public static GameObject Root;
+	private static bool _completed;
 
-	// The main scene as Unity would load it (GameController, the screen canvases with the pond screen and the popups
-	// the pond opens, the pond with its holders, the prefabs): its GameController starts the game with the server's
-	// data, and the new player's IAP notice is answered.
+	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the
+	// koi prefab's eyes, fins and tail, the prey, egg and crafting prefabs, the pond's click tap, floor, portal symbols and level gauge's image,
+	// the crafting popup's rows and the new egg popup's offspring koi. The pools the game fills from the prefabs at
+	// its start are filled again, and the pond is given the parts it found at its start.
 	public static void Open()
 	{
-		if( Root != null )
+		TestGame.Play();
+		if( _completed )
 			return;
-		TestGame.Boot();
-		Root = new GameObject( "MainScene" );
-		SceneManager.MoveGameObjectToScene( Root, SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ) );
-		Root.SetActive( false );
-		GameController controller = Make<GameController>( Root, "GameController" );
-		controller.ScreenCanvas = Make<Canvas>( Root, "ScreenCanvas", 0, typeof( ScreenNavigator ) );
-		controller.PopupCanvas = Make<Canvas>( Root, "PopupCanvas" );
-		Program.SetField( controller.ScreenCanvas.GetComponent<ScreenNavigator>(), "_canvases", new[] { controller.ScreenCanvas, controller.PopupCanvas } );
-		GameObject screens = controller.ScreenCanvas.gameObject;
-		GameObject pondScreen = Make<ScreenPondClass>( screens, "Screen_Pond" ).gameObject;
-		Make<Image>( Make<FullScreenCircularGaugeClass>( pondScreen, "Gauge" ).gameObject, "Fill" );
-		Make<InfoPanelControllerClass>( pondScreen, "InfoPanels", 2, typeof( Button ) );
-		GameObject header = Make<ScreenPondHeaderClass>( pondScreen, "Header" ).gameObject;
-		GameObject level = Make<LevelGaugeClass>( header, "LevelGauge" ).gameObject;
-		Make<Gauge>( level, "Gauge", 0, typeof( Image ) );
-		Make<Text>( level, "LevelNumber" );
-		Make<HeaderPreyHintClass>( header, "PreyHint" );
-		HeaderDragonPointsClass points = Make<HeaderDragonPointsClass>( header, "DragonPoints", 0, typeof( Button ) );
-		Program.SetField( points, "_label", Make<Text>( points.gameObject, "Label" ) );
-		Program.SetField( points, "_tooltipText", Make<Text>( Child( points.gameObject, "Tooltip" ), "Text" ) );
-		Make<TextRiser>( pondScreen, "TextRiser", 0, typeof( Text ) );
-		Make<GemCraftingButtonControllerClass>( pondScreen, "GemButton", 0, typeof( Image ), typeof( Button ) );
-		Child( pondScreen, "DamageFrame", typeof( Image ), typeof( DamageFrameClass ) );
-		Make<ScreenMainMenuClass>( screens, "Screen_MainMenu", 0 );
-		Make<PopupVideoAdWatchedClass>( controller.PopupCanvas.gameObject, "Popup_VideoAdWatched", 0 );
-		PopupLevelUnlockClass crafting = Make<PopupLevelUnlockClass>( controller.PopupCanvas.gameObject, "Popup_LevelUnlock", 1 );
+		_completed = true;
+		GameObject koi = Array.Find( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ), p => p.name == "Koi" );
+		Transform[] bones = koi.GetComponentInChildren<SkinnedMeshRenderer>( true ).bones;
+		Child( bones[0].gameObject, "EyeSpriteClosed", typeof( SpriteRenderer ) );
+		Child( bones[0].gameObject, "EyeSpriteOpen", typeof( SpriteRenderer ) );
+		Child( bones[1].gameObject, "FinSprite1", typeof( SpriteRenderer ), typeof( FishFinClass ) );
+		Child( bones[1].gameObject, "FinSprite2", typeof( SpriteRenderer ), typeof( FishFinClass ) );
+		Child( Child( Child( bones[bones.Length - 1].gameObject, "TailHolder" ), "TailClass", typeof( SpriteRenderer ) ), "TailGlow", typeof( SpriteRenderer ) );
+		TestGame.Prefab<PreyDartClass>( "PreyDart" );
+		TestGame.Prefab<PreyJellyClass>( "PreyJelly" );
+		TestGame.Prefab<EggClass>( "EggForScene" );
+		TestGame.Prefab<Image>( "UnlockPreyUI" );
+		TestGame.Prefab<Image>( "UnlockPortalUI" );
+		Child( TestGame.Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol", typeof( Image ) );
+
+		PondClass pond = PondClass.Obj;
+		GameObject tap = Child( (GameObject)Program.Field( pond, "_clickTapHolder" ), "ClickTap" );
+		tap.SetActive( false );
+		Program.SetField( pond, "_pondClickTap", TestGame.Fill( tap.AddComponent<ClickTapClass>() ) );
+		tap.SetActive( true );
+		Program.SetField( pond, "_floorCircle", Child( pond.gameObject, "Floor", typeof( FloorTexturedClass ) ).GetComponent<FloorTexturedClass>() );
+		for( int i = 0; i < 2; ++i )
+			TestGame.Fill( Child( (GameObject)Program.Field( pond, "_symbolHolder" ), "Portal" + i, typeof( DecorationPondSymbolClass ) ).GetComponent<DecorationPondSymbolClass>() );
+		DecoratorManagerClass.Obj.InitialisePools();
+		foreach( Gauge gauge in ScreenPondClass.Obj.GetComponentsInChildren<Gauge>( true ) )
+			if( gauge.GetComponent<Image>() == null )
+				gauge.gameObject.AddComponent<Image>();
+		typeof( PreyManagerClass ).GetField( "_preyPools", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, null );
+		PreyManagerClass.InitialisePreyPools( pond );
+
+		PopupLevelUnlockClass crafting = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
 		for( int i = 0; i < 4; ++i )
 		{
-			CraftPanelClass row = Make<CraftPanelClass>( crafting.gameObject, "Row" + i );
-			Make<Text>( row.CraftButton.gameObject, "Label" );
+			CraftPanelClass row = Child( crafting.gameObject, "Row" + i, typeof( CraftPanelClass ) ).GetComponent<CraftPanelClass>();
+			row.Slot01 = Child( row.gameObject, "Slot01" );
+			row.Slot02 = Child( row.gameObject, "Slot02" );
+			row.Slot03 = Child( row.gameObject, "Slot03" );
+			row.ImagePlus = Child( row.gameObject, "Plus" );
+			row.ImageTick = Child( row.gameObject, "Tick" );
+			row.Count01 = Child( row.gameObject, "Count01", typeof( Text ) ).GetComponent<Text>();
+			row.Count02 = Child( row.gameObject, "Count02", typeof( Text ) ).GetComponent<Text>();
+			row.Glowline = Child( row.gameObject, "Glowline", typeof( Image ) ).GetComponent<Image>();
+			row.CraftButton = Child( row.gameObject, "CraftButton", typeof( PulsingButtonClass ) ).GetComponent<PulsingButtonClass>();
+			Child( row.CraftButton.gameObject, "Label", typeof( Text ) );
+			row.SlotImages = new System.Collections.Generic.List<GameObject>();
 			( (System.Collections.Generic.List<CraftPanelClass>)Program.Field( crafting, "_unlockEquationRowList" ) ).Add( row );
 		}
 
-		GameObject prefabs = Child( Root, "Prefabs" );
-		prefabs.SetActive( false );
-		GameObject koi = Koi( prefabs );
-		PopupNewEggClass newEgg = Make<PopupNewEggClass>( controller.PopupCanvas.gameObject, "Popup_NewEgg", 3 );
-		GameObject diagram = ( (PossibleOffspringsDiagramClass)Program.Field( newEgg, "_offspringsDiagram" ) ).gameObject;
+		PossibleOffspringsDiagramClass diagram = (PossibleOffspringsDiagramClass)Program.Field( GameController.Obj.GetPopup<PopupNewEggClass>(), "_offspringsDiagram" );
+		foreach( FishAnimationClass blank in diagram.GetComponentsInChildren<FishAnimationClass>( true ) )
+			UnityEngine.Object.DestroyImmediate( blank.gameObject );
 		for( int i = 0; i < 10; ++i )
 		{
-			GameObject slot = Child( diagram, "Fish" + i );
+			GameObject slot = Child( diagram.gameObject, "Fish" + i );
 			UnityEngine.Object.Instantiate( koi, slot.transform );
 			Child( slot, "Tick", typeof( Image ) );
 		}
-		Program.SetField( Make<PrefabInstantiator>( Root, "PrefabInstantiator" ), "_prefabs", new[] {
-			koi, Make<EggClass>( prefabs, "EggForScene" ).gameObject,
-			Child( prefabs, "UiImage", typeof( Image ), typeof( EasyMonoBehaviour ) ),
-			Child( prefabs, "UnlockPreyUI", typeof( Image ) ), Child( prefabs, "UnlockPortalUI", typeof( Image ) ),
-			Child( Child( prefabs, "UnlockGemUI", typeof( Image ) ), "Symbol", typeof( Image ) ).transform.parent.gameObject,
-			Animated( Child( prefabs, "YieldEgg", typeof( YieldEggAnimationClass ) ) ),
-			Animated( Child( prefabs, "PreyDart", typeof( PreyDartClass ), typeof( SpriteRenderer ) ) ),
-			Animated( Child( prefabs, "PreyJelly", typeof( PreyJellyClass ), typeof( SpriteRenderer ) ) ) } );
-
-		PondClass pond = Make<PondClass>( Root, "Pond" );
-		pond.GetComponentInChildren<PondBoundaryClass>( true ).gameObject.AddComponent<MeshRenderer>();
-		Program.SetField( Make<ClickTapClass>( (GameObject)Program.Field( pond, "_clickTapHolder" ), "ClickTap" ), "_material", new Material( (Shader)null ) );
-		Make<FloorTexturedClass>( pond.gameObject, "Floor" );
-		for( int i = 0; i < 2; ++i )
-			Make<DecorationPondSymbolClass>( (GameObject)Program.Field( pond, "_symbolHolder" ), "Portal" + i );
-		Program.SetField( controller, "_pondObj", pond );
-		foreach( ParticleSystem particles in Root.GetComponentsInChildren<ParticleSystem>( true ) )
-			particles.gameObject.AddComponent<ParticleSystemRenderer>();
-		foreach( Renderer renderer in Root.GetComponentsInChildren<Renderer>( true ) )
-			renderer.sharedMaterial = new Material( (Shader)null );
-		Root.SetActive( true );
-
-		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count > 0, 600 ) );
-		AlertManager.Alerts[0].PressButton( 0 );
-		Assert.True( TestGame.RunUntil( () => PondClass.Obj.isInitialised, 60 ) );
 	}
 
 	// The player's koi are these, the first in the pond: the pond starts over with it as when a koi is chosen.
@@ -126,72 +116,15 @@ public static class PondScene
 		Engine.Frame();
 	}
 
-	// A component on a new child object, its serialized fields filled as the scene's prefab holds them: objects by
-	// children of their types (to the given depth), lists and arrays empty. The screen panels' optional header parts stay empty.
-	public static T Make<T>( GameObject inParent, string inName, int inDepth = 2, params Type[] inBeside ) where T : Component
-	{
-		return (T)Make( typeof( T ), inParent, inName, inDepth, inBeside );
-	}
-
-	private static Component Make( Type inType, GameObject inParent, string inName, int inDepth, params Type[] inBeside )
-	{
-		GameObject go = Child( inParent, inName, inBeside );
-		Component c = go.AddComponent( inType );
-		for( Type t = inType; t.Assembly == typeof( PondClass ).Assembly && t != typeof( ScreenPanelBaseClass ); t = t.BaseType )
-			foreach( FieldInfo f in t.GetFields( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
-			{
-				if( !( f.IsPublic || f.IsDefined( typeof( SerializeField ), false ) ) || f.GetValue( c ) != null )
-					continue;
-				bool shown = !f.IsDefined( typeof( HideInInspector ), false ) && inDepth > 0;
-				if( f.FieldType.IsArray )
-					f.SetValue( c, Array.CreateInstance( f.FieldType.GetElementType(), 0 ) );
-				else if( f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof( System.Collections.Generic.List<> ) )
-					f.SetValue( c, Activator.CreateInstance( f.FieldType ) );
-				else if( shown && f.FieldType == typeof( GameObject ) )
-					f.SetValue( c, Child( go, f.Name ) );
-				else if( shown && typeof( Component ).IsAssignableFrom( f.FieldType ) && !f.FieldType.IsAbstract )
-					f.SetValue( c, Make( f.FieldType, go, f.Name, inDepth - 1 ) );
-			}
-		return c;
-	}
-
 	private static GameObject Child( GameObject inParent, string inName, params Type[] inComponents )
 	{
 		GameObject go = new GameObject( inName, inComponents );
 		go.transform.SetParent( inParent.transform );
 		return go;
 	}
-
-	// A prefab that carries its animation clip.
-	private static GameObject Animated( GameObject inPrefab )
-	{
-		inPrefab.AddComponent<AnimationAddOn>();
-		inPrefab.AddComponent<Animation>().clip = new AnimationClip { name = inPrefab.name };
-		return inPrefab;
-	}
-
-	// The koi prefab: its animation over a skinned mesh whose bones hold the eyes, fins and tail.
-	private static GameObject Koi( GameObject inHolder )
-	{
-		GameObject koi = Child( inHolder, "Koi", typeof( FishAnimationClass ) );
-		SkinnedMeshRenderer skin = Child( koi, "Skin", typeof( SkinnedMeshRenderer ) ).GetComponent<SkinnedMeshRenderer>();
-		GameObject spine = Child( koi, "Spine" );
-		Transform[] bones = new Transform[4];
-		for( int i = 0; i < bones.Length; ++i )
-		{
-			bones[i] = Child( spine, "Bone" + i ).transform;
-			bones[i].localPosition = new Vector3( -10f * i, 0f, 0f );
-		}
-		skin.bones = bones;
-		Child( bones[0].gameObject, "EyeSpriteClosed", typeof( SpriteRenderer ) );
-		Child( bones[0].gameObject, "EyeSpriteOpen", typeof( SpriteRenderer ) );
-		Child( bones[1].gameObject, "FinSprite1", typeof( SpriteRenderer ), typeof( FishFinClass ) );
-		Child( bones[1].gameObject, "FinSprite2", typeof( SpriteRenderer ), typeof( FishFinClass ) );
-		Child( Child( Child( bones[3].gameObject, "TailHolder" ), "TailClass", typeof( SpriteRenderer ) ), "TailGlow", typeof( SpriteRenderer ) );
-		return koi;
-	}
 }
 
+[Collection( "Played game" )]
 public class PondTests
 {
 	private readonly ITestOutputHelper _out;
