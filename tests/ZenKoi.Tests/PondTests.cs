@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 // Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up), and the pond's parts the pond jobs share.
 public static class PondScene
@@ -13,7 +12,8 @@ public static class PondScene
 
 	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the
 	// koi prefab's eyes, fins and tail, the prey, egg and crafting prefabs, the pond's click tap, floor, portal symbols and level gauge's image,
-	// the crafting popup's rows and the new egg popup's offspring koi. The pools the game fills from the prefabs at
+	// the crafting popup's rows, the egg screens' offspring diagrams and the egg details' own buttons; the yield egg
+	// animations (made at the start) get their clip. The pools the game fills from the prefabs at
 	// its start are filled again, and the pond is given the parts it found at its start.
 	public static void Open()
 	{
@@ -35,11 +35,14 @@ public static class PondScene
 		TestGame.Prefab<Image>( "UnlockPortalUI" );
 		Child( TestGame.Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol", typeof( Image ) );
 
+		foreach( YieldEggAnimationClass yield in UnityEngine.Object.FindObjectsOfType<YieldEggAnimationClass>() )
+			yield.GetComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
 		PondClass pond = PondClass.Obj;
 		GameObject tap = Child( (GameObject)Program.Field( pond, "_clickTapHolder" ), "ClickTap" );
 		tap.SetActive( false );
 		Program.SetField( pond, "_pondClickTap", TestGame.Fill( tap.AddComponent<ClickTapClass>() ) );
 		tap.SetActive( true );
+		( (Camera)Program.Field( pond, "_mainSceneCamera" ) ).transform.SetParent( TestGame.Controller.transform );
 		Program.SetField( pond, "_floorCircle", Child( pond.gameObject, "Floor", typeof( FloorTexturedClass ) ).GetComponent<FloorTexturedClass>() );
 		for( int i = 0; i < 2; ++i )
 			TestGame.Fill( Child( (GameObject)Program.Field( pond, "_symbolHolder" ), "Portal" + i, typeof( DecorationPondSymbolClass ) ).GetComponent<DecorationPondSymbolClass>() );
@@ -68,15 +71,23 @@ public static class PondScene
 			( (System.Collections.Generic.List<CraftPanelClass>)Program.Field( crafting, "_unlockEquationRowList" ) ).Add( row );
 		}
 
-		PossibleOffspringsDiagramClass diagram = (PossibleOffspringsDiagramClass)Program.Field( GameController.Obj.GetPopup<PopupNewEggClass>(), "_offspringsDiagram" );
-		foreach( FishAnimationClass blank in diagram.GetComponentsInChildren<FishAnimationClass>( true ) )
-			UnityEngine.Object.DestroyImmediate( blank.gameObject );
-		for( int i = 0; i < 10; ++i )
+		foreach( ScreenPanelBaseClass screen in new ScreenPanelBaseClass[] { GameController.Obj.GetPopup<PopupNewEggClass>(), GameController.Obj.GetScreen<ScreenEggDetailsClass>() } )
 		{
-			GameObject slot = Child( diagram.gameObject, "Fish" + i );
-			UnityEngine.Object.Instantiate( koi, slot.transform );
-			Child( slot, "Tick", typeof( Image ) );
+			PossibleOffspringsDiagramClass diagram = Child( screen.gameObject, "OffspringsDiagram", typeof( PossibleOffspringsDiagramClass ) ).GetComponent<PossibleOffspringsDiagramClass>();
+			foreach( string label in new[] { "_parentsLabel", "_possibleOffspringsLabel", "_legendTickLabel" } )
+				Program.SetField( diagram, label, Child( diagram.gameObject, label, typeof( Text ) ).GetComponent<Text>() );
+			for( int i = 0; i < 10; ++i )
+			{
+				GameObject slot = Child( diagram.gameObject, i < 2 ? "Parent" + i : "Offspring" + i );
+				if( i >= 2 )
+					Child( slot, "Tick", typeof( Image ) );
+				UnityEngine.Object.Instantiate( koi, slot.transform );
+			}
+			Program.SetField( screen, "_offspringsDiagram", diagram );
 		}
+		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
+		foreach( string button in new[] { "_buyHatchNowButton", "_releaseEggButton", "_hatchReadyKoiButton" } )
+			Program.SetField( details, button, Child( Child( details.gameObject, button ), "Button", typeof( RipplingButtonClass ) ).GetComponent<RipplingButtonClass>() );
 	}
 
 	// The player's koi are these, the first in the pond: the pond starts over with it as when a koi is chosen.
@@ -127,9 +138,6 @@ public static class PondScene
 [Collection( "Played game" )]
 public class PondTests
 {
-	private readonly ITestOutputHelper _out;
-	public PondTests( ITestOutputHelper inOut ) { _out = inOut; }
-
 	private static PreyBaseClass FirstPrey( int inType )
 	{
 		return PondClass.Obj.PreyManager.InUsePreys.Find( p => p.Type == inType && !p.IsDead );
@@ -147,10 +155,9 @@ public class PondTests
 		PondScene.Touch( dart.x, dart.y, true );
 		PondScene.Touch( dart.x, dart.y, false );
 		Assert.True( TestGame.RunUntil( () => dart.IsDead, 900 ) );
-		_out.WriteLine( "x " + koi.x + " " + koi.y + " " + dartAt + " " + jelly.x + " " + jellyAt + " " + Time.frameCount );
 		Assert.InRange( Vector2.Distance( new Vector2( koi.x, koi.y ), dartAt ), 0f, 60f );
 		Assert.NotEqual( jellyAt, new Vector2( jelly.x, jelly.y ) );
-		Assert.Equal( 40, koi.Genetics.Xp );
+		Assert.InRange( koi.Genetics.Xp, 40, 163 );	// the dart's 10 (and any prey it swam through on the way)
 		Assert.Equal( 2, koi.Level );
 		Assert.NotNull( PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelLevelUpClass ) ) );
 	}

@@ -151,7 +151,7 @@ public class PossibleOffspringsDiagramClass : MonoBehaviour
 			FishAnimationClass offspring = null;
 			if( _tickImageUiList.Count > i && _tickImageUiList[i] != null )
 			{
-				tickImage = _tickImageUiList[i].GetComponentInChildren<Image>();
+				tickImage = _tickImageUiList[i].GetComponentInChildren<Image>(true);
 				offspring = _possibleOffsprings[i];
 		        offspring.Initialise(permutation.SkinPatternIndex, permutation.ColourBaseIndex, permutation.ColourSpotIndex, false, false, true);
 				offspring.gameObject.SetActive(true);

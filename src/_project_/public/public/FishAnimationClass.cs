@@ -301,7 +301,7 @@ public class FishAnimationClass : EasyMonoBehaviour {
 	private SkinnedMeshRenderer SkinRenderer {
 		get {
 			if (this._skinRendererForGetterOnly == null) {
-				this._skinRendererForGetterOnly = base.GetComponentInChildren<SkinnedMeshRenderer>();
+				this._skinRendererForGetterOnly = base.GetComponentInChildren<SkinnedMeshRenderer>(true);
 			}
 			return this._skinRendererForGetterOnly;
 		}
