@@ -10,11 +10,11 @@ public static class PondScene
 {
 	private static bool _completed;
 
-	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the
-	// koi prefab's eyes, fins and tail, the prey, egg and crafting prefabs, the pond's click tap, floor, portal symbols and level gauge's image,
-	// the crafting popup's rows, the egg screens' offspring diagrams and the egg details' own buttons; the yield egg
-	// animations (made at the start) get their clip. The pools the game fills from the prefabs at
-	// its start are filled again, and the pond is given the parts it found at its start.
+	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the prey
+	// and crafting prefabs, the pond's floor, portal symbols and level gauge's image, the crafting popup's rows, the egg
+	// screens' offspring diagrams and the egg details' own buttons (the shared ones sit under other screens). The yield
+	// egg animations (made at the start) get their clip; the main camera leaves the pond, which hides with its screen.
+	// The prey pools the game fills at its start are filled again, and the pond is given the floor it looked for then.
 	public static void Open()
 	{
 		TestGame.Play();
@@ -22,15 +22,8 @@ public static class PondScene
 			return;
 		_completed = true;
 		GameObject koi = Array.Find( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ), p => p.name == "Koi" );
-		Transform[] bones = koi.GetComponentInChildren<SkinnedMeshRenderer>( true ).bones;
-		Child( bones[0].gameObject, "EyeSpriteClosed", typeof( SpriteRenderer ) );
-		Child( bones[0].gameObject, "EyeSpriteOpen", typeof( SpriteRenderer ) );
-		Child( bones[1].gameObject, "FinSprite1", typeof( SpriteRenderer ), typeof( FishFinClass ) );
-		Child( bones[1].gameObject, "FinSprite2", typeof( SpriteRenderer ), typeof( FishFinClass ) );
-		Child( Child( Child( bones[bones.Length - 1].gameObject, "TailHolder" ), "TailClass", typeof( SpriteRenderer ) ), "TailGlow", typeof( SpriteRenderer ) );
 		TestGame.Prefab<PreyDartClass>( "PreyDart" );
 		TestGame.Prefab<PreyJellyClass>( "PreyJelly" );
-		TestGame.Prefab<EggClass>( "EggForScene" );
 		TestGame.Prefab<Image>( "UnlockPreyUI" );
 		TestGame.Prefab<Image>( "UnlockPortalUI" );
 		Child( TestGame.Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol", typeof( Image ) );
@@ -38,10 +31,6 @@ public static class PondScene
 		foreach( YieldEggAnimationClass yield in UnityEngine.Object.FindObjectsOfType<YieldEggAnimationClass>() )
 			yield.GetComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
 		PondClass pond = PondClass.Obj;
-		GameObject tap = Child( (GameObject)Program.Field( pond, "_clickTapHolder" ), "ClickTap" );
-		tap.SetActive( false );
-		Program.SetField( pond, "_pondClickTap", TestGame.Fill( tap.AddComponent<ClickTapClass>() ) );
-		tap.SetActive( true );
 		( (Camera)Program.Field( pond, "_mainSceneCamera" ) ).transform.SetParent( TestGame.Controller.transform );
 		Program.SetField( pond, "_floorCircle", Child( pond.gameObject, "Floor", typeof( FloorTexturedClass ) ).GetComponent<FloorTexturedClass>() );
 		for( int i = 0; i < 2; ++i )
