@@ -5,7 +5,7 @@ using Xunit;
 // Jobs 3 and 4: breeding koi and laying eggs; incubating and hatching eggs. The game server stand-in offers no mates
 // and hatches no eggs: its answers for those (partner, MATE, EGG) are handed to the game's tick handler.
 [Collection( "Played game" )]
-public class EggTests
+public class EggTests : PondScene.Kept
 {
 	private static YieldEggAnimationClass HatchAnimation()
 	{
@@ -128,6 +128,5 @@ public class EggTests
 		data.EggList.RemoveAt( 0 );
 		PondScene.Enter( koi );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelEggsListFullClass ) ) == null, 120 ) );
-		data.EggList.Clear();
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -28,8 +27,8 @@ public static class PondScene
 		TestGame.Prefab<Image>( "UnlockPortalUI" );
 		Child( TestGame.Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol", typeof( Image ) );
 
-		foreach( YieldEggAnimationClass yield in UnityEngine.Object.FindObjectsOfType<YieldEggAnimationClass>() )
-			yield.GetComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
+		foreach( string yield in new[] { "_eggToFishAnimation", "_portalOpenAnimation" } )
+			( (YieldEggAnimationClass)typeof( PondClass ).GetField( yield, BindingFlags.Static | BindingFlags.NonPublic ).GetValue( null ) ).GetComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
 		PondClass pond = PondClass.Obj;
 		( (Camera)Program.Field( pond, "_mainSceneCamera" ) ).transform.SetParent( TestGame.Controller.transform );
 		Program.SetField( pond, "_floorCircle", Child( pond.gameObject, "Floor", typeof( FloorTexturedClass ) ).GetComponent<FloorTexturedClass>() );
@@ -79,6 +78,34 @@ public static class PondScene
 			Program.SetField( details, button, Child( Child( details.gameObject, button ), "Button", typeof( RipplingButtonClass ) ).GetComponent<RipplingButtonClass>() );
 	}
 
+	// The player's koi, the one in the pond and the eggs, put back when a test of the pond jobs is done.
+	public class Kept : IDisposable
+	{
+		private readonly GeneticsClass[] _koi;
+		private readonly GeneticsClass _current;
+		private readonly EggDataClass[] _eggs;
+
+		public Kept()
+		{
+			Open();
+			GameDataClass data = GameClass.Obj.GameData;
+			_koi = data.FishList.ToArray();
+			_current = data.CurrentPondFish;
+			_eggs = data.EggList.ToArray();
+		}
+
+		public void Dispose()
+		{
+			GameDataClass data = GameClass.Obj.GameData;
+			data.FishList.Clear();
+			data.FishList.AddRange( _koi );
+			data.CurrentPondFish = _current;
+			data.EggList.Clear();
+			data.EggList.AddRange( _eggs );
+			Input.SetMouseButton( 0, false );
+		}
+	}
+
 	// The player's koi are these, the first in the pond: the pond starts over with it as when a koi is chosen.
 	public static void Enter( params GeneticsClass[] inKoi )
 	{
@@ -125,7 +152,7 @@ public static class PondScene
 }
 
 [Collection( "Played game" )]
-public class PondTests
+public class PondTests : PondScene.Kept
 {
 	private static PreyBaseClass FirstPrey( int inType )
 	{
