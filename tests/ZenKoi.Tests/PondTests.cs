@@ -11,7 +11,7 @@ public static class PondScene
 
 	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the prey
 	// and crafting prefabs, the pond's floor, portal symbols and level gauge's image, the crafting popup's rows, the egg
-	// screens' offspring diagrams and the egg details' own buttons (the shared ones sit under other screens). The yield
+	// screens' offspring diagrams. The yield
 	// egg animations (made at the start) get their clip; the main camera leaves the pond, which hides with its screen.
 	// The prey pools the game fills at its start are filled again, and the pond is given the floor it looked for then.
 	public static void Open()
@@ -73,9 +73,6 @@ public static class PondScene
 			}
 			Program.SetField( screen, "_offspringsDiagram", diagram );
 		}
-		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
-		foreach( string button in new[] { "_buyHatchNowButton", "_releaseEggButton", "_hatchReadyKoiButton" } )
-			Program.SetField( details, button, Child( Child( details.gameObject, button ), "Button", typeof( RipplingButtonClass ) ).GetComponent<RipplingButtonClass>() );
 	}
 
 	// The player's koi, the one in the pond and the eggs, put back when a test of the pond jobs is done.
