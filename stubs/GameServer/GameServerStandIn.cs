@@ -77,7 +77,8 @@ namespace GameServer
 			_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			_listener.Start();
 			_rootUrl = "http://127.0.0.1:" + port + ROOT_PATH;
-			_thread = new Thread(Serve);
+			HttpListener listener = _listener;
+			_thread = new Thread(() => Serve(listener));
 			_thread.IsBackground = true;
 			_thread.Start();
 		}
@@ -91,9 +92,8 @@ namespace GameServer
 			}
 		}
 
-		private void Serve()
+		private void Serve(HttpListener listener)
 		{
-			HttpListener listener = _listener;
 			while (listener.IsListening)
 			{
 				HttpListenerContext context;

@@ -1,0 +1,319 @@
+// Job 8: the zen pond (My Pond unlocks; decorations are bought, placed, moved, edited and saved; a friend's pond is visited).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection( "Played game" )]
+public class ZenPondTests : IDisposable
+{
+	private const int LILY = 2;	// the item data's essence decoration
+
+	private readonly ScreenZenPondClass _screen;
+	private readonly ScreenNavigator _nav;
+	private readonly GameDataClass _data;
+	private readonly int _essence;
+	private readonly Type[] _stack;
+
+	public ZenPondTests()
+	{
+		_screen = Open();
+		_nav = GameController.Obj.screenNavigator;
+		_data = GameClass.Obj.GameData;
+		_essence = _data.EssenceCurrency;
+		_stack = Stack().Select( screen => screen.GetType() ).ToArray();
+	}
+
+	private static List<ScreenPanelBaseClass> Stack()
+	{
+		return (List<ScreenPanelBaseClass>)typeof( ScreenNavigator ).GetField( "_screenStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
+	}
+
+	// Cancels an edit (as the back button does) and leaves the screens as they were; the player's essence is as it was.
+	public void Dispose()
+	{
+		_data.EssenceCurrency = _essence;
+		if( ZenPondTouchHandlerClass.IsEditing )
+			_screen.BackButtonTriggeredHandler();
+		if( !Stack().Select( screen => screen.GetType() ).SequenceEqual( _stack ) )
+		{
+			_nav.ResetStackToScreen( _stack.Last() );
+			_nav.RewriteStack( _stack );
+		}
+		Assert.True( TestGame.RunUntil( () => !_nav.IsInTransition, 100 ) );
+		foreach( AlertClass alert in AlertManager.Alerts.ToArray() )
+			alert.Destroy();
+	}
+
+	// The zen pond as the main scene holds it, which TestGame.Play() does not build: its own object with the boundary
+	// and caustics drawn by mesh renderers, eight decoration layers, the decoration prefab (with its ripple and smoke
+	// particle prefabs), the screen's own edit buttons and essence header; the scene's camera outside the koi pond (it
+	// stays when the koi pond hides) and the koi prefab's boost particles. The player is past the intro (the koi pond
+	// holds the player's koi), as a player who reaches the zen pond is.
+	private static ScreenZenPondClass Open()
+	{
+		TestGame.Play();
+		ScreenZenPondClass screen = GameController.Obj.GetScreen<ScreenZenPondClass>();
+		if( PondClass.Obj.Fish == null )
+		{
+			GameClass.Obj.GameData.CurrentPondFish.GainXp( 1 );
+			if( PondClass.Obj.PartnerFish != null )
+				PondClass.Obj.RemovePartnerFish();
+			ScreenPondClass.Obj.SetActive( false, ScreenPanelBaseClass.Mode.None );
+			ScreenPondClass.Obj.SetActive( true, ScreenPanelBaseClass.Mode.None );
+			Engine.Frame();
+		}
+		ZenPondClass pond = (ZenPondClass)Program.Field( screen, "_myPond" );
+		if( pond.name == "ZenPond" )
+			return screen;
+		UnityEngine.Object.DestroyImmediate( pond.gameObject );
+		Camera camera = (Camera)Program.Field( PondClass.Obj, "_mainSceneCamera" );
+		camera.tag = "MainCamera";
+		camera.transform.SetParent( TestGame.Controller.transform );
+		FishAnimationClass koi = ( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ) ).First( p => p.name == "Koi" ).GetComponent<FishAnimationClass>();
+		foreach( GameObject boost in new[] { koi.speedParticle, koi.speedGlow, koi.agilityParticle, koi.agilityParticle2 } )
+			boost.AddComponent<ParticleSystem>();
+
+		GameObject go = new GameObject( "ZenPond" );
+		go.SetActive( false );
+		go.transform.SetParent( TestGame.Controller.transform );
+		pond = go.AddComponent<ZenPondClass>();
+		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( go, "PondBoundary" ) );
+		Program.SetField( pond, "_causticSprite", Drawn<WaterCausticClass>( go, "Caustic" ) );
+		Program.SetField( pond, "_colourGradient", Drawn<WaterCausticClass>( go, "ColourGradient" ) );
+		ZenPondDecorationManagerClass decorations = go.AddComponent<ZenPondDecorationManagerClass>();
+		Program.SetField( decorations, "_layerList", Enumerable.Range( 0, 8 ).Select( i => Program.Child<Transform>( go, "Layer" + i ) ).ToList() );
+		ZenPondDecorationClass prefab = TestGame.Prefab<ZenPondDecorationClass>( "Decoration" );
+		( (GameObject)Program.Field( prefab, "_rippleParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		( (GameObject)Program.Field( prefab, "_smokeParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		Program.SetField( decorations, "_decorationPrefab", prefab );
+		Program.SetField( screen, "_myPond", TestGame.Fill( pond ) );
+		Transform panel = (Transform)Program.Field( screen, "_decorationButtonPanel" );
+		foreach( string button in new[] { "_cancelButton", "_removeDecorationButton", "_placeAnotherButton", "_confirmButton", "_buyButton", "_backButton" } )
+			Program.SetField( screen, button, TestGame.Fill( Program.Child<RipplingButtonClass>( button == "_backButton" ? screen.gameObject : panel.gameObject, button ) ) );
+		Program.SetField( screen, "_currencyBox", TestGame.Fill( Program.Child<HeaderEssenceClass>( screen.gameObject, "EssenceHeader" ) ) );
+		DecorationEditingToolClass tool = (DecorationEditingToolClass)Program.Field( pond.GetComponent<ZenPondTouchHandlerClass>(), "_editingTool" );
+		( (SpriteRenderer)Program.Field( tool, "_rotationKnobSprite" ) ).transform.localPosition = Vector3.right * 100f;
+		PopupUnlockMyPond unlock = GameController.Obj.GetPopup<PopupUnlockMyPond>();
+		RipplingButtonClass cont = TestGame.Fill( Program.Child<RipplingButtonClass>( unlock.gameObject, "ContinueButton" ) );
+		Program.Child<UnityEngine.UI.Text>( cont.gameObject, "Label" );
+		Program.SetField( unlock, "_continueButton", cont );
+		Program.SetField( unlock, "_decorationImages", Enumerable.Range( 0, 3 ).Select( i => Program.Child<UnityEngine.UI.Image>( unlock.gameObject, "Decoration" + i ) ).ToArray() );
+		ScreenShopDecorationClass shop = GameController.Obj.GetScreen<ScreenShopDecorationClass>();
+		UnityEngine.UI.Toggle essence = Program.Child<UnityEngine.UI.Toggle>( shop.gameObject, "Toggle_Essence" );
+		essence.group = Program.Child<UnityEngine.UI.ToggleGroup>( shop.gameObject, "Tabs" );
+		Program.SetField( shop, "_decorationToggles", new List<UnityEngine.UI.Toggle> { essence } );
+		ListItemDecorationClass item = TestGame.Prefab<ListItemDecorationClass>( "ListItemDecoration" );
+		item.gameObject.AddComponent<RipplingButtonClass>();
+		item.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+		Program.SetField( item, "_buttonGlow", Program.Child<EasyMonoBehaviour>( item.gameObject, "Glow" ) );
+		Program.SetField( item, "_decorationImages", Enumerable.Range( 0, 3 ).Select( i => Program.Child<UnityEngine.UI.Image>( item.gameObject, "Decoration" + i ) ).ToArray() );
+		Program.SetField( shop, "_listItemDecoration", item.gameObject );
+		UnityEngine.Object.DestroyImmediate( shop.ListCollection.GetComponentInChildren<ListItemBaseClass>( true ).gameObject );	// a blank item, not the scene's
+		return screen;
+	}
+
+	private static T Drawn<T>( GameObject inParent, string inName ) where T : Component
+	{
+		MeshRenderer renderer = Program.Child<MeshRenderer>( inParent, inName );
+		renderer.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+		return renderer.gameObject.AddComponent<T>();
+	}
+
+	// Touches the zen pond at a point of the world (or lifts the finger there) for one frame.
+	private static void Touch( Vector2 inWorld, bool inDown )
+	{
+		Input.mousePosition = Camera.main.WorldToScreenPoint( inWorld );
+		Input.SetMouseButton( 0, inDown );
+		Engine.Frame();
+	}
+
+	private static void Drag( Vector2 inFrom, Vector2 inTo )
+	{
+		for( int i = 0; i <= 10; ++i )
+			Touch( Vector2.Lerp( inFrom, inTo, i / 10f ), true );
+		Touch( inTo, false );
+	}
+
+	private void Click( string inButton, Component inOf = null )
+	{
+		RipplingButtonClass button = (RipplingButtonClass)Program.Field( inOf ?? _screen, inButton );
+		Assert.True( button.gameObject.activeInHierarchy, inButton );
+		button.onClick.Invoke();
+		Engine.Frames( 15 );
+	}
+
+	// Enters the player's pond with a decoration chosen in the decoration shop (as its list item does) or none.
+	private void EnterMyPond( int? inTid )
+	{
+		_screen.SetContext( null, inTid );
+		_nav.PushScreen( _screen );
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 100 ) );
+	}
+
+	// Runs frames at a pace that the server stand-in's answers keep up with (a wait for the server times out in frames).
+	private static bool Wait( Func<bool> inCondition )
+	{
+		return TestGame.RunUntil( () => { System.Threading.Thread.Sleep( 9 ); return inCondition(); }, 1000 );
+	}
+
+	private static List<ZenPondDecorationDataClass> Saved()
+	{
+		return ZenPondDecorationDataClass.MakeZenPondDecorationsFromServerData( TestGame.Server.Player.ZenPondVersion, TestGame.Server.Player.ZenPondData );
+	}
+
+	private static bool SavedAt( Vector2 inAt )
+	{
+		return Saved().Any( d => d.tid == LILY && d.x == inAt.x && d.y == inAt.y );
+	}
+
+	[Fact]
+	public void DecorationIsBoughtPlacedMovedAndSavedAndAFriendsPondLoads()
+	{
+		int price = ZenPondDecorationManagerClass.GetEssencePriceAsInt( LILY ).Value;
+		int serverEssence = TestGame.Server.Player.Essence += price;	// gathered by the player's dragons
+		int essence = _data.EssenceCurrency += price;
+		int owned;
+		TestGame.Server.Player.DecorationsOwned.TryGetValue( LILY, out owned );
+
+		_nav.Push( typeof( ScreenShopClass ) );
+		Assert.True( TestGame.RunUntil( () => !_nav.IsInTransition, 100 ) );
+		_nav.Push( typeof( ScreenShopDecorationClass ) );
+		Func<ListItemDecorationClass> listed = () => GameController.Obj.GetScreen<ScreenShopDecorationClass>().GetComponentsInChildren<ListItemDecorationClass>()
+			.FirstOrDefault( i => i.Data is ListItemDataDecorationClass data && data.JsonData["index"].AsInt == LILY );
+		Assert.True( TestGame.RunUntil( () => listed() != null && !_nav.IsInTransition, 300 ) );
+		Engine.Frames( 10 );
+		listed().GetComponent<RipplingButtonClass>().onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 300 ) );
+		ZenPondDecorationDataClass lily = ZenPondClass.Obj.SelectedDecorationData;
+		Assert.Equal( LILY, lily.tid );
+		Click( "_buyButton" );
+		AlertManager.Alerts.Last().PressButton( "Yes" );
+		Assert.True( Wait( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( LILY ) && TestGame.Server.Player.DecorationsOwned[LILY] == owned + 1 ) );
+		Assert.Equal( essence - price, _data.EssenceCurrency );
+		Assert.Equal( serverEssence - price, TestGame.Server.Player.Essence );
+		Assert.Contains( lily, _data.ZenPondDecorationPlacements );
+		Assert.False( ZenPondTouchHandlerClass.IsEditing );
+
+		Vector2 from = new Vector2( lily.x, lily.y ), to = from + new Vector2( -150f, -90f );
+		Touch( from, true );
+		Touch( from, false );
+		Assert.Same( lily, ZenPondClass.Obj.SelectedDecorationData );
+		Drag( from, to );
+		Click( "_confirmButton" );
+		Assert.False( ZenPondTouchHandlerClass.IsEditing );
+		Assert.InRange( Vector2.Distance( to, new Vector2( lily.x, lily.y ) ), 0f, 1f );	// kept in whole units
+		Vector2 moved = new Vector2( lily.x, lily.y );
+		Click( "_backButton" );
+		Assert.True( Wait( () => SavedAt( moved ) ) );
+		Assert.Equal( _data.ZenPondDecorationPlacements.Count, Saved().Count );
+
+		GameClass.Obj.ServerPhp.UpdateServerFriendsDataAdd( "zenpondfriend" );
+		Assert.True( Wait( () => _data.GetFriend( "fzenpondfriend" ) != null ) );
+		ListItemRanking row = TestGame.Fill( new GameObject( "Ranking" ).AddComponent<ListItemRanking>() );
+		row.Data = new ListItemDataRankingClass( 2, "fzenpondfriend", string.Empty, "Friend", 0, false );
+		row.ActionButtonHandler();
+		UnityEngine.Object.DestroyImmediate( row.gameObject );
+		Assert.True( Wait( () => _nav.activeScreen == _screen && !_nav.IsInTransition ) );
+		Assert.False( ScreenZenPondClass.IsInUserPond );
+		Assert.Null( ZenPondDecorationManagerClass.GetNearestDecorationFromPosition( moved ) );
+		Assert.False( _screen.CurrencyBox.gameObject.activeSelf );
+	}
+
+	[Fact]
+	public void MyPondUnlocksWithEnoughEssenceGivingTheFirstDecorationPlacedAndSaved()
+	{
+		int first = GameClass.Obj.FirstFreeDecoTid;
+		_data.DecorationsOwned.Remove( first );	// not yet claimed
+		TestGame.Server.Player.DecorationsOwned.Remove( first );
+		PopupUnlockMyPond popup = GameController.Obj.GetPopup<PopupUnlockMyPond>();
+		_data.EssenceCurrency = GameClass.Obj.NumEssencesToUnlockMyPond - 1;
+		Assert.False( GameClass.Obj.IsZenPondAccessible );
+		Assert.False( popup.TrySetupForUnlockMyPond() );
+
+		_data.EssenceCurrency++;
+		Assert.True( GameClass.Obj.IsZenPondReadyToUnlock );
+		Assert.True( popup.TrySetupForUnlockMyPond() );
+		_nav.Push( typeof( PopupUnlockMyPond ) );
+		Engine.Frames( 20 );
+		Click( "_continueButton", popup );
+		Assert.True( Wait( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( first ) && Saved().Any( d => d.tid == first ) ) );
+		Assert.Same( _screen, _nav.activeScreen );
+		Assert.Equal( first, ZenPondClass.Obj.SelectedDecorationData.tid );
+		Assert.Contains( ZenPondClass.Obj.SelectedDecorationData, _data.ZenPondDecorationPlacements );
+		_data.EssenceCurrency = 0;
+		Assert.True( GameClass.Obj.IsZenPondAccessible );
+		Assert.False( GameClass.Obj.IsZenPondReadyToUnlock );
+	}
+
+	[Fact]
+	public void DecorationNotOwnedIsAPreviewWithItsDoublingPriceThatTooLittleEssenceCannotBuy()
+	{
+		int owned;
+		_data.DecorationsOwned.TryGetValue( LILY, out owned );
+		int price = Math.Min( 5 << owned, GameClass.Obj.ItemData["MaxDecoEssencePrice"].AsInt );
+		_data.EssenceCurrency = price - 1;
+		EnterMyPond( LILY );
+		ZenPondDecorationDataClass preview = ZenPondClass.Obj.SelectedDecorationData;
+		Assert.Equal( price.ToString(), ( (UnityEngine.UI.Text)Program.Field( _screen, "_priceText" ) ).text );
+		Assert.False( ( (RipplingButtonClass)Program.Field( _screen, "_confirmButton" ) ).gameObject.activeSelf );
+		Click( "_buyButton" );
+		AlertManager.Alerts.Last().PressButton( "Yes" );
+		Assert.Contains( "You need 1 more essence", AlertManager.Alerts.Last().Message );
+		AlertManager.Alerts.Last().PressButton( "No" );
+		Assert.Equal( price - 1, _data.EssenceCurrency );
+		Assert.DoesNotContain( preview, _data.ZenPondDecorationPlacements );
+		Assert.Same( preview, ZenPondClass.Obj.SelectedDecorationData );
+
+		ZenPondDecorationClass shown = ( (ZenPondTouchHandlerClass)Program.Field( ZenPondClass.Obj, "_touchHandler" ) ).CurrentDecoration;
+		Click( "_cancelButton" );
+		Assert.False( ZenPondTouchHandlerClass.IsEditing );
+		Assert.False( shown.gameObject.activeSelf );
+	}
+
+	[Fact]
+	public void EditOfAPlacedDecorationIsDiscardedOrItIsRemovedAndTheKoiMakeWayWhileEditing()
+	{
+		_data.IncrementDecorationOwned( LILY );	// a lily in storage (a reward)
+		EnterMyPond( LILY );
+		ZenPondDecorationDataClass lily = ZenPondClass.Obj.SelectedDecorationData;
+		Assert.False( ( (RipplingButtonClass)Program.Field( _screen, "_buyButton" ) ).gameObject.activeSelf );
+		ZenPondFishClass koi = ( (List<ZenPondFishClass>)Program.Field( ZenPondClass.Obj, "_fishList" ) )[0];
+		Assert.False( (bool)Program.Field( koi, "_fishWanderInView" ) );
+		Click( "_confirmButton" );
+		Assert.Contains( lily, _data.ZenPondDecorationPlacements );
+		Assert.True( (bool)Program.Field( koi, "_fishWanderInView" ) );
+
+		Vector2 at = new Vector2( lily.x, lily.y );
+		Touch( at, true );
+		Touch( at, false );
+		Vector2 centre = at + new Vector2( 80f, 40f );
+		Drag( at, centre );
+		Assert.InRange( Vector2.Distance( centre, new Vector2( lily.x, lily.y ) ), 0f, 1f );	// kept in whole units
+		Vector2 knob = ( (DecorationEditingToolClass)Program.Field( Program.Field( ZenPondClass.Obj, "_touchHandler" ), "_editingTool" ) ).RotationKnobPosition;
+		centre = new Vector2( lily.x, lily.y );
+		Drag( knob, centre + new Vector2( 0f, ( knob - centre ).magnitude * 0.6f ) );	// a quarter turn, a little smaller
+		Assert.Equal( 90f, lily.rotationInDegrees, 1 );
+		Assert.True( lily.scale < 1f );
+		_screen.BackButtonTriggeredHandler();	// while editing, back cancels the edit
+		Assert.Same( _screen, _nav.activeScreen );
+		Assert.False( ZenPondTouchHandlerClass.IsEditing );
+		Assert.Equal( at, new Vector2( lily.x, lily.y ) );
+		Assert.Equal( 0f, lily.rotationInDegrees, 1 );
+		Assert.Equal( 1f, lily.scale, 2 );
+
+		Click( "_backButton" );
+		Assert.True( Wait( () => SavedAt( at ) ) );
+
+		EnterMyPond( null );
+		Touch( at, true );
+		Touch( at, false );
+		Click( "_removeDecorationButton" );
+		Assert.DoesNotContain( lily, _data.ZenPondDecorationPlacements );
+		Assert.True( _data.HasMoreDecorationOfType( LILY ) );
+		Click( "_backButton" );
+		Assert.True( Wait( () => !SavedAt( at ) ) );
+		_data.DecorationsOwned[LILY]--;
+	}
+}
