@@ -80,7 +80,7 @@ public class PossibleOffspringsDiagramClass : MonoBehaviour
 			else
 			{
 				_possibleOffsprings.Add(components[i]);
-				_tickImageUiList.Add(components[i].transform.parent.GetComponentInChildren<Image>());
+				_tickImageUiList.Add(components[i].transform.parent.GetComponentInChildren<Image>(true));
 			}
 		}
 		
