@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -12,11 +13,20 @@ public class EggTests : PondScene.Kept
 		return PondClass.Obj.Environment.GetComponentInChildren<YieldEggAnimationClass>();
 	}
 
+	// The hatch animation's events: at its midpoint the koi hatches, at its end the animation is put away.
+	private static void Hatch()
+	{
+		YieldEggAnimationClass animation = HatchAnimation();
+		animation.SendMessage( "RadialStartComplete" );
+		animation.SendMessage( "RadialMidComplete" );
+	}
+
 	[Fact]
 	public void AnAdultKoiMatesWithTheServersPartnerAndLaysAnEggShowingItsPossibleOffspring()
 	{
 		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 ), mate = PondScene.Koi( 7, 1, 3, 5, 500 );
 		PondScene.Enter( koi );
+		Array.Clear( GameClass.Obj.GameData.FishCollection, 0, GameClass.Obj.GameData.FishCollection.Length );	// the collection holds the koi alone
 		GameClass.Obj.GameData.RegisterFishInCollection( koi );
 		Engine.Frames( 30 );
 		PondScene.ServerAnswers( "partner=" + mate.ToFullString() + "|2" );
@@ -66,7 +76,7 @@ public class EggTests : PondScene.Kept
 		PondScene.ServerAnswers( "EGG=51|" + hatchling.ToFullString() );
 		Assert.Equal( hatchling.ToFullString(), data.FishList[1].ToFullString() );
 		Assert.True( TestGame.RunUntil( () => HatchAnimation() != null, 450 ) );
-		HatchAnimation().SendMessage( "RadialStartComplete" );	// the hatch animation's midpoint event
+		Hatch();
 		Assert.Null( PondClass.Obj.Egg );
 		BabyFishClass baby = PondClass.Obj.GetComponentInChildren<BabyFishClass>();
 		Assert.Equal( hatchling.ToFullString(), baby.Genetics.ToFullString() );
@@ -87,7 +97,7 @@ public class EggTests : PondScene.Kept
 		Assert.True( TestGame.RunUntil( () => egg.Genetics != null, 400 ) );
 		Assert.InRange( Time.frameCount - laid, 299, 302 );
 		Assert.True( TestGame.RunUntil( () => HatchAnimation() != null, 10 ) );
-		HatchAnimation().SendMessage( "RadialStartComplete" );
+		Hatch();
 		Assert.Same( first, PondClass.Obj.Fish.Genetics );
 		Assert.Null( PondClass.Obj.Egg );
 	}
@@ -95,7 +105,6 @@ public class EggTests : PondScene.Kept
 	[Fact]
 	public void EggTimesFollowTheParentsPatternsAndHatchingNowCostsPerInterval()
 	{
-		PondScene.Open();
 		GeneticsClass kohaku = PondScene.Koi( 2, 0, 1, 2, 0 ), showa = PondScene.Koi( 3, 1, 1, 2, 0 );
 		int now = GameClass.Obj.ServerTimeNow;
 		Assert.Equal( 3600, new EggDataClass( 1, kohaku, kohaku, now ).IncubationSeconds );

@@ -7,12 +7,22 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection( "Played game" )]
-public class KoiSlotsTests
+public class KoiSlotsTests : System.IDisposable
 {
+	public KoiSlotsTests()
+	{
+		TestGame.Play();
+	}
+
+	// The slots and details are left: the pond shows over the main menu, as the game starts.
+	public void Dispose()
+	{
+		PondScene.Start();
+	}
+
 	[Fact]
 	public void SlotsListTheKoiAndAKoiIsRenamedAndChosenFromItsDetails()
 	{
-		Scene();
 		GeneticsClass hatched = Hatched();
 		ScreenFishDetailsClass details = Details( 0 );
 		GameDataClass data = GameClass.Obj.GameData;
@@ -56,13 +66,12 @@ public class KoiSlotsTests
 	[Fact]
 	public void AKoiIsGiftedToAFriendThroughTheServer()
 	{
-		Scene();
 		GameDataClass data = GameClass.Obj.GameData;
 		if( PondClass.Obj.Fish == null )	// the first koi's intro breeding holds the pond's communications: another koi swims
 		{
 			Choose( Hatched() );
 		}
-		GeneticsClass spare = data.FishList.FirstOrDefault( f => f.Fid != 1 && TestGame.Server.Player.Fish.ContainsKey( f.Fid ) ) ?? BoughtKoi();
+		GeneticsClass spare = data.FishList.FirstOrDefault( f => f.Fid != 1 && f.Level <= 10 && TestGame.Server.Player.Fish.ContainsKey( f.Fid ) ) ?? BoughtKoi();
 		UserProfileClass friend = data.FriendsProfiles.FirstOrDefault( f => TestGame.Server.Player.Friends.ContainsKey( f.PlatformId ) ) ?? NewFriend();
 		ScreenFishDetailsClass details = Details( Slot( spare ) );
 
@@ -88,7 +97,6 @@ public class KoiSlotsTests
 	[Fact]
 	public void KoiThatMayNotGoAreKeptAndAReleasedKoiGoes()
 	{
-		Scene();
 		GameDataClass data = GameClass.Obj.GameData;
 		ScreenFishDetailsClass details = Details( Slot( data.GetFish( 1 ) ) );
 		bool last = data.FishList.Count == 1;
@@ -109,7 +117,7 @@ public class KoiSlotsTests
 	}
 
 	// A koi hatched from an egg, given to the game as the server's hatch answer gives it (the server stand-in does not
-	// hatch eggs), at a level too high to be gifted: the game adds it to the slots.
+	// hatch eggs, but keeps it), at a level too high to be gifted: the game adds it to the slots.
 	private static GeneticsClass Hatched()
 	{
 		GameDataClass data = GameClass.Obj.GameData;
@@ -117,8 +125,9 @@ public class KoiSlotsTests
 		if( hatched == null )
 		{
 			Assert.True( data.FishList.Count < data.FishSlotCount );
-			hatched = GeneticsClass.MakeFromString( "1000~1~2~5~1^10^1~1^10^1~0^0^0~1^10^1~100000~100~0~" + GameClass.Obj.ServerTimeNow + "~1-0^0-0^0-0^0-0~0" );
-			GameClass.Obj.AddNewFishToSlots( hatched );
+			string koi = "1000~1~2~5~1^10^1~1^10^1~0^0^0~1^10^1~100000~100~0~" + GameClass.Obj.ServerTimeNow + "~1-0^0-0^0-0^0-0~0";
+			TestGame.Server.Player.Fish[1000] = koi;
+			GameClass.Obj.AddNewFishToSlots( hatched = GeneticsClass.MakeFromString( koi ) );
 		}
 		return hatched;
 	}
@@ -170,7 +179,6 @@ public class KoiSlotsTests
 	// The slots screen, then the details of the koi in the given slot, tapped.
 	private static ScreenFishDetailsClass Details( int inSlot )
 	{
-		Scene();
 		ScreenNavigator nav = GameController.Obj.screenNavigator;
 		ScreenFishSlotsClass slots = GameController.Obj.GetScreen<ScreenFishSlotsClass>();
 		nav.ResetStackToScreen( typeof( ScreenPondClass ) );
@@ -179,65 +187,5 @@ public class KoiSlotsTests
 		slots.ListCollection.GetItem( inSlot ).ButtonEvent.Invoke();
 		Assert.True( TestGame.RunUntil( () => !nav.IsInTransition && nav.activeScreen is ScreenFishDetailsClass, 300 ) );
 		return (ScreenFishDetailsClass)nav.activeScreen;
-	}
-
-	// What the scene and prefabs give these screens that the filled scene does not: their own koi pictures, images,
-	// lists of parts and list items.
-	private static void Scene()
-	{
-		TestGame.Play();
-		if( ( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ) ).Any( p => p.name == "ListItemFishSlot" ) )
-			return;
-		ListItemFishSlotClass slot = TestGame.Prefab<ListItemFishSlotClass>( "ListItemFishSlot" );
-		slot.gameObject.AddComponent<LayoutElement>();
-		Koi( slot, "_uiKoi" );
-		foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ).Where( g => g.GetComponent<Image>() == null ) )
-			gauge.gameObject.AddComponent<Image>();
-		ScreenFishDetailsClass details = GameController.Obj.GetScreen<ScreenFishDetailsClass>();
-		Koi( details, "_fish" );
-		( (InputField)Program.Field( details, "FishNameTextInput" ) ).gameObject.AddComponent<Image>();
-		Parts<Toggle>( details, "PortalSymbols", 8 );
-		Parts<Button>( details, "AbilityBoostButtons", 2 );
-		Parts<Toggle>( details, "AbilityInfoButtons", 3 );
-		foreach( StatBarClass bar in Parts<StatBarClass>( details, "ProgressBarList", 3 ) )
-			( (RectTransform)Program.Field( bar, "ValueBar" ) ).gameObject.AddComponent<Image>();
-		Parts<Text>( details, "ProgressValueMax", 3 );
-		foreach( PulsingButtonClass point in Parts<PulsingButtonClass>( details, "ProgressAddPoint", 3 ) )
-			Program.Child<Text>( point.gameObject, "Plus" );
-		PulsingButtonClass reset = (PulsingButtonClass)Program.Field( details, "AbilityPointsResetButton" );
-		reset.gameObject.AddComponent<Image>();
-		Program.Child<Image>( reset.gameObject, "Icon" );
-		ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
-		Koi( gifting, "_fish" );
-		ListCollectionFriendsClass friends = (ListCollectionFriendsClass)Program.Field( gifting, "_listCollection" );
-		ListItemAddFriendClass friend = TestGame.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" );
-		friend.gameObject.AddComponent<LayoutElement>();
-		Program.SetField( friends, "_listItemFriendPrefab", friend.gameObject );
-		foreach( ListCollectionBaseClass list in new[] { GameController.Obj.GetScreen<ScreenFishSlotsClass>().ListCollection, friends } )
-		{
-			list.Initialise();
-			foreach( ListItemBaseClass item in list.GetComponentsInChildren<ListItemBaseClass>( true ).Where( i => i.GetType() == typeof( ListItemBaseClass ) ) )
-			{
-				list.RemoveItem( item );
-				Object.DestroyImmediate( item.gameObject );
-			}
-		}
-	}
-
-	// The koi drawn in the interface: a copy of the koi prefab.
-	private static void Koi( Component inOwner, string inField )
-	{
-		Transform koi = PrefabInstantiator.Obj.MakeKoi().transform;
-		koi.SetParent( inOwner.transform );
-		Program.SetField( inOwner, inField, koi.GetComponent<FishAnimationClass>() );
-	}
-
-	// A list the scene fills with the screen's own parts.
-	private static List<T> Parts<T>( Component inScreen, string inField, int inCount ) where T : Component
-	{
-		List<T> parts = (List<T>)Program.Field( inScreen, inField );
-		for( int i = parts.Count; i < inCount; ++i )
-			parts.Add( TestGame.Fill( Program.Child<T>( inScreen.gameObject, inField + i ) ) );
-		return parts;
 	}
 }

@@ -4,91 +4,26 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up), and the pond's parts the pond jobs share.
+// Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up), and the pond's state the pond jobs share.
 public static class PondScene
 {
-	private static bool _completed;
-
-	// The played game, its main scene completed with the pond's parts that TestGame.Play does not build yet: the prey
-	// and crafting prefabs, the pond's floor, portal symbols and level gauge's image, the crafting popup's rows, the egg
-	// screens' offspring diagrams. The yield
-	// egg animations (made at the start) get their clip; the main camera leaves the pond, which hides with its screen.
-	// The prey pools the game fills at its start are filled again, and the pond is given the floor it looked for then.
-	public static void Open()
-	{
-		TestGame.Play();
-		if( _completed )
-			return;
-		_completed = true;
-		GameObject koi = Array.Find( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ), p => p.name == "Koi" );
-		TestGame.Prefab<PreyDartClass>( "PreyDart" );
-		TestGame.Prefab<PreyJellyClass>( "PreyJelly" );
-		TestGame.Prefab<Image>( "UnlockPreyUI" );
-		TestGame.Prefab<Image>( "UnlockPortalUI" );
-		Child( TestGame.Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol", typeof( Image ) );
-
-		foreach( string yield in new[] { "_eggToFishAnimation", "_portalOpenAnimation" } )
-			( (YieldEggAnimationClass)typeof( PondClass ).GetField( yield, BindingFlags.Static | BindingFlags.NonPublic ).GetValue( null ) ).GetComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
-		PondClass pond = PondClass.Obj;
-		( (Camera)Program.Field( pond, "_mainSceneCamera" ) ).transform.SetParent( TestGame.Controller.transform );
-		Program.SetField( pond, "_floorCircle", Child( pond.gameObject, "Floor", typeof( FloorTexturedClass ) ).GetComponent<FloorTexturedClass>() );
-		for( int i = 0; i < 2; ++i )
-			TestGame.Fill( Child( (GameObject)Program.Field( pond, "_symbolHolder" ), "Portal" + i, typeof( DecorationPondSymbolClass ) ).GetComponent<DecorationPondSymbolClass>() );
-		DecoratorManagerClass.Obj.InitialisePools();
-		foreach( Gauge gauge in ScreenPondClass.Obj.GetComponentsInChildren<Gauge>( true ) )
-			if( gauge.GetComponent<Image>() == null )
-				gauge.gameObject.AddComponent<Image>();
-		typeof( PreyManagerClass ).GetField( "_preyPools", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, null );
-		PreyManagerClass.InitialisePreyPools( pond );
-
-		PopupLevelUnlockClass crafting = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
-		for( int i = 0; i < 4; ++i )
-		{
-			CraftPanelClass row = Child( crafting.gameObject, "Row" + i, typeof( CraftPanelClass ) ).GetComponent<CraftPanelClass>();
-			row.Slot01 = Child( row.gameObject, "Slot01" );
-			row.Slot02 = Child( row.gameObject, "Slot02" );
-			row.Slot03 = Child( row.gameObject, "Slot03" );
-			row.ImagePlus = Child( row.gameObject, "Plus" );
-			row.ImageTick = Child( row.gameObject, "Tick" );
-			row.Count01 = Child( row.gameObject, "Count01", typeof( Text ) ).GetComponent<Text>();
-			row.Count02 = Child( row.gameObject, "Count02", typeof( Text ) ).GetComponent<Text>();
-			row.Glowline = Child( row.gameObject, "Glowline", typeof( Image ) ).GetComponent<Image>();
-			row.CraftButton = Child( row.gameObject, "CraftButton", typeof( PulsingButtonClass ) ).GetComponent<PulsingButtonClass>();
-			Child( row.CraftButton.gameObject, "Label", typeof( Text ) );
-			row.SlotImages = new System.Collections.Generic.List<GameObject>();
-			( (System.Collections.Generic.List<CraftPanelClass>)Program.Field( crafting, "_unlockEquationRowList" ) ).Add( row );
-		}
-
-		foreach( ScreenPanelBaseClass screen in new ScreenPanelBaseClass[] { GameController.Obj.GetPopup<PopupNewEggClass>(), GameController.Obj.GetScreen<ScreenEggDetailsClass>() } )
-		{
-			PossibleOffspringsDiagramClass diagram = Child( screen.gameObject, "OffspringsDiagram", typeof( PossibleOffspringsDiagramClass ) ).GetComponent<PossibleOffspringsDiagramClass>();
-			foreach( string label in new[] { "_parentsLabel", "_possibleOffspringsLabel", "_legendTickLabel" } )
-				Program.SetField( diagram, label, Child( diagram.gameObject, label, typeof( Text ) ).GetComponent<Text>() );
-			for( int i = 0; i < 10; ++i )
-			{
-				GameObject slot = Child( diagram.gameObject, i < 2 ? "Parent" + i : "Offspring" + i );
-				if( i >= 2 )
-					Child( slot, "Tick", typeof( Image ) );
-				UnityEngine.Object.Instantiate( koi, slot.transform );
-			}
-			Program.SetField( screen, "_offspringsDiagram", diagram );
-		}
-	}
-
-	// The player's koi, the one in the pond and the eggs, put back when a test of the pond jobs is done.
+	// The player's koi, the one in the pond, the eggs and the koi collection, put back when a test of the pond jobs is
+	// done: the pond starts over with them.
 	public class Kept : IDisposable
 	{
 		private readonly GeneticsClass[] _koi;
 		private readonly GeneticsClass _current;
 		private readonly EggDataClass[] _eggs;
+		private readonly uint[] _collection;
 
 		public Kept()
 		{
-			Open();
+			TestGame.Play();
 			GameDataClass data = GameClass.Obj.GameData;
 			_koi = data.FishList.ToArray();
 			_current = data.CurrentPondFish;
 			_eggs = data.EggList.ToArray();
+			_collection = (uint[])data.FishCollection.Clone();
 		}
 
 		public void Dispose()
@@ -99,29 +34,42 @@ public static class PondScene
 			data.CurrentPondFish = _current;
 			data.EggList.Clear();
 			data.EggList.AddRange( _eggs );
+			_collection.CopyTo( data.FishCollection, 0 );
 			Input.SetMouseButton( 0, false );
+			Start();
 		}
 	}
 
 	// The player's koi are these, the first in the pond: the pond starts over with it as when a koi is chosen.
 	public static void Enter( params GeneticsClass[] inKoi )
 	{
-		Open();
 		GameDataClass data = GameClass.Obj.GameData;
 		data.FishList.Clear();
 		data.FishList.AddRange( inKoi );
 		data.CurrentPondFish = inKoi[0];
-		if( PondClass.Obj.PartnerFish != null )
-			PondClass.Obj.RemovePartnerFish();
-		ScreenPondClass.Obj.SetActive( false, ScreenPanelBaseClass.Mode.None );
-		ScreenPondClass.Obj.SetActive( true, ScreenPanelBaseClass.Mode.None );
+		Start();
+	}
+
+	// The pond screen on top of the main menu, as the game starts it: the pond starts over with the player's koi.
+	public static void Start()
+	{
+		RemovePartner();
+		GameController.Obj.screenNavigator.ResetStackToScreen( typeof( ScreenPondClass ) );
+		GameController.Obj.screenNavigator.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
+		RemovePartner();
 		Engine.Frame();
+	}
+
+	// A mate leaves the koi in the pond as when it is spurned (the intro's parents stay with it until its egg hatches).
+	private static void RemovePartner()
+	{
+		if( PondClass.Obj.Fish != null && PondClass.Obj.PartnerFish != null )
+			PondClass.Obj.RemovePartnerFish();
 	}
 
 	// A koi as the server sends it (fid~skin~base~spot~speed~agility~boosts~intelligence~xp~100~gifts~updated~gems~ascended).
 	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0" )
 	{
-		Open();
 		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~1^10^1~1^10^1~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
 	}
 
@@ -138,13 +86,6 @@ public static class PondScene
 		Input.mousePosition = Camera.main.WorldToScreenPoint( new Vector3( inX, inY, 0f ) );
 		Input.SetMouseButton( 0, inDown );
 		Engine.Frame();
-	}
-
-	private static GameObject Child( GameObject inParent, string inName, params Type[] inComponents )
-	{
-		GameObject go = new GameObject( inName, inComponents );
-		go.transform.SetParent( inParent.transform );
-		return go;
 	}
 }
 

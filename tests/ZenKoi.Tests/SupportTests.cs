@@ -20,11 +20,6 @@ public class SupportTests
 		Button send = (Button)Program.Field( support, "_sendButton" );
 		InputField email = (InputField)Program.Field( support, "_email" );
 		InputField input = (InputField)Program.Field( support, "_input" );
-		if( log.GetComponent<ContentSizeFitter>() == null )	// the scene's log fits its text; the send button is labelled
-		{
-			log.gameObject.AddComponent<ContentSizeFitter>();
-			Program.Child<Text>( send.gameObject, "Label" );
-		}
 
 		// Support answered two and a half hours ago; the history gives back the player's email.
 		GameServer.GameServerPlayer server = TestGame.Server.Player;
@@ -66,8 +61,6 @@ public class SupportTests
 		TestGame.Play();
 		PopupRestoreGameClass popup = GameController.Obj.GetPopup<PopupRestoreGameClass>();
 		Text title = (Text)Program.Field( popup, "_title" );
-		if( ( (ListCollectionBaseClass)Program.Field( popup, "_listCollection" ) ).transform.parent != popup.transform )
-			Scene( popup );
 		ListCollectionBaseClass list = (ListCollectionBaseClass)Program.Field( popup, "_listCollection" );
 
 		// The server finds no game for the player's social accounts.
@@ -105,15 +98,5 @@ public class SupportTests
 		Assert.Equal( TestGame.Server.Player.Fish.Keys, data.FishList.Select( f => f.Fid ).OrderBy( f => f ) );
 		Assert.Empty( before.Intersect( data.FishList ) );
 		Assert.False( popup.isActiveAndEnabled );
-	}
-
-	// The popup's own list of games (the filled scene shares another screen's) and the game list item prefab.
-	private static void Scene( PopupRestoreGameClass inPopup )
-	{
-		ListCollectionBaseClass list = Program.Child<ListCollectionBaseClass>( inPopup.gameObject, "List" );
-		list.Initialise();
-		Program.SetField( inPopup, "_listCollection", list );
-		ListItemAccountClass item = TestGame.Prefab<ListItemAccountClass>( "ListItemAccount" );
-		Program.Child<Text>( ( (RipplingButtonClass)Program.Field( item, "_listItemButton" ) ).gameObject, "Label" );
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
@@ -21,7 +22,8 @@ public class PlayLastOrderer : ITestCollectionOrderer
 // The game boots once per test run, as the start boots it, but with the game server stand-in down at first:
 // the game shows its retry alert, the server comes up and Retry carries the boot on to the main scene.
 // Play() then builds the main scene's objects as the scene would hold them (engine scenes are not part of this
-// project): GameController, canvases, every screen and popup, the pond, the dragon realm and the prefabs they make.
+// project): GameController, canvases, the main camera, every screen and popup, the pond, the zen pond, the dragon realm
+// and the prefabs they make. The played game's tests each start from the state they need and put back what they change.
 public static class TestGame
 {
 	public static GameServer.GameServerStandIn Server;
@@ -46,13 +48,15 @@ public static class TestGame
 
 	public static GameController Controller;
 
-	// The main scene's objects that the game waits for (GameController, its canvases and screen navigator, the pond),
-	// built as the scene holds them; runs frames until GameClass.StartGame has run.
+	// The main scene's objects that the game waits for (GameController, its canvases and screen navigator, the main
+	// camera, the pond, the zen pond, the dragon realm, every screen and popup, the prefabs they make), built as the
+	// scene holds them; runs frames until GameClass.StartGame has run.
 	public static void Play()
 	{
 		Boot();
 		if( Controller != null )
 			return;
+		_sharing = true;
 		SceneManager.SetActiveScene( SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ) );
 		_askedOf[typeof( ScreenPondClass )] = new[] { typeof( GemCraftingButtonControllerClass ) };
 		GameObject main = new GameObject( "GameController" );
@@ -66,13 +70,23 @@ public static class TestGame
 		Program.SetField( navigator, "_canvases", new[] { Controller.ScreenCanvas, Controller.PopupCanvas, Controller.NonFishPopupCanvas } );
 		Program.SetField( Controller, "_inputSystem", Program.Child<UnityEngine.EventSystems.EventSystem>( main, "EventSystem" ) );
 		Program.SetField( Controller, "_iapObj", Program.Child<IAP>( main, "IAP" ) );
-		Program.SetField( Controller, "_pondObj", Pond( main ) );
-		Program.Child<UnityEngine.UI.Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
-		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>();
-		Prefab<UnityEngine.UI.Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
+		Program.Child<Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
+		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
+		Prefab<Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		Prefab<EggClass>( "EggForScene" );
+		Prefab<PreyDartClass>( "PreyDart" );
+		Prefab<PreyJellyClass>( "PreyJelly" );
+		Prefab<Image>( "UnlockPreyUI" );
+		Prefab<Image>( "UnlockPortalUI" );
+		Program.Child<Image>( Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol" );
 		Koi();
+		Camera camera = Program.Child<Camera>( main, "MainCamera" );	// outside the pond: it stays when the pond hides
+		camera.tag = "MainCamera";
+		camera.orthographicSize = GameController.InternalHeight / 2f;
+		Program.SetField( Controller, "_pondObj", Pond( main, camera ) );
+		ZenPond( main );
 		DragonRealm( main );
+		List<Component> screens = new List<Component>();
 		foreach( Type screen in typeof( ScreenPanelBaseClass ).Assembly.GetTypes().Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract ) )
 		{
 			bool popup = screen.IsSubclassOf( typeof( PopupBaseClass ) );
@@ -80,8 +94,14 @@ public static class TestGame
 			GameObject go = new GameObject( ( popup ? "Popup_" : "Screen_" ) + screen.Name );
 			go.SetActive( !popup );	// popups wait hidden in the scene
 			go.transform.SetParent( canvas.transform );
-			Fill( (Component)go.AddComponent( screen ) );
+			screens.Add( _sceneParts[screen] = (Component)go.AddComponent( screen ) );
 		}
+		_sharing = false;
+		ScreenParts();
+		_sharing = true;
+		foreach( Component screen in screens )
+			Fill( screen );
+		_sharing = false;
 		bool started = false;
 		GameClass.Obj.StartGameEvent += ( o, e ) => started = true;
 		main.SetActive( true );
@@ -96,8 +116,9 @@ public static class TestGame
 
 	private static GameObject _prefabs;
 
-	// A prefab of the game's (its art is blank here) that PrefabInstantiator makes copies of by name.
-	public static T Prefab<T>( string inName ) where T : Component
+	// A prefab of the game's (its art is blank here) that PrefabInstantiator makes copies of by name; the given parts
+	// are its own before the rest are filled. A list item is laid out by its list.
+	public static T Prefab<T>( string inName, Action<T> inParts = null ) where T : Component
 	{
 		if( _prefabs == null )
 		{
@@ -105,13 +126,22 @@ public static class TestGame
 			_prefabs.SetActive( false );
 			UnityEngine.Object.DontDestroyOnLoad( _prefabs );
 		}
-		T prefab = Fill( Program.Child<T>( _prefabs, inName ) );
+		T prefab = Program.Child<T>( _prefabs, inName );
+		if( prefab is ListItemBaseClass )
+			prefab.gameObject.AddComponent<LayoutElement>();
+		bool sharing = _sharing;
+		_sharing = false;	// a scene's parts are not its prefabs
+		inParts?.Invoke( prefab );
+		Fill( prefab );
+		_sharing = sharing;
 		GameObject[] known = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
 		Program.SetField( PrefabInstantiator.Obj, "_prefabs", known.Append( prefab.gameObject ).ToArray() );
 		return prefab;
 	}
 
-	// The koi prefab: its skinned body bends along a spine of twelve bones.
+	private static FishAnimationClass _koi;
+
+	// The koi prefab: its skinned body bends along a spine of twelve bones; its boosts glow with particles.
 	private static void Koi()
 	{
 		FishAnimationClass koi = Prefab<FishAnimationClass>( "Koi" );
@@ -127,6 +157,9 @@ public static class TestGame
 		Fill( Program.Child<FishFinClass>( body.bones[1].gameObject, "FinSprite2" ) );
 		Transform tail = Program.Child<SpriteRenderer>( Program.Child<Transform>( bone.gameObject, "TailHolder" ).gameObject, "TailClass" ).transform;
 		Program.Child<SpriteRenderer>( tail.gameObject, "TailGlow" );
+		foreach( GameObject boost in new[] { koi.speedParticle, koi.speedGlow, koi.agilityParticle, koi.agilityParticle2 } )
+			boost.AddComponent<ParticleSystem>();
+		_koi = koi;
 	}
 
 	private static void DragonRealm( GameObject inParent )
@@ -152,19 +185,122 @@ public static class TestGame
 		return renderer.gameObject.AddComponent<T>();
 	}
 
-	private static PondClass Pond( GameObject inParent )
+	// The koi pond, seen by the main camera, with its floor and the portal symbols its gems open.
+	private static PondClass Pond( GameObject inParent, Camera inCamera )
 	{
 		PondClass pond = Program.Child<PondClass>( inParent, "Pond" );
+		Program.SetField( pond, "_mainSceneCamera", inCamera );
 		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( pond.gameObject, "PondBoundary" ) );
 		Program.SetField( pond, "_clickTapHolder", Fill( Program.Child<ClickTapClass>( pond.gameObject, "ClickTap" ) ).gameObject );
+		Program.Child<FloorTexturedClass>( pond.gameObject, "Floor" );
+		GameObject symbols = Program.Child<Transform>( pond.gameObject, "Symbols" ).gameObject;
+		for( int i = 0; i < 2; ++i )
+			Fill( Program.Child<DecorationPondSymbolClass>( symbols, "Portal" + i ) );
+		Program.SetField( pond, "_symbolHolder", symbols );
 		return Fill( pond );
 	}
 
-	private static readonly System.Collections.Generic.Dictionary<Type, Component> _sceneParts = new System.Collections.Generic.Dictionary<Type, Component>();
+	// The zen pond: its boundary and caustics drawn by mesh renderers, eight decoration layers and the decoration
+	// prefab (with its ripple and smoke particle prefabs); the editing tool's rotation knob stands off its centre.
+	private static void ZenPond( GameObject inParent )
+	{
+		ZenPondClass pond = Program.Child<ZenPondClass>( inParent, "ZenPond" );
+		pond.gameObject.SetActive( false );
+		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( pond.gameObject, "PondBoundary" ) );
+		Program.SetField( pond, "_causticSprite", Drawn<WaterCausticClass>( pond.gameObject, "Caustic" ) );
+		Program.SetField( pond, "_colourGradient", Drawn<WaterCausticClass>( pond.gameObject, "ColourGradient" ) );
+		ZenPondDecorationManagerClass decorations = pond.gameObject.AddComponent<ZenPondDecorationManagerClass>();
+		Program.SetField( decorations, "_layerList", Enumerable.Range( 0, 8 ).Select( i => Program.Child<Transform>( pond.gameObject, "Layer" + i ) ).ToList() );
+		ZenPondDecorationClass prefab = Prefab<ZenPondDecorationClass>( "Decoration" );
+		( (GameObject)Program.Field( prefab, "_rippleParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		( (GameObject)Program.Field( prefab, "_smokeParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		Program.SetField( decorations, "_decorationPrefab", prefab );
+		DecorationEditingToolClass tool = (DecorationEditingToolClass)Program.Field( Fill( pond ).GetComponent<ZenPondTouchHandlerClass>(), "_editingTool" );
+		( (SpriteRenderer)Program.Field( tool, "_rotationKnobSprite" ) ).transform.localPosition = Vector3.right * 100f;
+	}
+
+	private static T Find<T>() where T : Component
+	{
+		return Controller.GetComponentInChildren<T>( true );
+	}
+
+	// Parts of its own that the scene gives a screen, in a list.
+	private static List<T> Parts<T>( Component inOwner, string inName, int inCount ) where T : Component
+	{
+		return Enumerable.Range( 0, inCount ).Select( i => Fill( Program.Child<T>( inOwner.gameObject, inName + i ) ) ).ToList();
+	}
+
+	// What the scene gives some screens beyond one part of each kind: rows, lists of parts, diagrams, headers and
+	// buttons in their panels, list item prefabs.
+	private static void ScreenParts()
+	{
+		PopupLevelUnlockClass crafting = Find<PopupLevelUnlockClass>();
+		Program.SetField( crafting, "_unlockEquationRowList", Parts<CraftPanelClass>( crafting, "Row", 4 ) );
+		foreach( ScreenPanelBaseClass screen in new ScreenPanelBaseClass[] { Find<PopupNewEggClass>(), Find<ScreenEggDetailsClass>() } )
+		{
+			PossibleOffspringsDiagramClass diagram = Program.Child<PossibleOffspringsDiagramClass>( screen.gameObject, "OffspringsDiagram" );
+			for( int i = 0; i < 10; ++i )	// two parents, eight offspring with their ticks
+			{
+				GameObject slot = Program.Child<Transform>( diagram.gameObject, i < 2 ? "Parent" + i : "Offspring" + i ).gameObject;
+				if( i >= 2 )
+					Program.Child<Image>( slot, "Tick" );
+				UnityEngine.Object.Instantiate( _koi.gameObject, slot.transform );
+			}
+			Program.SetField( screen, "_offspringsDiagram", Fill( diagram ) );
+		}
+
+		ScreenZenPondClass zen = Find<ScreenZenPondClass>();
+		Transform panel = Program.Child<Transform>( zen.gameObject, "DecorationButtonPanel" );
+		Program.SetField( zen, "_decorationButtonPanel", panel );
+		foreach( string button in new[] { "_cancelButton", "_removeDecorationButton", "_placeAnotherButton", "_confirmButton", "_buyButton" } )
+			Program.SetField( zen, button, Fill( Program.Child<RipplingButtonClass>( panel.gameObject, button ) ) );
+		Program.SetField( zen, "_currencyBox", Fill( Program.Child<HeaderEssenceClass>( zen.gameObject, "EssenceHeader" ) ) );
+		PopupUnlockMyPond unlock = Find<PopupUnlockMyPond>();
+		Program.SetField( unlock, "_decorationImages", Parts<Image>( unlock, "Decoration", 3 ).ToArray() );
+		ScreenShopDecorationClass shop = Find<ScreenShopDecorationClass>();
+		Toggle essence = Program.Child<Toggle>( shop.gameObject, "Toggle_Essence" );
+		essence.group = Program.Child<ToggleGroup>( shop.gameObject, "Tabs" );
+		Program.SetField( shop, "_decorationToggles", new List<Toggle> { essence } );
+		Program.SetField( shop, "_listItemDecoration", Prefab<ListItemDecorationClass>( "ListItemDecoration", item =>
+		{
+			Program.SetField( item, "_buttonGlow", Program.Child<EasyMonoBehaviour>( item.gameObject, "Glow" ) );
+			Program.SetField( item, "_decorationImages", Parts<Image>( item, "Decoration", 3 ).ToArray() );
+		} ).gameObject );
+
+		Prefab<ListItemFishSlotClass>( "ListItemFishSlot" );
+		ScreenFishDetailsClass details = Find<ScreenFishDetailsClass>();
+		Program.SetField( details, "PortalSymbols", Parts<Toggle>( details, "PortalSymbols", 8 ) );
+		Program.SetField( details, "AbilityBoostButtons", Parts<Button>( details, "AbilityBoostButtons", 2 ) );
+		Program.SetField( details, "AbilityInfoButtons", Parts<Toggle>( details, "AbilityInfoButtons", 3 ) );
+		Program.SetField( details, "ProgressBarList", Parts<StatBarClass>( details, "ProgressBarList", 3 ) );
+		foreach( StatBarClass bar in (List<StatBarClass>)Program.Field( details, "ProgressBarList" ) )
+			( (RectTransform)Program.Field( bar, "ValueBar" ) ).gameObject.AddComponent<Image>();
+		Program.SetField( details, "ProgressValueMax", Parts<Text>( details, "ProgressValueMax", 3 ) );
+		Program.SetField( details, "ProgressAddPoint", Parts<PulsingButtonClass>( details, "ProgressAddPoint", 3 ) );
+		PulsingButtonClass reset = Program.Child<PulsingButtonClass>( details.gameObject, "AbilityPointsResetButton" );
+		Program.Child<Image>( reset.gameObject, "Icon" );
+		Program.SetField( details, "AbilityPointsResetButton", Fill( reset ) );
+		InputField name = Fill( Program.Child<InputField>( details.gameObject, "FishNameTextInput" ) );
+		name.gameObject.AddComponent<Image>();
+		Program.SetField( details, "FishNameTextInput", name );
+		ScreenGiftingKoiClass gifting = Find<ScreenGiftingKoiClass>();
+		ListCollectionGiftFriendsClass friends = Program.Child<ListCollectionGiftFriendsClass>( gifting.gameObject, "Friends" );
+		Program.SetField( friends, "_listItemFriendPrefab", Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
+		Program.SetField( gifting, "_listCollection", friends );
+
+		PopupSupportClass support = Find<PopupSupportClass>();
+		Text log = Program.Child<Text>( support.gameObject, "Log" );
+		log.gameObject.AddComponent<ContentSizeFitter>();	// the log fits its text
+		Program.SetField( support, "_log", log );
+		Prefab<ListItemAccountClass>( "ListItemAccount" );
+	}
+
+	private static readonly Dictionary<Type, Component> _sceneParts = new Dictionary<Type, Component>();
+	private static bool _sharing;
 
 	// The components a script asks of its own object or of its children (GetComponent<T>, GetComponentInChildren<T>...),
 	// read from its code: the scene gives them to it.
-	private static System.Collections.Generic.IEnumerable<KeyValuePair<Type, bool>> AskedParts( Type inType )
+	private static IEnumerable<KeyValuePair<Type, bool>> AskedParts( Type inType )
 	{
 		for( Type type = inType; type != null && type.Assembly == typeof( GameClass ).Assembly; type = type.BaseType )
 			foreach( System.Reflection.MethodBase method in type.GetMethods( System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly ) )
@@ -194,8 +330,9 @@ public static class TestGame
 	}
 
 	// Gives each empty serialized field what the scene would: a child object, one component of each of the game's
-	// types (shared, as scene references to its managers are; its buttons and other UI parts each their own),
-	// blank art, empty strings, arrays and lists.
+	// types that Play built (shared, as scene references to its managers are; its buttons, lists and other UI parts
+	// each their own, its koi pictures copies of the koi prefab), blank art, empty strings, arrays and lists. A button
+	// has its image and label. The parts a component asks of its children are given a few levels deep, those of its own object always.
 	private static int _fillDepth;
 
 	public static T Fill<T>( T inComponent ) where T : Component
@@ -206,12 +343,19 @@ public static class TestGame
 
 	private static T FillFields<T>( T inComponent ) where T : Component
 	{
-		_sceneParts[inComponent.GetType()] = inComponent;
+		if( _sharing )
+			_sceneParts[inComponent.GetType()] = inComponent;
+		if( inComponent is Button && inComponent.GetComponent<Image>() == null )	// a button's image, and its label
+		{
+			inComponent.gameObject.AddComponent<Image>();
+			if( inComponent.GetComponentInChildren<Text>( true ) == null )
+				Program.Child<Text>( inComponent.gameObject, "Label" );
+		}
 		Type[] askedOf;
 		IEnumerable<KeyValuePair<Type, bool>> parts = AskedParts( inComponent.GetType() );
 		if( _askedOf.TryGetValue( inComponent.GetType(), out askedOf ) )
 			parts = parts.Concat( askedOf.Select( t => new KeyValuePair<Type, bool>( t, true ) ) );
-		foreach( KeyValuePair<Type, bool> asked in parts.Where( a => !FromPrefab( a.Key ) && _fillDepth < 4 ).Distinct().ToList() )
+		foreach( KeyValuePair<Type, bool> asked in parts.Where( a => !FromPrefab( a.Key ) && ( !a.Value || _fillDepth < 4 ) ).Distinct().ToList() )
 		{
 			if( asked.Value && !inComponent.GetComponentsInChildren<Component>( true ).Any( c => asked.Key.IsInstanceOfType( c ) ) )
 				Part( asked.Key, inComponent.gameObject, asked.Key.Name, true );
@@ -253,7 +397,9 @@ public static class TestGame
 			return new Material( Shader.Find( "Sprites/Default" ) );
 		if( !typeof( Component ).IsAssignableFrom( inType ) || inType.IsAbstract || FromPrefab( inType ) )
 			return null;
-		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
+		if( inType == typeof( FishAnimationClass ) && _koi != null )
+			return UnityEngine.Object.Instantiate( _koi.gameObject, inParent.transform ).GetComponent<FishAnimationClass>();
+		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && !typeof( ListCollectionBaseClass ).IsAssignableFrom( inType ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
 			return shared;
 		GameObject child = new GameObject( inName );
 		child.SetActive( false );

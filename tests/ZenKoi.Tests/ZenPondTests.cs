@@ -46,79 +46,17 @@ public class ZenPondTests : IDisposable
 			alert.Destroy();
 	}
 
-	// The zen pond as the main scene holds it, which TestGame.Play() does not build: its own object with the boundary
-	// and caustics drawn by mesh renderers, eight decoration layers, the decoration prefab (with its ripple and smoke
-	// particle prefabs), the screen's own edit buttons and essence header; the scene's camera outside the koi pond (it
-	// stays when the koi pond hides) and the koi prefab's boost particles. The player is past the intro (the koi pond
-	// holds the player's koi), as a player who reaches the zen pond is.
+	// The zen pond screen. The player is past the intro (the koi pond holds the player's koi), as a player who reaches
+	// the zen pond is.
 	private static ScreenZenPondClass Open()
 	{
 		TestGame.Play();
-		ScreenZenPondClass screen = GameController.Obj.GetScreen<ScreenZenPondClass>();
 		if( PondClass.Obj.Fish == null )
 		{
 			GameClass.Obj.GameData.CurrentPondFish.GainXp( 1 );
-			if( PondClass.Obj.PartnerFish != null )
-				PondClass.Obj.RemovePartnerFish();
-			ScreenPondClass.Obj.SetActive( false, ScreenPanelBaseClass.Mode.None );
-			ScreenPondClass.Obj.SetActive( true, ScreenPanelBaseClass.Mode.None );
-			Engine.Frame();
+			PondScene.Start();
 		}
-		ZenPondClass pond = (ZenPondClass)Program.Field( screen, "_myPond" );
-		if( pond.name == "ZenPond" )
-			return screen;
-		UnityEngine.Object.DestroyImmediate( pond.gameObject );
-		Camera camera = (Camera)Program.Field( PondClass.Obj, "_mainSceneCamera" );
-		camera.tag = "MainCamera";
-		camera.transform.SetParent( TestGame.Controller.transform );
-		FishAnimationClass koi = ( (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" ) ).First( p => p.name == "Koi" ).GetComponent<FishAnimationClass>();
-		foreach( GameObject boost in new[] { koi.speedParticle, koi.speedGlow, koi.agilityParticle, koi.agilityParticle2 } )
-			boost.AddComponent<ParticleSystem>();
-
-		GameObject go = new GameObject( "ZenPond" );
-		go.SetActive( false );
-		go.transform.SetParent( TestGame.Controller.transform );
-		pond = go.AddComponent<ZenPondClass>();
-		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( go, "PondBoundary" ) );
-		Program.SetField( pond, "_causticSprite", Drawn<WaterCausticClass>( go, "Caustic" ) );
-		Program.SetField( pond, "_colourGradient", Drawn<WaterCausticClass>( go, "ColourGradient" ) );
-		ZenPondDecorationManagerClass decorations = go.AddComponent<ZenPondDecorationManagerClass>();
-		Program.SetField( decorations, "_layerList", Enumerable.Range( 0, 8 ).Select( i => Program.Child<Transform>( go, "Layer" + i ) ).ToList() );
-		ZenPondDecorationClass prefab = TestGame.Prefab<ZenPondDecorationClass>( "Decoration" );
-		( (GameObject)Program.Field( prefab, "_rippleParticlePrefab" ) ).AddComponent<ParticleSystem>();
-		( (GameObject)Program.Field( prefab, "_smokeParticlePrefab" ) ).AddComponent<ParticleSystem>();
-		Program.SetField( decorations, "_decorationPrefab", prefab );
-		Program.SetField( screen, "_myPond", TestGame.Fill( pond ) );
-		Transform panel = (Transform)Program.Field( screen, "_decorationButtonPanel" );
-		foreach( string button in new[] { "_cancelButton", "_removeDecorationButton", "_placeAnotherButton", "_confirmButton", "_buyButton", "_backButton" } )
-			Program.SetField( screen, button, TestGame.Fill( Program.Child<RipplingButtonClass>( button == "_backButton" ? screen.gameObject : panel.gameObject, button ) ) );
-		Program.SetField( screen, "_currencyBox", TestGame.Fill( Program.Child<HeaderEssenceClass>( screen.gameObject, "EssenceHeader" ) ) );
-		DecorationEditingToolClass tool = (DecorationEditingToolClass)Program.Field( pond.GetComponent<ZenPondTouchHandlerClass>(), "_editingTool" );
-		( (SpriteRenderer)Program.Field( tool, "_rotationKnobSprite" ) ).transform.localPosition = Vector3.right * 100f;
-		PopupUnlockMyPond unlock = GameController.Obj.GetPopup<PopupUnlockMyPond>();
-		RipplingButtonClass cont = TestGame.Fill( Program.Child<RipplingButtonClass>( unlock.gameObject, "ContinueButton" ) );
-		Program.Child<UnityEngine.UI.Text>( cont.gameObject, "Label" );
-		Program.SetField( unlock, "_continueButton", cont );
-		Program.SetField( unlock, "_decorationImages", Enumerable.Range( 0, 3 ).Select( i => Program.Child<UnityEngine.UI.Image>( unlock.gameObject, "Decoration" + i ) ).ToArray() );
-		ScreenShopDecorationClass shop = GameController.Obj.GetScreen<ScreenShopDecorationClass>();
-		UnityEngine.UI.Toggle essence = Program.Child<UnityEngine.UI.Toggle>( shop.gameObject, "Toggle_Essence" );
-		essence.group = Program.Child<UnityEngine.UI.ToggleGroup>( shop.gameObject, "Tabs" );
-		Program.SetField( shop, "_decorationToggles", new List<UnityEngine.UI.Toggle> { essence } );
-		ListItemDecorationClass item = TestGame.Prefab<ListItemDecorationClass>( "ListItemDecoration" );
-		item.gameObject.AddComponent<RipplingButtonClass>();
-		item.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
-		Program.SetField( item, "_buttonGlow", Program.Child<EasyMonoBehaviour>( item.gameObject, "Glow" ) );
-		Program.SetField( item, "_decorationImages", Enumerable.Range( 0, 3 ).Select( i => Program.Child<UnityEngine.UI.Image>( item.gameObject, "Decoration" + i ) ).ToArray() );
-		Program.SetField( shop, "_listItemDecoration", item.gameObject );
-		UnityEngine.Object.DestroyImmediate( shop.ListCollection.GetComponentInChildren<ListItemBaseClass>( true ).gameObject );	// a blank item, not the scene's
-		return screen;
-	}
-
-	private static T Drawn<T>( GameObject inParent, string inName ) where T : Component
-	{
-		MeshRenderer renderer = Program.Child<MeshRenderer>( inParent, inName );
-		renderer.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
-		return renderer.gameObject.AddComponent<T>();
+		return GameController.Obj.GetScreen<ScreenZenPondClass>();
 	}
 
 	// Touches the zen pond at a point of the world (or lifts the finger there) for one frame.
