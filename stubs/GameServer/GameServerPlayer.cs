@@ -132,6 +132,7 @@ namespace GameServer
 			}
 			Add(inReply, "t", Now, "flags", Flags);
 			inReply.Add(GameServerStandIn.Pair("sessions", string.Join("~", ids)));
+			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
 		}
 
 		private int PreyXp(int inType)
@@ -192,7 +193,6 @@ namespace GameServer
 				}
 			}
 			inReply.Add(GameServerStandIn.Pair("CLAIM_INBOX_ITEM", claimed));
-			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
 		}
 
 		// BUY|id[|data]: the price is taken as the client took it; a koi bought is made here and sent back.
