@@ -1,0 +1,85 @@
+// Job 14: news items download from the game server stand-in's news page and list on the news screen.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection( "Played game" )]
+public class NewsTests
+{
+	private static bool _prefabMade;
+	private readonly ScreenNavigator _navigator;
+	private readonly ScreenNewsClass _news;
+
+	public NewsTests()
+	{
+		TestGame.Play();
+		_navigator = GameController.Obj.screenNavigator;
+		_news = GameController.Obj.GetScreen<ScreenNewsClass>();
+		if( !_prefabMade )	// the list item prefab: its labels and images are sized by layout elements
+		{
+			_prefabMade = true;
+			ListItemNewsItemClass prefab = TestGame.Prefab<ListItemNewsItemClass>( "ListItemNewsItem" );
+			foreach( Graphic part in prefab.GetComponentsInChildren<Graphic>( true ) )
+				part.gameObject.AddComponent<LayoutElement>();
+			foreach( ListItemBaseClass stray in _news.ListCollection.GetComponentsInChildren<ListItemBaseClass>( true ) )
+				UnityEngine.Object.DestroyImmediate( stray.gameObject );	// the list holds no item in the scene
+		}
+		_news.ListCollection.RunTimeReset();
+	}
+
+	[Fact]
+	public void NewsScreenListsTheServersNewsItems()
+	{
+		_navigator.Push( typeof( ScreenNewsClass ) );
+		Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2 && _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
+		Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
+		Assert.Equal( "2 March 2024", Label( 1, "_newsDateLabel" ) );
+		Assert.Equal( "Decorate your own pond and visit your friends' ponds.", Label( 1, "_newsBodyLabel" ) );
+		Back();
+	}
+
+	// With the server down the screen says so and goes back; once listed, the news shows again without a new download.
+	[Fact]
+	public void NewsThatCannotLoadGoesBackAndListedNewsShowsAgain()
+	{
+		ScreenPanelBaseClass before = _navigator.activeScreen;
+		int port = new Uri( TestGame.Server.RootURL ).Port;
+		TestGame.Server.Stop();
+		try
+		{
+			_navigator.Push( typeof( ScreenNewsClass ) );
+			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Connection failed" ), 300 ) );
+			Assert.Equal( 0, _news.ListCollection.Count );
+			AlertManager.Alerts.Find( a => a.Title == "Connection failed" ).PressButton( "Ok" );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == before, 60 ) );
+
+			TestGame.Server.Start( port );
+			_navigator.Push( typeof( ScreenNewsClass ) );
+			Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2, 300 ) );
+			Back();
+			TestGame.Server.Stop();
+			_navigator.Push( typeof( ScreenNewsClass ) );
+			Assert.True( TestGame.RunUntil( () => _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
+			Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
+			Assert.Empty( AlertManager.Alerts );
+			Back();
+		}
+		finally
+		{
+			TestGame.Server.Stop();
+			TestGame.Server.Start( port );
+		}
+	}
+
+	private string Label( int inItem, string inField )
+	{
+		return ( (Text)Program.Field( _news.ListCollection.GetItem( inItem ), inField ) ).text;
+	}
+
+	private void Back()
+	{
+		_navigator.Pop( _news );
+		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && !_news.gameObject.activeSelf, 60 ) );
+	}
+}
