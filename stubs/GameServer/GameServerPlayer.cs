@@ -75,7 +75,7 @@ namespace GameServer
 				"boostA", BoostAgility, "boostS", BoostSpeed, "lastAskPlayerRateUsTime", 0, "zenPondVersion", ZenPondVersion);
 			inReply.Add(GameServerStandIn.Pair("fishList", new JsonArray(Fish.Values.Select(FishJson).ToArray()).ToJsonString()));
 			inReply.Add(GameServerStandIn.Pair("eggs", "[]"));
-			inReply.Add(GameServerStandIn.Pair("collection", "[]"));
+			inReply.Add(GameServerStandIn.Pair("collection", Collection()));
 			inReply.Add(GameServerStandIn.Pair("dragons", "[]"));
 			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
 			inReply.Add(GameServerStandIn.Pair("FacebookUid", FacebookUid));
@@ -256,6 +256,19 @@ namespace GameServer
 			int count;
 			DecorationsOwned.TryGetValue(inDecoration, out count);
 			DecorationsOwned[inDecoration] = count + 1;
+		}
+
+		// Each pattern's colours found ("pattern~hex mask"): a bit for each base and spot colour (4 x 8) of the koi held.
+		private string Collection()
+		{
+			SortedDictionary<int, uint> masks = new SortedDictionary<int, uint>();
+			foreach (string[] p in Fish.Values.Select(f => f.Split('~')).Where(p => p.Length > 3))
+			{
+				uint mask;
+				masks.TryGetValue(int.Parse(p[1]), out mask);
+				masks[int.Parse(p[1])] = mask | 1u << (int.Parse(p[2]) * 8 + int.Parse(p[3]));
+			}
+			return new JsonArray(masks.Select(m => (JsonNode)(m.Key + "~" + m.Value.ToString("x"))).ToArray()).ToJsonString();
 		}
 
 		private JsonNode FishJson(string inFish)

@@ -1,0 +1,180 @@
+// Jobs 9 and 10: the shop takes pearls or essence and gives boosts, koi and decorations; the pearls store opens with its
+// products and every purchase answers unpaid.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection( "Played game" )]
+public class ShopTests : IDisposable
+{
+	private readonly AlertClass[] _alerts;
+	private readonly ScreenNavigator _nav;
+	private readonly GameDataClass _data;
+	private readonly GameServer.GameServerPlayer _server = TestGame.Server?.Player;
+
+	private static bool _prefabsAdded;
+
+	public ShopTests()
+	{
+		PlayPastIntro();
+		if( !_prefabsAdded )
+		{
+			_prefabsAdded = true;
+			GameObject boost = TestGame.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
+			boost.AddComponent<RipplingButtonClass>();
+			boost.AddComponent<UnityEngine.UI.LayoutElement>();
+			ListItemRandomKoiNormalClass koiItem = TestGame.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
+			koiItem.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+			koiItem.gameObject.AddComponent<RipplingButtonClass>();
+			Program.SetField( koiItem, "_uiKoi", UiKoi( koiItem ) );
+		}
+		_alerts = AlertManager.Alerts.ToArray();
+		_nav = GameController.Obj.screenNavigator;
+		_data = GameClass.Obj.GameData;
+		_server = TestGame.Server.Player;
+	}
+
+	public void Dispose()
+	{
+		foreach( AlertClass alert in AlertManager.Alerts.ToArray() )
+			if( Array.IndexOf( _alerts, alert ) < 0 )
+				alert.Destroy();
+		_nav.CloseAllPopupsImmediate();
+		_nav.ResetStackToScreen( typeof( ScreenPondClass ) );
+		_nav.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
+		Engine.Frames( 2 );
+	}
+
+	[Fact]
+	public void BuyingASpeedBoostTakesItsPearlsAndGivesTheBoost()
+	{
+		Pearls( 30 );
+		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
+		ListItemBaseClass item = Listed( Open<ScreenShopSpeedBoostClass>(), 1 )[0];
+		Assert.Equal( "BS1", ( (ListItemDataShopItemClass)item.Data ).Id );
+		Tap( item.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		Assert.Equal( 25, _data.PremiumCurrency );
+		Assert.Equal( boosts + 1, _data.BoostSpeed );
+		Assert.Equal( "You have bought 1 Speed Boost.", Alert( "Purchase successful" ).Message );
+		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == serverBoosts + 1, 300 ) );
+		Assert.Equal( 25, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void TooFewPearlsOrEssenceSaySoAndARandomKoiIsBoughtFromItsPattern()
+	{
+		// Too few pearls for a boost: the game says how many more are needed, and takes and gives nothing.
+		Pearls( 3 );
+		int boosts = _data.BoostSpeed;
+		ListItemBaseClass boost = Listed( Open<ScreenShopSpeedBoostClass>(), 1 )[0];
+		Tap( boost.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		AlertClass more = Alert( "You need more pearls" );
+		Assert.Equal( "You need 2 more pearls. Would you like to get more?", more.Message );
+		more.PressButton( "No" );
+		Assert.Equal( 3, _data.PremiumCurrency );
+		Assert.Equal( boosts, _data.BoostSpeed );
+
+		// Too little essence for a decoration says so; enough is taken and the decoration is the player's.
+		_data.EssenceCurrency = _server.Essence = 3;
+		Assert.False( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
+		Assert.Equal( "You need 2 more essence. Would you like to buy some essence?", Alert( "You need more essence" ).Message );
+		Alert( "You need more essence" ).PressButton( "No" );
+		_data.EssenceCurrency = _server.Essence = 8;
+		int owned = _server.DecorationsOwned.GetValueOrDefault( 1 );
+		Assert.True( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
+		Assert.Equal( 3, _data.EssenceCurrency );
+		Assert.True( TestGame.RunUntil( () => _server.DecorationsOwned.GetValueOrDefault( 1 ) == owned + 1, 300 ) );
+		Assert.Equal( 3, _server.Essence );
+
+		// A random koi: the patterns the player has found list; one chosen, its common koi is bought and delivered.
+		Pearls( 100 );
+		int koi = _server.Fish.Count;
+		ScreenShopRandomKoiClass randomKoi = GameController.Obj.GetScreen<ScreenShopRandomKoiClass>();
+		RipplingButtonClass common = Program.Child<RipplingButtonClass>( randomKoi.gameObject, "CommonKoiButton" );
+		Program.SetField( randomKoi, "_commonKoiButton", common );
+		Program.SetField( randomKoi, "_rareKoiButton", Program.Child<RipplingButtonClass>( randomKoi.gameObject, "RareKoiButton" ) );
+		Program.SetField( randomKoi, "_fish", UiKoi( randomKoi ) );
+		Program.SetField( randomKoi, "_spotColors", Enumerable.Range( 0, GeneticsClass.NUMBER_SPOT_COLOR ).Select( i => Program.Child<UnityEngine.UI.Image>( randomKoi.gameObject, "Spot" + i ) ).ToArray() );
+		ListItemBaseClass pattern = Listed( Open<ScreenShopChooseNormalPatternClass>(), 1 )[0];
+		string name = FishNamesClass.PatternName( ( (ListItemDataShopItemClass)pattern.Data ).PatternIndex );
+		pattern.GetComponent<RipplingButtonClass>().onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == randomKoi && !_nav.IsInTransition, 60 ) );
+		Tap( common, "You are about to purchase a random common " + name + ".\nThe colour combination given will be random.\nDo you wish to proceed?" ).PressButton( "Yes" );
+		Assert.Equal( 80, _data.PremiumCurrency );
+		Assert.True( TestGame.RunUntil( () => Alert( "Your new koi will be delivered to your Inbox." ) != null, 300 ) );
+		Alert( "Your new koi will be delivered to your Inbox." ).PressButton( "No" );
+		Assert.Equal( 80, _server.Pearls );
+		Assert.Equal( koi + 1, _server.Fish.Count );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
+	// does not hold) calls its events as Unity would; the pond header's gauges get the images the scene gives them.
+	internal static void PlayPastIntro()
+	{
+		TestGame.Play();
+		if( PondClass.Obj.Fish != null )
+			return;
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && (bool)Program.Field( PondClass.Obj.Egg, "_hatchRequestPrepared" ), 3000 ) );
+		foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ) )
+			if( gauge.GetComponent<UnityEngine.UI.Image>() == null )
+				gauge.gameObject.AddComponent<UnityEngine.UI.Image>();
+		Component hatch = (Component)typeof( PondClass ).GetField( "_eggToFishAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
+		hatch.SendMessage( "RadialStartComplete" );
+		hatch.SendMessage( "RadialMidComplete" );
+		Assert.NotNull( PondClass.Obj.Fish );
+	}
+
+	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab.
+	private static FishAnimationClass UiKoi( Component inOwner )
+	{
+		GameObject koi = PrefabInstantiator.Obj.MakeKoi();
+		koi.transform.SetParent( inOwner.transform, false );
+		return koi.GetComponent<FishAnimationClass>();
+	}
+
+	// The player holds this many pearls (the server's record too).
+	private void Pearls( int inCount )
+	{
+		_data.PremiumCurrency = inCount;
+		_server.Pearls = inCount;
+	}
+
+	internal static T Open<T>() where T : ScreenPanelBaseClass
+	{
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		T screen = GameController.Obj.GetScreen<T>();
+		if( screen is ScreenPanelListClass list && !( (bool)Program.Field( screen, "_hasInit" ) ) )
+		{
+			list.ListCollection.Initialise();	// the scene's list holds no items of its own
+			list.ListCollection.RunTimeReset();
+		}
+		nav.Push( typeof( T ) );
+		Assert.True( TestGame.RunUntil( () => nav.activeScreen == screen && !nav.IsInTransition, 60 ) );
+		return screen;
+	}
+
+	private static ListItemBaseClass[] Listed( ScreenPanelListClass inScreen, int inCount )
+	{
+		Assert.True( TestGame.RunUntil( () => inScreen.ListCollection.NumItemsWithData == inCount, 120 ) );
+		Engine.Frames( 10 );
+		return Enumerable.Range( 0, inCount ).Select( i => inScreen.ListCollection.GetItem( i ) ).ToArray();
+	}
+
+	// A tap on a rippling button: its ripple runs, then its action, which here asks in the alert of this title.
+	internal static AlertClass Tap( RipplingButtonClass inButton, string inAlertMessage )
+	{
+		inButton.onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Message == inAlertMessage ), 30 ) );
+		return AlertManager.Alerts.Last( a => a.Message == inAlertMessage );
+	}
+
+	// The last alert shown of this title, or whose message starts so.
+	internal static AlertClass Alert( string inText )
+	{
+		return AlertManager.Alerts.LastOrDefault( a => a.Title == inText || a.Message.StartsWith( inText ) );
+	}
+}
