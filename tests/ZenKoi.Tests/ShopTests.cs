@@ -111,6 +111,81 @@ public class ShopTests : IDisposable
 		Assert.Empty( Engine.Exceptions );
 	}
 
+	[Fact]
+	public void ThePearlsStoreOpensWithItsProductsAndAPurchaseAnswersUnpaid()
+	{
+		int pearls = _data.PremiumCurrency, serverPearls = _server.Pearls;
+		ListItemPearlsClass item = OpenPearlsStore().First( i => ( (ListItemDataPremiumClass)i.Data ).Type == "inAppPurchase" );
+		Assert.Equal( "pearls_100", ( (ListItemDataPremiumClass)item.Data ).Identifier );
+		Assert.Equal( "$0.01", ( (UnityEngine.UI.Text)Program.Field( item, "_localPrice" ) ).text );
+		Assert.Equal( "100 pearls", ( (UnityEngine.UI.Text)Program.Field( item, "_textName" ) ).text );
+		Assert.Equal( "In-App Purchases", Tap( item.GetComponent<RipplingButtonClass>(), "In App Purchase not available (2)" ).Title );
+		Assert.False( AlertManager.IsWaitingForServer );
+		Engine.Frames( 30 );
+		Assert.Equal( pearls, _data.PremiumCurrency );
+		Assert.Equal( serverPearls, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void TooFewPearlsOpenTheStoreWhichRefusesWithoutInternetOrAVerifiedReceipt()
+	{
+		// The player with too few pearls asks for more: the pearls popup opens with the store's products.
+		Pearls( 0 );
+		PopupGetPearlsClass popup = GameController.Obj.GetPopup<PopupGetPearlsClass>();
+		ListControlGetPearlsClass list = PearlsList( popup );
+		Program.SetField( popup, "_listControl", list );
+		if( popup.CurrencyBox == null )
+			Program.SetField( popup, "_currencyBox", TestGame.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
+		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
+		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
+		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.NumItemsWithData == 2, 120 ) );
+		Engine.Frames( 10 );
+
+		// Without internet a purchase is refused before the store is asked.
+		ListItemPearlsClass item = list.GetComponentsInChildren<ListItemPearlsClass>().First( i => ( (ListItemDataPremiumClass)i.Data ).Type == "inAppPurchase" );
+		NetworkReachability reachability = Application.internetReachability;
+		Application.internetReachability = NetworkReachability.NotReachable;
+		try
+		{
+			Assert.True( TestGame.RunUntil( () => !GameClass.Obj.InternetReachable, 60 ) );
+			Assert.Equal( "In App Purchase not available", Tap( item.GetComponent<RipplingButtonClass>(), "Please connect to the Internet for In App Purchase." ).Title );
+		}
+		finally
+		{
+			Application.internetReachability = reachability;
+			Assert.True( TestGame.RunUntil( () => GameClass.Obj.InternetReachable, 60 ) );
+		}
+
+		// A purchase the store hands over with a receipt that cannot be verified gives nothing.
+		UnityEngine.Purchasing.StoreController.DeliverPurchase( "pearls_100", "{}" );
+		Assert.NotNull( Alert( "Transaction Failed" ) );
+		Engine.Frames( 30 );
+		Assert.Equal( 0, _data.PremiumCurrency );
+		Assert.Equal( 0, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	// The pearls store, opened from the shop: its list items once they show.
+	internal static ListItemPearlsClass[] OpenPearlsStore()
+	{
+		ScreenShopGetPearlsClass store = GameController.Obj.GetScreen<ScreenShopGetPearlsClass>();
+		Program.SetField( store, "_listCollection", PearlsList( store ) );
+		return Listed( Open<ScreenShopGetPearlsClass>(), 2 ).Cast<ListItemPearlsClass>().ToArray();
+	}
+
+	// The pearls store's list as the scene holds it: a ListControlGetPearlsClass that makes its items from the pearls item prefab.
+	private static ListControlGetPearlsClass PearlsList( Component inOwner )
+	{
+		ListControlGetPearlsClass list = inOwner.GetComponentInChildren<ListControlGetPearlsClass>( true );
+		if( list == null )
+		{
+			list = Program.Child<ListControlGetPearlsClass>( inOwner.gameObject, "PearlsList" );
+			Program.SetField( list, "_listItemPrefab", TestGame.Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject );
+		}
+		return list;
+	}
+
 	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
 	// does not hold) calls its events as Unity would; the pond header's gauges get the images the scene gives them.
 	internal static void PlayPastIntro()
