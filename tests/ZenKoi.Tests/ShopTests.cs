@@ -115,8 +115,8 @@ public class ShopTests : IDisposable
 	public void ThePearlsStoreOpensWithItsProductsAndAPurchaseAnswersUnpaid()
 	{
 		int pearls = _data.PremiumCurrency, serverPearls = _server.Pearls;
-		ListItemPearlsClass item = OpenPearlsStore().First( i => ( (ListItemDataPremiumClass)i.Data ).Type == "inAppPurchase" );
-		Assert.Equal( "pearls_100", ( (ListItemDataPremiumClass)item.Data ).Identifier );
+		ListItemPearlsClass item = OpenPearlsStore().First( i => !(bool)Program.Field( i, "_isRewardVideoItem" ) );
+		Assert.Equal( "pearls_100", Program.Field( item, "_productId" ) );
 		Assert.Equal( "$0.01", ( (UnityEngine.UI.Text)Program.Field( item, "_localPrice" ) ).text );
 		Assert.Equal( "100 pearls", ( (UnityEngine.UI.Text)Program.Field( item, "_textName" ) ).text );
 		Assert.Equal( "In-App Purchases", Tap( item.GetComponent<RipplingButtonClass>(), "In App Purchase not available (2)" ).Title );
@@ -139,11 +139,11 @@ public class ShopTests : IDisposable
 			Program.SetField( popup, "_currencyBox", TestGame.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
 		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
 		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
-		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.NumItemsWithData == 2, 120 ) );
+		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.Count == 2, 120 ) );
 		Engine.Frames( 10 );
 
 		// Without internet a purchase is refused before the store is asked.
-		ListItemPearlsClass item = list.GetComponentsInChildren<ListItemPearlsClass>().First( i => ( (ListItemDataPremiumClass)i.Data ).Type == "inAppPurchase" );
+		ListItemPearlsClass item = list.GetComponentsInChildren<ListItemPearlsClass>().First( i => !(bool)Program.Field( i, "_isRewardVideoItem" ) );
 		NetworkReachability reachability = Application.internetReachability;
 		Application.internetReachability = NetworkReachability.NotReachable;
 		try
@@ -171,7 +171,10 @@ public class ShopTests : IDisposable
 	{
 		ScreenShopGetPearlsClass store = GameController.Obj.GetScreen<ScreenShopGetPearlsClass>();
 		Program.SetField( store, "_listCollection", PearlsList( store ) );
-		return Listed( Open<ScreenShopGetPearlsClass>(), 2 ).Cast<ListItemPearlsClass>().ToArray();
+		ListCollectionBaseClass list = Open<ScreenShopGetPearlsClass>().ListCollection;
+		Assert.True( TestGame.RunUntil( () => list.Count == 2, 120 ) );
+		Engine.Frames( 10 );
+		return list.GetComponentsInChildren<ListItemPearlsClass>();
 	}
 
 	// The pearls store's list as the scene holds it: a ListControlGetPearlsClass that makes its items from the pearls item prefab.
@@ -203,12 +206,13 @@ public class ShopTests : IDisposable
 		Assert.NotNull( PondClass.Obj.Fish );
 	}
 
-	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab.
-	private static FishAnimationClass UiKoi( Component inOwner )
+	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab, drawn once.
+	internal static FishAnimationClass UiKoi( Component inOwner )
 	{
-		GameObject koi = PrefabInstantiator.Obj.MakeKoi();
+		FishAnimationClass koi = PrefabInstantiator.Obj.MakeKoi().GetComponent<FishAnimationClass>();
+		koi.alpha = 1f;
 		koi.transform.SetParent( inOwner.transform, false );
-		return koi.GetComponent<FishAnimationClass>();
+		return koi;
 	}
 
 	// The player holds this many pearls (the server's record too).

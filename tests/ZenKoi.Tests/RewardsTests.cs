@@ -1,0 +1,146 @@
+// Jobs 12 and 21: the day's reward and the video-ad reward (never filled here); egg-ready local notifications.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Prime31;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection( "Played game" )]
+public class RewardsTests : IDisposable
+{
+	private readonly AlertClass[] _alerts;
+	private readonly GameDataClass _data;
+	private readonly List<EggDataClass> _eggs;
+
+	public RewardsTests()
+	{
+		ShopTests.PlayPastIntro();
+		_alerts = AlertManager.Alerts.ToArray();
+		_data = GameClass.Obj.GameData;
+		_eggs = _data.EggList.ToList();
+		_data.EggList.Clear();
+	}
+
+	public void Dispose()
+	{
+		foreach( EggDataClass egg in _data.EggList.ToArray() )
+			_data.DeleteEgg( egg.Egid );
+		foreach( EggDataClass egg in _eggs )
+			_data.AddEggToList( egg );
+		foreach( AlertClass alert in AlertManager.Alerts.ToArray() )
+			if( Array.IndexOf( _alerts, alert ) < 0 )
+				alert.Destroy();
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		nav.CloseAllPopupsImmediate();
+		nav.ResetStackToScreen( typeof( ScreenPondClass ) );
+		nav.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
+		Engine.Frames( 2 );
+	}
+
+	[Fact]
+	public void TheDaysRewardShowsAndClaimingItAddsNoMore()
+	{
+		// The day's first start answers with its reward (the pearls it holds already have it); the game shows it.
+		string[] login = _data.DailyRewards;
+		Assert.True( _data.HasNewDailyRewards );
+		Assert.Equal( "pearls", (string)GameClass.Obj.PondData["dailyLogin"][int.Parse( login[3] )]["prize"] );
+		PopupDailyRewardsClass daily = GameController.Obj.GetPopup<PopupDailyRewardsClass>();
+		PopupClaimRewardsClass claimed = GameController.Obj.GetPopup<PopupClaimRewardsClass>();
+		if( !( (bool)Program.Field( claimed, "_hasInit" ) ) )
+			Program.SetField( claimed, "_uiKoi", ShopTests.UiKoi( claimed ) );
+		PulsingButtonClass claim = OwnButton( daily, "_claimButton" ), next = OwnButton( claimed, "_continueButton" );
+		int pearls = _data.PremiumCurrency;
+		daily.Show();
+		Assert.True( TestGame.RunUntil( () => daily.isActiveAndEnabled && !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
+		Assert.Equal( "5 Pearls", Text( daily, "_todaysRewardLabel" ) );
+		Assert.Equal( login[6] + "/" + login[7], Text( daily, "_weeklyDaysLeftText" ) );
+
+		// Claimed: the reward and the pearls held show, and no more are added.
+		claim.onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => claimed.isActiveAndEnabled && !daily.isActiveAndEnabled, 60 ) );
+		Assert.Equal( "5 Pearls", Text( claimed, "_todaysRewardText" ) );
+		Assert.Equal( "Current Pearls: " + pearls, Text( claimed, "_todaysRewardCountText" ) );
+		next.onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => !claimed.isActiveAndEnabled, 60 ) );
+		Assert.Equal( pearls, _data.PremiumCurrency );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void WithNoAdFilledTheVideoRewardIsNotGivenAndTheStoreWaitsForAVideo()
+	{
+		int pearls = _data.PremiumCurrency, views = TestGame.Server.Player.RewardedAdViews;
+		AdsManager.Obj.ForceLoadRewardVideo();
+		Engine.Frames( 2 );
+		Assert.False( AdsManager.Obj.RewardVideoAvailable() );
+		Assert.False( AdsManager.DidVideoAdsFailPotentiallyCuzOfPermissions );
+		Assert.Null( PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelIncentivisedAdsClass ) ) );
+
+		// The pearls store's video item says it waits for a video and cannot be tapped; no video shows.
+		ListItemPearlsClass video = ShopTests.OpenPearlsStore().First( i => (bool)Program.Field( i, "_isRewardVideoItem" ) );
+		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
+		Assert.False( video.GetComponent<RipplingButtonClass>().interactable );
+		Assert.False( AdsManager.Obj.TryShowRewardVideo() );
+		Engine.Frames( 30 );
+		Assert.Equal( pearls, _data.PremiumCurrency );
+		Assert.Equal( views, TestGame.Server.Player.RewardedAdViews );
+		Assert.False( GameController.Obj.GetPopup<PopupVideoAdWatchedClass>().isActiveAndEnabled );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void AnEggAddedToTheListIsNotifiedWhenItIsReadyToHatch()
+	{
+		EggDataClass egg = NewEgg( 9001, 0 );
+		_data.AddEggToList( egg );	// as the new egg popup's "Add to Egg list" does
+		AndroidNotificationConfiguration notification = Assert.Single( EtceteraAndroid.ScheduledNotifications );
+		Assert.InRange( notification.secondsFromNow, egg.ClientSecondsRemainingUntilHatch, egg.ClientSecondsRemainingUntilHatch + 1 );
+		Assert.Equal( 3600, egg.IncubationSeconds );
+		Assert.Equal( "Zen Koi 2", notification.title );
+		Assert.Equal( "All your eggs are ready to hatch!", notification.subtitle );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void TwoEggsAreNotifiedAtTheFirstAndTheLastAReadyEggIsRemindedNextDayAndNoEggIsNot()
+	{
+		_data.AddEggToList( NewEgg( 9002, 0 ) );
+		_data.AddEggToList( NewEgg( 9003, 600 ) );
+		List<AndroidNotificationConfiguration> notifications = EtceteraAndroid.ScheduledNotifications;
+		Assert.Equal( new[] { "Your Koi egg is about to hatch!", "All your eggs are ready to hatch!" }, notifications.Select( n => n.subtitle ) );
+		Assert.Equal( 600, notifications[1].secondsFromNow - notifications[0].secondsFromNow );
+		Assert.Equal( new[] { 1, 2 }, notifications.Select( n => n.requestCode ) );
+
+		_data.DeleteEgg( 9002 );
+		_data.DeleteEgg( 9003 );
+		Assert.Empty( notifications );
+
+		_data.AddEggToList( NewEgg( 9004, 7200 ) );
+		Assert.Equal( 85800, Assert.Single( notifications ).secondsFromNow );
+	}
+
+	// The popup's button of its own (the scene gives each popup its own).
+	private static PulsingButtonClass OwnButton( PopupBaseClass inPopup, string inField )
+	{
+		if( !( (bool)Program.Field( inPopup, "_hasInit" ) ) )
+		{
+			PulsingButtonClass button = Program.Child<PulsingButtonClass>( inPopup.gameObject, inField );
+			Program.Child<Text>( button.gameObject, "Label" );
+			Program.SetField( inPopup, inField, button );
+		}
+		return (PulsingButtonClass)Program.Field( inPopup, inField );
+	}
+
+	private static string Text( Component inOwner, string inField )
+	{
+		return ( (Text)Program.Field( inOwner, inField ) ).text;
+	}
+
+	// An egg of the player's koi and a partner, laid so many seconds ago.
+	private EggDataClass NewEgg( int inEgid, int inSecondsAgo )
+	{
+		return new EggDataClass( inEgid, _data.FishList[0], GeneticsClass.MakeFirstParent( -2, 0 ), GameClass.Obj.ServerTimeNow - inSecondsAgo );
+	}
+}
