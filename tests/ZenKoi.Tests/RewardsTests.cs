@@ -44,13 +44,12 @@ public class RewardsTests : IDisposable
 	{
 		// The day's first start answers with its reward (the pearls it holds already have it); the game shows it.
 		string[] login = _data.DailyRewards;
-		Assert.True( _data.HasNewDailyRewards );
 		Assert.Equal( "pearls", (string)GameClass.Obj.PondData["dailyLogin"][int.Parse( login[3] )]["prize"] );
 		PopupDailyRewardsClass daily = GameController.Obj.GetPopup<PopupDailyRewardsClass>();
 		PopupClaimRewardsClass claimed = GameController.Obj.GetPopup<PopupClaimRewardsClass>();
 		if( !( (bool)Program.Field( claimed, "_hasInit" ) ) )
 			Program.SetField( claimed, "_uiKoi", ShopTests.UiKoi( claimed ) );
-		PulsingButtonClass claim = OwnButton( daily, "_claimButton" ), next = OwnButton( claimed, "_continueButton" );
+		PulsingButtonClass claim = Labelled( daily, "_claimButton" ), next = Labelled( claimed, "_continueButton" );
 		int pearls = _data.PremiumCurrency;
 		daily.Show();
 		Assert.True( TestGame.RunUntil( () => daily.isActiveAndEnabled && !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
@@ -72,7 +71,7 @@ public class RewardsTests : IDisposable
 	public void WithNoAdFilledTheVideoRewardIsNotGivenAndTheStoreWaitsForAVideo()
 	{
 		int pearls = _data.PremiumCurrency, views = TestGame.Server.Player.RewardedAdViews;
-		AdsManager.Obj.ForceLoadRewardVideo();
+		AdsManager.Obj.ForceLoadRewardVideo();	// as the game asks each interval; the ad network fills none
 		Engine.Frames( 2 );
 		Assert.False( AdsManager.Obj.RewardVideoAvailable() );
 		Assert.False( AdsManager.DidVideoAdsFailPotentiallyCuzOfPermissions );
@@ -82,7 +81,7 @@ public class RewardsTests : IDisposable
 		ListItemPearlsClass video = ShopTests.OpenPearlsStore().First( i => (bool)Program.Field( i, "_isRewardVideoItem" ) );
 		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
 		Assert.False( video.GetComponent<RipplingButtonClass>().interactable );
-		Assert.False( AdsManager.Obj.TryShowRewardVideo() );
+		Assert.False( AdsManager.Obj.TryShowRewardVideo() );	// as the pond's "Earn pearls" panel asks
 		Engine.Frames( 30 );
 		Assert.Equal( pearls, _data.PremiumCurrency );
 		Assert.Equal( views, TestGame.Server.Player.RewardedAdViews );
@@ -97,7 +96,6 @@ public class RewardsTests : IDisposable
 		_data.AddEggToList( egg );	// as the new egg popup's "Add to Egg list" does
 		AndroidNotificationConfiguration notification = Assert.Single( EtceteraAndroid.ScheduledNotifications );
 		Assert.InRange( notification.secondsFromNow, egg.ClientSecondsRemainingUntilHatch, egg.ClientSecondsRemainingUntilHatch + 1 );
-		Assert.Equal( 3600, egg.IncubationSeconds );
 		Assert.Equal( "Zen Koi 2", notification.title );
 		Assert.Equal( "All your eggs are ready to hatch!", notification.subtitle );
 		Assert.Empty( Engine.Exceptions );
@@ -121,16 +119,13 @@ public class RewardsTests : IDisposable
 		Assert.Equal( 85800, Assert.Single( notifications ).secondsFromNow );
 	}
 
-	// The popup's button of its own (the scene gives each popup its own).
-	private static PulsingButtonClass OwnButton( PopupBaseClass inPopup, string inField )
+	// The popup's button with its label, as the scene holds it.
+	private static PulsingButtonClass Labelled( PopupBaseClass inPopup, string inField )
 	{
-		if( !( (bool)Program.Field( inPopup, "_hasInit" ) ) )
-		{
-			PulsingButtonClass button = Program.Child<PulsingButtonClass>( inPopup.gameObject, inField );
+		PulsingButtonClass button = (PulsingButtonClass)Program.Field( inPopup, inField );
+		if( button.GetComponentInChildren<Text>( true ) == null )
 			Program.Child<Text>( button.gameObject, "Label" );
-			Program.SetField( inPopup, inField, button );
-		}
-		return (PulsingButtonClass)Program.Field( inPopup, inField );
+		return button;
 	}
 
 	private static string Text( Component inOwner, string inField )

@@ -12,7 +12,7 @@ public class ShopTests : IDisposable
 	private readonly AlertClass[] _alerts;
 	private readonly ScreenNavigator _nav;
 	private readonly GameDataClass _data;
-	private readonly GameServer.GameServerPlayer _server = TestGame.Server?.Player;
+	private readonly GameServer.GameServerPlayer _server;
 
 	private static bool _prefabsAdded;
 
@@ -52,12 +52,15 @@ public class ShopTests : IDisposable
 	{
 		Pearls( 30 );
 		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
-		ListItemBaseClass item = Listed( Open<ScreenShopSpeedBoostClass>(), 1 )[0];
-		Assert.Equal( "BS1", ( (ListItemDataShopItemClass)item.Data ).Id );
+		ScreenShopBoostsClass boostsShop = Emptied( GameController.Obj.GetScreen<ScreenShopBoostsClass>() );
+		( (RipplingButtonClass)Program.Field( Open<ScreenShopClass>(), "_shopBoostsButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == boostsShop && !_nav.IsInTransition, 60 ) );
+		ListItemBaseClass item = Listed( boostsShop, 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
 		Tap( item.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
 		Assert.Equal( 25, _data.PremiumCurrency );
 		Assert.Equal( boosts + 1, _data.BoostSpeed );
-		Assert.Equal( "You have bought 1 Speed Boost.", Alert( "Purchase successful" ).Message );
+		Assert.StartsWith( "Your boosts can be applied to a Koi from the Koi Details screen.", Alert( "Purchase successful" ).Message );
+		Alert( "Purchase successful" ).PressButton( "No" );
 		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == serverBoosts + 1, 300 ) );
 		Assert.Equal( 25, _server.Pearls );
 		Assert.Empty( Engine.Exceptions );
@@ -93,9 +96,7 @@ public class ShopTests : IDisposable
 		Pearls( 100 );
 		int koi = _server.Fish.Count;
 		ScreenShopRandomKoiClass randomKoi = GameController.Obj.GetScreen<ScreenShopRandomKoiClass>();
-		RipplingButtonClass common = Program.Child<RipplingButtonClass>( randomKoi.gameObject, "CommonKoiButton" );
-		Program.SetField( randomKoi, "_commonKoiButton", common );
-		Program.SetField( randomKoi, "_rareKoiButton", Program.Child<RipplingButtonClass>( randomKoi.gameObject, "RareKoiButton" ) );
+		RipplingButtonClass common = (RipplingButtonClass)Program.Field( randomKoi, "_commonKoiButton" );
 		Program.SetField( randomKoi, "_fish", UiKoi( randomKoi ) );
 		Program.SetField( randomKoi, "_spotColors", Enumerable.Range( 0, GeneticsClass.NUMBER_SPOT_COLOR ).Select( i => Program.Child<UnityEngine.UI.Image>( randomKoi.gameObject, "Spot" + i ) ).ToArray() );
 		ListItemBaseClass pattern = Listed( Open<ScreenShopChooseNormalPatternClass>(), 1 )[0];
@@ -222,18 +223,26 @@ public class ShopTests : IDisposable
 		_server.Pearls = inCount;
 	}
 
-	internal static T Open<T>() where T : ScreenPanelBaseClass
+	private static T Open<T>() where T : ScreenPanelBaseClass
 	{
 		ScreenNavigator nav = GameController.Obj.screenNavigator;
 		T screen = GameController.Obj.GetScreen<T>();
-		if( screen is ScreenPanelListClass list && !( (bool)Program.Field( screen, "_hasInit" ) ) )
-		{
-			list.ListCollection.Initialise();	// the scene's list holds no items of its own
-			list.ListCollection.RunTimeReset();
-		}
+		if( screen is ScreenPanelListClass list )
+			Emptied( list );
 		nav.Push( typeof( T ) );
 		Assert.True( TestGame.RunUntil( () => nav.activeScreen == screen && !nav.IsInTransition, 60 ) );
 		return screen;
+	}
+
+	// The screen's list as the scene holds it before the screen first shows: no items of its own.
+	private static T Emptied<T>( T inScreen ) where T : ScreenPanelListClass
+	{
+		if( !(bool)Program.Field( inScreen, "_hasInit" ) )
+		{
+			inScreen.ListCollection.Initialise();
+			inScreen.ListCollection.RunTimeReset();
+		}
+		return inScreen;
 	}
 
 	private static ListItemBaseClass[] Listed( ScreenPanelListClass inScreen, int inCount )
@@ -243,8 +252,8 @@ public class ShopTests : IDisposable
 		return Enumerable.Range( 0, inCount ).Select( i => inScreen.ListCollection.GetItem( i ) ).ToArray();
 	}
 
-	// A tap on a rippling button: its ripple runs, then its action, which here asks in the alert of this title.
-	internal static AlertClass Tap( RipplingButtonClass inButton, string inAlertMessage )
+	// A tap on a rippling button: its ripple runs, then its action, which shows the alert of this message.
+	private static AlertClass Tap( RipplingButtonClass inButton, string inAlertMessage )
 	{
 		inButton.onClick.Invoke();
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Message == inAlertMessage ), 30 ) );
@@ -252,7 +261,7 @@ public class ShopTests : IDisposable
 	}
 
 	// The last alert shown of this title, or whose message starts so.
-	internal static AlertClass Alert( string inText )
+	private static AlertClass Alert( string inText )
 	{
 		return AlertManager.Alerts.LastOrDefault( a => a.Title == inText || a.Message.StartsWith( inText ) );
 	}
