@@ -52,7 +52,7 @@ public class ShopTests : IDisposable
 	{
 		Pearls( 30 );
 		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
-		ScreenShopBoostsClass boostsShop = Emptied( GameController.Obj.GetScreen<ScreenShopBoostsClass>() );
+		ScreenShopBoostsClass boostsShop = GameController.Obj.GetScreen<ScreenShopBoostsClass>();
 		( (RipplingButtonClass)Program.Field( Open<ScreenShopClass>(), "_shopBoostsButton" ) ).onClick.Invoke();
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == boostsShop && !_nav.IsInTransition, 60 ) );
 		ListItemBaseClass item = Listed( boostsShop, 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
@@ -227,22 +227,9 @@ public class ShopTests : IDisposable
 	{
 		ScreenNavigator nav = GameController.Obj.screenNavigator;
 		T screen = GameController.Obj.GetScreen<T>();
-		if( screen is ScreenPanelListClass list )
-			Emptied( list );
 		nav.Push( typeof( T ) );
 		Assert.True( TestGame.RunUntil( () => nav.activeScreen == screen && !nav.IsInTransition, 60 ) );
 		return screen;
-	}
-
-	// The screen's list as the scene holds it before the screen first shows: no items of its own.
-	private static T Emptied<T>( T inScreen ) where T : ScreenPanelListClass
-	{
-		if( !(bool)Program.Field( inScreen, "_hasInit" ) )
-		{
-			inScreen.ListCollection.Initialise();
-			inScreen.ListCollection.RunTimeReset();
-		}
-		return inScreen;
 	}
 
 	private static ListItemBaseClass[] Listed( ScreenPanelListClass inScreen, int inCount )
