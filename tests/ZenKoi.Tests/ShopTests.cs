@@ -1,0 +1,255 @@
+// Jobs 9 and 10: the shop takes pearls or essence and gives boosts, koi and decorations; the pearls store opens with its
+// products and every purchase answers unpaid.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection( "Played game" )]
+public class ShopTests : IDisposable
+{
+	private readonly AlertClass[] _alerts;
+	private readonly ScreenNavigator _nav;
+	private readonly GameDataClass _data;
+	private readonly GameServer.GameServerPlayer _server;
+
+	private static bool _prefabsAdded;
+
+	public ShopTests()
+	{
+		PlayPastIntro();
+		if( !_prefabsAdded )
+		{
+			_prefabsAdded = true;
+			GameObject boost = TestGame.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
+			boost.AddComponent<RipplingButtonClass>();
+			boost.AddComponent<UnityEngine.UI.LayoutElement>();
+			ListItemRandomKoiNormalClass koiItem = TestGame.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
+			koiItem.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+			koiItem.gameObject.AddComponent<RipplingButtonClass>();
+			Program.SetField( koiItem, "_uiKoi", UiKoi( koiItem ) );
+		}
+		_alerts = AlertManager.Alerts.ToArray();
+		_nav = GameController.Obj.screenNavigator;
+		_data = GameClass.Obj.GameData;
+		_server = TestGame.Server.Player;
+	}
+
+	public void Dispose()
+	{
+		foreach( AlertClass alert in AlertManager.Alerts.ToArray() )
+			if( Array.IndexOf( _alerts, alert ) < 0 )
+				alert.Destroy();
+		_nav.CloseAllPopupsImmediate();
+		_nav.ResetStackToScreen( typeof( ScreenPondClass ) );
+		_nav.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
+		Engine.Frames( 2 );
+	}
+
+	[Fact]
+	public void BuyingASpeedBoostTakesItsPearlsAndGivesTheBoost()
+	{
+		Pearls( 30 );
+		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
+		ScreenShopBoostsClass boostsShop = GameController.Obj.GetScreen<ScreenShopBoostsClass>();
+		( (RipplingButtonClass)Program.Field( Open<ScreenShopClass>(), "_shopBoostsButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == boostsShop && !_nav.IsInTransition, 60 ) );
+		ListItemBaseClass item = Listed( boostsShop, 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
+		Tap( item.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		Assert.Equal( 25, _data.PremiumCurrency );
+		Assert.Equal( boosts + 1, _data.BoostSpeed );
+		Assert.StartsWith( "Your boosts can be applied to a Koi from the Koi Details screen.", Alert( "Purchase successful" ).Message );
+		Alert( "Purchase successful" ).PressButton( "No" );
+		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == serverBoosts + 1, 300 ) );
+		Assert.Equal( 25, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void TooFewPearlsOrEssenceSaySoAndARandomKoiIsBoughtFromItsPattern()
+	{
+		// Too few pearls for a boost: the game says how many more are needed, and takes and gives nothing.
+		Pearls( 3 );
+		int boosts = _data.BoostSpeed;
+		ListItemBaseClass boost = Listed( Open<ScreenShopSpeedBoostClass>(), 1 )[0];
+		Tap( boost.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		AlertClass more = Alert( "You need more pearls" );
+		Assert.Equal( "You need 2 more pearls. Would you like to get more?", more.Message );
+		more.PressButton( "No" );
+		Assert.Equal( 3, _data.PremiumCurrency );
+		Assert.Equal( boosts, _data.BoostSpeed );
+
+		// Too little essence for a decoration says so; enough is taken and the decoration is the player's.
+		_data.EssenceCurrency = _server.Essence = 3;
+		Assert.False( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
+		Assert.Equal( "You need 2 more essence. Would you like to buy some essence?", Alert( "You need more essence" ).Message );
+		Alert( "You need more essence" ).PressButton( "No" );
+		_data.EssenceCurrency = _server.Essence = 8;
+		int owned = _server.DecorationsOwned.GetValueOrDefault( 1 );
+		Assert.True( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
+		Assert.Equal( 3, _data.EssenceCurrency );
+		Assert.True( TestGame.RunUntil( () => _server.DecorationsOwned.GetValueOrDefault( 1 ) == owned + 1, 300 ) );
+		Assert.Equal( 3, _server.Essence );
+
+		// A random koi: the patterns the player has found list; one chosen, its common koi is bought and delivered.
+		Pearls( 100 );
+		int koi = _server.Fish.Count;
+		ScreenShopRandomKoiClass randomKoi = GameController.Obj.GetScreen<ScreenShopRandomKoiClass>();
+		RipplingButtonClass common = (RipplingButtonClass)Program.Field( randomKoi, "_commonKoiButton" );
+		Program.SetField( randomKoi, "_fish", UiKoi( randomKoi ) );
+		Program.SetField( randomKoi, "_spotColors", Enumerable.Range( 0, GeneticsClass.NUMBER_SPOT_COLOR ).Select( i => Program.Child<UnityEngine.UI.Image>( randomKoi.gameObject, "Spot" + i ) ).ToArray() );
+		ListItemBaseClass pattern = Listed( Open<ScreenShopChooseNormalPatternClass>(), 1 )[0];
+		string name = FishNamesClass.PatternName( ( (ListItemDataShopItemClass)pattern.Data ).PatternIndex );
+		pattern.GetComponent<RipplingButtonClass>().onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == randomKoi && !_nav.IsInTransition, 60 ) );
+		Tap( common, "You are about to purchase a random common " + name + ".\nThe colour combination given will be random.\nDo you wish to proceed?" ).PressButton( "Yes" );
+		Assert.Equal( 80, _data.PremiumCurrency );
+		Assert.True( TestGame.RunUntil( () => Alert( "Your new koi will be delivered to your Inbox." ) != null, 300 ) );
+		Alert( "Your new koi will be delivered to your Inbox." ).PressButton( "No" );
+		Assert.Equal( 80, _server.Pearls );
+		Assert.Equal( koi + 1, _server.Fish.Count );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void ThePearlsStoreOpensWithItsProductsAndAPurchaseAnswersUnpaid()
+	{
+		int pearls = _data.PremiumCurrency, serverPearls = _server.Pearls;
+		ListItemPearlsClass item = OpenPearlsStore().First( i => !(bool)Program.Field( i, "_isRewardVideoItem" ) );
+		Assert.Equal( "pearls_100", Program.Field( item, "_productId" ) );
+		Assert.Equal( "$0.01", ( (UnityEngine.UI.Text)Program.Field( item, "_localPrice" ) ).text );
+		Assert.Equal( "100 pearls", ( (UnityEngine.UI.Text)Program.Field( item, "_textName" ) ).text );
+		Assert.Equal( "In-App Purchases", Tap( item.GetComponent<RipplingButtonClass>(), "In App Purchase not available (2)" ).Title );
+		Assert.False( AlertManager.IsWaitingForServer );
+		Engine.Frames( 30 );
+		Assert.Equal( pearls, _data.PremiumCurrency );
+		Assert.Equal( serverPearls, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
+	public void TooFewPearlsOpenTheStoreWhichRefusesWithoutInternetOrAVerifiedReceipt()
+	{
+		// The player with too few pearls asks for more: the pearls popup opens with the store's products.
+		Pearls( 0 );
+		PopupGetPearlsClass popup = GameController.Obj.GetPopup<PopupGetPearlsClass>();
+		ListControlGetPearlsClass list = PearlsList( popup );
+		Program.SetField( popup, "_listControl", list );
+		if( popup.CurrencyBox == null )
+			Program.SetField( popup, "_currencyBox", TestGame.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
+		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
+		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
+		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.Count == 2, 120 ) );
+		Engine.Frames( 10 );
+
+		// Without internet a purchase is refused before the store is asked.
+		ListItemPearlsClass item = list.GetComponentsInChildren<ListItemPearlsClass>().First( i => !(bool)Program.Field( i, "_isRewardVideoItem" ) );
+		NetworkReachability reachability = Application.internetReachability;
+		Application.internetReachability = NetworkReachability.NotReachable;
+		try
+		{
+			Assert.True( TestGame.RunUntil( () => !GameClass.Obj.InternetReachable, 60 ) );
+			Assert.Equal( "In App Purchase not available", Tap( item.GetComponent<RipplingButtonClass>(), "Please connect to the Internet for In App Purchase." ).Title );
+		}
+		finally
+		{
+			Application.internetReachability = reachability;
+			Assert.True( TestGame.RunUntil( () => GameClass.Obj.InternetReachable, 60 ) );
+		}
+
+		// A purchase the store hands over with a receipt that cannot be verified gives nothing.
+		UnityEngine.Purchasing.StoreController.DeliverPurchase( "pearls_100", "{}" );
+		Assert.NotNull( Alert( "Transaction Failed" ) );
+		Engine.Frames( 30 );
+		Assert.Equal( 0, _data.PremiumCurrency );
+		Assert.Equal( 0, _server.Pearls );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	// The pearls store, opened from the shop: its list items once they show.
+	internal static ListItemPearlsClass[] OpenPearlsStore()
+	{
+		ScreenShopGetPearlsClass store = GameController.Obj.GetScreen<ScreenShopGetPearlsClass>();
+		Program.SetField( store, "_listCollection", PearlsList( store ) );
+		ListCollectionBaseClass list = Open<ScreenShopGetPearlsClass>().ListCollection;
+		Assert.True( TestGame.RunUntil( () => list.Count == 2, 120 ) );
+		Engine.Frames( 10 );
+		return list.GetComponentsInChildren<ListItemPearlsClass>();
+	}
+
+	// The pearls store's list as the scene holds it: a ListControlGetPearlsClass that makes its items from the pearls item prefab.
+	private static ListControlGetPearlsClass PearlsList( Component inOwner )
+	{
+		ListControlGetPearlsClass list = inOwner.GetComponentInChildren<ListControlGetPearlsClass>( true );
+		if( list == null )
+		{
+			list = Program.Child<ListControlGetPearlsClass>( inOwner.gameObject, "PearlsList" );
+			Program.SetField( list, "_listItemPrefab", TestGame.Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject );
+		}
+		return list;
+	}
+
+	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
+	// does not hold) calls its events as Unity would; the pond header's gauges get the images the scene gives them.
+	internal static void PlayPastIntro()
+	{
+		TestGame.Play();
+		if( PondClass.Obj.Fish != null )
+			return;
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && (bool)Program.Field( PondClass.Obj.Egg, "_hatchRequestPrepared" ), 3000 ) );
+		foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ) )
+			if( gauge.GetComponent<UnityEngine.UI.Image>() == null )
+				gauge.gameObject.AddComponent<UnityEngine.UI.Image>();
+		Component hatch = (Component)typeof( PondClass ).GetField( "_eggToFishAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
+		hatch.SendMessage( "RadialStartComplete" );
+		hatch.SendMessage( "RadialMidComplete" );
+		Assert.NotNull( PondClass.Obj.Fish );
+	}
+
+	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab, drawn once.
+	internal static FishAnimationClass UiKoi( Component inOwner )
+	{
+		FishAnimationClass koi = PrefabInstantiator.Obj.MakeKoi().GetComponent<FishAnimationClass>();
+		koi.alpha = 1f;
+		koi.transform.SetParent( inOwner.transform, false );
+		return koi;
+	}
+
+	// The player holds this many pearls (the server's record too).
+	private void Pearls( int inCount )
+	{
+		_data.PremiumCurrency = inCount;
+		_server.Pearls = inCount;
+	}
+
+	private static T Open<T>() where T : ScreenPanelBaseClass
+	{
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		T screen = GameController.Obj.GetScreen<T>();
+		nav.Push( typeof( T ) );
+		Assert.True( TestGame.RunUntil( () => nav.activeScreen == screen && !nav.IsInTransition, 60 ) );
+		return screen;
+	}
+
+	private static ListItemBaseClass[] Listed( ScreenPanelListClass inScreen, int inCount )
+	{
+		Assert.True( TestGame.RunUntil( () => inScreen.ListCollection.NumItemsWithData == inCount, 120 ) );
+		Engine.Frames( 10 );
+		return Enumerable.Range( 0, inCount ).Select( i => inScreen.ListCollection.GetItem( i ) ).ToArray();
+	}
+
+	// A tap on a rippling button: its ripple runs, then its action, which shows the alert of this message.
+	private static AlertClass Tap( RipplingButtonClass inButton, string inAlertMessage )
+	{
+		inButton.onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Message == inAlertMessage ), 30 ) );
+		return AlertManager.Alerts.Last( a => a.Message == inAlertMessage );
+	}
+
+	// The last alert shown of this title, or whose message starts so.
+	private static AlertClass Alert( string inText )
+	{
+		return AlertManager.Alerts.LastOrDefault( a => a.Title == inText || a.Message.StartsWith( inText ) );
+	}
+}
