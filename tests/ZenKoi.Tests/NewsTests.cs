@@ -22,8 +22,6 @@ public class NewsTests
 			ListItemNewsItemClass prefab = TestGame.Prefab<ListItemNewsItemClass>( "ListItemNewsItem" );
 			foreach( Graphic part in prefab.GetComponentsInChildren<Graphic>( true ) )
 				part.gameObject.AddComponent<LayoutElement>();
-			foreach( ListItemBaseClass stray in _news.ListCollection.GetComponentsInChildren<ListItemBaseClass>( true ) )
-				UnityEngine.Object.DestroyImmediate( stray.gameObject );	// the list holds no item in the scene
 		}
 		_news.ListCollection.RunTimeReset();
 	}

@@ -36,15 +36,9 @@ public class SocialTests
 		int created = data.UserCreatedTime;
 		PopupAccountLoginClass popup = GameController.Obj.GetPopup<PopupAccountLoginClass>();
 		if( !(bool)Program.Field( popup, "_hasInit" ) )
-		{
 			foreach( string toggle in new[] { "_facebookToggle", "_gameServicesToggle" } )
-			{
-				GameObject labelled = Own<CustomToggleButton>( popup, toggle ).gameObject;
-				Program.Child<Text>( labelled, "On" );
-				Program.Child<Text>( labelled, "Off" );
-			}
-			Own<RipplingButtonClass>( popup, "_backButton" );
-		}
+				foreach( string label in new[] { "On", "Off" } )
+					Program.Child<Text>( ( (Component)Program.Field( popup, toggle ) ).gameObject, label );	// the switches' labels
 		try
 		{
 			panels.UiVisible = true;	// the pond's info panels show once the first koi has grown
@@ -91,16 +85,13 @@ public class SocialTests
 			ListItemInboxItemClass prefab = TestGame.Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
 			prefab.gameObject.AddComponent<LayoutElement>();
 			Program.Child<Text>( ( (Button)Program.Field( prefab, "_acceptButton" ) ).gameObject, "Label" );
-			Emptied( GameController.Obj.GetScreen<ScreenInboxClass>() );
 		}
 		GameServer.GameServerPlayer player = TestGame.Server.Player;
 		string firstKoi = player.Fish[player.CurrentFishId];
 		bool refreshed = PondClass.Obj.Fish == null;
 		if( refreshed )	// still the first koi's breeding: the player comes back with a grown koi
 		{
-			foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ) )
-				if( gauge.GetComponent<Image>() == null )
-					gauge.gameObject.AddComponent<Image>();	// the pond header's gauges, deeper than the scene parts given
+			PondScene.Open();	// the pond's parts a grown koi's pond needs
 			string[] fish = player.Fish[player.CurrentFishId].Split( '~' );
 			fish[8] = "50";
 			player.Fish[player.CurrentFishId] = string.Join( "~", fish );
@@ -240,9 +231,10 @@ public class SocialTests
 	{
 		PopupAddFriendsClass popup = GameController.Obj.GetPopup<PopupAddFriendsClass>();
 		Assert.False( (bool)Program.Field( popup, "_hasInit" ) );
-		ListCollectionFriendsClass list = Own<ListCollectionFriendsClass>( popup, "_listCollection" );
+		ListCollectionFriendsClass list = Program.Child<ListCollectionFriendsClass>( popup.gameObject, "FriendsList" );	// its own, not the gifting screen's
+		Program.SetField( popup, "_listCollection", list );
 		Program.SetField( list, "_listItemFriendPrefab", TestGame.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
-		InputField search = Own<InputField>( popup, "_searchFriendTextInput" );
+		InputField search = (InputField)Program.Field( popup, "_searchFriendTextInput" );
 		search.placeholder = Program.Child<Text>( search.gameObject, "Placeholder" );
 		List<UserProfileClass> facebook = FacebookClass.Obj.FriendsSocialDataList;
 		GameDataClass data = GameClass.Obj.GameData;
@@ -278,7 +270,7 @@ public class SocialTests
 		typeof( PondClass ).GetMethod( "CheckToShowLoginInfopanel", BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( PondClass.Obj, null );
 	}
 
-	// The friends screen with the parts of its own that the scene gives it: its ranking row prefab and connect button.
+	// The friends screen with its ranking row prefab and its connect button's label.
 	private ScreenFriendsClass FriendsScreen()
 	{
 		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
@@ -288,8 +280,7 @@ public class SocialTests
 			ListItemRanking prefab = TestGame.Prefab<ListItemRanking>( "ListItemRanking" );
 			prefab.gameObject.AddComponent<LayoutElement>();
 			Program.SetField( screen, "_rankingListItemPrefab", prefab.gameObject );
-			Program.Child<Text>( Own<RipplingButtonClass>( screen, "_connectFbButton" ).gameObject, "Label" );
-			Emptied( screen );
+			Program.Child<Text>( ( (Button)Program.Field( screen, "_connectFbButton" ) ).gameObject, "Label" );
 		}
 		return screen;
 	}
@@ -297,20 +288,5 @@ public class SocialTests
 	private static ListItemDataRankingClass[] Rows( ScreenRankingBaseClass inScreen )
 	{
 		return Enumerable.Range( 0, inScreen.ListCollection.Count ).Select( i => (ListItemDataRankingClass)inScreen.ListCollection.GetItem( i ).Data ).ToArray();
-	}
-
-	// The screen's list holds no item in the scene.
-	private static void Emptied( ScreenPanelListClass inScreen )
-	{
-		foreach( ListItemBaseClass stray in inScreen.ListCollection.GetComponentsInChildren<ListItemBaseClass>( true ) )
-			UnityEngine.Object.DestroyImmediate( stray.gameObject );
-	}
-
-	// A part of the screen's own (the scene gives each field its own object).
-	private static T Own<T>( Component inScreen, string inField ) where T : Component
-	{
-		T part = Program.Child<T>( inScreen.gameObject, inField );
-		Program.SetField( inScreen, inField, part );
-		return part;
 	}
 }
