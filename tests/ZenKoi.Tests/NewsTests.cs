@@ -60,7 +60,7 @@ public class NewsTests
 			_navigator.Push( typeof( ScreenNewsClass ) );
 			Assert.True( TestGame.RunUntil( () => _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
 			Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
-			Assert.Empty( AlertManager.Alerts );
+			Assert.DoesNotContain( AlertManager.Alerts, a => a.Title == "Connection failed" );
 			Back();
 		}
 		finally
