@@ -120,7 +120,7 @@ namespace GameServer
 				JsonNode session = item["class PondSessionClass"];
 				string id = session["clientStart"] + "^" + session["start"];
 				ids.Add(id);
-				if (_sessionsDone.Add(id))
+				if (_sessionsDone.Add(item.ToJsonString()))	// a session sent again counts once; another that started in the same millisecond is its own
 				{
 					int xp = session["food"].AsArray().Sum(f => (int)f["Count"] * PreyXp((int)f["Type"]));
 					KeepFish((string)session["fish"], xp);

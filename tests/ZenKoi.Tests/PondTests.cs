@@ -53,18 +53,11 @@ public static class PondScene
 	// The pond screen on top of the main menu, as the game starts it: the pond starts over with the player's koi.
 	public static void Start()
 	{
-		RemovePartner();
+		if( PondClass.Obj.PartnerFish != null )
+			PondClass.Obj.RemovePartnerFish();
 		GameController.Obj.screenNavigator.ResetStackToScreen( typeof( ScreenPondClass ) );
 		GameController.Obj.screenNavigator.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
-		RemovePartner();
 		Engine.Frame();
-	}
-
-	// A mate leaves the koi in the pond as when it is spurned (the intro's parents stay with it until its egg hatches).
-	private static void RemovePartner()
-	{
-		if( PondClass.Obj.Fish != null && PondClass.Obj.PartnerFish != null )
-			PondClass.Obj.RemovePartnerFish();
 	}
 
 	// A koi as the server sends it (fid~skin~base~spot~speed~agility~boosts~intelligence~xp~100~gifts~updated~gems~ascended).
