@@ -24,9 +24,7 @@ public class ShopTests : IDisposable
 			_prefabsAdded = true;
 			GameObject boost = TestGame.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
 			boost.AddComponent<RipplingButtonClass>();
-			boost.AddComponent<UnityEngine.UI.LayoutElement>();
 			ListItemRandomKoiNormalClass koiItem = TestGame.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
-			koiItem.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
 			koiItem.gameObject.AddComponent<RipplingButtonClass>();
 			Program.SetField( koiItem, "_uiKoi", UiKoi( koiItem ) );
 		}
@@ -191,16 +189,13 @@ public class ShopTests : IDisposable
 	}
 
 	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
-	// does not hold) calls its events as Unity would; the pond header's gauges get the images the scene gives them.
+	// does not hold) calls its events as Unity would.
 	internal static void PlayPastIntro()
 	{
 		TestGame.Play();
 		if( PondClass.Obj.Fish != null )
 			return;
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && (bool)Program.Field( PondClass.Obj.Egg, "_hatchRequestPrepared" ), 3000 ) );
-		foreach( Gauge gauge in GameController.Obj.GetComponentsInChildren<Gauge>( true ) )
-			if( gauge.GetComponent<UnityEngine.UI.Image>() == null )
-				gauge.gameObject.AddComponent<UnityEngine.UI.Image>();
 		Component hatch = (Component)typeof( PondClass ).GetField( "_eggToFishAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
 		hatch.SendMessage( "RadialStartComplete" );
 		hatch.SendMessage( "RadialMidComplete" );

@@ -83,7 +83,6 @@ public class SocialTests
 		{
 			_inboxPrefabMade = true;
 			ListItemInboxItemClass prefab = TestGame.Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
-			prefab.gameObject.AddComponent<LayoutElement>();
 			Program.Child<Text>( ( (Button)Program.Field( prefab, "_acceptButton" ) ).gameObject, "Label" );
 		}
 		GameServer.GameServerPlayer player = TestGame.Server.Player;
@@ -277,7 +276,6 @@ public class SocialTests
 		{
 			_rankingPrefabMade = true;
 			ListItemRanking prefab = TestGame.Prefab<ListItemRanking>( "ListItemRanking" );
-			prefab.gameObject.AddComponent<LayoutElement>();
 			Program.SetField( screen, "_rankingListItemPrefab", prefab.gameObject );
 			Program.Child<Text>( ( (Button)Program.Field( screen, "_connectFbButton" ) ).gameObject, "Label" );
 		}
