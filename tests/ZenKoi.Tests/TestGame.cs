@@ -79,6 +79,7 @@ public static class TestGame
 		Prefab<Image>( "UnlockPreyUI" );
 		Prefab<Image>( "UnlockPortalUI" );
 		Program.Child<Image>( Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol" );
+		Prefab<CutsceneAscensionClass>( "AscensionCutscene", c => Program.SetField( c, "_dragonImageClass", Fill( Program.Child<DragonImageClass>( c.gameObject, "Dragon" ) ) ) );
 		Koi();
 		Camera camera = Program.Child<Camera>( main, "MainCamera" );	// outside the pond: it stays when the pond hides
 		camera.tag = "MainCamera";
