@@ -65,11 +65,6 @@ public class DragonTests : IDisposable
 		return data;
 	}
 
-	private static T Make<T>( GameObject inParent, string inName ) where T : Component
-	{
-		return Program.Child<T>( inParent, inName );
-	}
-
 	private static T WithMaterial<T>( T inRenderer ) where T : Renderer
 	{
 		inRenderer.sharedMaterial = new Material( Shader.Find( "Standard" ) );
@@ -87,12 +82,12 @@ public class DragonTests : IDisposable
 	// A chain of Anima2D bones under a sprite mesh, each one inLength along its parent.
 	private static SpriteMeshInstance Part( GameObject inParts, int inBones )
 	{
-		SpriteMeshInstance part = Make<SpriteMeshInstance>( inParts, "Part" );
+		SpriteMeshInstance part = Program.Child<SpriteMeshInstance>( inParts, "Part" );
 		part.sharedMaterial = new Material( Shader.Find( "Standard" ) );
 		GameObject parent = part.gameObject;
 		for( int i = 0; i < inBones; ++i )
 		{
-			Bone2D bone = Make<Bone2D>( parent, "Bone" + i );
+			Bone2D bone = Program.Child<Bone2D>( parent, "Bone" + i );
 			bone.length = 20f;
 			bone.transform.localPosition = i == 0 ? Vector3.zero : new Vector3( 20f, 0f, 0f );
 			part.bones.Add( bone );
@@ -104,14 +99,14 @@ public class DragonTests : IDisposable
 	// The dragon prefab: rig (arms, whiskers, body, horns, eyes), trail and glow, as DragonAnimationClass reads them.
 	private static GameObject DragonPrefab( GameObject inPrefabs )
 	{
-		GameObject dragon = Make<PlayerDragonClass>( inPrefabs, "PlayerDragon" ).gameObject;
+		GameObject dragon = Program.Child<PlayerDragonClass>( inPrefabs, "PlayerDragon" ).gameObject;
 		DragonAnimationClass animation = dragon.AddComponent<DragonAnimationClass>();
 		dragon.AddComponent<Animator>();
-		GameObject parts = Make<Transform>( Make<Transform>( dragon, "Rig" ).gameObject, "Parts" ).gameObject;
+		GameObject parts = Program.Child<Transform>( Program.Child<Transform>( dragon, "Rig" ).gameObject, "Parts" ).gameObject;
 		foreach( int bones in new[] { 1, 1, 1, 1, 4, 4, 8, 0, 0, 1 } )
 			Part( parts, bones );
-		Program.SetField( animation, "_trailRenderer", Make<TrailRenderer>( dragon, "Trail" ) );
-		Program.SetField( animation, "_trailParticleSystem", Make<ParticleSystem>( dragon, "TrailParticles" ) );
+		Program.SetField( animation, "_trailRenderer", Program.Child<TrailRenderer>( dragon, "Trail" ) );
+		Program.SetField( animation, "_trailParticleSystem", Program.Child<ParticleSystem>( dragon, "TrailParticles" ) );
 		return dragon;
 	}
 
@@ -122,18 +117,18 @@ public class DragonTests : IDisposable
 			return _realm;
 		GameObject root = new GameObject( "DragonPond" );
 		root.SetActive( false );
-		GameObject prefabs = Make<Transform>( root, "Prefabs" ).gameObject;
+		GameObject prefabs = Program.Child<Transform>( root, "Prefabs" ).gameObject;
 		DragonPondClass realm = root.AddComponent<DragonPondClass>();
 		foreach( string holder in new[] { "_playerDragonHolder", "_essenceHolder", "_constellationHolder", "_interstellarLineHolder", "_hintHolder", "_essenceTrailHolder" } )
-			Program.SetField( realm, holder, Make<Transform>( root, holder ).gameObject );
-		Camera camera = Make<Camera>( root, "Camera" );
+			Program.SetField( realm, holder, Program.Child<Transform>( root, holder ).gameObject );
+		Camera camera = Program.Child<Camera>( root, "Camera" );
 		camera.orthographicSize = 380f;
 		camera.aspect = 570f / 760f;
 		Program.SetField( realm, "_dragonPondCamera", camera );
-		ClickTapClass clickTap = Make<ClickTapClass>( root, "ClickTap" );
+		ClickTapClass clickTap = Program.Child<ClickTapClass>( root, "ClickTap" );
 		Program.SetField( clickTap, "_material", new Material( Shader.Find( "Sprites/Default" ) ) );
 		Program.SetField( realm, "_dragonClickTap", clickTap );
-		DragonPondBoundaryClass boundary = Make<DragonPondBoundaryClass>( root, "Boundary" );
+		DragonPondBoundaryClass boundary = Program.Child<DragonPondBoundaryClass>( root, "Boundary" );
 		WithMaterial( boundary.gameObject.AddComponent<MeshRenderer>() );
 		Program.SetField( realm, "_pondBoundary", boundary );
 		foreach( Type type in new[] { typeof( SpaceGradient ), typeof( SpaceDistortionField ) } )
@@ -143,34 +138,34 @@ public class DragonTests : IDisposable
 			WithMaterial( space.AddComponent<MeshRenderer>() );
 			Program.SetField( realm, type == typeof( SpaceGradient ) ? "_spaceGradient" : "_distortionField", space.AddComponent( type ) );
 		}
-		SpaceDistortionEffect effect = Make<Camera>( root, "SpaceCamera" ).gameObject.AddComponent<SpaceDistortionEffect>();
+		SpaceDistortionEffect effect = Program.Child<Camera>( root, "SpaceCamera" ).gameObject.AddComponent<SpaceDistortionEffect>();
 		Program.SetField( effect, "_dragonPondCam", camera );
-		Program.SetField( effect, "_distortionCam", Make<Camera>( root, "DistortionCamera" ) );
+		Program.SetField( effect, "_distortionCam", Program.Child<Camera>( root, "DistortionCamera" ) );
 		Program.SetField( effect, "_spaceDistortionMat", new Material( Shader.Find( "SpaceDistortion" ) ) );
 		Program.SetField( realm, "_distortionEffect", effect );
-		ParticleSystem stars = Make<ParticleSystem>( root, "Stars" );
+		ParticleSystem stars = Program.Child<ParticleSystem>( root, "Stars" );
 		WithMaterial( stars.gameObject.AddComponent<ParticleSystemRenderer>() );
 		Program.SetField( realm, "_starsHolder", stars.gameObject );
 
 		Program.SetField( realm, "_playerDragonPrefab", DragonPrefab( prefabs ) );
-		Essence essence = Make<Essence>( prefabs, "Essence" );
+		Essence essence = Program.Child<Essence>( prefabs, "Essence" );
 		essence.gameObject.AddComponent<Animator>();
 		Program.SetField( realm, "_essencePrefab", essence.gameObject );
-		Program.SetField( realm, "_hintPrefab", Make<EasyMonoBehaviour>( prefabs, "Hint" ).gameObject );
-		Program.SetField( realm, "_essenceTrailPrefab", Make<AcceleratorV2>( prefabs, "EssenceTrail" ).gameObject );
+		Program.SetField( realm, "_hintPrefab", Program.Child<EasyMonoBehaviour>( prefabs, "Hint" ).gameObject );
+		Program.SetField( realm, "_essenceTrailPrefab", Program.Child<AcceleratorV2>( prefabs, "EssenceTrail" ).gameObject );
 		foreach( string prefab in new[] { "_hintPrefab", "_essenceTrailPrefab" } )
 			Particles( (GameObject)Program.Field( realm, prefab ) );
-		ConstellationStar star = Make<ConstellationStar>( prefabs, "Star" );
+		ConstellationStar star = Program.Child<ConstellationStar>( prefabs, "Star" );
 		star.gameObject.AddComponent<Animator>();
 		Program.SetField( realm, "_starPrefab", star.gameObject );
-		Program.SetField( realm, "_interstellarLinePrefab", Make<LineRenderer>( prefabs, "Line" ).gameObject );
+		Program.SetField( realm, "_interstellarLinePrefab", Program.Child<LineRenderer>( prefabs, "Line" ).gameObject );
 		root.SetActive( true );
 		return _realm = realm;
 	}
 
 	private static T Screen<T>( GameObject inCanvas, string inName ) where T : ScreenPanelBaseClass
 	{
-		T screen = Make<T>( inCanvas, inName );
+		T screen = Program.Child<T>( inCanvas, inName );
 		if( screen is PopupBaseClass )
 			screen.gameObject.AddComponent<CanvasGroup>();
 		return screen;
@@ -178,18 +173,18 @@ public class DragonTests : IDisposable
 
 	private static RipplingButtonClass Button( GameObject inParent, string inName )
 	{
-		RipplingButtonClass button = Make<RipplingButtonClass>( inParent, inName );
-		Make<Text>( button.gameObject, "Label" );
+		RipplingButtonClass button = Program.Child<RipplingButtonClass>( inParent, inName );
+		Program.Child<Text>( button.gameObject, "Label" );
 		return button;
 	}
 
 	private static RewardsPanelClass Rewards( GameObject inItem )
 	{
-		RewardsPanelClass rewards = Make<RewardsPanelClass>( inItem, "Rewards" );
+		RewardsPanelClass rewards = Program.Child<RewardsPanelClass>( inItem, "Rewards" );
 		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
 		{
-			Program.SetField( rewards, image, Make<Image>( rewards.gameObject, image ) );
-			Make<Text>( ( (Image)Program.Field( rewards, image ) ).gameObject, "Count" );
+			Program.SetField( rewards, image, Program.Child<Image>( rewards.gameObject, image ) );
+			Program.Child<Text>( ( (Image)Program.Field( rewards, image ) ).gameObject, "Count" );
 		}
 		Program.SetField( inItem.GetComponent<ListItemBaseClass>(), "_rewardsPanel", rewards );
 		return rewards;
@@ -198,31 +193,31 @@ public class DragonTests : IDisposable
 	// The awards screen's list item prefab.
 	private static void AchievementItem()
 	{
-		ListItemAchievementsClass item = Make<ListItemAchievementsClass>( _prefabs, "ListItemAchievement" );
+		ListItemAchievementsClass item = Program.Child<ListItemAchievementsClass>( _prefabs, "ListItemAchievement" );
 		foreach( string text in new[] { "_nameText", "_descText" } )
-			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
+			Program.SetField( item, text, Program.Child<Text>( item.gameObject, text ) );
 		foreach( string image in new[] { "_achievementImage", "_tickImage", "_redDotImage" } )
-			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+			Program.SetField( item, image, Program.Child<Image>( item.gameObject, image ) );
 		Rewards( item.gameObject );
 	}
 
 	private static DragonImageClass DragonImage( GameObject inParent )
 	{
-		DragonImageClass dragon = Make<DragonImageClass>( inParent, "Dragon" );
+		DragonImageClass dragon = Program.Child<DragonImageClass>( inParent, "Dragon" );
 		foreach( string image in new[] { "_baseImage", "_patternImage", "_overlayImage" } )
-			Program.SetField( dragon, image, Make<Image>( dragon.gameObject, image ) );
+			Program.SetField( dragon, image, Program.Child<Image>( dragon.gameObject, image ) );
 		return dragon;
 	}
 
 	// The dragons screen's list item prefab: labels, ticks, its reward icons (each with its count) and dragon image.
 	private static void DragonPatternItem()
 	{
-		ListItemDragonPatternClass item = Make<ListItemDragonPatternClass>( _prefabs, "ListItemDragonPattern" );
+		ListItemDragonPatternClass item = Program.Child<ListItemDragonPatternClass>( _prefabs, "ListItemDragonPattern" );
 		item.gameObject.AddComponent<Button>();
 		foreach( string text in new[] { "_completionLabel", "_rarityLabel", "_fishNameLabel" } )
-			Program.SetField( item, text, Make<Text>( item.gameObject, text ) );
+			Program.SetField( item, text, Program.Child<Text>( item.gameObject, text ) );
 		foreach( string image in new[] { "_completionTick", "_gotoFishImage", "_redDot" } )
-			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+			Program.SetField( item, image, Program.Child<Image>( item.gameObject, image ) );
 		Rewards( item.gameObject );
 		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
 	}
@@ -230,11 +225,11 @@ public class DragonTests : IDisposable
 	// The dragon colours screen's list item prefab.
 	private static void DragonColourItem()
 	{
-		ListItemDragonColourClass item = Make<ListItemDragonColourClass>( _prefabs, "ListItemDragonColour" );
+		ListItemDragonColourClass item = Program.Child<ListItemDragonColourClass>( _prefabs, "ListItemDragonColour" );
 		item.gameObject.AddComponent<LayoutElement>();
-		Program.SetField( item, "_fishNameLabel", Make<Text>( item.gameObject, "Name" ) );
+		Program.SetField( item, "_fishNameLabel", Program.Child<Text>( item.gameObject, "Name" ) );
 		foreach( string image in new[] { "_baseColourIndicator", "_spotColourIndicator" } )
-			Program.SetField( item, image, Make<Image>( item.gameObject, image ) );
+			Program.SetField( item, image, Program.Child<Image>( item.gameObject, image ) );
 		Program.SetField( item, "_dragonUI", DragonImage( item.gameObject ) );
 	}
 
@@ -246,11 +241,11 @@ public class DragonTests : IDisposable
 		GameObject host = new GameObject( "GameController" );
 		host.SetActive( false );
 		_controller = host.AddComponent<GameController>();
-		Program.SetField( _controller, "_inputSystem", Make<EventSystem>( host, "EventSystem" ) );
+		Program.SetField( _controller, "_inputSystem", Program.Child<EventSystem>( host, "EventSystem" ) );
 		_prefabs = new GameObject( "DragonPrefabs" );
 		_prefabs.SetActive( false );
 		UnityEngine.Object.DontDestroyOnLoad( _prefabs );
-		Make<Image>( _prefabs, "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
+		Program.Child<Image>( _prefabs, "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		DragonPatternItem();
 		DragonColourItem();
 		AchievementItem();
@@ -263,36 +258,36 @@ public class DragonTests : IDisposable
 		Screen<ScreenPanelBaseClass>( canvas, "Screen_MainMenu" );
 		Screen<PopupRewardsClass>( canvas, "Popup_Rewards" );
 		ScreenDragonsPatternsClass patterns = Screen<ScreenDragonsPatternsClass>( canvas, "Screen_DragonsPatterns" );
-		Program.SetField( patterns, "_noDragonsMessageLabel", Make<Text>( patterns.gameObject, "NoDragons" ) );
-		Make<ListCollectionBaseClass>( patterns.gameObject, "List" );
-		HeaderAwakenClass awakens = Make<HeaderAwakenClass>( patterns.gameObject, "Awakens" );
+		Program.SetField( patterns, "_noDragonsMessageLabel", Program.Child<Text>( patterns.gameObject, "NoDragons" ) );
+		Program.Child<ListCollectionBaseClass>( patterns.gameObject, "List" );
+		HeaderAwakenClass awakens = Program.Child<HeaderAwakenClass>( patterns.gameObject, "Awakens" );
 		awakens.gameObject.AddComponent<Button>();
-		Program.SetField( awakens, "_label", Make<Text>( awakens.gameObject, "Label" ) );
+		Program.SetField( awakens, "_label", Program.Child<Text>( awakens.gameObject, "Label" ) );
 		Program.SetField( awakens, "_currencyImageAnimator", awakens.gameObject.AddComponent<Animator>() );
-		Program.SetField( awakens, "_tooltipText", Make<Text>( Make<Image>( awakens.gameObject, "Tooltip" ).gameObject, "Text" ) );
+		Program.SetField( awakens, "_tooltipText", Program.Child<Text>( Program.Child<Image>( awakens.gameObject, "Tooltip" ).gameObject, "Text" ) );
 		Program.SetField( patterns, "_currencyBox", awakens );
-		Make<ListCollectionAchievementsClass>( Screen<ScreenAchievementsClass>( canvas, "Screen_Achievements" ).gameObject, "List" );
+		Program.Child<ListCollectionAchievementsClass>( Screen<ScreenAchievementsClass>( canvas, "Screen_Achievements" ).gameObject, "List" );
 		ScreenDragonsColoursClass colours = Screen<ScreenDragonsColoursClass>( canvas, "Screen_DragonsColours" );
 		foreach( string button in new[] { "_shareButton", "_awakenButton" } )
 		{
-			Button each = Make<Button>( colours.gameObject, button );
+			Button each = Program.Child<Button>( colours.gameObject, button );
 			each.gameObject.AddComponent<Image>();
-			Make<Text>( each.gameObject, "Label" );
+			Program.Child<Text>( each.gameObject, "Label" );
 			Program.SetField( colours, button, each );
 		}
-		Program.SetField( colours, "_pageToggleIndicator", Enumerable.Range( 0, 16 ).Select( i => Make<Image>( colours.gameObject, "Page" ).gameObject.AddComponent<ToggleIndicator>() ).ToList() );
-		Program.SetField( colours, "_toggleGroup", Make<Transform>( colours.gameObject, "Pages" ).gameObject );
-		ScrollRect scroll = Make<ScrollRect>( colours.gameObject, "Scroll" );
-		scroll.content = Make<ListCollectionBaseClass>( scroll.gameObject, "List" ).GetComponent<RectTransform>();
+		Program.SetField( colours, "_pageToggleIndicator", Enumerable.Range( 0, 16 ).Select( i => Program.Child<Image>( colours.gameObject, "Page" ).gameObject.AddComponent<ToggleIndicator>() ).ToList() );
+		Program.SetField( colours, "_toggleGroup", Program.Child<Transform>( colours.gameObject, "Pages" ).gameObject );
+		ScrollRect scroll = Program.Child<ScrollRect>( colours.gameObject, "Scroll" );
+		scroll.content = Program.Child<ListCollectionBaseClass>( scroll.gameObject, "List" ).GetComponent<RectTransform>();
 
 		ScreenDragonPondClass pond = Screen<ScreenDragonPondClass>( canvas, "Screen_DragonPond" );
 		Program.SetField( pond, "_dragonPond", Realm() );
-		Make<TextRiser>( pond.gameObject, "TextRiser" ).gameObject.AddComponent<Text>();
+		Program.Child<TextRiser>( pond.gameObject, "TextRiser" ).gameObject.AddComponent<Text>();
 		Program.SetField( pond, "_backButton", Button( pond.gameObject, "Back" ) );
-		ScreenDragonPondHeaderClass header = Make<ScreenDragonPondHeaderClass>( pond.gameObject, "Header" );
+		ScreenDragonPondHeaderClass header = Program.Child<ScreenDragonPondHeaderClass>( pond.gameObject, "Header" );
 		Program.SetField( header, "_headerButtons", new Button[] { Button( header.gameObject, "Back" ) } );
 		Program.SetField( pond, "_dragonPondHeader", header );
-		Animator awaken = Make<Animator>( canvas, "DragonAwaken" );
+		Animator awaken = Program.Child<Animator>( canvas, "DragonAwaken" );
 		awaken.gameObject.AddComponent<CutsceneDragonAwakenClass>();
 		awaken.gameObject.SetActive( false );
 		Program.SetField( pond, "_dragonAwakenAnimation", awaken );
@@ -300,22 +295,22 @@ public class DragonTests : IDisposable
 		PopupShareClass share = Screen<PopupShareClass>( canvas, "Popup_Share" );
 		foreach( string button in new[] { "_shareButton", "_continueButton" } )
 			Program.SetField( share, button, Button( share.gameObject, button ) );
-		Program.SetField( share, "_continueText", Make<Text>( share.gameObject, "ContinueText" ) );
-		Program.SetField( share, "_raycastBlocker", Make<Image>( share.gameObject, "RaycastBlocker" ) );
-		Program.SetField( share, "_footerBar", Make<Image>( share.gameObject, "Footer" ) );
+		Program.SetField( share, "_continueText", Program.Child<Text>( share.gameObject, "ContinueText" ) );
+		Program.SetField( share, "_raycastBlocker", Program.Child<Image>( share.gameObject, "RaycastBlocker" ) );
+		Program.SetField( share, "_footerBar", Program.Child<Image>( share.gameObject, "Footer" ) );
 
 		PopupDragonRealmResults results = Screen<PopupDragonRealmResults>( canvas, "Popup_DragonRealmResults" );
 		foreach( string text in new[] { "_title", "_subtitle", "_essencesCollectedText", "_essenceCounterText" } )
-			Program.SetField( results, text, Make<Text>( results.gameObject, text ) );
+			Program.SetField( results, text, Program.Child<Text>( results.gameObject, text ) );
 		Program.SetField( results, "_continueButton", Button( results.gameObject, "Continue" ) );
 		Program.SetField( results, "_dragon", DragonImage( results.gameObject ) );
-		HeaderEssenceClass essence = Make<HeaderEssenceClass>( results.gameObject, "Essence" );
-		Program.SetField( essence, "_label", Make<Text>( essence.gameObject, "Label" ) );
+		HeaderEssenceClass essence = Program.Child<HeaderEssenceClass>( results.gameObject, "Essence" );
+		Program.SetField( essence, "_label", Program.Child<Text>( essence.gameObject, "Label" ) );
 		Program.SetField( essence, "_currencyImageAnimator", essence.gameObject.AddComponent<Animator>() );
 		Program.SetField( results, "_currencyBox", essence );
-		Program.SetField( results, "_startTransformForEssenceCounting", Make<Transform>( results.gameObject, "Start" ) );
-		Program.SetField( results, "_endTransformForEssenceCounting", Make<Transform>( results.gameObject, "End" ) );
-		Program.SetField( results, "inEssenceTrailPrefab", Particles( Make<AcceleratorV2>( results.gameObject, "EssenceTrail" ).gameObject ) );
+		Program.SetField( results, "_startTransformForEssenceCounting", Program.Child<Transform>( results.gameObject, "Start" ) );
+		Program.SetField( results, "_endTransformForEssenceCounting", Program.Child<Transform>( results.gameObject, "End" ) );
+		Program.SetField( results, "inEssenceTrailPrefab", Particles( Program.Child<AcceleratorV2>( results.gameObject, "EssenceTrail" ).gameObject ) );
 	}
 
 	// Unity's animator calls a clip's events by their method names.
@@ -630,7 +625,7 @@ public class DragonTests : IDisposable
 		GameObject pond = new GameObject( "Screen_Pond" );
 		pond.SetActive( false );
 		ScreenPondClass.Obj = pond.AddComponent<ScreenPondClass>();
-		InfoPanelControllerClass infoPanels = Make<InfoPanelControllerClass>( pond, "InfoPanels" );
+		InfoPanelControllerClass infoPanels = Program.Child<InfoPanelControllerClass>( pond, "InfoPanels" );
 		Program.SetField( infoPanels, "_infoPanelList", new System.Collections.Generic.LinkedList<InfoPanelClass>() );
 		Program.SetField( ScreenPondClass.Obj, "_infoPanelController", infoPanels );
 		InfoPanelNewAchievementClass panel = null;
