@@ -1,6 +1,6 @@
 // The host's part, as Unity would play it: starts the game server stand-in on this machine, points the game's
-// root URL at it, builds the loading scene's object (ScreenLoadingClass and the UI its serialized fields name),
-// runs frames and prints what the game shows, until the game waits for what only a scene or a device gives.
+// root URL at it, builds the loading scene's object (ScreenLoadingClass and the UI its serialized fields name), then,
+// when the game loads its main scene, that scene's objects (MainScene), runs frames and prints what the game shows.
 using System;
 using System.IO;
 using System.Reflection;
@@ -36,17 +36,41 @@ public static class Program
 			if( !mainSceneAsked && SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ).isLoaded )
 			{
 				mainSceneAsked = true;
-				Console.WriteLine( "The main scene was asked for and loaded (empty: engine scenes are not part of this project)." );
-				Console.WriteLine( "GetGameStartData waits in the server message queue for GameController's frames: " + GameClass.Obj.ServerPhp.DoesServerMessageQueueContainGetGameStartData() );
-			}
-			if( mainSceneAsked && GameController.Obj == null )
+				Console.WriteLine( "The main scene was asked for and loaded: the host builds its objects." );
 				break;
+			}
 		}
-		Console.WriteLine( mainSceneAsked
-			? "The start ends here: the game waits for the main scene's objects (GameController and the pond), which only Unity's scene would give."
-			: "The start ends here: the main scene was not reached." );
+		if( mainSceneAsked && Engine.Exceptions.Count == 0 )
+			PlayMainScene();
+		else
+			Console.WriteLine( "The start ends here: the main scene was not reached." );
+		foreach( Exception e in Engine.Exceptions )
+			Console.WriteLine( "Exception: " + e );
 		server.Stop();
 		return Engine.Exceptions.Count == 0 ? 0 : 1;
+	}
+
+	// Builds the main scene, runs frames until the game has started or waits for the player (an alert), and prints
+	// what it shows.
+	private static void PlayMainScene()
+	{
+		bool started = false;
+		GameClass.Obj.StartGameEvent += ( o, e ) => started = true;
+		MainScene.Build();
+		for( int frame = 0; frame < 3000 && !started && AlertManager.Alerts.Count == 0 && Engine.Exceptions.Count == 0; ++frame )
+		{
+			Engine.Frame();
+			Thread.Sleep( 2 );
+		}
+		Engine.Frames( 10 );
+		Console.WriteLine( started ? "The game has started (GameClass.StartGame ran)." : "The game waits for the player." );
+		ScreenPanelBaseClass screen = GameController.Obj.screenNavigator.activeScreen;
+		Console.WriteLine( "Active screen: " + ( screen == null ? "none" : screen.GetType().Name ) );
+		foreach( AlertClass alert in AlertManager.Alerts )
+			Console.WriteLine( "Alert: " + alert.Title + ": " + alert.Message );
+		GameDataClass data = GameClass.Obj.GameData;
+		Console.WriteLine( "Player: level " + ( data.CurrentPondFish == null ? 0 : data.CurrentPondFish.Level ) + ", koi " + data.FishList.Count
+			+ ", pearls " + data.PremiumCurrency + ", essence " + data.EssenceCurrency );
 	}
 
 	private static void PrintPhase( LoadingPhase inPhase, float inProgress )

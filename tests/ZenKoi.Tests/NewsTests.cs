@@ -19,7 +19,7 @@ public class NewsTests
 		if( !_prefabMade )	// the list item prefab: its labels and images are sized by layout elements
 		{
 			_prefabMade = true;
-			ListItemNewsItemClass prefab = TestGame.Prefab<ListItemNewsItemClass>( "ListItemNewsItem" );
+			ListItemNewsItemClass prefab = MainScene.Prefab<ListItemNewsItemClass>( "ListItemNewsItem" );
 			foreach( Graphic part in prefab.GetComponentsInChildren<Graphic>( true ) )
 				part.gameObject.AddComponent<LayoutElement>();
 		}

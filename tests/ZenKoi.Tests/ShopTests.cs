@@ -22,9 +22,9 @@ public class ShopTests : IDisposable
 		if( !_prefabsAdded )
 		{
 			_prefabsAdded = true;
-			GameObject boost = TestGame.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
+			GameObject boost = MainScene.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
 			boost.AddComponent<RipplingButtonClass>();
-			ListItemRandomKoiNormalClass koiItem = TestGame.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
+			ListItemRandomKoiNormalClass koiItem = MainScene.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
 			koiItem.gameObject.AddComponent<RipplingButtonClass>();
 			Program.SetField( koiItem, "_uiKoi", UiKoi( koiItem ) );
 		}
@@ -135,7 +135,7 @@ public class ShopTests : IDisposable
 		ListControlGetPearlsClass list = PearlsList( popup );
 		Program.SetField( popup, "_listControl", list );
 		if( popup.CurrencyBox == null )
-			Program.SetField( popup, "_currencyBox", TestGame.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
+			Program.SetField( popup, "_currencyBox", MainScene.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
 		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
 		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
 		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.Count == 2, 120 ) );
@@ -183,7 +183,7 @@ public class ShopTests : IDisposable
 		if( list == null )
 		{
 			list = Program.Child<ListControlGetPearlsClass>( inOwner.gameObject, "PearlsList" );
-			Program.SetField( list, "_listItemPrefab", TestGame.Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject );
+			Program.SetField( list, "_listItemPrefab", MainScene.Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject );
 		}
 		return list;
 	}

@@ -82,7 +82,7 @@ public class SocialTests
 		if( !_inboxPrefabMade )
 		{
 			_inboxPrefabMade = true;
-			ListItemInboxItemClass prefab = TestGame.Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
+			ListItemInboxItemClass prefab = MainScene.Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
 			Program.Child<Text>( ( (Button)Program.Field( prefab, "_acceptButton" ) ).gameObject, "Label" );
 		}
 		GameServer.GameServerPlayer player = TestGame.Server.Player;
@@ -231,7 +231,7 @@ public class SocialTests
 		Assert.False( (bool)Program.Field( popup, "_hasInit" ) );
 		ListCollectionFriendsClass list = Program.Child<ListCollectionFriendsClass>( popup.gameObject, "FriendsList" );	// its own, not the gifting screen's
 		Program.SetField( popup, "_listCollection", list );
-		Program.SetField( list, "_listItemFriendPrefab", TestGame.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
+		Program.SetField( list, "_listItemFriendPrefab", MainScene.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
 		InputField search = (InputField)Program.Field( popup, "_searchFriendTextInput" );
 		search.placeholder = Program.Child<Text>( search.gameObject, "Placeholder" );
 		List<UserProfileClass> facebook = FacebookClass.Obj.FriendsSocialDataList;
@@ -275,7 +275,7 @@ public class SocialTests
 		if( !_rankingPrefabMade )
 		{
 			_rankingPrefabMade = true;
-			ListItemRanking prefab = TestGame.Prefab<ListItemRanking>( "ListItemRanking" );
+			ListItemRanking prefab = MainScene.Prefab<ListItemRanking>( "ListItemRanking" );
 			Program.SetField( screen, "_rankingListItemPrefab", prefab.gameObject );
 			Program.Child<Text>( ( (Button)Program.Field( screen, "_connectFbButton" ) ).gameObject, "Label" );
 		}

@@ -149,7 +149,7 @@ public class ZenPondTests : IDisposable
 
 		GameClass.Obj.ServerPhp.UpdateServerFriendsDataAdd( "zenpondfriend" );
 		Assert.True( Wait( () => _data.GetFriend( "fzenpondfriend" ) != null ) );
-		ListItemRanking row = TestGame.Fill( new GameObject( "Ranking" ).AddComponent<ListItemRanking>() );
+		ListItemRanking row = MainScene.Fill( new GameObject( "Ranking" ).AddComponent<ListItemRanking>() );
 		row.Data = new ListItemDataRankingClass( 2, "fzenpondfriend", string.Empty, "Friend", 0, false );
 		row.ActionButtonHandler();
 		UnityEngine.Object.DestroyImmediate( row.gameObject );

@@ -1,0 +1,366 @@
+// The host's part, as Unity would play it: when the game loads its main scene, Unity builds the scene's objects. Engine
+// scenes are not part of this project, so the scene is built here in code, as it holds them: GameController, its
+// canvases, the main camera, every screen and popup, the pond, the zen pond, the dragon realm and the prefabs they make.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class MainScene
+{
+	public static GameController Controller;
+
+	// The main scene's objects that the game waits for (GameController, its canvases and screen navigator, the main
+	// camera, the pond, the zen pond, the dragon realm, every screen and popup, the prefabs they make), built as the
+	// scene holds them; GameController wakes as the scene opens.
+	public static GameController Build()
+	{
+		_sharing = true;
+		SceneManager.SetActiveScene( SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ) );
+		_askedOf[typeof( ScreenPondClass )] = new[] { typeof( GemCraftingButtonControllerClass ) };
+		GameObject main = new GameObject( "GameController" );
+		main.SetActive( false );
+		Controller = main.AddComponent<GameController>();
+		Controller.ScreenCanvas = Program.Child<Canvas>( main, "ScreenCanvas" );
+		Controller.PopupCanvas = Program.Child<Canvas>( main, "PopupCanvas" );
+		Controller.NonFishPopupCanvas = Program.Child<Canvas>( main, "NonFishPopupCanvas" );
+		Controller.AlertCanvas = Program.Child<Canvas>( main, "AlertCanvas" );
+		ScreenNavigator navigator = Controller.ScreenCanvas.gameObject.AddComponent<ScreenNavigator>();
+		Program.SetField( navigator, "_canvases", new[] { Controller.ScreenCanvas, Controller.PopupCanvas, Controller.NonFishPopupCanvas } );
+		Program.SetField( Controller, "_inputSystem", Program.Child<UnityEngine.EventSystems.EventSystem>( main, "EventSystem" ) );
+		Program.SetField( Controller, "_iapObj", Program.Child<IAP>( main, "IAP" ) );
+		Program.Child<Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
+		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
+		Prefab<Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
+		Prefab<EggClass>( "EggForScene" );
+		Prefab<PreyDartClass>( "PreyDart" );
+		Prefab<PreyJellyClass>( "PreyJelly" );
+		Prefab<Image>( "UnlockPreyUI" );
+		Prefab<Image>( "UnlockPortalUI" );
+		Program.Child<Image>( Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol" );
+		Prefab<CutsceneAscensionClass>( "AscensionCutscene", c => Program.SetField( c, "_dragonImageClass", Fill( Program.Child<DragonImageClass>( c.gameObject, "Dragon" ) ) ) );
+		Koi();
+		Camera camera = Program.Child<Camera>( main, "MainCamera" );	// outside the pond: it stays when the pond hides
+		camera.tag = "MainCamera";
+		camera.orthographicSize = GameController.InternalHeight / 2f;
+		Program.SetField( Controller, "_pondObj", Pond( main, camera ) );
+		ZenPond( main );
+		DragonRealm( main );
+		List<Component> screens = new List<Component>();
+		foreach( Type screen in typeof( ScreenPanelBaseClass ).Assembly.GetTypes().Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract ) )
+		{
+			bool popup = screen.IsSubclassOf( typeof( PopupBaseClass ) );
+			Canvas canvas = popup ? Controller.PopupCanvas : Controller.ScreenCanvas;
+			GameObject go = new GameObject( ( popup ? "Popup_" : "Screen_" ) + screen.Name );
+			go.SetActive( !popup );	// popups wait hidden in the scene
+			go.transform.SetParent( canvas.transform );
+			screens.Add( _sceneParts[screen] = (Component)go.AddComponent( screen ) );
+		}
+		_sharing = false;
+		ScreenParts();
+		_sharing = true;
+		foreach( Component screen in screens )
+			Fill( screen );
+		_sharing = false;
+		main.SetActive( true );
+		return Controller;
+	}
+
+	private static GameObject _prefabs;
+
+	// A prefab of the game's (its art is blank here) that PrefabInstantiator makes copies of by name; the given parts
+	// are its own before the rest are filled. A list item is laid out by its list.
+	public static T Prefab<T>( string inName, Action<T> inParts = null ) where T : Component
+	{
+		if( _prefabs == null )
+		{
+			_prefabs = new GameObject( "Prefabs" );
+			_prefabs.SetActive( false );
+			UnityEngine.Object.DontDestroyOnLoad( _prefabs );
+		}
+		T prefab = Program.Child<T>( _prefabs, inName );
+		if( prefab is ListItemBaseClass )
+			prefab.gameObject.AddComponent<LayoutElement>();
+		bool sharing = _sharing;
+		_sharing = false;	// a scene's parts are not its prefabs
+		inParts?.Invoke( prefab );
+		Fill( prefab );
+		_sharing = sharing;
+		GameObject[] known = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
+		Program.SetField( PrefabInstantiator.Obj, "_prefabs", known.Append( prefab.gameObject ).ToArray() );
+		return prefab;
+	}
+
+	private static FishAnimationClass _koi;
+
+	// The koi prefab: its skinned body bends along a spine of twelve bones; its boosts glow with particles.
+	private static void Koi()
+	{
+		FishAnimationClass koi = Prefab<FishAnimationClass>( "Koi" );
+		SkinnedMeshRenderer body = koi.GetComponentInChildren<SkinnedMeshRenderer>( true ) ?? Program.Child<SkinnedMeshRenderer>( koi.gameObject, "Body" );
+		body.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+		Transform bone = Program.Child<Transform>( koi.gameObject, "Spine" );
+		body.bones = Enumerable.Range( 0, 12 ).Select( i => bone = Program.Child<Transform>( bone.gameObject, "Bone" + i ) ).ToArray();
+		foreach( Transform each in body.bones.Skip( 1 ) )
+			each.localPosition = new Vector3( -0.1f, 0f, 0f );
+		Program.Child<SpriteRenderer>( body.bones[0].gameObject, "EyeSpriteClosed" );
+		Program.Child<SpriteRenderer>( body.bones[0].gameObject, "EyeSpriteOpen" );
+		Fill( Program.Child<FishFinClass>( body.bones[1].gameObject, "FinSprite1" ) );
+		Fill( Program.Child<FishFinClass>( body.bones[1].gameObject, "FinSprite2" ) );
+		Transform tail = Program.Child<SpriteRenderer>( Program.Child<Transform>( bone.gameObject, "TailHolder" ).gameObject, "TailClass" ).transform;
+		Program.Child<SpriteRenderer>( tail.gameObject, "TailGlow" );
+		foreach( GameObject boost in new[] { koi.speedParticle, koi.speedGlow, koi.agilityParticle, koi.agilityParticle2 } )
+			boost.AddComponent<ParticleSystem>();
+		_koi = koi;
+	}
+
+	private static void DragonRealm( GameObject inParent )
+	{
+		DragonPondClass realm = Program.Child<DragonPondClass>( inParent, "DragonPond" );
+		realm.gameObject.SetActive( false );
+		Program.SetField( realm, "_spaceGradient", Drawn<SpaceGradient>( realm.gameObject, "SpaceGradient" ) );
+		Program.SetField( realm, "_distortionField", Drawn<SpaceDistortionField>( realm.gameObject, "DistortionField" ) );
+		Program.SetField( realm, "_pondBoundary", Drawn<DragonPondBoundaryClass>( realm.gameObject, "PondBoundary" ) );
+		SpaceDistortionEffect effect = Program.Child<Camera>( realm.gameObject, "SpaceCamera" ).gameObject.AddComponent<SpaceDistortionEffect>();
+		Program.SetField( realm, "_distortionEffect", effect );
+		Program.SetField( realm, "_starsHolder", Program.Child<ParticleSystem>( realm.gameObject, "Stars" ).gameObject );
+		Fill( effect );
+		Fill( realm ).gameObject.SetActive( true );
+	}
+
+	// A scene object drawn by a mesh renderer with its material.
+	private static T Drawn<T>( GameObject inParent, string inName ) where T : Component
+	{
+		MeshRenderer renderer = Program.Child<MeshRenderer>( inParent, inName );
+		renderer.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+		renderer.gameObject.AddComponent<MeshFilter>();
+		return renderer.gameObject.AddComponent<T>();
+	}
+
+	// The koi pond, seen by the main camera, with its floor and the portal symbols its gems open.
+	private static PondClass Pond( GameObject inParent, Camera inCamera )
+	{
+		PondClass pond = Program.Child<PondClass>( inParent, "Pond" );
+		Program.SetField( pond, "_mainSceneCamera", inCamera );
+		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( pond.gameObject, "PondBoundary" ) );
+		Program.SetField( pond, "_clickTapHolder", Fill( Program.Child<ClickTapClass>( pond.gameObject, "ClickTap" ) ).gameObject );
+		Program.Child<FloorTexturedClass>( pond.gameObject, "Floor" );
+		GameObject symbols = Program.Child<Transform>( pond.gameObject, "Symbols" ).gameObject;
+		for( int i = 0; i < 2; ++i )
+			Fill( Program.Child<DecorationPondSymbolClass>( symbols, "Portal" + i ) );
+		Program.SetField( pond, "_symbolHolder", symbols );
+		return Fill( pond );
+	}
+
+	// The zen pond: its boundary and caustics drawn by mesh renderers, eight decoration layers and the decoration
+	// prefab (with its ripple and smoke particle prefabs); the editing tool's rotation knob stands off its centre.
+	private static void ZenPond( GameObject inParent )
+	{
+		ZenPondClass pond = Program.Child<ZenPondClass>( inParent, "ZenPond" );
+		pond.gameObject.SetActive( false );
+		Program.SetField( pond, "_pondBoundary", Drawn<PondBoundaryClass>( pond.gameObject, "PondBoundary" ) );
+		Program.SetField( pond, "_causticSprite", Drawn<WaterCausticClass>( pond.gameObject, "Caustic" ) );
+		Program.SetField( pond, "_colourGradient", Drawn<WaterCausticClass>( pond.gameObject, "ColourGradient" ) );
+		ZenPondDecorationManagerClass decorations = pond.gameObject.AddComponent<ZenPondDecorationManagerClass>();
+		Program.SetField( decorations, "_layerList", Enumerable.Range( 0, 8 ).Select( i => Program.Child<Transform>( pond.gameObject, "Layer" + i ) ).ToList() );
+		ZenPondDecorationClass prefab = Prefab<ZenPondDecorationClass>( "Decoration" );
+		( (GameObject)Program.Field( prefab, "_rippleParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		( (GameObject)Program.Field( prefab, "_smokeParticlePrefab" ) ).AddComponent<ParticleSystem>();
+		Program.SetField( decorations, "_decorationPrefab", prefab );
+		DecorationEditingToolClass tool = (DecorationEditingToolClass)Program.Field( Fill( pond ).GetComponent<ZenPondTouchHandlerClass>(), "_editingTool" );
+		( (SpriteRenderer)Program.Field( tool, "_rotationKnobSprite" ) ).transform.localPosition = Vector3.right * 100f;
+	}
+
+	private static T Find<T>() where T : Component
+	{
+		return Controller.GetComponentInChildren<T>( true );
+	}
+
+	// Parts of its own that the scene gives a screen, in a list.
+	private static List<T> Parts<T>( Component inOwner, string inName, int inCount ) where T : Component
+	{
+		return Enumerable.Range( 0, inCount ).Select( i => Fill( Program.Child<T>( inOwner.gameObject, inName + i ) ) ).ToList();
+	}
+
+	// What the scene gives some screens beyond one part of each kind: rows, lists of parts, diagrams, headers and
+	// buttons in their panels, list item prefabs.
+	private static void ScreenParts()
+	{
+		PopupLevelUnlockClass crafting = Find<PopupLevelUnlockClass>();
+		Program.SetField( crafting, "_unlockEquationRowList", Parts<CraftPanelClass>( crafting, "Row", 4 ) );
+		foreach( ScreenPanelBaseClass screen in new ScreenPanelBaseClass[] { Find<PopupNewEggClass>(), Find<ScreenEggDetailsClass>() } )
+		{
+			PossibleOffspringsDiagramClass diagram = Program.Child<PossibleOffspringsDiagramClass>( screen.gameObject, "OffspringsDiagram" );
+			for( int i = 0; i < 10; ++i )	// two parents, eight offspring with their ticks
+			{
+				GameObject slot = Program.Child<Transform>( diagram.gameObject, i < 2 ? "Parent" + i : "Offspring" + i ).gameObject;
+				if( i >= 2 )
+					Program.Child<Image>( slot, "Tick" );
+				UnityEngine.Object.Instantiate( _koi.gameObject, slot.transform );
+			}
+			Program.SetField( screen, "_offspringsDiagram", Fill( diagram ) );
+		}
+
+		ScreenZenPondClass zen = Find<ScreenZenPondClass>();
+		Transform panel = Program.Child<Transform>( zen.gameObject, "DecorationButtonPanel" );
+		Program.SetField( zen, "_decorationButtonPanel", panel );
+		foreach( string button in new[] { "_cancelButton", "_removeDecorationButton", "_placeAnotherButton", "_confirmButton", "_buyButton" } )
+			Program.SetField( zen, button, Fill( Program.Child<RipplingButtonClass>( panel.gameObject, button ) ) );
+		Program.SetField( zen, "_currencyBox", Fill( Program.Child<HeaderEssenceClass>( zen.gameObject, "EssenceHeader" ) ) );
+		PopupUnlockMyPond unlock = Find<PopupUnlockMyPond>();
+		Program.SetField( unlock, "_decorationImages", Parts<Image>( unlock, "Decoration", 3 ).ToArray() );
+		ScreenShopDecorationClass shop = Find<ScreenShopDecorationClass>();
+		Toggle essence = Program.Child<Toggle>( shop.gameObject, "Toggle_Essence" );
+		essence.group = Program.Child<ToggleGroup>( shop.gameObject, "Tabs" );
+		Program.SetField( shop, "_decorationToggles", new List<Toggle> { essence } );
+		Program.SetField( shop, "_listItemDecoration", Prefab<ListItemDecorationClass>( "ListItemDecoration", item =>
+		{
+			Program.SetField( item, "_buttonGlow", Program.Child<EasyMonoBehaviour>( item.gameObject, "Glow" ) );
+			Program.SetField( item, "_decorationImages", Parts<Image>( item, "Decoration", 3 ).ToArray() );
+		} ).gameObject );
+
+		Prefab<ListItemFishSlotClass>( "ListItemFishSlot" );
+		ScreenFishDetailsClass details = Find<ScreenFishDetailsClass>();
+		Program.SetField( details, "PortalSymbols", Parts<Toggle>( details, "PortalSymbols", 8 ) );
+		Program.SetField( details, "AbilityBoostButtons", Parts<Button>( details, "AbilityBoostButtons", 2 ) );
+		Program.SetField( details, "AbilityInfoButtons", Parts<Toggle>( details, "AbilityInfoButtons", 3 ) );
+		Program.SetField( details, "ProgressBarList", Parts<StatBarClass>( details, "ProgressBarList", 3 ) );
+		foreach( StatBarClass bar in (List<StatBarClass>)Program.Field( details, "ProgressBarList" ) )
+			( (RectTransform)Program.Field( bar, "ValueBar" ) ).gameObject.AddComponent<Image>();
+		Program.SetField( details, "ProgressValueMax", Parts<Text>( details, "ProgressValueMax", 3 ) );
+		Program.SetField( details, "ProgressAddPoint", Parts<PulsingButtonClass>( details, "ProgressAddPoint", 3 ) );
+		PulsingButtonClass reset = Program.Child<PulsingButtonClass>( details.gameObject, "AbilityPointsResetButton" );
+		Program.Child<Image>( reset.gameObject, "Icon" );
+		Program.SetField( details, "AbilityPointsResetButton", Fill( reset ) );
+		InputField name = Fill( Program.Child<InputField>( details.gameObject, "FishNameTextInput" ) );
+		name.gameObject.AddComponent<Image>();
+		Program.SetField( details, "FishNameTextInput", name );
+		ScreenGiftingKoiClass gifting = Find<ScreenGiftingKoiClass>();
+		ListCollectionGiftFriendsClass friends = Program.Child<ListCollectionGiftFriendsClass>( gifting.gameObject, "Friends" );
+		Program.SetField( friends, "_listItemFriendPrefab", Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
+		Program.SetField( gifting, "_listCollection", friends );
+
+		PopupSupportClass support = Find<PopupSupportClass>();
+		Text log = Program.Child<Text>( support.gameObject, "Log" );
+		log.gameObject.AddComponent<ContentSizeFitter>();	// the log fits its text
+		Program.SetField( support, "_log", log );
+		Prefab<ListItemAccountClass>( "ListItemAccount" );
+	}
+
+	private static readonly Dictionary<Type, Component> _sceneParts = new Dictionary<Type, Component>();
+	private static bool _sharing;
+
+	// The components a script asks of its own object or of its children (GetComponent<T>, GetComponentInChildren<T>...),
+	// read from its code: the scene gives them to it.
+	private static IEnumerable<KeyValuePair<Type, bool>> AskedParts( Type inType )
+	{
+		for( Type type = inType; type != null && type.Assembly == typeof( GameClass ).Assembly; type = type.BaseType )
+			foreach( System.Reflection.MethodBase method in type.GetMethods( System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly ) )
+			{
+				byte[] il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+				for( int i = 0; i + 4 < il.Length; ++i )
+				{
+					if( il[i] != 0x28 && il[i] != 0x6F )
+						continue;
+					System.Reflection.MethodBase called = null;
+					try { called = type.Module.ResolveMethod( BitConverter.ToInt32( il, i + 1 ), type.GetGenericArguments(), null ); } catch( Exception ) { }
+					if( called == null || !called.IsGenericMethod || !called.Name.StartsWith( "GetComponent" ) )
+						continue;
+					Type asked = called.GetGenericArguments()[0];
+					if( typeof( Component ).IsAssignableFrom( asked ) && !asked.IsAbstract && !typeof( Transform ).IsAssignableFrom( asked ) )
+						yield return new KeyValuePair<Type, bool>( asked, called.Name != "GetComponent" );
+				}
+			}
+	}
+
+	// Parts that other scripts look for among the children of these.
+	private static readonly Dictionary<Type, Type[]> _askedOf = new Dictionary<Type, Type[]>();
+
+	private static bool FromPrefab( Type inType )
+	{
+		return typeof( ListItemBaseClass ).IsAssignableFrom( inType ) || inType.IsSubclassOf( typeof( CutsceneBaseClass ) ) || inType == typeof( ZenPondDecorationClass );
+	}
+
+	// Gives each empty serialized field what the scene would: a child object, one component of each of the game's
+	// types that Play built (shared, as scene references to its managers are; its buttons, lists and other UI parts
+	// each their own, its koi pictures copies of the koi prefab), blank art, empty strings, arrays and lists. A button
+	// has its image and label. The parts a component asks of its children are given a few levels deep, those of its own object always.
+	private static int _fillDepth;
+
+	public static T Fill<T>( T inComponent ) where T : Component
+	{
+		++_fillDepth;
+		try { return FillFields( inComponent ); } finally { --_fillDepth; }
+	}
+
+	private static T FillFields<T>( T inComponent ) where T : Component
+	{
+		if( _sharing )
+			_sceneParts[inComponent.GetType()] = inComponent;
+		if( inComponent is Button && inComponent.GetComponent<Image>() == null )	// a button's image, and its label
+		{
+			inComponent.gameObject.AddComponent<Image>();
+			if( inComponent.GetComponentInChildren<Text>( true ) == null )
+				Program.Child<Text>( inComponent.gameObject, "Label" );
+		}
+		Type[] askedOf;
+		IEnumerable<KeyValuePair<Type, bool>> parts = AskedParts( inComponent.GetType() );
+		if( _askedOf.TryGetValue( inComponent.GetType(), out askedOf ) )
+			parts = parts.Concat( askedOf.Select( t => new KeyValuePair<Type, bool>( t, true ) ) );
+		foreach( KeyValuePair<Type, bool> asked in parts.Where( a => !FromPrefab( a.Key ) && ( !a.Value || _fillDepth < 4 ) ).Distinct().ToList() )
+		{
+			if( asked.Value && !inComponent.GetComponentsInChildren<Component>( true ).Any( c => asked.Key.IsInstanceOfType( c ) ) )
+				Part( asked.Key, inComponent.gameObject, asked.Key.Name, true );
+			else if( !asked.Value && inComponent.GetComponent( asked.Key ) == null )
+				Fill( inComponent.gameObject.AddComponent( asked.Key ) );
+		}
+		for( Type type = inComponent.GetType(); type != typeof( MonoBehaviour ) && type != null; type = type.BaseType )
+		{
+			foreach( System.Reflection.FieldInfo field in type.GetFields( System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly ) )
+			{
+				if( field.IsInitOnly || ( !field.IsPublic && !field.IsDefined( typeof( SerializeField ), false ) ) || field.IsDefined( typeof( NonSerializedAttribute ), false ) || field.GetValue( inComponent ) != null )
+					continue;
+				object value = Part( field.FieldType, inComponent.gameObject, field.Name );
+				if( value != null )
+					field.SetValue( inComponent, value );
+			}
+		}
+		return inComponent;
+	}
+
+	private static object Part( Type inType, GameObject inParent, string inName, bool inOwn = false )
+	{
+		Component shared;
+		if( inType == typeof( string ) )
+			return string.Empty;
+		if( inType.IsArray )
+			return Array.CreateInstance( inType.GetElementType(), 0 );
+		if( inType.IsGenericType && inType.GetGenericTypeDefinition() == typeof( System.Collections.Generic.List<> ) )
+			return Activator.CreateInstance( inType );
+		if( inType == typeof( GameObject ) )
+			return Program.Child<Transform>( inParent, inName ).gameObject;
+		if( inType == typeof( Transform ) || inType == typeof( RectTransform ) )
+			return Program.Child<Transform>( inParent, inName );
+		if( inType == typeof( Sprite ) )
+			return Sprite.Create( new Texture2D( 1, 1 ), new Rect( 0, 0, 1, 1 ), Vector2.zero );
+		if( inType == typeof( Texture2D ) || inType == typeof( Texture ) )
+			return new Texture2D( 1, 1 );
+		if( inType == typeof( Material ) )
+			return new Material( Shader.Find( "Sprites/Default" ) );
+		if( !typeof( Component ).IsAssignableFrom( inType ) || inType.IsAbstract || FromPrefab( inType ) )
+			return null;
+		if( inType == typeof( FishAnimationClass ) && _koi != null )
+			return UnityEngine.Object.Instantiate( _koi.gameObject, inParent.transform ).GetComponent<FishAnimationClass>();
+		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && !typeof( ListCollectionBaseClass ).IsAssignableFrom( inType ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
+			return shared;
+		GameObject child = new GameObject( inName );
+		child.SetActive( false );
+		child.transform.SetParent( inType.Assembly == typeof( GameClass ).Assembly ? inParent.transform : Program.Child<Transform>( inParent, inName + "Holder" ) );	// UI parts sit in their own holder
+		Component part = child.AddComponent( inType );
+		Fill( part );
+		child.SetActive( true );
+		return part;
+	}
+}
