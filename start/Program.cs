@@ -57,8 +57,16 @@ public static class Program
 		bool started = false;
 		GameClass.Obj.StartGameEvent += ( o, e ) => started = true;
 		MainScene.Build();
-		for( int frame = 0; frame < 3000 && !started && AlertManager.Alerts.Count == 0 && Engine.Exceptions.Count == 0; ++frame )
+		for( int frame = 0; frame < 3000 && !started && Engine.Exceptions.Count == 0; ++frame )
 		{
+			AlertClass note = AlertManager.Alerts.Count == 1 && AlertManager.Alerts[0].Buttons.Length == 1 ? AlertManager.Alerts[0] : null;
+			if( AlertManager.Alerts.Count > 0 && note == null )
+				break;
+			if( note != null )	// a note with one button (a new player is told of in-app purchases): the player reads it and goes on
+			{
+				Console.WriteLine( "Alert: " + note.Title + ": " + note.Message + " [" + note.Buttons[0].Label + "]" );
+				note.PressButton( 0 );
+			}
 			Engine.Frame();
 			Thread.Sleep( 2 );
 		}
@@ -68,6 +76,7 @@ public static class Program
 		Console.WriteLine( "Active screen: " + ( screen == null ? "none" : screen.GetType().Name ) );
 		foreach( AlertClass alert in AlertManager.Alerts )
 			Console.WriteLine( "Alert: " + alert.Title + ": " + alert.Message );
+		Console.WriteLine( "Pond: " + ( PondClass.Obj != null && PondClass.Obj.gameObject.activeInHierarchy ? "shown" : "hidden" ) );
 		GameDataClass data = GameClass.Obj.GameData;
 		Console.WriteLine( "Player: level " + ( data.CurrentPondFish == null ? 0 : data.CurrentPondFish.Level ) + ", koi " + data.FishList.Count
 			+ ", pearls " + data.PremiumCurrency + ", essence " + data.EssenceCurrency );
