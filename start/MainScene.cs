@@ -32,7 +32,7 @@ public static class MainScene
 		Program.SetField( Controller, "_inputSystem", Program.Child<UnityEngine.EventSystems.EventSystem>( main, "EventSystem" ) );
 		Program.SetField( Controller, "_iapObj", Program.Child<IAP>( main, "IAP" ) );
 		Program.Child<Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
-		Prefab<YieldEggAnimationClass>( "YieldEgg" ).gameObject.AddComponent<Animation>().clip = new AnimationClip { name = "YieldEgg" };
+		Prefab<YieldEggAnimationClass>( "YieldEgg", egg => egg.gameObject.AddComponent<Animation>().clip = Clip( "YieldEgg", 2.2f, ( 0.9f, "RadialStartComplete" ), ( 2f, "RadialMidComplete" ) ) );
 		Prefab<Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		Prefab<EggClass>( "EggForScene" );
 		Prefab<PreyDartClass>( "PreyDart" );
@@ -128,6 +128,15 @@ public static class MainScene
 		Program.SetField( realm, "_starsHolder", Program.Child<ParticleSystem>( realm.gameObject, "Stars" ).gameObject );
 		Fill( effect );
 		Fill( realm ).gameObject.SetActive( true );
+	}
+
+	// An animation clip of the game's (its art is blank here) with the events it sends at their times.
+	private static AnimationClip Clip( string inName, float inLength, params (float, string)[] inEvents )
+	{
+		AnimationClip clip = new AnimationClip { name = inName, length = inLength };
+		foreach( (float time, string method) in inEvents )
+			clip.AddEvent( new AnimationEvent { time = time, functionName = method } );
+		return clip;
 	}
 
 	// A scene object drawn by a mesh renderer with its material.

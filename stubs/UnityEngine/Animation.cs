@@ -1,14 +1,27 @@
-// Stand-in for the Unity engine (UnityEngine): legacy animation. A played state's time runs at its speed until the
-// clip's length.
+// Stand-in for the Unity engine (UnityEngine): legacy animation. A played state's time runs at its speed; as it
+// passes the events of its clip, they are sent to the object; at the clip's length the state stops and rewinds.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public sealed class AnimationClip : Object
 	{
+		private readonly List<AnimationEvent> _events = new List<AnimationEvent>();
+
 		public float length { get; set; } = 1f;
 
 		public void SampleAnimation( GameObject go, float time ) { }
+
+		public void AddEvent( AnimationEvent evt ) { _events.Insert( _events.FindLastIndex( e => e.time <= evt.time ) + 1, evt ); }
+
+		// Sends to the object the events after one time of the clip up to another, in their order, while it is active.
+		internal void SendEvents( GameObject inTarget, float inFrom, float inTo )
+		{
+			foreach( AnimationEvent e in _events.ToArray() )
+				if( e.time > inFrom && e.time <= inTo && inTarget.activeInHierarchy )
+					inTarget.SendMessage( e.functionName );
+		}
 	}
 
 	public sealed class AnimationState
@@ -17,11 +30,12 @@ namespace UnityEngine
 		private float _lastTime;
 		private float _speed = 1f;
 		internal bool _playing;
+		internal float _sentTime;
 
 		public string name { get; internal set; }
 		public float length { get; internal set; }
 		public float speed { get { return _speed; } set { Advance(); _speed = value; } }
-		public float time { get { return Advance(); } set { _time = value; _lastTime = Time.time; } }
+		public float time { get { return Advance(); } set { _time = _sentTime = value; _lastTime = Time.time; } }
 		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 
 		private float Advance()
@@ -35,8 +49,8 @@ namespace UnityEngine
 
 	public sealed class Animation : Behaviour
 	{
-		private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
-		private AnimationState _current;
+		[NonSerialized] private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
+		[NonSerialized] private AnimationState _current;
 
 		public AnimationClip clip { get; set; }
 
@@ -55,12 +69,18 @@ namespace UnityEngine
 
 		public bool Play() { return clip != null && Play( clip.name ); }
 
+		// Plays the state from the time it holds (a state already playing goes on).
 		public bool Play( string animation )
 		{
-			Stop();
-			_current = this[animation];
-			_current.time = 0f;
-			_current._playing = true;
+			AnimationState state = this[animation];
+			if( _current != state )
+				Stop();
+			_current = state;
+			if( !state._playing )
+			{
+				state.time = state.time;
+				state._playing = true;
+			}
 			return true;
 		}
 
@@ -72,6 +92,18 @@ namespace UnityEngine
 				_current.time = 0f;
 			}
 			_current = null;
+		}
+
+		internal void Step()
+		{
+			AnimationState state = _current;
+			if( state == null || !state._playing )
+				return;
+			float from = state._sentTime, to = state._sentTime = state.time;
+			if( clip != null && clip.name == state.name )
+				clip.SendEvents( gameObject, from, to );
+			if( _current == state && state._playing && state.time >= state.length )
+				Stop();
 		}
 	}
 }

@@ -1,17 +1,21 @@
-// Stand-in for the Unity engine (UnityEngine): the animator keeps its parameter values and the state last played;
-// with no animation clips, a state runs for one second per loop at the animator's speed.
+// Stand-in for the Unity engine (UnityEngine): the animator keeps its parameter values and the state last played, from
+// its controller's default state each time it is enabled. A state runs at the animator's speed for its clip's length a
+// loop (one second with no clip); as its time passes the clip's events, they are sent to the object once.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public sealed class Animator : Behaviour
 	{
-		private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
+		[NonSerialized] private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
 		private string _state = "";
-		private float _normalizedTime;
+		private float _time;
+		private float _sentTime;
 		private float _lastTime;
 		private float _speed = 1f;
 
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public bool isInitialized { get { return isActiveAndEnabled; } }
 		public float speed { get { return _speed; } set { Advance(); _speed = value; } }
 
@@ -25,9 +29,30 @@ namespace UnityEngine
 
 		private float Advance()
 		{
-			_normalizedTime += ( Time.time - _lastTime ) * _speed;
+			_time += ( Time.time - _lastTime ) * _speed;
 			_lastTime = Time.time;
-			return _normalizedTime;
+			return _time;
+		}
+
+		private AnimationClip Clip()
+		{
+			return runtimeAnimatorController == null ? null : Array.Find( runtimeAnimatorController.animationClips, c => c.name == _state );
+		}
+
+		// Enabled, the animator starts its default state.
+		internal void Restart()
+		{
+			AnimationClip[] clips = runtimeAnimatorController == null ? new AnimationClip[0] : runtimeAnimatorController.animationClips;
+			_state = clips.Length > 0 ? clips[0].name : "";
+			_time = _sentTime = 0f;
+			_lastTime = Time.time;
+		}
+
+		internal void Step()
+		{
+			float from = _sentTime;
+			_sentTime = Advance();
+			Clip()?.SendEvents( gameObject, from, _sentTime );
 		}
 
 		private T Get<T>( int id ) { object v; return _parameters.TryGetValue( id, out v ) && v is T t ? t : default( T ); }
@@ -44,13 +69,14 @@ namespace UnityEngine
 		{
 			Advance();
 			if( stateName != _state )
-				_normalizedTime = 0f;
+				_time = _sentTime = 0f;
 			_state = stateName;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo( int layerIndex )
 		{
-			return new AnimatorStateInfo { shortNameHash = StringToHash( _state ), normalizedTime = Advance() };
+			AnimationClip clip = Clip();
+			return new AnimatorStateInfo { shortNameHash = StringToHash( _state ), normalizedTime = Advance() / ( clip != null ? clip.length : 1f ) };
 		}
 	}
 

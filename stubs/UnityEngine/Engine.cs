@@ -57,6 +57,14 @@ namespace UnityEngine
 				if( mb._started && mb.isActiveAndEnabled )
 					Call( mb, "Update" );
 			StepCoroutines( false );
+			foreach( Behaviour animated in Animated() )
+				if( animated.isActiveAndEnabled )
+				{
+					if( animated is Animation animation )
+						animation.Step();
+					else
+						( (Animator)animated ).Step();
+				}
 			foreach( MonoBehaviour mb in Live() )
 				if( mb._started && mb.isActiveAndEnabled )
 					Call( mb, "LateUpdate" );
@@ -95,6 +103,18 @@ namespace UnityEngine
 			return list;
 		}
 
+		// The animations and animators of the scene, sampled after Update: each sends its clip's events that its time passed.
+		private static List<Behaviour> Animated()
+		{
+			List<Behaviour> list = new List<Behaviour>();
+			foreach( GameObject go in _objects )
+				if( go.activeInHierarchy )
+					foreach( Component c in go.components )
+						if( ( c is Animation || c is Animator ) && !c._destroyed )
+							list.Add( (Behaviour)c );
+			return list;
+		}
+
 		internal static object Call( MonoBehaviour mb, string method )
 		{
 			Type type = mb.GetType();
@@ -122,6 +142,7 @@ namespace UnityEngine
 
 		internal static void Wake( Component c )
 		{
+			( c as Animator )?.Restart();
 			MonoBehaviour mb = c as MonoBehaviour;
 			if( mb == null || mb._awoken )
 				return;
@@ -135,6 +156,8 @@ namespace UnityEngine
 		{
 			foreach( Component c in go.components.ToArray() )
 			{
+				if( nowActive && c is Animator animator )
+					animator.Restart();
 				MonoBehaviour mb = c as MonoBehaviour;
 				if( mb == null )
 					continue;
@@ -368,7 +391,7 @@ namespace UnityEngine
 			for( Type t = source.GetType(); t != null && t != typeof( object ); t = t.BaseType )
 				foreach( FieldInfo f in t.GetFields( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
 				{
-					if( IsBookkeeping( f ) || typeof( Delegate ).IsAssignableFrom( f.FieldType ) )
+					if( IsBookkeeping( f ) || typeof( Delegate ).IsAssignableFrom( f.FieldType ) || f.IsDefined( typeof( NonSerializedAttribute ), false ) )
 						continue;
 					bool serialized = f.DeclaringType.Assembly == typeof( Engine ).Assembly || ( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), false ) ) && !f.IsDefined( typeof( NonSerializedAttribute ), false ) && !f.IsInitOnly );
 					if( !serialized && !engineType )

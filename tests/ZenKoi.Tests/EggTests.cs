@@ -13,12 +13,10 @@ public class EggTests : PondScene.Kept
 		return PondClass.Obj.Environment.GetComponentInChildren<YieldEggAnimationClass>();
 	}
 
-	// The hatch animation's events: at its midpoint the koi hatches, at its end the animation is put away.
+	// The hatch animation plays: at its midpoint the koi hatches, at its end the animation is put away.
 	private static void Hatch()
 	{
-		YieldEggAnimationClass animation = HatchAnimation();
-		animation.SendMessage( "RadialStartComplete" );
-		animation.SendMessage( "RadialMidComplete" );
+		Assert.True( TestGame.RunUntil( () => HatchAnimation() == null, 90 ) );
 	}
 
 	[Fact]

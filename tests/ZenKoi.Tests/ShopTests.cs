@@ -188,18 +188,14 @@ public class ShopTests : IDisposable
 		return list;
 	}
 
-	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
-	// does not hold) calls its events as Unity would.
+	// The played game from the first koi on: the intro's egg hatches as its hatch animation plays.
 	internal static void PlayPastIntro()
 	{
 		TestGame.Play();
 		if( PondClass.Obj.Fish != null )
 			return;
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && (bool)Program.Field( PondClass.Obj.Egg, "_hatchRequestPrepared" ), 3000 ) );
-		Component hatch = (Component)typeof( PondClass ).GetField( "_eggToFishAnimation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).GetValue( null );
-		hatch.SendMessage( "RadialStartComplete" );
-		hatch.SendMessage( "RadialMidComplete" );
-		Assert.NotNull( PondClass.Obj.Fish );
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish != null, 300 ) );
 	}
 
 	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab, drawn once.
