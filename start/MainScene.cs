@@ -40,7 +40,12 @@ public static class MainScene
 		Prefab<Image>( "UnlockPreyUI" );
 		Prefab<Image>( "UnlockPortalUI" );
 		Program.Child<Image>( Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol" );
-		Prefab<CutsceneAscensionClass>( "AscensionCutscene", c => Program.SetField( c, "_dragonImageClass", Fill( Program.Child<DragonImageClass>( c.gameObject, "Dragon" ) ) ) );
+		Prefab<CutsceneAscensionClass>( "AscensionCutscene", c =>
+		{
+			Program.SetField( c, "_dragonImageClass", Fill( Program.Child<DragonImageClass>( c.gameObject, "Dragon" ) ) );
+			c.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { Clip( "Ascension", 6f,
+				( 1.5f, "CutsceneEventHideKoi" ), ( 2f, "CutsceneEventShowDragon" ), ( 6f, "CutsceneCompleted" ) ) } };
+		} );
 		Koi();
 		Camera camera = Program.Child<Camera>( main, "MainCamera" );	// outside the pond: it stays when the pond hides
 		camera.tag = "MainCamera";
