@@ -65,6 +65,7 @@ public static class MainScene
 		}
 		_sharing = false;
 		ScreenParts();
+		DragonScreens();
 		_sharing = true;
 		foreach( Component screen in screens )
 			Fill( screen );
@@ -121,6 +122,7 @@ public static class MainScene
 		_koi = koi;
 	}
 
+	// The dragon realm: its holders, camera, click tap, space effects and stars, and the prefabs it spawns from.
 	private static void DragonRealm( GameObject inParent )
 	{
 		DragonPondClass realm = Program.Child<DragonPondClass>( inParent, "DragonPond" );
@@ -128,11 +130,120 @@ public static class MainScene
 		Program.SetField( realm, "_spaceGradient", Drawn<SpaceGradient>( realm.gameObject, "SpaceGradient" ) );
 		Program.SetField( realm, "_distortionField", Drawn<SpaceDistortionField>( realm.gameObject, "DistortionField" ) );
 		Program.SetField( realm, "_pondBoundary", Drawn<DragonPondBoundaryClass>( realm.gameObject, "PondBoundary" ) );
+		Camera camera = Program.Child<Camera>( realm.gameObject, "Camera" );
+		camera.orthographicSize = 380f;
+		camera.aspect = 570f / 760f;
+		Program.SetField( realm, "_dragonPondCamera", camera );
+		Program.SetField( realm, "_dragonClickTap", Fill( Program.Child<ClickTapClass>( realm.gameObject, "ClickTap" ) ) );
 		SpaceDistortionEffect effect = Program.Child<Camera>( realm.gameObject, "SpaceCamera" ).gameObject.AddComponent<SpaceDistortionEffect>();
+		Program.SetField( effect, "_dragonPondCam", camera );
 		Program.SetField( realm, "_distortionEffect", effect );
-		Program.SetField( realm, "_starsHolder", Program.Child<ParticleSystem>( realm.gameObject, "Stars" ).gameObject );
+		ParticleSystem stars = Program.Child<ParticleSystem>( realm.gameObject, "Stars" );
+		stars.gameObject.AddComponent<ParticleSystemRenderer>().sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+		Program.SetField( realm, "_starsHolder", stars.gameObject );
+		Program.SetField( realm, "_playerDragonPrefab", Prefab<PlayerDragonClass>( "PlayerDragon", Dragon ).gameObject );
+		Program.SetField( realm, "_essencePrefab", Prefab<Essence>( "Essence", e => e.gameObject.AddComponent<Animator>() ).gameObject );
+		Program.SetField( realm, "_hintPrefab", Particles( Prefab<EasyMonoBehaviour>( "Hint" ) ) );
+		Program.SetField( realm, "_essenceTrailPrefab", Particles( Prefab<AcceleratorV2>( "EssenceTrail" ) ) );
+		Program.SetField( realm, "_starPrefab", Prefab<ConstellationStar>( "Star" ).gameObject );
+		Program.SetField( realm, "_interstellarLinePrefab", Prefab<LineRenderer>( "Line" ).gameObject );
 		Fill( effect );
 		Fill( realm ).gameObject.SetActive( true );
+	}
+
+	// The player's dragon: its rig of Anima2D sprite meshes (arms, whiskers, body, horns, eyes), each on a chain of
+	// bones, its trail and its glow, as DragonAnimationClass reads them.
+	private static void Dragon( PlayerDragonClass inDragon )
+	{
+		GameObject parts = Program.Child<Transform>( Program.Child<Transform>( inDragon.gameObject, "Rig" ).gameObject, "Parts" ).gameObject;
+		foreach( int bones in new[] { 1, 1, 1, 1, 4, 4, 8, 0, 0, 1 } )
+		{
+			Anima2D.SpriteMeshInstance part = Program.Child<Anima2D.SpriteMeshInstance>( parts, "Part" );
+			part.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+			GameObject parent = part.gameObject;
+			for( int i = 0; i < bones; ++i )
+			{
+				Anima2D.Bone2D bone = Program.Child<Anima2D.Bone2D>( parent, "Bone" + i );
+				bone.length = 20f;
+				bone.transform.localPosition = i == 0 ? Vector3.zero : new Vector3( 20f, 0f, 0f );
+				part.bones.Add( bone );
+				parent = bone.gameObject;
+			}
+		}
+		DragonAnimationClass animation = inDragon.gameObject.AddComponent<DragonAnimationClass>();
+		Program.SetField( animation, "_trailRenderer", Program.Child<TrailRenderer>( inDragon.gameObject, "Trail" ) );
+		Program.SetField( animation, "_trailParticleSystem", Program.Child<ParticleSystem>( inDragon.gameObject, "TrailParticles" ) );
+		Fill( animation );
+	}
+
+	// The short-lived particles of an essence's trail or hint.
+	private static GameObject Particles( Component inPrefab )
+	{
+		ParticleSystem.MainModule main = inPrefab.gameObject.AddComponent<ParticleSystem>().main;
+		main.startLifetime = 0.3f;
+		return inPrefab.gameObject;
+	}
+
+	// A dragon drawn in the interface: its base, pattern and overlay images.
+	private static DragonImageClass DragonImage( Component inOwner )
+	{
+		return Fill( Program.Child<DragonImageClass>( inOwner.gameObject, "Dragon" ) );
+	}
+
+	// A list item's rewards: the dragon points and pearls it gives, each icon with its count.
+	private static void Rewards( ListItemBaseClass inItem )
+	{
+		RewardsPanelClass rewards = Program.Child<RewardsPanelClass>( inItem.gameObject, "Rewards" );
+		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
+		{
+			Image icon = Program.Child<Image>( rewards.gameObject, image );
+			Program.Child<Text>( icon.gameObject, "Count" );
+			Program.SetField( rewards, image, icon );
+		}
+		Program.SetField( inItem, "_rewardsPanel", rewards );
+	}
+
+	// What the scene gives the dragon screens and popups: the dragons, colours and awards lists with their item prefabs,
+	// the awakening cutscene, the realm's screen and its results, the rewards popup's dragon.
+	private static void DragonScreens()
+	{
+		Prefab<ListItemDragonPatternClass>( "ListItemDragonPattern", item =>
+		{
+			item.gameObject.AddComponent<Button>();
+			Rewards( item );
+			Program.SetField( item, "_dragonUI", DragonImage( item ) );
+		} );
+		Prefab<ListItemDragonColourClass>( "ListItemDragonColour", item => Program.SetField( item, "_dragonUI", DragonImage( item ) ) );
+		Prefab<ListItemAchievementsClass>( "ListItemAchievement", Rewards );
+		Program.Child<ListCollectionAchievementsClass>( Find<ScreenAchievementsClass>().gameObject, "List" );
+		ScreenDragonsPatternsClass patterns = Find<ScreenDragonsPatternsClass>();
+		HeaderAwakenClass awakens = Program.Child<HeaderAwakenClass>( patterns.gameObject, "Awakens" );
+		awakens.gameObject.AddComponent<Button>();
+		Program.SetField( awakens, "_tooltipText", Program.Child<Text>( Program.Child<Image>( awakens.gameObject, "Tooltip" ).gameObject, "Text" ) );
+		Program.SetField( patterns, "_currencyBox", Fill( awakens ) );
+		ScreenDragonsColoursClass colours = Find<ScreenDragonsColoursClass>();
+		Program.SetField( colours, "_pageToggleIndicator", Enumerable.Range( 0, 16 ).Select( i => Program.Child<Image>( colours.gameObject, "Page" + i ).gameObject.AddComponent<ToggleIndicator>() ).ToList() );
+		ScrollRect scroll = Program.Child<ScrollRect>( colours.gameObject, "Scroll" );
+		scroll.content = Program.Child<ListCollectionBaseClass>( scroll.gameObject, "List" ).GetComponent<RectTransform>();
+
+		ScreenDragonPondClass pond = Find<ScreenDragonPondClass>();
+		Program.Child<TextRiser>( pond.gameObject, "TextRiser" ).gameObject.AddComponent<Text>();
+		ScreenDragonPondHeaderClass header = Program.Child<ScreenDragonPondHeaderClass>( pond.gameObject, "Header" );
+		RipplingButtonClass back = Fill( Program.Child<RipplingButtonClass>( header.gameObject, "Back" ) );
+		Program.SetField( header, "_headerButtons", new Button[] { back } );
+		Program.SetField( pond, "_backButton", back );
+		Program.SetField( pond, "_dragonPondHeader", Fill( header ) );
+		Animator awaken = Program.Child<Animator>( Controller.ScreenCanvas.gameObject, "DragonAwaken" );
+		awaken.gameObject.SetActive( false );
+		awaken.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { Clip( "DragonAwaken", 4f,
+			( 0.5f, "PlayAwakeningSound" ), ( 2.5f, "GoToDragonPond" ), ( 3f, "DisperseEssence" ), ( 4f, "DisableAwakenGameObject" ) ) } };
+		awaken.gameObject.AddComponent<CutsceneDragonAwakenClass>();
+		Program.SetField( pond, "_dragonAwakenAnimation", awaken );
+		PopupDragonRealmResults results = Find<PopupDragonRealmResults>();
+		Program.SetField( results, "_dragon", DragonImage( results ) );
+		Program.SetField( results, "_currencyBox", Fill( Program.Child<HeaderEssenceClass>( results.gameObject, "EssenceHeader" ) ) );
+		Program.SetField( results, "inEssenceTrailPrefab", Particles( Program.Child<AcceleratorV2>( results.gameObject, "EssenceTrail" ) ) );
+		Program.SetField( Find<PopupRewardsClass>(), "_dragon", DragonImage( Find<PopupRewardsClass>() ) );
 	}
 
 	// An animation clip of the game's (its art is blank here) with the events it sends at their times.
