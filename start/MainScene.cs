@@ -190,31 +190,31 @@ public static class MainScene
 		return Fill( Program.Child<DragonImageClass>( inOwner.gameObject, "Dragon" ) );
 	}
 
-	// A list item's rewards: the dragon points and pearls it gives, each icon with its count.
-	private static void Rewards( ListItemBaseClass inItem )
+	// The rewards a list item or popup shows, each icon (dragon points, pearls, Awaken orbs) with its count.
+	private static void Rewards( Component inOwner, params string[] inIcons )
 	{
-		RewardsPanelClass rewards = Program.Child<RewardsPanelClass>( inItem.gameObject, "Rewards" );
-		foreach( string image in new[] { "_rewardDragon", "_rewardPearl" } )
+		RewardsPanelClass rewards = Program.Child<RewardsPanelClass>( inOwner.gameObject, "Rewards" );
+		foreach( string image in inIcons )
 		{
 			Image icon = Program.Child<Image>( rewards.gameObject, image );
 			Program.Child<Text>( icon.gameObject, "Count" );
 			Program.SetField( rewards, image, icon );
 		}
-		Program.SetField( inItem, "_rewardsPanel", rewards );
+		Program.SetField( inOwner, "_rewardsPanel", rewards );
 	}
 
 	// What the scene gives the dragon screens and popups: the dragons, colours and awards lists with their item prefabs,
-	// the awakening cutscene, the realm's screen and its results, the rewards popup's dragon.
+	// the awakening cutscene, the realm's screen and its results, the rewards popups' dragons and rewards.
 	private static void DragonScreens()
 	{
 		Prefab<ListItemDragonPatternClass>( "ListItemDragonPattern", item =>
 		{
 			item.gameObject.AddComponent<Button>();
-			Rewards( item );
+			Rewards( item, "_rewardDragon", "_rewardPearl" );
 			Program.SetField( item, "_dragonUI", DragonImage( item ) );
 		} );
 		Prefab<ListItemDragonColourClass>( "ListItemDragonColour", item => Program.SetField( item, "_dragonUI", DragonImage( item ) ) );
-		Prefab<ListItemAchievementsClass>( "ListItemAchievement", Rewards );
+		Prefab<ListItemAchievementsClass>( "ListItemAchievement", item => Rewards( item, "_rewardDragon", "_rewardPearl" ) );
 		Program.Child<ListCollectionAchievementsClass>( Find<ScreenAchievementsClass>().gameObject, "List" );
 		ScreenDragonsPatternsClass patterns = Find<ScreenDragonsPatternsClass>();
 		HeaderAwakenClass awakens = Program.Child<HeaderAwakenClass>( patterns.gameObject, "Awakens" );
@@ -243,7 +243,11 @@ public static class MainScene
 		Program.SetField( results, "_dragon", DragonImage( results ) );
 		Program.SetField( results, "_currencyBox", Fill( Program.Child<HeaderEssenceClass>( results.gameObject, "EssenceHeader" ) ) );
 		Program.SetField( results, "inEssenceTrailPrefab", Particles( Program.Child<AcceleratorV2>( results.gameObject, "EssenceTrail" ) ) );
-		Program.SetField( Find<PopupRewardsClass>(), "_dragon", DragonImage( Find<PopupRewardsClass>() ) );
+		foreach( PopupRewardsClass rewards in Controller.GetComponentsInChildren<PopupRewardsClass>( true ) )
+		{
+			Program.SetField( rewards, "_dragon", DragonImage( rewards ) );
+			Rewards( rewards, "_rewardDragon", "_rewardPearl", "_rewardAwaken" );
+		}
 	}
 
 	// An animation clip of the game's (its art is blank here) with the events it sends at their times.

@@ -302,6 +302,13 @@ public class DragonTests : PondScene.Kept, IDisposable
 			Assert.Contains( 2, data.CollectionsRecentlyCompleted );
 			Assert.Empty( data.CollectorsPatternIndexRecentlyUnlocked );
 
+			// The rewards popup that GameClass shows for it holds the collection's koi, its dragon hidden.
+			PopupRewardsClass popup = GameController.Obj.GetPopup<PopupRewardsClass>();
+			popup.CreateAndSetFishCollectionCompleteContext( Skin( 1, 3, 3 ) );
+			popup.Show();
+			Assert.True( ( (Component)Program.Field( popup, "_fish" ) ).gameObject.activeSelf );
+			Assert.False( ( (Component)Program.Field( popup, "_dragon" ) ).gameObject.activeSelf );
+
 			// A player with no Showa koi passing the collector's mark of dragon points unlocks that pattern.
 			koi[1] = 0;
 			data.DragonPoints = 96;
