@@ -13,17 +13,23 @@ using Xunit;
 public class DragonTests : PondScene.Kept, IDisposable
 {
 	private readonly AlertClass[] _alerts;
+	private readonly int _awakens, _essence;
 
 	public DragonTests()
 	{
 		_alerts = AlertManager.Alerts.ToArray();
+		_awakens = GameClass.Obj.GameData.Awakens;
+		_essence = GameClass.Obj.GameData.EssenceCurrency;
 		Navigator.ResetStackToScreen( typeof( ScreenMainMenuClass ) );
 	}
 
+	// The player's Awaken orbs and essence are put back, and any alert left put away.
 	public new void Dispose()
 	{
 		foreach( AlertClass alert in AlertManager.Alerts.Except( _alerts ).ToArray() )
 			alert.Destroy();
+		GameClass.Obj.GameData.Awakens = _awakens;
+		GameClass.Obj.GameData.EssenceCurrency = _essence;
 		base.Dispose();
 	}
 
