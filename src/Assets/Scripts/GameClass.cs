@@ -1945,7 +1945,7 @@ public class GameClass
             string parent_eggs      = mateActionPieces[3];
             string genetics         = mateActionPieces[4];
 
-            EggDataClass egg = new EggDataClass(egg_class_int, parent_eggs, genetics, trigger_fid);
+            EggDataClass egg = new EggDataClass(egg_class_int, parent_eggs, genetics, ServerTimeNow);
             _gameData.NewEgg = egg;
 
             //- Show the mated eggs -----------------------------------------//
