@@ -11,12 +11,19 @@ namespace GameServer
 		private const string NEW_ATTRIBUTE = "1^10^1";
 		private const string NEW_GEMS = "1-0^0-0^0-0^0-0";
 		private const int DAY_SECONDS = 86400;
+		private const int ADULT_LEVEL = 4;	// the game's: a koi of level 4 is an adult and may breed
+		private const int MAX_EGGS = 8;
+		private const string EGG_SLOTS_FULL = "EggSlotsFull";
 
 		private readonly JsonNode _pondData;
 		private readonly JsonNode _itemData;
+		private readonly JsonNode _gemsData;
+		private readonly JsonNode _servicesData;
 		private readonly Random _random = new Random();
 		private HashSet<string> _sessionsDone;
+		private Dictionary<int, string> _partners;	// by the koi's fid: the partner offered to it
 		private int _nextFid;
+		private int _nextEgid;
 		private int _loginDays;
 		private int _lastLoginDay;
 
@@ -24,16 +31,19 @@ namespace GameServer
 		public int Created, Flags, DragonPoints, Pearls, Essence, Awakens, Ascends, RewardedAdViews, FishSlots, CurrentFishId, BoostAgility, BoostSpeed, ZenPondVersion;
 		public string Uid, FacebookUid, Achievements, ZenPondData, SupportEmail;
 		public SortedDictionary<int, string> Fish;
+		public SortedDictionary<int, JsonObject> Eggs;
 		public Dictionary<int, string> FishNames;
 		public List<string> Inbox;
 		public SortedDictionary<int, int> DecorationsOwned;
 		public Dictionary<string, string> Friends;
 		public JsonArray SupportMessages;
 
-		public GameServerPlayer(JsonNode inPondData, JsonNode inItemData)
+		public GameServerPlayer(JsonNode inPondData, JsonNode inItemData, JsonNode inGemsData, JsonNode inServicesData)
 		{
 			_pondData = inPondData;
 			_itemData = inItemData;
+			_gemsData = inGemsData;
+			_servicesData = inServicesData;
 			Reset();
 		}
 
@@ -53,6 +63,9 @@ namespace GameServer
 			FishSlots = 3;
 			FacebookUid = Achievements = ZenPondData = SupportEmail = string.Empty;
 			Fish = new SortedDictionary<int, string>();
+			Eggs = new SortedDictionary<int, JsonObject>();
+			_partners = new Dictionary<int, string>();
+			_nextEgid = 1;
 			FishNames = new Dictionary<int, string>();
 			Inbox = new List<string> { "NORRATRA__pearls_10_" + Created };
 			DecorationsOwned = new SortedDictionary<int, int>();
@@ -74,7 +87,7 @@ namespace GameServer
 				"travc", RewardedAdViews, "fishSlots", FishSlots, "currentFishID", CurrentFishId, "created", Created,
 				"boostA", BoostAgility, "boostS", BoostSpeed, "lastAskPlayerRateUsTime", 0, "zenPondVersion", ZenPondVersion);
 			inReply.Add(GameServerStandIn.Pair("fishList", new JsonArray(Fish.Values.Select(FishJson).ToArray()).ToJsonString()));
-			inReply.Add(GameServerStandIn.Pair("eggs", "[]"));
+			inReply.Add(GameServerStandIn.Pair("eggs", "[" + string.Join(",", Eggs.Values.Select(e => e.ToJsonString())) + "]"));
 			inReply.Add(GameServerStandIn.Pair("collection", Collection()));
 			inReply.Add(GameServerStandIn.Pair("dragons", "[]"));
 			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
@@ -115,6 +128,8 @@ namespace GameServer
 		public void ApplySessions(string inSessions, List<KeyValuePair<string, string>> inReply)
 		{
 			List<string> ids = new List<string>();
+			string[] koi = null;
+			bool isActionless = true;
 			foreach (JsonNode item in JsonNode.Parse(inSessions).AsArray())
 			{
 				JsonNode session = item["class PondSessionClass"];
@@ -123,12 +138,24 @@ namespace GameServer
 				if (_sessionsDone.Add(item.ToJsonString()))	// a session sent again counts once; another that started in the same millisecond is its own
 				{
 					int xp = session["food"].AsArray().Sum(f => (int)f["Count"] * PreyXp((int)f["Type"]));
-					KeepFish((string)session["fish"], xp);
+					string fish = (string)session["fish"];
+					KeepFish(fish, xp);
 					foreach (JsonNode action in session["actions"].AsArray())
 					{
-						ApplyAction((string)action, inReply);
+						ApplyAction((string)action, fish, inReply);
+					}
+					if (fish.Split('~').Length == 14)
+					{
+						koi = fish.Split('~');
+						koi[8] = (int.Parse(koi[8]) + xp).ToString();
+						isActionless = session["actions"].AsArray().Count == 0;
 					}
 				}
+			}
+			if (koi != null)	// the koi of the latest session
+			{
+				Breed(koi, isActionless, inReply);
+				Achieve(int.Parse(koi[8]), inReply);
 			}
 			Add(inReply, "t", Now, "flags", Flags);
 			inReply.Add(GameServerStandIn.Pair("sessions", string.Join("~", ids)));
@@ -155,7 +182,7 @@ namespace GameServer
 			}
 		}
 
-		private void ApplyAction(string inAction, List<KeyValuePair<string, string>> inReply)
+		private void ApplyAction(string inAction, string inFish, List<KeyValuePair<string, string>> inReply)
 		{
 			string[] parts = inAction.Split('|');
 			string rest = inAction.Substring(parts[0].Length).TrimStart('|');
@@ -164,13 +191,18 @@ namespace GameServer
 			case "SET_USER_FLAGS": Flags = int.Parse(parts[1]); break;
 			case "SET_FACEBOOK_ID": FacebookUid = parts[1]; break;
 			case "CHANGE_NAME": FishNames[int.Parse(parts[1])] = parts[2]; break;
-			case "CLAIM_ESSENCE": Essence += int.Parse(parts[1]); break;
+			case "CLAIM_ESSENCE": Essence += int.Parse(parts[1]); Awakens -= Awakens > 0 ? 1 : 0; break;	// the dragon's awakening that gathered them took an orb
 			case "CLAIM_FIRST_DECORATION": Own((int)_itemData["FirstFreeDecorationId"]); break;
 			case "CLAIM_INCENTIVISED_REWARD": ++RewardedAdViews; break;
 			case "NUKE_INBOX_ITEM": Inbox.Remove(rest); break;
 			case "NUKE_FISH": Fish.Remove(int.Parse(parts[1])); break;
 			case "CLAIM_INBOX_ITEM": ClaimInboxItem(rest, inReply); break;
 			case "BUY": Buy(parts, inReply); break;
+			case "SPURN": _partners.Remove(int.Parse(parts[1])); break;
+			case "HATCH": Hatch(int.Parse(parts[1]), inReply); break;
+			case "NUKE_EGG": Eggs.Remove(int.Parse(parts[1])); break;
+			case "USE_BOOST": BoostSpeed -= parts[1] == "SPEED" ? 1 : 0; BoostAgility -= parts[1] == "AGILITY" ? 1 : 0; break;
+			case "OPEN_PORTAL": OpenPortal(inFish.Split('~'), inReply); break;
 			}
 		}
 
@@ -247,9 +279,118 @@ namespace GameServer
 		private int NewFish(int inPattern, int inBase, int inSpot)
 		{
 			int fid = _nextFid++;
-			Fish[fid] = fid + "~" + inPattern + "~" + inBase + "~" + inSpot + "~" + NEW_ATTRIBUTE + "~" + NEW_ATTRIBUTE + "~0^0^0~" + NEW_ATTRIBUTE
-				+ "~0~100~0~" + Now + "~" + NEW_GEMS + "~0";
+			Fish[fid] = FishString(fid, inPattern, inBase, inSpot, 0);
 			return fid;
+		}
+
+		private static string FishString(int inFid, int inPattern, int inBase, int inSpot, int inXp)
+		{
+			return inFid + "~" + inPattern + "~" + inBase + "~" + inSpot + "~" + NEW_ATTRIBUTE + "~" + NEW_ATTRIBUTE + "~0^0^0~" + NEW_ATTRIBUTE
+				+ "~" + inXp + "~100~0~" + Now + "~" + NEW_GEMS + "~0";
+		}
+
+		// The game's level rule (GeneticsClass.LevelFromXp).
+		private static int LevelFromXp(int inXp)
+		{
+			return (int)Math.Floor(Math.Pow((inXp + 4.2) / 4.0, 1.0 / 3.4));
+		}
+
+		// An adult koi with no partner offered is offered one (patterned and coloured from the pond data), or told the eggs
+		// are full. The partner woos the koi until they mate (the game then sends a tick of its own) or it is spurned (the
+		// game sends SPURN): the next tick of the koi with no action (a tick for an action is sent for that action) lays
+		// their egg.
+		private void Breed(string[] inKoi, bool inIsActionless, List<KeyValuePair<string, string>> inReply)
+		{
+			int fid = int.Parse(inKoi[0]);
+			int xp = int.Parse(inKoi[8]);
+			string partner;
+			if (_partners.TryGetValue(fid, out partner))
+			{
+				if (partner != EGG_SLOTS_FULL && inIsActionless)
+				{
+					Mate(fid, string.Join("~", inKoi), partner, inReply);
+				}
+			}
+			else if (LevelFromXp(xp) >= ADULT_LEVEL)
+			{
+				_partners[fid] = Eggs.Count >= MAX_EGGS ? EGG_SLOTS_FULL : FishString(0, _random.Next((int)_pondData["numberOfSkinPatterns"]),
+					_random.Next(_pondData["baseColourNames"].AsArray().Count), _random.Next(_pondData["spotColourNames"].AsArray().Count), xp);
+				inReply.Add(GameServerStandIn.Pair("partner", _partners[fid] + "|" + fid));
+			}
+		}
+
+		private void Mate(int inFid, string inKoi, string inPartner, List<KeyValuePair<string, string>> inReply)
+		{
+			int egid = _nextEgid++;
+			Eggs[egid] = new JsonObject { ["egid"] = egid, ["triggerFishData"] = inKoi, ["partnerData"] = inPartner, ["created"] = Now };
+			_partners.Remove(inFid);
+			inReply.Add(GameServerStandIn.Pair("MATE", "1|" + inFid + "|" + egid + "|" + inKoi + "|" + inPartner));
+		}
+
+		// The hatchling takes its pattern, base and spot colour each from one parent or the other; it is kept as a new koi.
+		private void Hatch(int inEgid, List<KeyValuePair<string, string>> inReply)
+		{
+			JsonObject egg;
+			if (Eggs.Remove(inEgid, out egg))
+			{
+				string[][] parents = { ((string)egg["triggerFishData"]).Split('~'), ((string)egg["partnerData"]).Split('~') };
+				int fid = NewFish(int.Parse(parents[_random.Next(2)][1]), int.Parse(parents[_random.Next(2)][2]), int.Parse(parents[_random.Next(2)][3]));
+				inReply.Add(GameServerStandIn.Pair("EGG", inEgid + "|" + Fish[fid]));
+			}
+		}
+
+		// The koi goes on to its next portal level; past its last portal (the first koi's second, the others' one of each
+		// level of the gems data) it ascends.
+		private void OpenPortal(string[] inKoi, List<KeyValuePair<string, string>> inReply)
+		{
+			int fid = int.Parse(inKoi[0]);
+			int level = int.Parse(inKoi[12].Split('-')[0]);
+			if (level >= (fid == 1 ? 2 : _gemsData.AsObject().Count))
+			{
+				Fish.Remove(fid);
+				CurrentFishId = CurrentFishId == fid ? Fish.Keys.FirstOrDefault() : CurrentFishId;
+				++Ascends;
+				GiveRewards("ascension");
+				return;
+			}
+			string gems = (level + 1) + "-0";
+			if (Fish.ContainsKey(fid))
+			{
+				string[] kept = Fish[fid].Split('~');
+				kept[12] = gems;
+				Fish[fid] = string.Join("~", kept);
+			}
+			inReply.Add(GameServerStandIn.Pair("GEMS", fid + "|" + gems));
+		}
+
+		private void GiveRewards(string inName)
+		{
+			JsonNode reward = _pondData["rewards"][inName];
+			Pearls += (int?)reward["pearls"] ?? 0;
+			DragonPoints += (int?)reward["d_points"] ?? 0;
+			Awakens += (int?)reward["awakens"] ?? 0;
+		}
+
+		// Each achievement the koi now meets (the experience its entry names) is unlocked, with its reward; the answer
+		// names those newly unlocked.
+		private void Achieve(int inXp, List<KeyValuePair<string, string>> inReply)
+		{
+			JsonArray entries = _servicesData["achievements"].AsArray();
+			char[] unlocked = Achievements.PadRight(entries.Count, '0').ToCharArray();
+			char[] newly = new string('0', entries.Count).ToCharArray();
+			for (int i = 0; i < entries.Count; i++)
+			{
+				if (unlocked[i] != '1' && inXp >= (int)entries[i]["xp"])
+				{
+					unlocked[i] = newly[i] = '1';
+					GiveRewards((string)entries[i]["rewards"]);
+				}
+			}
+			if (newly.Contains('1'))
+			{
+				Achievements = new string(unlocked);
+				inReply.Add(GameServerStandIn.Pair("achievements", new string(newly)));
+			}
 		}
 
 		private void Own(int inDecoration)

@@ -25,7 +25,7 @@ namespace GameServer
 
 		public GameServerStandIn()
 		{
-			_player = new GameServerPlayer(ReadJson("PondData.json"), ReadJson("ItemData.json"));
+			_player = new GameServerPlayer(ReadJson("PondData.json"), ReadJson("ItemData.json"), ReadJson("GemsData.json"), ReadJson("GameServicesData.json"));
 			_scripts = new Dictionary<string, Action<Dictionary<string, string>, List<KeyValuePair<string, string>>>>
 			{
 				{ "GetGameStartData", (f, r) => _player.AddStartData(r, true) },
