@@ -110,6 +110,35 @@ public class PondTests : PondScene.Kept
 	}
 
 	[Fact]
+	public void AKoiAtLevelTwoUnlocksItsAchievementFromTheServerWithItsReward()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		GameServer.GameServerPlayer server = TestGame.Server.Player;
+		object flags = Program.Field( data, "_achievements" );
+		string unlocked = server.Achievements;
+		int pearls = data.PremiumCurrency, points = data.DragonPoints, serverPearls = server.Pearls, serverPoints = server.DragonPoints;
+		Program.SetField( data, "_achievements", new lib.utils.FlagsClass() );
+		server.Achievements = string.Empty;
+		try
+		{
+			PondScene.Enter( PondScene.Koi( 2, 0, 1, 2, 39 ) );	// "Reach level 2": the server unlocks it at the koi's next tick
+			Assert.True( TestGame.RunUntil( () => data.GetAchievementProgress( 0 ) == 1f, 2700 ) );
+			Assert.Equal( "1", server.Achievements );
+			Assert.Equal( new[] { pearls + 5, points + 5, serverPearls + 5, serverPoints + 5 }, new[] { data.PremiumCurrency, data.DragonPoints, server.Pearls, server.DragonPoints } );
+			Assert.NotNull( UnityEngine.Object.FindObjectOfType<InfoPanelNewAchievementClass>() );
+		}
+		finally
+		{
+			Program.SetField( data, "_achievements", flags );
+			server.Achievements = unlocked;
+			data.PremiumCurrency = pearls;
+			data.DragonPoints = points;
+			server.Pearls = serverPearls;
+			server.DragonPoints = serverPoints;
+		}
+	}
+
+	[Fact]
 	public void LevelFollowsTheXpCurveAndTheKoiGrowsUntilItIsAnAdult()
 	{
 		int[] firstXp = { 0, 39, 164, 442, 948 };
