@@ -49,7 +49,9 @@ public static class MainScene
 		ZenPond( main );
 		DragonRealm( main );
 		List<Component> screens = new List<Component>();
-		foreach( Type screen in typeof( ScreenPanelBaseClass ).Assembly.GetTypes().Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract ) )
+		Type[] types = typeof( ScreenPanelBaseClass ).Assembly.GetTypes();
+		foreach( Type screen in types.Where( t => t.IsSubclassOf( typeof( ScreenPanelBaseClass ) ) && !t.IsAbstract
+			&& ( !types.Any( d => d.BaseType == t ) || t == typeof( ScreenShopBoostsClass ) || t == typeof( PopupRewardsClass ) ) ) )	// a base class is no screen of its own, but these two the game opens
 		{
 			bool popup = screen.IsSubclassOf( typeof( PopupBaseClass ) );
 			Canvas canvas = popup ? Controller.PopupCanvas : Controller.ScreenCanvas;
@@ -247,6 +249,84 @@ public static class MainScene
 		log.gameObject.AddComponent<ContentSizeFitter>();	// the log fits its text
 		Program.SetField( support, "_log", log );
 		Prefab<ListItemAccountClass>( "ListItemAccount" );
+		Lists();
+		MenuParts();
+	}
+
+	// The list item prefabs that the screens make copies of, and the lists that the scene holds with their own items.
+	private static void Lists()
+	{
+		ListItemRanking ranking = Prefab<ListItemRanking>( "ListItemRanking" );
+		Program.SetField( Find<ScreenFriendsClass>(), "_rankingListItemPrefab", ranking.gameObject );
+		ListCollectionFriendsClass friends = Program.Child<ListCollectionFriendsClass>( Find<PopupAddFriendsClass>().gameObject, "FriendsList" );
+		Program.SetField( friends, "_listItemFriendPrefab", Program.Field( Find<ListCollectionGiftFriendsClass>(), "_listItemFriendPrefab" ) );	// its own list, the same row
+		Program.SetField( Find<PopupAddFriendsClass>(), "_listCollection", friends );
+		Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
+		foreach( Graphic part in Prefab<ListItemNewsItemClass>( "ListItemNewsItem" ).GetComponentsInChildren<Graphic>( true ) )	// its labels and images sized by layout elements
+			part.gameObject.AddComponent<LayoutElement>();
+		Prefab<ListItemShopItemClass>( "ListItemBoost", item => item.gameObject.AddComponent<RipplingButtonClass>() );
+		Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi", item => item.gameObject.AddComponent<RipplingButtonClass>() );
+		Prefab<ListItemRandomKoiCollectorsClass>( "ListItemRandomCollectorsKoi", item => item.gameObject.AddComponent<RipplingButtonClass>() );
+		Prefab<ListItemCollectionPatternClass>( "ListItemCollectionPattern", item =>
+		{
+			RewardsPanelClass rewards = Program.Child<RewardsPanelClass>( item.gameObject, "RewardsPanel" );
+			foreach( string icon in new[] { "_rewardDragon", "_rewardPearl" } )	// the dragon points and pearls it gives with their counts (a pattern gives no awakens)
+			{
+				Image image = Program.Child<Image>( rewards.gameObject, icon );
+				Program.Child<Text>( image.gameObject, "Count" );
+				Program.SetField( rewards, icon, image );
+			}
+			Program.SetField( item, "_rewardsPanel", rewards );
+		} );
+		Prefab<ListItemCollectionColourClass>( "ListItemCollectionColour" );
+		ListCollectionBaseClass eggs = Program.Child<ListCollectionBaseClass>( Find<ScreenEggsClass>().gameObject, "EggsList" );
+		foreach( ListItemEggsClass egg in Enumerable.Range( 0, GameClass.MAX_EGG_SLOTS ).Select( i => Program.Child<ListItemEggsClass>( eggs.gameObject, "Egg" + i ) ) )
+		{
+			egg.gameObject.AddComponent<LayoutElement>();
+			RectTransform slot = Program.Child<RectTransform>( egg.gameObject, "_slotData" );
+			Program.SetField( egg, "_slotData", slot );
+			Program.SetField( egg, "_uiEgg", Fill( Program.Child<EggClass>( slot.gameObject, "Egg" ) ) );
+			Fill( egg );
+			Program.SetField( egg, "_uiEgg", null );	// found in its slot once the slot shows an egg
+		}
+		GameObject pearl = Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject;
+		GameObject essence = Prefab<ListItemEssenceClass>( "ListItemEssence" ).gameObject;
+		foreach( ScreenPanelBaseClass store in new ScreenPanelBaseClass[] { Find<ScreenShopGetPearlsClass>(), Find<PopupGetPearlsClass>(), Find<ScreenShopGetEssencesClass>(), Find<PopupGetEssenceClass>() } )
+		{
+			bool pearls = store is ScreenShopGetPearlsClass || store is PopupGetPearlsClass;
+			ListControlPremiumShopBaseClass list = pearls ? (ListControlPremiumShopBaseClass)Program.Child<ListControlGetPearlsClass>( store.gameObject, "PearlsList" ) : Program.Child<ListControlGetEssencesClass>( store.gameObject, "EssenceList" );
+			Program.SetField( list, "_listItemPrefab", pearls ? pearl : essence );
+			if( store is PopupGetCurrencyBaseClass )
+			{
+				Program.SetField( store, "_listControl", list );
+				Program.SetField( store, "_currencyBox", Fill( pearls ? (HeaderCurrencyBaseClass)Program.Child<HeaderPremiumCurrencyClass>( store.gameObject, "CurrencyBox" ) : Program.Child<HeaderEssenceClass>( store.gameObject, "CurrencyBox" ) ) );
+			}
+		}
+	}
+
+	// Parts of the menus that the builder cannot guess: button lists, the colour swatches, the headers' buttons, the
+	// share object.
+	private static void MenuParts()
+	{
+		ScreenZalviVoClass about = Find<ScreenZalviVoClass>();
+		Program.SetField( about, "_socialButtonGroup", Parts<Button>( about, "SocialButton", 4 ) );
+		Program.SetField( about, "_legalButtonGroup", Parts<Button>( about, "LegalButton", 2 ) );
+		ScreenShopRandomKoiClass randomKoi = Find<ScreenShopRandomKoiClass>();
+		Program.SetField( randomKoi, "_spotColors", Parts<Image>( randomKoi, "SpotColour", GeneticsClass.NUMBER_SPOT_COLOR ).ToArray() );
+		foreach( ScreenPanelBaseClass screen in new ScreenPanelBaseClass[] { Find<ScreenPondClass>(), Find<ScreenDragonPondClass>() } )
+		{
+			RipplingButtonClass back = Fill( Program.Child<RipplingButtonClass>( screen.gameObject, "BackButton" ) );
+			Program.SetField( screen, "_backButton", back );
+			ScreenHeaderBaseClass header = screen is ScreenPondClass ? (ScreenHeaderBaseClass)Program.Child<ScreenPondHeaderClass>( screen.gameObject, "Header" ) : Program.Child<ScreenDragonPondHeaderClass>( screen.gameObject, "Header" );
+			back.transform.SetParent( header.transform );
+			Program.SetField( header, "_headerButtons", new Button[] { back } );	// the header's back (menu) button
+			if( screen is ScreenDragonPondClass )
+				Program.SetField( screen, "_dragonPondHeader", header );
+			Fill( header );
+		}
+		ZKNativeShare share = Program.Child<ZKNativeShare>( Controller.gameObject, "NativeShare" );	// the koi details' share picture
+		Program.SetField( share, "_dragonUIImage", Fill( Program.Child<DragonImageClass>( share.gameObject, "Dragon" ) ) );
+		Fill( share );
 	}
 
 	private static readonly Dictionary<Type, Component> _sceneParts = new Dictionary<Type, Component>();
@@ -260,13 +340,13 @@ public static class MainScene
 			foreach( System.Reflection.MethodBase method in type.GetMethods( System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly ) )
 			{
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
-				for( int i = 0; i + 4 < il.Length; ++i )
+				for( int i = 0; i + 5 < il.Length; ++i )
 				{
 					if( il[i] != 0x28 && il[i] != 0x6F )
 						continue;
 					System.Reflection.MethodBase called = null;
 					try { called = type.Module.ResolveMethod( BitConverter.ToInt32( il, i + 1 ), type.GetGenericArguments(), null ); } catch( Exception ) { }
-					if( called == null || !called.IsGenericMethod || !called.Name.StartsWith( "GetComponent" ) )
+					if( called == null || !called.IsGenericMethod || !called.Name.StartsWith( "GetComponent" ) || il[i + 5] == 0x14 )	// ldnull next: a part it only checks for
 						continue;
 					Type asked = called.GetGenericArguments()[0];
 					if( typeof( Component ).IsAssignableFrom( asked ) && !asked.IsAbstract && !typeof( Transform ).IsAssignableFrom( asked ) )
@@ -284,8 +364,8 @@ public static class MainScene
 	}
 
 	// Gives each empty serialized field what the scene would: a child object, one component of each of the game's
-	// types that Play built (shared, as scene references to its managers are; its buttons, lists and other UI parts
-	// each their own, its koi pictures copies of the koi prefab), blank art, empty strings, arrays and lists. A button
+	// types that Play built (shared, as scene references to its managers are; its buttons, lists, glows and other UI
+	// parts each their own, its koi pictures copies of the koi prefab), blank art, empty strings, arrays and lists. A button
 	// has its image and label. The parts a component asks of its children are given a few levels deep, those of its own object always.
 	private static int _fillDepth;
 
@@ -299,12 +379,13 @@ public static class MainScene
 	{
 		if( _sharing )
 			_sceneParts[inComponent.GetType()] = inComponent;
-		if( inComponent is Button && inComponent.GetComponent<Image>() == null )	// a button's image, and its label
-		{
+		if( inComponent is Button && inComponent.GetComponent<Image>() == null )	// a button's image
 			inComponent.gameObject.AddComponent<Image>();
-			if( inComponent.GetComponentInChildren<Text>( true ) == null )
-				Program.Child<Text>( inComponent.gameObject, "Label" );
-		}
+		if( ( inComponent is Button || inComponent is CustomToggleButton ) && inComponent.GetComponentInChildren<Text>( true ) == null )	// its label; a switch's On and Off labels
+			foreach( string label in inComponent is Button ? new[] { "Label" } : new[] { "On", "Off" } )
+				Program.Child<Text>( inComponent.gameObject, label );
+		if( inComponent is InputField input && input.placeholder == null )	// an input field's placeholder text
+			input.placeholder = Program.Child<Text>( input.gameObject, "Placeholder" );
 		Type[] askedOf;
 		IEnumerable<KeyValuePair<Type, bool>> parts = AskedParts( inComponent.GetType() );
 		if( _askedOf.TryGetValue( inComponent.GetType(), out askedOf ) )
@@ -353,7 +434,7 @@ public static class MainScene
 			return null;
 		if( inType == typeof( FishAnimationClass ) && _koi != null )
 			return UnityEngine.Object.Instantiate( _koi.gameObject, inParent.transform ).GetComponent<FishAnimationClass>();
-		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && !typeof( ListCollectionBaseClass ).IsAssignableFrom( inType ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
+		if( !inOwn && inType.Assembly == typeof( GameClass ).Assembly && !typeof( UnityEngine.EventSystems.UIBehaviour ).IsAssignableFrom( inType ) && !typeof( ListCollectionBaseClass ).IsAssignableFrom( inType ) && inType != typeof( EasyMonoBehaviour ) && _sceneParts.TryGetValue( inType, out shared ) && shared != null )
 			return shared;
 		GameObject child = new GameObject( inName );
 		child.SetActive( false );

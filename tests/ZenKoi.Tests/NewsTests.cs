@@ -7,7 +7,6 @@ using Xunit;
 [Collection( "Played game" )]
 public class NewsTests
 {
-	private static bool _prefabMade;
 	private readonly ScreenNavigator _navigator;
 	private readonly ScreenNewsClass _news;
 
@@ -16,13 +15,6 @@ public class NewsTests
 		TestGame.Play();
 		_navigator = GameController.Obj.screenNavigator;
 		_news = GameController.Obj.GetScreen<ScreenNewsClass>();
-		if( !_prefabMade )	// the list item prefab: its labels and images are sized by layout elements
-		{
-			_prefabMade = true;
-			ListItemNewsItemClass prefab = MainScene.Prefab<ListItemNewsItemClass>( "ListItemNewsItem" );
-			foreach( Graphic part in prefab.GetComponentsInChildren<Graphic>( true ) )
-				part.gameObject.AddComponent<LayoutElement>();
-		}
 		_news.ListCollection.RunTimeReset();
 	}
 

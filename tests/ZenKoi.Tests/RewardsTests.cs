@@ -47,9 +47,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal( "pearls", (string)GameClass.Obj.PondData["dailyLogin"][int.Parse( login[3] )]["prize"] );
 		PopupDailyRewardsClass daily = GameController.Obj.GetPopup<PopupDailyRewardsClass>();
 		PopupClaimRewardsClass claimed = GameController.Obj.GetPopup<PopupClaimRewardsClass>();
-		if( !( (bool)Program.Field( claimed, "_hasInit" ) ) )
-			Program.SetField( claimed, "_uiKoi", ShopTests.UiKoi( claimed ) );
-		PulsingButtonClass claim = Labelled( daily, "_claimButton" ), next = Labelled( claimed, "_continueButton" );
+		PulsingButtonClass claim = (PulsingButtonClass)Program.Field( daily, "_claimButton" ), next = (PulsingButtonClass)Program.Field( claimed, "_continueButton" );
 		int pearls = _data.PremiumCurrency;
 		daily.Show();
 		Assert.True( TestGame.RunUntil( () => daily.isActiveAndEnabled && !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
@@ -117,15 +115,6 @@ public class RewardsTests : IDisposable
 
 		_data.AddEggToList( NewEgg( 9004, 7200 ) );
 		Assert.Equal( 85800, Assert.Single( notifications ).secondsFromNow );
-	}
-
-	// The popup's button with its label, as the scene holds it.
-	private static PulsingButtonClass Labelled( PopupBaseClass inPopup, string inField )
-	{
-		PulsingButtonClass button = (PulsingButtonClass)Program.Field( inPopup, inField );
-		if( button.GetComponentInChildren<Text>( true ) == null )
-			Program.Child<Text>( button.gameObject, "Label" );
-		return button;
 	}
 
 	private static string Text( Component inOwner, string inField )

@@ -14,20 +14,9 @@ public class ShopTests : IDisposable
 	private readonly GameDataClass _data;
 	private readonly GameServer.GameServerPlayer _server;
 
-	private static bool _prefabsAdded;
-
 	public ShopTests()
 	{
 		PlayPastIntro();
-		if( !_prefabsAdded )
-		{
-			_prefabsAdded = true;
-			GameObject boost = MainScene.Prefab<ListItemShopItemClass>( "ListItemBoost" ).gameObject;
-			boost.AddComponent<RipplingButtonClass>();
-			ListItemRandomKoiNormalClass koiItem = MainScene.Prefab<ListItemRandomKoiNormalClass>( "ListItemRandomNormalKoi" );
-			koiItem.gameObject.AddComponent<RipplingButtonClass>();
-			Program.SetField( koiItem, "_uiKoi", UiKoi( koiItem ) );
-		}
 		_alerts = AlertManager.Alerts.ToArray();
 		_nav = GameController.Obj.screenNavigator;
 		_data = GameClass.Obj.GameData;
@@ -95,8 +84,6 @@ public class ShopTests : IDisposable
 		int koi = _server.Fish.Count;
 		ScreenShopRandomKoiClass randomKoi = GameController.Obj.GetScreen<ScreenShopRandomKoiClass>();
 		RipplingButtonClass common = (RipplingButtonClass)Program.Field( randomKoi, "_commonKoiButton" );
-		Program.SetField( randomKoi, "_fish", UiKoi( randomKoi ) );
-		Program.SetField( randomKoi, "_spotColors", Enumerable.Range( 0, GeneticsClass.NUMBER_SPOT_COLOR ).Select( i => Program.Child<UnityEngine.UI.Image>( randomKoi.gameObject, "Spot" + i ) ).ToArray() );
 		ListItemBaseClass pattern = Listed( Open<ScreenShopChooseNormalPatternClass>(), 1 )[0];
 		string name = FishNamesClass.PatternName( ( (ListItemDataShopItemClass)pattern.Data ).PatternIndex );
 		pattern.GetComponent<RipplingButtonClass>().onClick.Invoke();
@@ -132,10 +119,7 @@ public class ShopTests : IDisposable
 		// The player with too few pearls asks for more: the pearls popup opens with the store's products.
 		Pearls( 0 );
 		PopupGetPearlsClass popup = GameController.Obj.GetPopup<PopupGetPearlsClass>();
-		ListControlGetPearlsClass list = PearlsList( popup );
-		Program.SetField( popup, "_listControl", list );
-		if( popup.CurrencyBox == null )
-			Program.SetField( popup, "_currencyBox", MainScene.Fill( Program.Child<HeaderPremiumCurrencyClass>( popup.gameObject, "CurrencyBox" ) ) );
+		ListControlGetPearlsClass list = (ListControlGetPearlsClass)Program.Field( popup, "_listControl" );
 		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
 		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
 		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.Count == 2, 120 ) );
@@ -168,24 +152,10 @@ public class ShopTests : IDisposable
 	// The pearls store, opened from the shop: its list items once they show.
 	internal static ListItemPearlsClass[] OpenPearlsStore()
 	{
-		ScreenShopGetPearlsClass store = GameController.Obj.GetScreen<ScreenShopGetPearlsClass>();
-		Program.SetField( store, "_listCollection", PearlsList( store ) );
 		ListCollectionBaseClass list = Open<ScreenShopGetPearlsClass>().ListCollection;
 		Assert.True( TestGame.RunUntil( () => list.Count == 2, 120 ) );
 		Engine.Frames( 10 );
 		return list.GetComponentsInChildren<ListItemPearlsClass>();
-	}
-
-	// The pearls store's list as the scene holds it: a ListControlGetPearlsClass that makes its items from the pearls item prefab.
-	private static ListControlGetPearlsClass PearlsList( Component inOwner )
-	{
-		ListControlGetPearlsClass list = inOwner.GetComponentInChildren<ListControlGetPearlsClass>( true );
-		if( list == null )
-		{
-			list = Program.Child<ListControlGetPearlsClass>( inOwner.gameObject, "PearlsList" );
-			Program.SetField( list, "_listItemPrefab", MainScene.Prefab<ListItemPearlsClass>( "ListItemPearls" ).gameObject );
-		}
-		return list;
 	}
 
 	// The played game from the first koi on: the intro's egg hatches, and the hatch animation's clip (art the project
@@ -200,15 +170,6 @@ public class ShopTests : IDisposable
 		hatch.SendMessage( "RadialStartComplete" );
 		hatch.SendMessage( "RadialMidComplete" );
 		Assert.NotNull( PondClass.Obj.Fish );
-	}
-
-	// A koi drawn in the interface, as the scene holds it: a copy of the koi prefab, drawn once.
-	internal static FishAnimationClass UiKoi( Component inOwner )
-	{
-		FishAnimationClass koi = PrefabInstantiator.Obj.MakeKoi().GetComponent<FishAnimationClass>();
-		koi.alpha = 1f;
-		koi.transform.SetParent( inOwner.transform, false );
-		return koi;
 	}
 
 	// The player holds this many pearls (the server's record too).

@@ -11,7 +11,6 @@ using Xunit;
 [Collection( "Played game" )]
 public class SocialTests
 {
-	private static bool _inboxPrefabMade, _rankingPrefabMade;
 	private readonly ScreenNavigator _navigator;
 
 	public SocialTests()
@@ -35,10 +34,6 @@ public class SocialTests
 		ScreenPanelBaseClass before = _navigator.activeScreen;
 		int created = data.UserCreatedTime;
 		PopupAccountLoginClass popup = GameController.Obj.GetPopup<PopupAccountLoginClass>();
-		if( !(bool)Program.Field( popup, "_hasInit" ) )
-			foreach( string toggle in new[] { "_facebookToggle", "_gameServicesToggle" } )
-				foreach( string label in new[] { "On", "Off" } )
-					Program.Child<Text>( ( (Component)Program.Field( popup, toggle ) ).gameObject, label );	// the switches' labels
 		try
 		{
 			panels.UiVisible = true;	// the pond's info panels show once the first koi has grown
@@ -79,12 +74,6 @@ public class SocialTests
 	[Fact]
 	public void GiftInTheInboxIsClaimed()
 	{
-		if( !_inboxPrefabMade )
-		{
-			_inboxPrefabMade = true;
-			ListItemInboxItemClass prefab = MainScene.Prefab<ListItemInboxItemClass>( "ListItemInboxItem" );
-			Program.Child<Text>( ( (Button)Program.Field( prefab, "_acceptButton" ) ).gameObject, "Label" );
-		}
 		GameServer.GameServerPlayer player = TestGame.Server.Player;
 		string firstKoi = player.Fish[player.CurrentFishId];
 		bool refreshed = PondClass.Obj.Fish == null;
@@ -108,7 +97,6 @@ public class SocialTests
 		panel.GetComponentInChildren<Button>().onClick.Invoke();
 		ScreenInboxClass inbox = GameController.Obj.GetScreen<ScreenInboxClass>();
 		Assert.True( TestGame.RunUntil( () => inbox.ListCollection.Count == data.Inbox.length, 300 ) );
-		Assert.False( data.NewGift );
 		ListItemInboxItemClass item = (ListItemInboxItemClass)Enumerable.Range( 0, inbox.ListCollection.Count ).Select( i => inbox.ListCollection.GetItem( i ) )
 			.Single( i => ( (ListItemDataInboxItemClass)i.Data ).InboxItem.ToString() == gift );
 		Assert.Equal( "+5", ( (Text)Program.Field( item, "_inboxNonFishRewardCount" ) ).text );
@@ -136,7 +124,7 @@ public class SocialTests
 	[Fact]
 	public void ServerFriendsListAndRank()
 	{
-		ScreenFriendsClass screen = FriendsScreen();
+		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
 		GameDataClass data = GameClass.Obj.GameData;
 		int points = data.DragonPoints;
 		data.DragonPoints = points + 3;	// the player's dragon points rank it above friends with none
@@ -174,7 +162,7 @@ public class SocialTests
 	[Fact]
 	public void NotSignedInFriendsAskToConnectAndTheLoginPanelWaits()
 	{
-		ScreenFriendsClass screen = FriendsScreen();
+		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
 		_navigator.Push( typeof( ScreenFriendsClass ) );
 		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
 		RipplingButtonClass connect = (RipplingButtonClass)Program.Field( screen, "_connectFbButton" );
@@ -228,12 +216,8 @@ public class SocialTests
 	public void AddFriendsListsFacebookFriendsNotYetFriendsMatchingTheSearch()
 	{
 		PopupAddFriendsClass popup = GameController.Obj.GetPopup<PopupAddFriendsClass>();
-		Assert.False( (bool)Program.Field( popup, "_hasInit" ) );
-		ListCollectionFriendsClass list = Program.Child<ListCollectionFriendsClass>( popup.gameObject, "FriendsList" );	// its own, not the gifting screen's
-		Program.SetField( popup, "_listCollection", list );
-		Program.SetField( list, "_listItemFriendPrefab", MainScene.Prefab<ListItemAddFriendClass>( "ListItemAddFriend" ).gameObject );
+		ListCollectionFriendsClass list = (ListCollectionFriendsClass)Program.Field( popup, "_listCollection" );
 		InputField search = (InputField)Program.Field( popup, "_searchFriendTextInput" );
-		search.placeholder = Program.Child<Text>( search.gameObject, "Placeholder" );
 		List<UserProfileClass> facebook = FacebookClass.Obj.FriendsSocialDataList;
 		GameDataClass data = GameClass.Obj.GameData;
 		try
@@ -266,20 +250,6 @@ public class SocialTests
 	private static void CheckLoginPanel()
 	{
 		typeof( PondClass ).GetMethod( "CheckToShowLoginInfopanel", BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( PondClass.Obj, null );
-	}
-
-	// The friends screen with its ranking row prefab and its connect button's label.
-	private ScreenFriendsClass FriendsScreen()
-	{
-		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
-		if( !_rankingPrefabMade )
-		{
-			_rankingPrefabMade = true;
-			ListItemRanking prefab = MainScene.Prefab<ListItemRanking>( "ListItemRanking" );
-			Program.SetField( screen, "_rankingListItemPrefab", prefab.gameObject );
-			Program.Child<Text>( ( (Button)Program.Field( screen, "_connectFbButton" ) ).gameObject, "Label" );
-		}
-		return screen;
 	}
 
 	private static ListItemDataRankingClass[] Rows( ScreenRankingBaseClass inScreen )

@@ -7,64 +7,77 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
+[Collection( "Played game" )]
 public class UiTests : IDisposable
 {
-	private readonly GameController _previousController = GameController.Obj;
-	private readonly GameObject _root;
 	private readonly EventSystem _input;
 	private readonly ScreenNavigator _nav;
 	private readonly ScreenSettingsClass _settings;
 	private readonly ScreenCreditsClass _credits;
 	private readonly RipplingButtonClass _creditsBack;
 	private readonly PopupBaseClass _popup;
-	private readonly GameObject[] _prefabs;
 	private readonly AlertClass[] _alerts = AlertManager.Alerts.ToArray();
 
-	// The main scene's canvases as the game holds them: the navigator on the screen canvas, a settings and a credits
-	// screen under it, a popup under the popup canvas, and the game controller that holds the input.
+	// The played scene's navigator, its settings and credits screens and a popup.
 	public UiTests()
 	{
-		TestGame.Boot();
-		_prefabs = (GameObject[])Program.Field( PrefabInstantiator.Obj, "_prefabs" );
-		_root = new GameObject( "Main" );
-		GameObject prefabs = new GameObject( "Prefabs" );
-		prefabs.SetActive( false );
-		prefabs.transform.SetParent( _root.transform );
-		GameObject uiImage = new GameObject( "UiImage", typeof( Image ), typeof( EasyMonoBehaviour ) );
-		uiImage.transform.SetParent( prefabs.transform );
-		Program.SetField( PrefabInstantiator.Obj, "_prefabs", new List<GameObject>( _prefabs ) { uiImage }.ToArray() );
-		GameObject controller = new GameObject( "GameController" );
-		controller.SetActive( false );
-		controller.transform.SetParent( _root.transform );
-		_input = controller.AddComponent<EventSystem>();
-		GameController.Obj = controller.AddComponent<GameController>();
-		Program.SetField( GameController.Obj, "_inputSystem", _input );
-		Canvas screens = Program.Child<Canvas>( _root, "ScreenCanvas" );
-		Canvas popups = Program.Child<Canvas>( _root, "PopupCanvas" );
-		_nav = screens.gameObject.AddComponent<ScreenNavigator>();
-		Program.SetField( _nav, "_canvases", new Canvas[] { screens, popups } );
-		Program.SetField( GameController.Obj, "_screenNavigator", _nav );
-		_settings = Filled( Program.Child<ScreenSettingsClass>( screens.gameObject, "Screen_Settings" ) );
-		_credits = Filled( Program.Child<ScreenCreditsClass>( screens.gameObject, "Screen_Credits" ) );
-		_creditsBack = Program.Child<RipplingButtonClass>( _credits.gameObject, "BackButton" );
-		Program.SetField( _credits, "_backButton", _creditsBack );
-		GameObject popup = new GameObject( "Popup_Info", typeof( CanvasGroup ) );
-		popup.transform.SetParent( popups.transform );
-		_popup = popup.AddComponent<PopupBaseClass>();
-		_nav.Initialise();
+		ShopTests.PlayPastIntro();
+		_input = (EventSystem)Program.Field( GameController.Obj, "_inputSystem" );
+		_nav = GameController.Obj.screenNavigator;
+		_settings = _nav.GetScreen<ScreenSettingsClass>();
+		_credits = _nav.GetScreen<ScreenCreditsClass>();
+		_creditsBack = (RipplingButtonClass)Program.Field( _credits, "_backButton" );
+		_popup = _nav.GetPopup<PopupVideoAdWatchedClass>();
 	}
 
+	// Leaves the screens as the other played tests find them: the pond over the menu.
 	public void Dispose()
 	{
-		Unhook( typeof( FacebookClass ), FacebookClass.Obj, _settings );
-		Unhook( typeof( GameServicesClass ), null, _settings );
-		UnityEngine.Object.DestroyImmediate( _root );
-		GameController.Obj = _previousController;
-		Program.SetField( PrefabInstantiator.Obj, "_prefabs", _prefabs );
-		typeof( ScreenNavigator ).GetField( "_screenLookup", BindingFlags.NonPublic | BindingFlags.Static ).SetValue( null, null );
 		foreach( AlertClass alert in AlertManager.Alerts.ToArray() )
 			if( Array.IndexOf( _alerts, alert ) < 0 )
 				alert.Destroy();
+		_nav.CloseAllPopupsImmediate();
+		_nav.ResetStackToScreen( typeof( ScreenPondClass ) );
+		_nav.RewriteStack( typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) );
+		Engine.Frames( 2 );
+	}
+
+	// The pond's back button reaches the menu; from there every screen and popup of the played scene opens as the menus
+	// open it (pushed, frames run, popped) without an exception, and the menu's pond button goes back to the pond. The
+	// screens that show what the menus always hand them get it (a koi, its pattern, the player's own zen pond); left out
+	// are those that show an egg, a reward or a dragon that only the game's events give: the new egg popup, the egg
+	// details, the rewards popups, the collector's pattern popup, the dragon realm and its colours; and the dragon realm's
+	// results popup and the achievements list, whose parts the dragon realm's builder gives.
+	[Fact]
+	public void EveryScreenAndPopupOpensFromTheMenuWithoutAnException()
+	{
+		GeneticsClass koi = GameClass.Obj.GameData.CurrentPondFish;
+		_nav.GetScreen<ScreenFishDetailsClass>().SetContext( koi );
+		_nav.GetScreen<ScreenGiftingKoiClass>().SetContext( koi );
+		_nav.GetScreen<ScreenCollectionColoursClass>().SetContext( new ListItemDataPatternClass( koi.SkinPatternIndex, GameClass.Obj.GameData.FishCollection[koi.SkinPatternIndex], false, false ) );
+		_nav.GetScreen<ScreenShopRandomKoiClass>().SetContext( new ListItemDataShopItemClass { PatternIndex = koi.SkinPatternIndex } );
+		_nav.GetScreen<ScreenZenPondClass>().SetContext( null, null );
+		Type[] left = { typeof( PopupNewEggClass ), typeof( ScreenEggDetailsClass ), typeof( PopupRewardsClass ), typeof( PopupDragonCollectionRewardsClass ), typeof( PopupUnlockCollectorsPatternClass ),
+			typeof( ScreenDragonPondClass ), typeof( ScreenDragonsColoursClass ), typeof( PopupDragonRealmResults ), typeof( ScreenAchievementsClass ), typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) };
+		ScreenPanelBaseClass pond = _nav.GetScreen<ScreenPondClass>(), menu = _nav.GetScreen<ScreenMainMenuClass>();
+		Assert.Same( pond, _nav.activeScreen );
+		( (RipplingButtonClass)Program.Field( pond, "_backButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == menu && !_nav.IsInTransition, 60 ) );
+		foreach( ScreenPanelBaseClass screen in GameController.Obj.GetComponentsInChildren<ScreenPanelBaseClass>( true ) )
+		{
+			if( Array.IndexOf( left, screen.GetType() ) >= 0 )
+				continue;
+			_nav.Push( screen.GetType() );
+			Engine.Frames( 40 );
+			Assert.Same( screen, _nav.activeScreen );
+			_nav.Pop( screen );
+			Engine.Frames( 20 );
+			Assert.True( Engine.Exceptions.Count == 0, screen.GetType().Name + ": " + string.Join( "; ", Engine.Exceptions ) );
+			Assert.Same( menu, _nav.activeScreen );
+		}
+		( (RipplingButtonClass)Program.Field( menu, "_toPondButton" ) ).onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == pond && !_nav.IsInTransition, 60 ) );
+		Assert.True( _nav.CheckPreviousScreenType( typeof( ScreenMainMenuClass ) ) );
 	}
 
 	[Fact]
@@ -92,7 +105,7 @@ public class UiTests : IDisposable
 		Assert.Equal( 0f, _settings.Position );
 
 		// A popup fades in over the screen, which it hides once in, and fades out again.
-		_nav.GetPopup<PopupBaseClass>().Show();
+		_popup.Show();
 		Engine.Frames( 6 );
 		Assert.InRange( _popup.alpha, 0.05f, 0.95f );
 		Assert.True( _settings.gameObject.activeSelf );
@@ -128,19 +141,17 @@ public class UiTests : IDisposable
 		Assert.True( _nav.Remove( _credits ) );
 		Assert.False( _nav.IsInStack( _credits ) );
 		Assert.True( _nav.CheckPreviousScreenType( typeof( ScreenSettingsClass ) ) );
-		Assert.Throws<Exception>( () => _nav.Push( typeof( ScreenHelpClass ) ) );
+		Assert.Throws<Exception>( () => _nav.Push( typeof( ScreenPanelListClass ) ) );
 		Assert.Empty( Engine.Exceptions );
 	}
 
 	[Fact]
 	public void InfoPanelsQueueShowInTurnAndActWhenTapped()
 	{
-		GameObject pondUi = Program.Child<Button>( _root, "InfoButton" ).gameObject;
-		InfoPanelControllerClass info = pondUi.AddComponent<InfoPanelControllerClass>();
-		GameObject holder = new GameObject( "InfoPanels" );
-		holder.transform.SetParent( _root.transform );
-		Program.SetField( info, "_infoPanelHolder", holder.transform );
-		info.Initialise();
+		InfoPanelControllerClass info = PondClass.Obj.InfoPanelController;	// the pond's, shown once the first koi has grown
+		bool visible = info.InfoPanelHolder.gameObject.activeSelf;
+		info.UiVisible = true;
+		Assert.True( TestGame.RunUntil( () => !InfoPanelClass.IsProcessing, 300 ) );
 		try
 		{
 			InfoPanelClass feedback = info.InitialiseUniqueInfoPanel( typeof( InfoPanelPlayerFeedbackClass ), 1f );
@@ -171,9 +182,9 @@ public class UiTests : IDisposable
 		}
 		finally
 		{
-			Unhook( typeof( InfoPanelClass ), null, info );
-			Unhook( typeof( GameDataClass ), GameClass.Obj.GameData, info );
-			InfoPanelClass.IsProcessing = false;
+			info.RemoveAllInfoPanelOfType( typeof( InfoPanelNewGiftClass ) );
+			info.RemoveAllInfoPanelOfType( typeof( InfoPanelPlayerFeedbackClass ) );
+			info.UiVisible = visible;
 		}
 		Assert.Empty( Engine.Exceptions );
 	}
@@ -185,9 +196,7 @@ public class UiTests : IDisposable
 		Application.internetReachability = NetworkReachability.NotReachable;
 		try
 		{
-			ScreenEggDetailsClass eggDetails = new GameObject( "Screen_EggDetails" ).AddComponent<ScreenEggDetailsClass>();
-			eggDetails.transform.SetParent( _root.transform );
-			eggDetails.BuyHatchNowButtonTriggered();
+			_nav.GetScreen<ScreenEggDetailsClass>().BuyHatchNowButtonTriggered();
 		}
 		finally
 		{
@@ -245,27 +254,6 @@ public class UiTests : IDisposable
 	{
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerDownHandler );
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerUpHandler );
-	}
-
-	// Gives each empty serialized field of the panel's own class an object of its own, as the scene would
-	// (a toggle with its animator and its On and Off labels).
-	private static T Filled<T>( T inPanel ) where T : Component
-	{
-		foreach( FieldInfo field in typeof( T ).GetFields( BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
-		{
-			if( !field.IsDefined( typeof( SerializeField ) ) || field.GetValue( inPanel ) != null )
-				continue;
-			GameObject go = new GameObject( field.Name );
-			go.transform.SetParent( inPanel.transform );
-			if( field.FieldType == typeof( CustomToggleButton ) )
-			{
-				go.AddComponent<Animator>();
-				Program.Child<Text>( go, "On" );
-				Program.Child<Text>( go, "Off" );
-			}
-			field.SetValue( inPanel, field.FieldType == typeof( GameObject ) ? (object)go : go.AddComponent( field.FieldType ) );
-		}
-		return inPanel;
 	}
 
 	// Takes out of the event fields of inType (static, or inOwner's) the handlers of inTarget and of its class's lambdas.
