@@ -353,11 +353,10 @@ public class DragonTests : PondScene.Kept, IDisposable
 			// The award panel's tap opens the awards screen, which lists the achievement done, with its reward.
 			Navigator.Push( typeof( ScreenAchievementsClass ) );
 			ScreenAchievementsClass screen = GameController.Obj.GetScreen<ScreenAchievementsClass>();
-			Assert.True( TestGame.RunUntil( () => screen.GetComponentInChildren<ListItemAchievementsClass>() != null, 60 ) );
-			ListItemAchievementsClass item = screen.GetComponentInChildren<ListItemAchievementsClass>();
+			ListItemAchievementsClass item = null;
+			Assert.True( TestGame.RunUntil( () => ( item = screen.GetComponentInChildren<ListItemAchievementsClass>() ) != null && ( (Image)Program.Field( item, "_tickImage" ) ).enabled, 60 ) );
 			Assert.Equal( "First Steps", ( (Text)Program.Field( item, "_nameText" ) ).text );
 			Assert.Equal( "Reach level 2", ( (Text)Program.Field( item, "_descText" ) ).text );
-			Assert.True( ( (Image)Program.Field( item, "_tickImage" ) ).enabled );
 			RewardsPanelClass rewards = (RewardsPanelClass)Program.Field( item, "_rewardsPanel" );
 			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardPearl" ) ).GetComponentInChildren<Text>().text );
 			Assert.True( data.GetAchievementsRecentlyUnlocked().IsEmpty() );
