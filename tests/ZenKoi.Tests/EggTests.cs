@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 and 4: breeding koi and laying eggs; incubating and hatching eggs. The game server stand-in offers no mates
-// and hatches no eggs: its answers for those (partner, MATE, EGG) are handed to the game's tick handler.
+// Jobs 3 and 4: breeding koi and laying eggs; incubating and hatching eggs, through the game server stand-in's answers
+// (partner, MATE, EGG) to the game's ticks.
 [Collection( "Played game" )]
 public class EggTests : PondScene.Kept
 {
@@ -19,51 +20,79 @@ public class EggTests : PondScene.Kept
 		Assert.True( TestGame.RunUntil( () => HatchAnimation() == null, 90 ) );
 	}
 
-	[Fact]
-	public void AnAdultKoiMatesWithTheServersPartnerAndLaysAnEggShowingItsPossibleOffspring()
+	// The game's tick goes out now, as its timer sends it; frames run until its answer, and any other the game awaits,
+	// has been handled.
+	private static void Tick()
 	{
-		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 ), mate = PondScene.Koi( 7, 1, 3, 5, 500 );
+		QueuedServerMessageClass tick = GameClass.Obj.CommunicationsTickHandler();
+		bool answered = false;
+		tick.ServerResponseForQueuedMessage += ( o, e ) => answered = true;
+		ServerInterfaceClass server = GameClass.Obj.ServerPhp;
+		Assert.True( TestGame.RunUntil( () => answered && server.QueuedMessagesCount == 0 && !server.AwaitingQueuedMessageResponse, 600 ) );
+	}
+
+	[Fact]
+	public void AnAdultKoiIsOfferedAPartnerMatesAndLaysAnEggShowingItsPossibleOffspring()
+	{
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
 		PondScene.Enter( koi );
 		Array.Clear( GameClass.Obj.GameData.FishCollection, 0, GameClass.Obj.GameData.FishCollection.Length );	// the collection holds the koi alone
 		GameClass.Obj.GameData.RegisterFishInCollection( koi );
-		Engine.Frames( 30 );
-		PondScene.ServerAnswers( "partner=" + mate.ToFullString() + "|2" );
+		Tick();	// the server offers the adult koi a partner
 		PartnerFishClass partner = PondClass.Obj.PartnerFish;
+		GeneticsClass mate = partner.Genetics;
 		Assert.Equal( PartnerFishClass.WOOING, partner.State );
+		Assert.Equal( 2, partner.TriggerFid );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.IsMating, 900 ) );
 
-		PondScene.ServerAnswers( "MATE=1|2|41|" + koi.ToFullString() + "|" + mate.ToFullString() );
+		// Mating sends a tick: the server lays their egg, keeps it, and it incubates for its time from now.
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null, 600 ) );
 		EggClass egg = PondClass.Obj.Egg;
 		Assert.Equal( EggClass.EggMode.INCUBATING, egg.Mode );
 		Assert.Equal( koi.ToFullString(), egg.Data.SVR_triggerFishData );
 		Assert.Equal( mate.ToFullString(), egg.Data.SVR_partnerData );
+		Assert.InRange( egg.Data.ClientSecondsRemainingUntilHatch, egg.Data.IncubationSeconds - 60, egg.Data.IncubationSeconds );
+		Assert.True( TestGame.Server.Player.Eggs.ContainsKey( egg.Data.Egid ) );
 		Assert.Equal( PartnerFishClass.LEAVING, partner.State );
+
 		PopupNewEggClass popup = GameController.Obj.GetPopup<PopupNewEggClass>();
 		PossibleOffspringsDiagramClass diagram = (PossibleOffspringsDiagramClass)Program.Field( popup, "_offspringsDiagram" );
-		FishAnimationClass[] shown = null;
-		Assert.True( TestGame.RunUntil( () => ( shown = diagram.GetComponentsInChildren<FishAnimationClass>() ).Length == 10, 120 ) );
 
-		// Each offspring takes its pattern, base and spot colour from one parent or the other: all eight mixes show,
-		// and the one in the collection (the koi's own) is ticked.
-		HashSet<string> mixes = new HashSet<string>();
+		// Each offspring takes its pattern, base and spot colour from one parent or the other: every mix shows once, and
+		// the one in the collection (the koi's own) is ticked.
+		HashSet<string> mixes = new HashSet<string>(), shown = new HashSet<string>();
+		foreach( int pattern in new[] { koi.SkinPatternIndex, mate.SkinPatternIndex } )
+			foreach( int colour in new[] { koi.ColourBaseIndex, mate.ColourBaseIndex } )
+				foreach( int spot in new[] { koi.ColourSpotIndex, mate.ColourSpotIndex } )
+					mixes.Add( pattern + "," + colour + "," + spot );
+		Assert.True( TestGame.RunUntil( () => diagram.GetComponentsInChildren<FishAnimationClass>().Length == 2 + mixes.Count, 120 ) );
 		foreach( GeneticsClass offspring in (List<GeneticsClass>)Program.Field( diagram, "_permutations" ) )
-			mixes.Add( offspring.SkinPatternIndex + "" + offspring.ColourBaseIndex + offspring.ColourSpotIndex );
-		Assert.Equal( new HashSet<string> { "012", "112", "015", "115", "032", "132", "035", "135" }, mixes );
+			shown.Add( offspring.SkinPatternIndex + "," + offspring.ColourBaseIndex + "," + offspring.ColourSpotIndex );
+		Assert.Equal( mixes, shown );
 		Assert.Single( diagram.GetComponentsInChildren<UnityEngine.UI.Image>(), tick => tick.name == "Tick" );
 
 		popup.AddToEggListButtonHandler();
-		Assert.Equal( 41, GameClass.Obj.GameData.EggList.Find( e => e.Egid == 41 ).Egid );
+		Assert.Contains( egg.Data, GameClass.Obj.GameData.EggList );
 		Assert.Null( GameClass.Obj.GameData.NewEgg );
+		TestGame.Server.Player.Eggs.Remove( egg.Data.Egid );
+	}
+
+	// An egg the player holds, in the game's list and in the server's record.
+	private static EggDataClass Held( int inEgid, GeneticsClass inKoi, GeneticsClass inPartner, int inCreated )
+	{
+		EggDataClass egg = new EggDataClass( inEgid, inKoi, inPartner, inCreated );
+		GameClass.Obj.GameData.AddEggToList( egg );
+		TestGame.Server.Player.Eggs[inEgid] = new JsonObject { ["egid"] = inEgid, ["triggerFishData"] = inKoi.ToFullString(), ["partnerData"] = inPartner.ToFullString(), ["created"] = inCreated };
+		return egg;
 	}
 
 	[Fact]
-	public void AReadyEggHatchesFromItsDetailsIntoAFishSlot()
+	public void AReadyEggHatchesFromItsDetailsIntoAFishSlotTheServerKeeps()
 	{
-		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 ), hatchling = PondScene.Koi( 9, 1, 1, 5, 0 );
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 ), mate = PondScene.Koi( 7, 1, 3, 5, 500 );
 		PondScene.Enter( koi );
 		GameDataClass data = GameClass.Obj.GameData;
-		EggDataClass ready = new EggDataClass( 51, koi, PondScene.Koi( 7, 1, 3, 5, 500 ), GameClass.Obj.ServerTimeNow - 5401 );
-		data.AddEggToList( ready );
+		EggDataClass ready = Held( 51, koi, mate, GameClass.Obj.ServerTimeNow - 5401 );
 		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
 		details.SetContext( ready );
 		GameController.Obj.screenNavigator.PushScreen( details, true );
@@ -71,8 +100,16 @@ public class EggTests : PondScene.Kept
 		Assert.DoesNotContain( ready, data.EggList );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && PondClass.Obj.Egg.Mode == EggClass.EggMode.HATCH_TO_FISH, 60 ) );
 
-		PondScene.ServerAnswers( "EGG=51|" + hatchling.ToFullString() );
-		Assert.Equal( hatchling.ToFullString(), data.FishList[1].ToFullString() );
+		// The server hatches the egg: the koi takes each of its pattern and colours from one parent or the other, and the
+		// server keeps it in a slot of its own.
+		Assert.True( TestGame.RunUntil( () => data.FishList.Count == 2, 600 ) );
+		GeneticsClass hatchling = data.FishList[1];
+		Assert.Contains( hatchling.SkinPatternIndex, new[] { 0, 1 } );
+		Assert.Contains( hatchling.ColourBaseIndex, new[] { 1, 3 } );
+		Assert.Contains( hatchling.ColourSpotIndex, new[] { 2, 5 } );
+		Assert.Equal( hatchling.ToFullString().Split( '~' )[3], TestGame.Server.Player.Fish[hatchling.Fid].Split( '~' )[3] );
+		Assert.False( TestGame.Server.Player.Eggs.ContainsKey( 51 ) );
+		TestGame.Server.Player.Fish.Remove( hatchling.Fid );
 		Assert.True( TestGame.RunUntil( () => HatchAnimation() != null, 450 ) );
 		Hatch();
 		Assert.Null( PondClass.Obj.Egg );
@@ -125,15 +162,19 @@ public class EggTests : PondScene.Kept
 		GameDataClass data = GameClass.Obj.GameData;
 		data.EggList.Clear();
 		for( int i = 0; i < 8; ++i )
-			data.AddEggToList( new EggDataClass( 60 + i, koi, koi, GameClass.Obj.ServerTimeNow ) );
-		PondScene.ServerAnswers( "partner=EggSlotsFull|2" );
+			Held( 60 + i, koi, koi, GameClass.Obj.ServerTimeNow );
+		Tick();	// the server keeps eight eggs: it says so instead of offering a partner
 		Assert.NotNull( PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelEggsListFullClass ) ) );
 		Assert.Equal( "No mate will come if your eggs list is full.", ScreenPondClass.Obj.TextRiser.GetComponent<UnityEngine.UI.Text>().text );
 		Assert.Null( PondClass.Obj.PartnerFish );
 		Assert.True( koi.Session.IsActionAlreadyAdded( "SPURN|2" ) );	// the server gives something else instead
 
 		data.EggList.RemoveAt( 0 );
+		TestGame.Server.Player.Eggs.Remove( 60 );
 		PondScene.Enter( koi );
-		Assert.True( TestGame.RunUntil( () => PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelEggsListFullClass ) ) == null, 120 ) );
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelEggsListFullClass ) ) == null, 300 ) );
+		Tick();	// the spurn has ended that offer: with a slot free, a partner comes
+		Assert.NotNull( PondClass.Obj.PartnerFish );
+		TestGame.Server.Player.Eggs.Clear();
 	}
 }
