@@ -23,6 +23,26 @@ public class GemTests : PondScene.Kept
 		return (List<CraftPanelClass>)Program.Field( inPopup, "_unlockEquationRowList" );
 	}
 
+	// The koi in the pond eats the prey of its level's gem, crafts the gem and with it the portal, and swims to the
+	// portal, which opens (or, the last, lets it ascend).
+	internal static void CraftAndOpenThePortal()
+	{
+		GemProgressDataClass gems = PondClass.Obj.Fish.Genetics.Gems;
+		Eat( 1, 5 );
+		Eat( 2, 3 );
+		PondClass.Obj.GemCraftingButtonController.GemButtonTriggered();
+		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
+		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
+		Rows( popup )[0].CraftButton.onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => Rows( popup )[1].Count02.text == "1/1", 60 ) );
+		Rows( popup )[1].CraftButton.onClick.Invoke();
+		AlertManager.Alerts.Find( a => a.Message.StartsWith( "You are about to Activate the final portal" ) )?.PressButton( "Yes" );	// a mate in the pond leaves
+		InfoPanelClass goTo = null;	// unless the koi is at the symbol, "Expand pond" shows: the player taps it and the koi swims there
+		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending || ( ( goTo = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelExpandPondClass ) ) ) != null && goTo.CurrentTransitionState == InfoPanelClass.TransitionState.Extended ), 600 ) );
+		goTo?.GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending, 1200 ) );
+	}
+
 	[Fact]
 	public void EatenPreyCraftAGemThatCraftsThePortalWhichOpensAndClearsTheCounts()
 	{

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -64,13 +63,6 @@ public static class PondScene
 	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0" )
 	{
 		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~1^10^1~1^10^1~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
-	}
-
-	// The server's answer to a communications tick, as the game handles it.
-	public static void ServerAnswers( string inAnswer )
-	{
-		typeof( GameClass ).GetMethod( "CommunicationsTick_CompleteHandler", BindingFlags.Instance | BindingFlags.NonPublic )
-			.Invoke( GameClass.Obj, new object[] { null, new ServerResponseEventArgs( null, new URLVariables( "result=ok&" + inAnswer ) ) } );
 	}
 
 	// Touches the pond at a point of the world (or lifts the finger) for one frame.
