@@ -40,7 +40,9 @@ public class ShopTests : IDisposable
 		Pearls( 30 );
 		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
 		ScreenShopBoostsClass boostsShop = GameController.Obj.GetScreen<ScreenShopBoostsClass>();
-		( (RipplingButtonClass)Program.Field( Open<ScreenShopClass>(), "_shopBoostsButton" ) ).onClick.Invoke();
+		ScreenShopClass shop = Open<ScreenShopClass>();
+		Assert.All( new[] { "_shopEssencesButton", "_shopDecorationsButton" }, b => Assert.True( ( (Component)Program.Field( shop, b ) ).gameObject.activeInHierarchy ) );	// shown, their glows hidden
+		( (RipplingButtonClass)Program.Field( shop, "_shopBoostsButton" ) ).onClick.Invoke();
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == boostsShop && !_nav.IsInTransition, 60 ) );
 		ListItemBaseClass item = Listed( boostsShop, 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
 		Tap( item.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );

@@ -42,38 +42,69 @@ public class UiTests : IDisposable
 		Engine.Frames( 2 );
 	}
 
-	// The pond's back button reaches the menu; from there every screen and popup of the played scene opens as the menus
-	// open it (pushed, frames run, popped) without an exception, and the menu's pond button goes back to the pond. The
-	// screens that show what the menus always hand them get it (a koi, its pattern, the player's own zen pond); left out
-	// are those that show an egg, a reward or a dragon that only the game's events give: the new egg popup, the egg
-	// details, the rewards popups, the collector's pattern popup, the dragon realm and its colours.
+	// The pond's back button reaches the menu, where My Pond shows with its glow hidden; from there every screen and popup
+	// of the played scene opens as the game opens it (a screen pushed, a popup shown, the dragon realm by its awakening),
+	// frames run, and closes without an exception; the menu's pond button goes back to the pond. Each gets what its callers
+	// hand it: the player's koi, its pattern and colours (the rewards popups, the dragons' colours and realm), the pond data's
+	// collector's pattern, the player's own zen pond, and an egg of the koi, new and listed (the eggs list shows it first).
 	[Fact]
 	public void EveryScreenAndPopupOpensFromTheMenuWithoutAnException()
 	{
-		GeneticsClass koi = GameClass.Obj.GameData.CurrentPondFish;
+		GameDataClass data = GameClass.Obj.GameData;
+		GeneticsClass koi = data.CurrentPondFish;
+		EggDataClass egg = new EggDataClass( 1, koi, koi, GameClass.Obj.ServerTimeNow );
+		data.NewEgg = egg;
+		data.AddEggToList( egg );
+		int asked = (int)Program.Field( data, "_lastAskPlayerRateUsTime" );
+		data.SetNowAsLastAskPlayerRateUsTime();	// the new egg popup, closed, asks for feedback only a day after it was last asked
+		data.CollectorsPatternIndexRecentlyUnlocked.Add( GameClass.Obj.PondData["collectorsKoi"][0]["pattern"].AsInt );	// the popup takes it
 		_nav.GetScreen<ScreenFishDetailsClass>().SetContext( koi );
 		_nav.GetScreen<ScreenGiftingKoiClass>().SetContext( koi );
-		_nav.GetScreen<ScreenCollectionColoursClass>().SetContext( new ListItemDataPatternClass( koi.SkinPatternIndex, GameClass.Obj.GameData.FishCollection[koi.SkinPatternIndex], false, false ) );
+		_nav.GetScreen<ScreenCollectionColoursClass>().SetContext( new ListItemDataPatternClass( koi.SkinPatternIndex, data.FishCollection[koi.SkinPatternIndex], false, false ) );
 		_nav.GetScreen<ScreenShopRandomKoiClass>().SetContext( new ListItemDataShopItemClass { PatternIndex = koi.SkinPatternIndex } );
 		_nav.GetScreen<ScreenZenPondClass>().SetContext( null, null );
-		Type[] left = { typeof( PopupNewEggClass ), typeof( ScreenEggDetailsClass ), typeof( PopupRewardsClass ), typeof( PopupDragonCollectionRewardsClass ), typeof( PopupUnlockCollectorsPatternClass ),
-			typeof( ScreenDragonPondClass ), typeof( ScreenDragonsColoursClass ), typeof( ScreenMainMenuClass ), typeof( ScreenPondClass ) };
+		_nav.GetScreen<ScreenEggDetailsClass>().SetContext( egg );
+		_nav.GetPopup<PopupRewardsClass>().CreateAndSetFishCollectionCompleteContext( koi );
+		_nav.GetPopup<PopupDragonCollectionRewardsClass>().CreateAndSetDragonCollectionCompleteContext( koi.SkinPatternIndex, koi.ColourBaseIndex, koi.ColourSpotIndex );
+		_nav.GetPopup<PopupUnlockCollectorsPatternClass>().SetContext( koi.SkinPatternIndex, false, "patternCommon", null, koi.ColourBaseIndex, koi.ColourSpotIndex );
+		_nav.GetScreen<ScreenDragonsColoursClass>().SetContext( koi.SkinPatternIndex, data.DragonCollection[koi.SkinPatternIndex], false, koi.ColourBaseIndex, koi.ColourSpotIndex );
+		ScreenDragonPondClass realm = _nav.GetScreen<ScreenDragonPondClass>();
+		GameObject awakening = ( (Animator)Program.Field( realm, "_dragonAwakenAnimation" ) ).gameObject;
 		ScreenPanelBaseClass pond = _nav.GetScreen<ScreenPondClass>(), menu = _nav.GetScreen<ScreenMainMenuClass>();
-		PondScene.Start();	// the pond as a player enters it (its header shows)
-		Assert.Same( pond, _nav.activeScreen );
-		( (RipplingButtonClass)Program.Field( pond, "_backButton" ) ).onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == menu && !_nav.IsInTransition, 60 ) );
-		foreach( ScreenPanelBaseClass screen in GameController.Obj.GetComponentsInChildren<ScreenPanelBaseClass>( true ) )
+		try
 		{
-			if( Array.IndexOf( left, screen.GetType() ) >= 0 )
-				continue;
-			_nav.Push( screen.GetType() );
-			Engine.Frames( 40 );
-			Assert.Same( screen, _nav.activeScreen );
-			_nav.Pop( screen );
-			Engine.Frames( 20 );
-			Assert.True( Engine.Exceptions.Count == 0, screen.GetType().Name + ": " + string.Join( "; ", Engine.Exceptions ) );
-			Assert.Same( menu, _nav.activeScreen );
+			PondScene.Start();	// the pond as a player enters it (its header shows)
+			Assert.Same( pond, _nav.activeScreen );
+			( (RipplingButtonClass)Program.Field( pond, "_backButton" ) ).onClick.Invoke();
+			Assert.True( TestGame.RunUntil( () => _nav.activeScreen == menu && !_nav.IsInTransition, 60 ) );
+			Assert.False( ( (Component)Program.Field( menu, "_zenPondGlow" ) ).gameObject.activeSelf );
+			Assert.True( ( (Component)Program.Field( menu, "_zenPondButton" ) ).gameObject.activeInHierarchy );
+			foreach( ScreenPanelBaseClass screen in GameController.Obj.GetComponentsInChildren<ScreenPanelBaseClass>( true ) )
+			{
+				if( screen == menu || screen == pond )
+					continue;
+				if( screen == realm )
+					realm.PlayAwakenDragonCutscene( koi.SkinPatternIndex, koi.ColourBaseIndex, koi.ColourSpotIndex );
+				else if( screen is PopupBaseClass popup )
+					popup.Show();
+				else
+					_nav.Push( screen.GetType() );
+				Engine.Frames( 40 );
+				Assert.True( TestGame.RunUntil( () => !awakening.activeSelf, 150 ) );
+				Assert.Same( screen, _nav.activeScreen );
+				if( screen is ScreenEggsClass eggs )
+					Assert.Same( egg, eggs.ListCollection.GetItem( 0 ).GetComponentInChildren<EggClass>().Data );
+				_nav.Pop( screen );
+				Engine.Frames( 20 );
+				Assert.True( Engine.Exceptions.Count == 0, screen.GetType().Name + ": " + string.Join( "; ", Engine.Exceptions ) );
+				Assert.Same( menu, _nav.activeScreen );
+			}
+		}
+		finally
+		{
+			data.NewEgg = null;
+			data.DeleteEgg( egg.Egid );
+			Program.SetField( data, "_lastAskPlayerRateUsTime", asked );
 		}
 		( (RipplingButtonClass)Program.Field( menu, "_toPondButton" ) ).onClick.Invoke();
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == pond && !_nav.IsInTransition, 60 ) );
