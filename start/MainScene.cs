@@ -1,6 +1,6 @@
 // The host's part, as Unity would play it: when the game loads its main scene, Unity builds the scene's objects. Engine
 // scenes are not part of this project, so the scene is built here in code, as it holds them: GameController, its
-// canvases, the main camera, every screen and popup, the pond, the zen pond, the dragon realm and the prefabs they make.
+// canvases, the main camera, the debug tools, every screen and popup, the pond, the zen pond, the dragon realm and the prefabs they make.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +32,9 @@ public static class MainScene
 		Program.SetField( Controller, "_inputSystem", Program.Child<UnityEngine.EventSystems.EventSystem>( main, "EventSystem" ) );
 		Program.SetField( Controller, "_iapObj", Program.Child<IAP>( main, "IAP" ) );
 		Program.Child<Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
+		GameObject debugTools = Program.Child<DebugToolOverlay>( main, "DebugTools" ).gameObject;	// the debug overlay and its tools, shown once switched on
+		debugTools.AddComponent<DebugToolMs>();
+		debugTools.AddComponent<DebugToolUnity>();
 		Prefab<YieldEggAnimationClass>( "YieldEgg", egg => egg.gameObject.AddComponent<Animation>().clip = Clip( "YieldEgg", 2.2f, ( 0.9f, "RadialStartComplete" ), ( 2f, "RadialMidComplete" ) ) );
 		Prefab<Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		Prefab<EggClass>( "EggForScene" );

@@ -6,25 +6,27 @@ using lib.utils;
 using UnityEngine;
 using Xunit;
 
+[Collection( "Played game" )]
 public class DebugToolTests : IDisposable
 {
-	private readonly GameObject _tools = new GameObject( "DebugTools" );
 	private readonly DebugToolUnity _unity;
 
-	// The overlay and its tools on one object, as the scene holds them; the panel is switched on.
+	// The played scene's overlay and its tools; the panel is switched on, the log captured as when the tools start (an
+	// error the game logged before ended the capture).
 	public DebugToolTests()
 	{
-		_tools.AddComponent<DebugToolOverlay>();
-		_tools.AddComponent<DebugToolMs>();
-		_unity = _tools.AddComponent<DebugToolUnity>();
+		TestGame.Play();
+		_unity = MainScene.Controller.GetComponentInChildren<DebugToolUnity>();
+		Program.SetField( _unity, "_sendToConsole", true );
 		DebugToolOverlay.IsPanelActive = true;
-		Engine.Frame();
+		Engine.Frames( 16 );	// past the memory timer's next half-second tick
 	}
 
 	public void Dispose()
 	{
-		UiTests.Unhook( typeof( Application ), null, _unity );
-		UnityEngine.Object.DestroyImmediate( _tools );
+		DebugToolOverlay.IsPanelActive = false;
+		DebugToolOverlay.IsDetailedPanelActive = false;
+		Program.SetField( _unity, "_sendToConsole", true );
 		DebugToolOverlay.ClearAllDebuggingInfo( 1 );
 		DebugToolOverlay.ClearAllDebuggingInfo( 2 );
 	}

@@ -147,12 +147,15 @@ public class ZenPondTests : IDisposable
 		Assert.True( Wait( () => SavedAt( moved ) ) );
 		Assert.Equal( _data.ZenPondDecorationPlacements.Count, Saved().Count );
 
-		GameClass.Obj.ServerPhp.UpdateServerFriendsDataAdd( "zenpondfriend" );
-		Assert.True( Wait( () => _data.GetFriend( "fzenpondfriend" ) != null ) );
-		ListItemRanking row = MainScene.Fill( new GameObject( "Ranking" ).AddComponent<ListItemRanking>() );
-		row.Data = new ListItemDataRankingClass( 2, "fzenpondfriend", string.Empty, "Friend", 0, false );
+		// A friend added on the friends screen is ranked there; its row visits the friend's pond.
+		ScreenFriendsClass friends = GameController.Obj.GetScreen<ScreenFriendsClass>();
+		_nav.Push( typeof( ScreenFriendsClass ) );
+		GameFriendsClass.AddFriend( "zenpondfriend" );
+		Assert.True( Wait( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ) ) );
+		AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
+		ListItemRanking row = null;
+		Assert.True( Wait( () => ( row = friends.GetComponentsInChildren<ListItemRanking>().FirstOrDefault( r => ( (ListItemDataRankingClass)r.Data ).Uid == "fzenpondfriend" ) ) != null ) );
 		row.ActionButtonHandler();
-		UnityEngine.Object.DestroyImmediate( row.gameObject );
 		Assert.True( Wait( () => _nav.activeScreen == _screen && !_nav.IsInTransition ) );
 		Assert.False( ScreenZenPondClass.IsInUserPond );
 		Assert.Null( ZenPondDecorationManagerClass.GetNearestDecorationFromPosition( moved ) );
