@@ -15,7 +15,7 @@ public class AscensionTests : PondScene.Kept
 		uint dragons = data.DragonCollection[0], before = data.PreAscensionMask;
 		GameServer.GameServerPlayer server = TestGame.Server.Player;
 		string serverKoi = server.Fish[1];
-		int[] serverKept = { server.Ascends, server.Awakens, server.Pearls, server.DragonPoints, data.Awakens };
+		int[] serverKept = { server.Ascends, server.Awakens, server.Pearls, server.DragonPoints, data.Awakens, server.CurrentFishId };
 		GeneticsClass koi = PondScene.Koi( 1, 0, 1, 2, 948 );	// the first koi ascends past its second portal
 		PondScene.Enter( koi );
 		try
@@ -54,6 +54,7 @@ public class AscensionTests : PondScene.Kept
 			server.Awakens = serverKept[1];
 			server.Pearls = serverKept[2];
 			server.DragonPoints = serverKept[3];
+			server.CurrentFishId = serverKept[5];
 		}
 	}
 }
