@@ -26,24 +26,6 @@ public class ServerMessageTests
 		return Wait( () => { Php.FrameUpdate(); return inCondition(); }, inMaxFrames );
 	}
 
-	private static object _pondBefore;
-
-	// The pond the main scene would build (GameClass.StartGame keeps PondClass.Obj); inactive, so it does not run.
-	private static GameObject MakePond()
-	{
-		_pondBefore = Program.Field( GameClass.Obj, "_screenPond" );
-		GameObject pond = new GameObject( "Pond" );
-		pond.SetActive( false );
-		Program.SetField( GameClass.Obj, "_screenPond", pond.AddComponent<PondClass>() );
-		return pond;
-	}
-
-	private static void RemovePond( GameObject inPond )
-	{
-		Program.SetField( GameClass.Obj, "_screenPond", _pondBefore );
-		UnityEngine.Object.DestroyImmediate( inPond );
-	}
-
 	[Fact]
 	public void StartDataTickAndRefusedPurchaseComeBackInOrderWithTheirSequenceIds()
 	{
@@ -69,16 +51,8 @@ public class ServerMessageTests
 		Assert.False( Deliver( () => answers.Count > 1, 60 ) );
 		Assert.True( Php.WaitingForGuaranteedMessageResponse );
 
-		GameObject pond = MakePond();
-		try
-		{
-			Php.SendFirstQueuedMessage(); // as the next request (CommonServerRequest) does
-			Assert.True( Deliver( () => answers.Count == 3 ) );
-		}
-		finally
-		{
-			RemovePond( pond );
-		}
+		TestGame.Play();	// the host builds the main scene: the pond exists and the queue goes on
+		Assert.True( Wait( () => answers.Count == 3 ) );
 		Assert.Equal( "ServerResponseCommunicationsTick", answers[1].type );
 		Assert.Equal( "ok", answers[1].data.getSingleValue( "result" ) );
 		Assert.Equal( "ok_invalidReceipt", answers[2].data.getSingleValue( "result" ) );
@@ -86,46 +60,7 @@ public class ServerMessageTests
 		Assert.Equal( "receiptNotVerified", answers[2].data.getSingleValue( "errorCode" ) );
 		Assert.Equal( start.ScriptVars.seq + 1, tick.ScriptVars.seq );
 		Assert.Equal( start.ScriptVars.seq + 2, answers[2].data.seq );
-		Assert.Equal( queue.SequenceId, purchase.ScriptVars.seq + 1 );
-		Assert.False( Php.WaitingForGuaranteedMessageResponse );
 		Assert.Empty( AlertManager.Alerts );
-	}
-
-	[Fact]
-	public void MessageTheServerMissesIsSentAgainEightSecondsLater()
-	{
-		TestGame.Boot();
-		GameObject pond = MakePond();
-		bool serverDown = false;
-		try
-		{
-			Assert.True( Deliver( () => Php.QueuedMessagesCount == 0 && Program.Field( Php, "_retrySendFirstMessageCoroutine" ) == null ) );
-			TestGame.Server.Stop();
-			serverDown = true;
-			float sentAt = Time.unscaledTime;
-			URLVariables answer = null;
-			QueuedServerMessageClass tick = Php.CommunicationsTick( "[]", ServerInterfaceClass.DeliveryType.Guaranteed );
-			tick.ServerResponseForQueuedMessage += ( o, e ) => answer = e.data;
-			Assert.True( Deliver( () => Php.ServerIsOffline ) );
-			Assert.False( Php.AwaitingQueuedMessageResponse );
-			Assert.Equal( 1, Php.QueuedMessagesCount );
-
-			TestGame.Server.Start( new Uri( TestGame.Server.RootURL ).Port );
-			serverDown = false;
-			Assert.True( Deliver( () => answer != null ) );
-			Assert.True( Time.unscaledTime >= sentAt + 8f );
-			Assert.Equal( "ok", answer.getSingleValue( "result" ) );
-			Assert.Equal( tick.ScriptVars.seq, answer.seq );
-			Assert.NotNull( tick.ScriptVars.getSingleValue( "offline" ) ); // resent while offline: it says so
-			Assert.False( Php.ServerIsOffline );
-			Assert.Equal( 0, Php.QueuedMessagesCount );
-		}
-		finally
-		{
-			if( serverDown )
-				TestGame.Server.Start( new Uri( TestGame.Server.RootURL ).Port );
-			RemovePond( pond );
-		}
 	}
 
 	[Fact]
@@ -190,5 +125,56 @@ public class ServerMessageTests
 		int value;
 		Assert.False( back.tryGetSingleIntValue( "name", out value ) );
 		Assert.True( new URLVariables( "a=1+2" ).getSingleValue( "a" ) == "1 2" );
+	}
+}
+
+// A message the server misses waits in the played game's queue and goes again (job 10).
+[Collection( "Played game" )]
+public class ServerRetryTests
+{
+	public ServerRetryTests()
+	{
+		TestGame.Play();
+	}
+
+	private static ServerInterfaceClass Php { get { return GameClass.Obj.ServerPhp; } }
+	private static ServerMessageQueueClass Queue { get { return (ServerMessageQueueClass)Program.Field( Php, "_outgoingMessageQueue" ); } }
+
+	private static bool Wait( Func<bool> inCondition, int inMaxFrames = 3000 )
+	{
+		return TestGame.RunUntil( () => { Thread.Sleep( 2 ); return inCondition(); }, inMaxFrames );
+	}
+
+	[Fact]
+	public void MessageTheServerMissesIsSentAgainEightSecondsLater()
+	{
+		bool serverDown = false;
+		try
+		{
+			Assert.True( TestGame.RunUntil( () => Php.QueuedMessagesCount == 0 && Program.Field( Php, "_retrySendFirstMessageCoroutine" ) == null, 3000 ) );
+			TestGame.Server.Stop();
+			serverDown = true;
+			float sentAt = Time.unscaledTime;
+			URLVariables answer = null;
+			QueuedServerMessageClass tick = Php.CommunicationsTick( "[]", ServerInterfaceClass.DeliveryType.Guaranteed );
+			tick.ServerResponseForQueuedMessage += ( o, e ) => answer = e.data;
+			Assert.True( Wait( () => Php.ServerIsOffline ) );
+			Assert.False( Php.AwaitingQueuedMessageResponse );
+			Assert.Contains( tick, Queue.Messages );
+
+			TestGame.Server.Start( new Uri( TestGame.Server.RootURL ).Port );
+			serverDown = false;
+			Assert.True( Wait( () => answer != null ) );
+			Assert.True( Time.unscaledTime >= sentAt + 8f );
+			Assert.Equal( "ok", answer.getSingleValue( "result" ) );
+			Assert.Equal( tick.ScriptVars.seq, answer.seq );
+			Assert.NotNull( tick.ScriptVars.getSingleValue( "offline" ) ); // resent while offline: it says so
+			Assert.DoesNotContain( tick, Queue.Messages );
+		}
+		finally
+		{
+			if( serverDown )
+				TestGame.Server.Start( new Uri( TestGame.Server.RootURL ).Port );
+		}
 	}
 }

@@ -356,6 +356,8 @@ public class GameDataClass
             inDecorationsOwnedString = string.Empty;
         }
         string[] decorationOwnedArray = inDecorationsOwnedString.Split('|');
+        _decorationsOwned.Clear();	// a refresh loads the start data again
+        _decorationsPlaced.Clear();
         foreach (string decoOwnedString in decorationOwnedArray)
         {
             if (decoOwnedString.Length > 0)
