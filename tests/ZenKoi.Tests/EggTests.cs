@@ -119,6 +119,22 @@ public class EggTests : PondScene.Kept
 	}
 
 	[Fact]
+	public void AReleasedEggLeavesTheListAndTheServer()
+	{
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
+		PondScene.Enter( koi );
+		EggDataClass egg = Held( 52, koi, koi, GameClass.Obj.ServerTimeNow );
+		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
+		details.SetContext( egg );
+		GameController.Obj.screenNavigator.PushScreen( details, true );
+		details.ReleaseEggButtonTriggered();
+		AlertManager.Alerts.Find( a => a.Message.StartsWith( "This egg will be permanently removed" ) ).PressButton( "Yes" );
+		Assert.DoesNotContain( egg, GameClass.Obj.GameData.EggList );
+		Tick();
+		Assert.False( TestGame.Server.Player.Eggs.ContainsKey( 52 ) );
+	}
+
+	[Fact]
 	public void TheFirstKoisEggIncubatesTenSecondsAndHatchesIntoIt()
 	{
 		GeneticsClass first = PondScene.Koi( 1, 0, 0, 2, 0 );
