@@ -393,7 +393,7 @@ namespace UnityEngine
 				{
 					if( IsBookkeeping( f ) || typeof( Delegate ).IsAssignableFrom( f.FieldType ) || f.IsDefined( typeof( NonSerializedAttribute ), false ) )
 						continue;
-					bool serialized = f.DeclaringType.Assembly == typeof( Engine ).Assembly || ( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), false ) ) && !f.IsDefined( typeof( NonSerializedAttribute ), false ) && !f.IsInitOnly );
+					bool serialized = f.DeclaringType.Assembly == typeof( Engine ).Assembly || ( ( f.IsPublic || f.IsDefined( typeof( SerializeField ), false ) ) && !f.IsInitOnly );
 					if( !serialized && !engineType )
 						continue;
 					f.SetValue( target, CopyValue( f.GetValue( source ), map ) );
