@@ -129,7 +129,7 @@ namespace GameServer
 		{
 			List<string> ids = new List<string>();
 			string[] koi = null;
-			bool isActionless = true;
+			bool mayMate = true;
 			foreach (JsonNode item in JsonNode.Parse(inSessions).AsArray())
 			{
 				JsonNode session = item["class PondSessionClass"];
@@ -147,14 +147,15 @@ namespace GameServer
 					if (fish.Split('~').Length == 14)
 					{
 						koi = fish.Split('~');
-						koi[8] = (int.Parse(koi[8]) + xp).ToString();
-						isActionless = session["actions"].AsArray().Count == 0;
+						int startXp = int.Parse(koi[8]);
+						koi[8] = (startXp + xp).ToString();
+						mayMate = session["actions"].AsArray().Count == 0 && !PassesMidLevel(startXp, startXp + xp);
 					}
 				}
 			}
 			if (koi != null)	// the koi of the latest session
 			{
-				Breed(koi, isActionless, inReply);
+				Breed(koi, mayMate, inReply);
 				Achieve(int.Parse(koi[8]), inReply);
 			}
 			Add(inReply, "t", Now, "flags", Flags);
@@ -295,18 +296,31 @@ namespace GameServer
 			return (int)Math.Floor(Math.Pow((inXp + 4.2) / 4.0, 1.0 / 3.4));
 		}
 
+		private static int MinXpFromLevel(int inLevel)
+		{
+			return (int)(4.0 * Math.Pow(inLevel, 3.4) - 4.2);
+		}
+
+		// An adult koi passing halfway to its next level sends a tick of its own (PondClass.MidLevelGainedEventHandler).
+		private static bool PassesMidLevel(int inFromXp, int inToXp)
+		{
+			int level = LevelFromXp(inToXp);
+			double halfway = (MinXpFromLevel(level) + MinXpFromLevel(level + 1)) * 0.5;
+			return level >= ADULT_LEVEL && inFromXp < halfway && inToXp >= halfway;
+		}
+
 		// An adult koi with no partner offered is offered one (patterned and coloured from the pond data), or told the eggs
 		// are full. The partner woos the koi until they mate (the game then sends a tick of its own) or it is spurned (the
-		// game sends SPURN): the next tick of the koi with no action (a tick for an action is sent for that action) lays
+		// game sends SPURN): the next tick of the koi that is neither for an action nor the koi's mid-level tick lays
 		// their egg.
-		private void Breed(string[] inKoi, bool inIsActionless, List<KeyValuePair<string, string>> inReply)
+		private void Breed(string[] inKoi, bool inMayMate, List<KeyValuePair<string, string>> inReply)
 		{
 			int fid = int.Parse(inKoi[0]);
 			int xp = int.Parse(inKoi[8]);
 			string partner;
 			if (_partners.TryGetValue(fid, out partner))
 			{
-				if (partner != EGG_SLOTS_FULL && inIsActionless)
+				if (partner != EGG_SLOTS_FULL && inMayMate)
 				{
 					Mate(fid, string.Join("~", inKoi), partner, inReply);
 				}

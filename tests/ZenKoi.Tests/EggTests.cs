@@ -34,15 +34,25 @@ public class EggTests : PondScene.Kept
 	[Fact]
 	public void AnAdultKoiIsOfferedAPartnerMatesAndLaysAnEggShowingItsPossibleOffspring()
 	{
-		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 690 );	// 4 xp short of halfway to level 5
 		PondScene.Enter( koi );
 		Array.Clear( GameClass.Obj.GameData.FishCollection, 0, GameClass.Obj.GameData.FishCollection.Length );	// the collection holds the koi alone
 		GameClass.Obj.GameData.RegisterFishInCollection( koi );
+		PreyBaseClass prey = null;
+		Assert.True( TestGame.RunUntil( () => ( prey = PondClass.Obj.PreyManager.InUsePreys.Find( p => !p.IsDead ) ) != null, 600 ) );
 		Tick();	// the server offers the adult koi a partner
 		PartnerFishClass partner = PondClass.Obj.PartnerFish;
 		GeneticsClass mate = partner.Genetics;
 		Assert.Equal( PartnerFishClass.WOOING, partner.State );
 		Assert.Equal( 2, partner.TriggerFid );
+
+		// The koi passes halfway to its next level: the tick the game sends for it lays no egg while the partner woos.
+		int eggs = TestGame.Server.Player.Eggs.Count;
+		PondClass.Obj.Fish.Eat( prey );
+		ServerInterfaceClass server = GameClass.Obj.ServerPhp;
+		Assert.True( TestGame.RunUntil( () => server.QueuedMessagesCount == 0 && !server.AwaitingQueuedMessageResponse, 600 ) );
+		Assert.Equal( eggs, TestGame.Server.Player.Eggs.Count );
+		Assert.Null( GameClass.Obj.GameData.NewEgg );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.IsMating, 900 ) );
 
 		// Mating sends a tick: the server lays their egg, keeps it, and it incubates for its time from now.

@@ -56,6 +56,20 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void LeavingTheSpeedBoostShopOffersToBoostAgainAndTheServerTakesTheBoostUsed()
+	{
+		_data.BoostSpeed = _server.BoostSpeed = 2;
+		Open<ScreenShopSpeedBoostClass>().BackButtonTriggeredHandler();
+		InfoPanelClass again = null;
+		Assert.True( TestGame.RunUntil( () => ( again = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelBoostSpeedAgainClass ) ) ) != null && again.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 600 ) );
+		again.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal( 1, _data.BoostSpeed );
+		GameClass.Obj.CommunicationsTickHandler();
+		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == 1, 300 ) );
+		Assert.Empty( Engine.Exceptions );
+	}
+
+	[Fact]
 	public void TooFewPearlsOrEssenceSaySoAndARandomKoiIsBoughtFromItsPattern()
 	{
 		// Too few pearls for a boost: the game says how many more are needed, and takes and gives nothing.
