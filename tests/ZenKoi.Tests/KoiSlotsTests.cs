@@ -116,8 +116,8 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
 	}
 
-	// A koi hatched from an egg, given to the game as the server's hatch answer gives it (the server stand-in does not
-	// hatch eggs, but keeps it), at a level too high to be gifted: the game adds it to the slots.
+	// A koi hatched from an egg, given to the game as the server's hatch answer gives it and kept by the server, at a
+	// level too high to be gifted: the game adds it to the slots (EggTests hatch one through the server).
 	private static GeneticsClass Hatched()
 	{
 		GameDataClass data = GameClass.Obj.GameData;
