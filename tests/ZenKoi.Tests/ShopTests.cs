@@ -56,17 +56,32 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void LeavingTheSpeedBoostShopOffersToBoostAgainAndTheServerTakesTheBoostUsed()
+	public void ASpeedBoostRunningOutOffersMoreAndLeavingTheShopWithSomeOffersOneWhichTheServerTakes()
 	{
+		// The koi's boost runs out with none held: "More Boost?" opens the speed boost shop.
+		_data.BoostSpeed = _server.BoostSpeed = 0;
+		PondClass.Obj.Fish.Boost( GeneticsClass.eSpeed, 2f );
+		Panel( typeof( InfoPanelBuySpeedBoostClass ) ).onClick.Invoke();
+		ScreenShopSpeedBoostClass shop = GameController.Obj.GetScreen<ScreenShopSpeedBoostClass>();
+		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == shop && !_nav.IsInTransition, 60 ) );
+
+		// Leaving it with boosts held offers one: "Boost Again?" uses it, and the server takes it.
 		_data.BoostSpeed = _server.BoostSpeed = 2;
-		Open<ScreenShopSpeedBoostClass>().BackButtonTriggeredHandler();
-		InfoPanelClass again = null;
-		Assert.True( TestGame.RunUntil( () => ( again = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelBoostSpeedAgainClass ) ) ) != null && again.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 600 ) );
-		again.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		shop.BackButtonTriggeredHandler();
+		Panel( typeof( InfoPanelBoostSpeedAgainClass ) ).onClick.Invoke();
 		Assert.Equal( 1, _data.BoostSpeed );
+		Assert.True( PondClass.Obj.Fish.SpeedGlowing );
 		GameClass.Obj.CommunicationsTickHandler();
 		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == 1, 300 ) );
 		Assert.Empty( Engine.Exceptions );
+	}
+
+	// The pond's info panel of this type once it shows: its button.
+	private static UnityEngine.UI.Button Panel( Type inType )
+	{
+		InfoPanelClass panel = null;
+		Assert.True( TestGame.RunUntil( () => ( panel = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( inType ) ) != null && panel.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 600 ) );
+		return panel.GetComponentInChildren<UnityEngine.UI.Button>();
 	}
 
 	[Fact]

@@ -106,6 +106,22 @@ public class PlayerFishClass : FishControlClass
 		}
 	}
 
+	// A boost that runs out offers another: one the player holds ("Boost Again?"), else the shop's ("More Boost?").
+	private void BoostEnded(int inBoostType)
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		System.Type panel;
+		if (inBoostType == GeneticsClass.eSpeed)
+		{
+			panel = data.BoostSpeed > 0 ? typeof(InfoPanelBoostSpeedAgainClass) : typeof(InfoPanelBuySpeedBoostClass);
+		}
+		else
+		{
+			panel = data.BoostAgility > 0 ? typeof(InfoPanelBoostAgilityAgainClass) : typeof(InfoPanelBuyAgilityBoostClass);
+		}
+		PondClass.Obj.InfoPanelController.InitialiseUniqueInfoPanel(panel, 3f);
+	}
+
 	public bool SpeedGlowing
 	{
 		get { return _animation != null && _animation.TailGlow; }
@@ -143,6 +159,10 @@ public class PlayerFishClass : FishControlClass
 				_boostSecondsElapsed[type] -= wholeSeconds;
 				Genetics.ModifyBoostSeconds(type, -wholeSeconds);
 				RefreshBoost(type);
+				if (_boostEffects[type] == null)
+				{
+					BoostEnded(type);
+				}
 			}
 		}
 		if (_swimmingUpward)
