@@ -27,8 +27,14 @@ public class EggTests : PondScene.Kept
 		QueuedServerMessageClass tick = GameClass.Obj.CommunicationsTickHandler();
 		bool answered = false;
 		tick.ServerResponseForQueuedMessage += ( o, e ) => answered = true;
+		Assert.True( TestGame.RunUntil( () => answered && NothingAwaited(), 600 ) );
+	}
+
+	// No message of the game waits to go to the server or for its answer.
+	private static bool NothingAwaited()
+	{
 		ServerInterfaceClass server = GameClass.Obj.ServerPhp;
-		Assert.True( TestGame.RunUntil( () => answered && server.QueuedMessagesCount == 0 && !server.AwaitingQueuedMessageResponse, 600 ) );
+		return server.QueuedMessagesCount == 0 && !server.AwaitingQueuedMessageResponse;
 	}
 
 	[Fact]
@@ -49,8 +55,7 @@ public class EggTests : PondScene.Kept
 		// The koi passes halfway to its next level: the tick the game sends for it lays no egg while the partner woos.
 		int eggs = TestGame.Server.Player.Eggs.Count;
 		PondClass.Obj.Fish.Eat( prey );
-		ServerInterfaceClass server = GameClass.Obj.ServerPhp;
-		Assert.True( TestGame.RunUntil( () => server.QueuedMessagesCount == 0 && !server.AwaitingQueuedMessageResponse, 600 ) );
+		Assert.True( TestGame.RunUntil( NothingAwaited, 600 ) );
 		Assert.Equal( eggs, TestGame.Server.Player.Eggs.Count );
 		Assert.Null( GameClass.Obj.GameData.NewEgg );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.IsMating, 900 ) );
