@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -75,6 +76,7 @@ public static class MainScene
 		foreach( Component screen in screens )
 			Fill( screen );
 		_sharing = false;
+		Listeners();
 		main.SetActive( true );
 		return Controller;
 	}
@@ -459,6 +461,41 @@ public static class MainScene
 		ZKNativeShare share = Program.Child<ZKNativeShare>( Controller.gameObject, "NativeShare" );	// the koi details' share picture
 		Program.SetField( share, "_dragonUIImage", Fill( Program.Child<DragonImageClass>( share.gameObject, "Dragon" ) ) );
 		Fill( share );
+	}
+
+	// The handlers that the scene names on buttons, switches and fields (persistent listeners: a list item's copies call
+	// their own): the platform's awards and leaderboards buttons sit in its button group, the koi's name label takes a tap.
+	private static void Listeners()
+	{
+		ListItemInboxItemClass inbox = _prefabs.GetComponentInChildren<ListItemInboxItemClass>( true );
+		ListItemRanking ranking = _prefabs.GetComponentInChildren<ListItemRanking>( true );
+		ListItemAddFriendClass friend = _prefabs.GetComponentInChildren<ListItemAddFriendClass>( true );
+		GemCraftingButtonControllerClass gem = Find<GemCraftingButtonControllerClass>();
+		ScreenAchievementsClass awards = Find<ScreenAchievementsClass>();
+		ScreenFriendsClass rankings = Find<ScreenFriendsClass>();
+		ScreenFishDetailsClass details = Find<ScreenFishDetailsClass>();
+		ScreenSettingsClass settings = Find<ScreenSettingsClass>();
+		PopupAccountLoginClass login = Find<PopupAccountLoginClass>();
+		foreach( (UnityEventBase sent, UnityAction handler) in new (UnityEventBase, UnityAction)[] {
+			( gem.GetComponent<Button>().onClick, gem.GemButtonTriggered ),
+			( ( (Button)Program.Field( inbox, "_acceptButton" ) ).onClick, inbox.AcceptItemHandler ),
+			( ( (Button)Program.Field( inbox, "_deleteButton" ) ).onClick, inbox.DeleteItemHandler ),
+			( ( (Button)Program.Field( ranking, "_actionButton" ) ).onClick, ranking.ActionButtonHandler ),
+			( ( (Button)Program.Field( friend, "_actionButton" ) ).onClick, friend.ActionButtonHandler ),
+			( ( (Button)Program.Field( friend, "_deleteButton" ) ).onClick, friend.DeleteFriendHandler ),
+			( Fill( Program.Child<Button>( (GameObject)Program.Field( awards, "_gpgsButtonGroup" ), "AchievementsButton" ) ).onClick, awards.AchievementsButtonHandler ),
+			( Fill( Program.Child<Button>( (GameObject)Program.Field( rankings, "_gpgsButtonGroup" ), "LeaderboardsButton" ) ).onClick, rankings.LeaderboardsButtonHandler ),
+			( ( (Text)Program.Field( details, "FishNameLabel" ) ).gameObject.AddComponent<Button>().onClick, details.FishNameLabelTouchTriggeredHandler ),
+			( ( (Button)Program.Field( details, "AbilityPointsResetButton" ) ).onClick, details.ResetAbilityPointsTriggered ),
+			( ( (Toggle)Program.Field( settings, "_gameServicesQuestionMark" ) ).onValueChanged, settings.HandleGameCenterQuestionMarkClicked ),
+			( ( (Toggle)Program.Field( login, "_gameServicesQuestionMark" ) ).onValueChanged, login.HandleGameCenterQuestionMarkClicked ) } )
+			sent.AddPersistentListener( handler );
+		List<PulsingButtonClass> addPoint = (List<PulsingButtonClass>)Program.Field( details, "ProgressAddPoint" );
+		for( int i = 0; i < addPoint.Count; ++i )
+			addPoint[i].onClick.AddPersistentListener( details.AddPointButtonTriggered, i );
+		foreach( Toggle info in (List<Toggle>)Program.Field( details, "AbilityInfoButtons" ) )
+			info.onValueChanged.AddPersistentListener( details.InfoButtonTriggered, info );
+		( (InputField)Program.Field( details, "FishNameTextInput" ) ).onEndEdit.AddPersistentListener( details.FishNameTextEnterKeyHandler );
 	}
 
 	private static readonly Dictionary<Type, Component> _sceneParts = new Dictionary<Type, Component>();

@@ -407,8 +407,8 @@ namespace UnityEngine
 				return null;
 			if( map.TryGetValue( value, out mapped ) )
 				return mapped;
-			if( value is UnityEngine.Events.UnityEventBase )
-				return Activator.CreateInstance( value.GetType() );
+			if( value is UnityEngine.Events.UnityEventBase unityEvent )
+				return unityEvent.Copy( map );
 			if( value is Array array && !( value is string ) )
 			{
 				Array copy = (Array)array.Clone();

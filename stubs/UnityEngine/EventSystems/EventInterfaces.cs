@@ -8,4 +8,5 @@ namespace UnityEngine.EventSystems
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag( PointerEventData eventData ); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag( PointerEventData eventData ); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag( PointerEventData eventData ); }
+	public interface IDeselectHandler : IEventSystemHandler { void OnDeselect( BaseEventData eventData ); }
 }

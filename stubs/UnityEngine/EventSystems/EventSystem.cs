@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine.EventSystems): the current event system, its selection, the
-// pointers pressed on UI objects, and the UI raycast (a rect hit test over the raycast-target graphics).
+// Stand-in for the Unity engine (UnityEngine.EventSystems): the current event system, its selection (the object
+// left is told so; a press that reaches no UI object clears it as the frame starts), the pointers pressed on UI
+// objects, and the UI raycast (a rect hit test over the raycast-target graphics).
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -30,11 +31,29 @@ namespace UnityEngine.EventSystems
 		{
 			if( !_systems.Contains( this ) )
 				_systems.Add( this );
+			Engine.FrameStarted -= PressOutsideUI;
+			Engine.FrameStarted += PressOutsideUI;
 		}
 
-		protected override void OnDisable() { _systems.Remove( this ); }
+		protected override void OnDisable()
+		{
+			_systems.Remove( this );
+			Engine.FrameStarted -= PressOutsideUI;
+		}
 
-		public void SetSelectedGameObject( GameObject selected ) { _selected = selected; }
+		public void SetSelectedGameObject( GameObject selected )
+		{
+			if( selected == _selected )
+				return;
+			ExecuteEvents.Execute( _selected, new BaseEventData( this ), ExecuteEvents.deselectHandler );
+			_selected = selected;
+		}
+
+		private void PressOutsideUI()
+		{
+			if( Input.GetMouseButtonDown( 0 ) && !IsPointerOverGameObject() )
+				SetSelectedGameObject( null );
+		}
 
 		public bool IsPointerOverGameObject() { return IsPointerOverGameObject( -1 ); }
 

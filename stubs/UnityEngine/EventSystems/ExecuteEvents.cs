@@ -14,6 +14,7 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = ( h, d ) => h.OnBeginDrag( (PointerEventData)d );
 		public static EventFunction<IDragHandler> dragHandler { get; } = ( h, d ) => h.OnDrag( (PointerEventData)d );
 		public static EventFunction<IEndDragHandler> endDragHandler { get; } = ( h, d ) => h.OnEndDrag( (PointerEventData)d );
+		public static EventFunction<IDeselectHandler> deselectHandler { get; } = ( h, d ) => h.OnDeselect( d );
 
 		public static bool Execute<T>( GameObject target, BaseEventData eventData, EventFunction<T> functor ) where T : IEventSystemHandler
 		{
