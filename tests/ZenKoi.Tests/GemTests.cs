@@ -30,7 +30,7 @@ public class GemTests : PondScene.Kept
 		GemProgressDataClass gems = PondClass.Obj.Fish.Genetics.Gems;
 		Eat( 1, 5 );
 		Eat( 2, 3 );
-		PondClass.Obj.GemCraftingButtonController.GemButtonTriggered();
+		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
 		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
 		Rows( popup )[0].CraftButton.onClick.Invoke();
@@ -53,7 +53,7 @@ public class GemTests : PondScene.Kept
 		Eat( 2, 3 );
 		Assert.True( gems.CanCraftRow( 0 ) );
 
-		PondClass.Obj.GemCraftingButtonController.GemButtonTriggered();
+		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
 		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
 		List<CraftPanelClass> rows = Rows( popup );
@@ -96,7 +96,7 @@ public class GemTests : PondScene.Kept
 		Assert.Equal( "1-0^5-0-0-0-0^0-0-0-0-0", gems.ToString() );
 		Assert.False( gems.CanCraftRow( 0 ) );
 
-		PondClass.Obj.GemCraftingButtonController.GemButtonTriggered();
+		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
 		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
 		Rows( popup )[0].CraftButton.onClick.Invoke();

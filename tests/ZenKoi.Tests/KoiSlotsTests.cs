@@ -44,16 +44,28 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.Equal( koi[0].DisplayName, Label( details, "FishNameLabel" ) );
 		Text agility = ( (List<Text>)Program.Field( details, "ProgressValueMax" ) )[0];
 		Assert.Equal( "<color=#FFFFFFFF>" + koi[0].AgilityAttribute.Value + "</color> / " + koi[0].AgilityAttribute.Cap, agility.text );
-		Assert.Equal( ( koi[0].Level - koi[0].AttributePointsSpent ).ToString(), Label( details, "AbilityPointsLabel" ) );
+		string points = ( koi[0].Level - koi[0].AttributePointsSpent ).ToString(), shown = agility.text;
+		Assert.Equal( points, Label( details, "AbilityPointsLabel" ) );
 
-		// Renamed: the koi's own name moves under the new name.
-		details.FishNameLabelTouchTriggeredHandler();
-		details.FishNameTextEnterKeyHandler( "Goldie" );
+		// A point added to agility, then reset.
+		UiTests.Tap( ( (List<PulsingButtonClass>)Program.Field( details, "ProgressAddPoint" ) )[0] );
+		Assert.Equal( "<color=#FFFFFFFF>" + ( koi[0].AgilityAttribute.Value + 1 ) + "</color> / " + koi[0].AgilityAttribute.Cap, agility.text );
+		Assert.Equal( ( int.Parse( points ) - 1 ).ToString(), Label( details, "AbilityPointsLabel" ) );
+		UiTests.Tap( (Button)Program.Field( details, "AbilityPointsResetButton" ) );
+		Assert.Equal( shown, agility.text );
+		Assert.Equal( points, Label( details, "AbilityPointsLabel" ) );
+
+		// Renamed: the name label tapped, the new name is typed into the name field, whose typing ends as the player taps
+		// Play; the koi's own name moves under the new name.
+		UiTests.Tap( ( (Text)Program.Field( details, "FishNameLabel" ) ).GetComponent<Button>() );
+		InputField field = (InputField)Program.Field( details, "FishNameTextInput" );
+		UiTests.Tap( field );
+		field.text = "Goldie";
+		UiTests.Tap( (RipplingButtonClass)Program.Field( details, "PlayButton" ) );
 		Assert.Equal( "Goldie", Label( details, "FishNameLabel" ) );
 		Assert.Equal( "WhiteWhite Kohaku", Label( details, "FishNameSubLabel" ) );
 
 		// Chosen: the koi swims in the pond, and the new name reaches the server with the next communications tick.
-		( (RipplingButtonClass)Program.Field( details, "PlayButton" ) ).onClick.Invoke();
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenPondClass, 300 ) );
 		Assert.Same( koi[0], data.CurrentPondFish );
 		Assert.Same( koi[0], PondClass.Obj.Fish.Genetics );
@@ -87,7 +99,7 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.True( TestGame.RunUntil( () => ( item = friends.GetComponentsInChildren<ListItemAddFriendClass>().FirstOrDefault( i => ( (ListItemDataFriendClass)i.Data )?.UserProfile == friend ) ) != null, 300 ) );
 		Assert.Equal( spare.DisplayName, Label( gifting, "_giftNameLabelText" ) );
 
-		item.ActionButtonHandler();
+		UiTests.Tap( (Button)Program.Field( item, "_actionButton" ) );
 		Assert.Equal( "The koi was successfully delivered", Answer( "Ok" ) );
 		Assert.DoesNotContain( spare, data.FishList );
 		Assert.False( TestGame.Server.Player.Fish.ContainsKey( spare.Fid ) );

@@ -101,7 +101,7 @@ public class SocialTests
 			.Single( i => ( (ListItemDataInboxItemClass)i.Data ).InboxItem.ToString() == gift );
 		Assert.Equal( "+5", ( (Text)Program.Field( item, "_inboxNonFishRewardCount" ) ).text );
 		int pearls = data.PremiumCurrency;
-		item.AcceptItemHandler();
+		UiTests.Tap( (Button)Program.Field( item, "_acceptButton" ) );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Congratulations!" ), 300 ) );
 		Assert.Equal( pearls + 5, data.PremiumCurrency );
 		Assert.Equal( data.PremiumCurrency, player.Pearls );
@@ -177,7 +177,7 @@ public class SocialTests
 			Assert.False( FacebookClass.Obj.Connected );
 			Assert.True( connect.gameObject.activeSelf );
 
-			( (ListItemRanking)screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ) ).ActionButtonHandler();
+			UiTests.Tap( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) );
 			AlertManager.Alerts.Single( a => a.Message == "You need to connect to Facebook to add friends. Connect now?" ).PressButton( "Yes" );
 			Assert.Equal( 2, cancelled );
 			Engine.Frames( 20 );

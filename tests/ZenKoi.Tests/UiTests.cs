@@ -281,10 +281,16 @@ public class UiTests : IDisposable
 		Assert.Empty( Engine.Exceptions );
 	}
 
-	private static void Tap( Component inTarget )
+	// A player's tap on a shown, interactable control, once the game takes input: pointer down, up and click.
+	internal static void Tap( Component inTarget )
 	{
+		Assert.True( TestGame.RunUntil( () => EventSystem.current != null, 100 ), "the game takes no input" );
+		Graphic shown = inTarget.GetComponent<Graphic>();
+		Assert.True( inTarget.gameObject.activeInHierarchy && ( shown == null || shown.enabled ), inTarget.name + " is not shown" );
+		Assert.True( !( inTarget is Selectable control ) || control.IsInteractable(), inTarget.name + " is not interactable" );
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerDownHandler );
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerUpHandler );
+		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerClickHandler );
 	}
 
 	// Takes out of the event fields of inType (static, or inOwner's) the handlers of inTarget and of its class's lambdas.

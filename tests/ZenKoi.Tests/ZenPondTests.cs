@@ -155,7 +155,7 @@ public class ZenPondTests : IDisposable
 		AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
 		ListItemRanking row = null;
 		Assert.True( Wait( () => ( row = friends.GetComponentsInChildren<ListItemRanking>().FirstOrDefault( r => ( (ListItemDataRankingClass)r.Data ).Uid == "fzenpondfriend" ) ) != null ) );
-		row.ActionButtonHandler();
+		UiTests.Tap( (UnityEngine.UI.Button)Program.Field( row, "_actionButton" ) );
 		Assert.True( Wait( () => _nav.activeScreen == _screen && !_nav.IsInTransition ) );
 		Assert.False( ScreenZenPondClass.IsInUserPond );
 		Assert.Null( ZenPondDecorationManagerClass.GetNearestDecorationFromPosition( moved ) );
