@@ -336,6 +336,8 @@ public static class MainScene
 			}
 			Program.SetField( screen, "_offspringsDiagram", Fill( diagram ) );
 		}
+		GameObject hatchReadyPanel = Program.Child<Transform>( Find<ScreenEggDetailsClass>().gameObject, "HatchReadyKoiPanel" ).gameObject;	// shows for a ready egg
+		Program.SetField( Find<ScreenEggDetailsClass>(), "_hatchReadyKoiButton", Fill( Program.Child<RipplingButtonClass>( hatchReadyPanel, "_hatchReadyKoiButton" ) ) );
 
 		ScreenZenPondClass zen = Find<ScreenZenPondClass>();
 		Transform panel = Program.Child<Transform>( zen.gameObject, "DecorationButtonPanel" );

@@ -32,6 +32,7 @@ namespace GameServer
 		public string Uid, FacebookUid, Achievements, ZenPondData, SupportEmail;
 		public SortedDictionary<int, string> Fish;
 		public SortedDictionary<int, JsonObject> Eggs;
+		public SortedDictionary<int, uint> Collection, Dragons;	// by pattern: a bit for each base and spot colour (4 x 8) of the koi had, and ascended
 		public Dictionary<int, string> FishNames;
 		public List<string> Inbox;
 		public SortedDictionary<int, int> DecorationsOwned;
@@ -65,9 +66,11 @@ namespace GameServer
 			Fish = new SortedDictionary<int, string>();
 			Eggs = new SortedDictionary<int, JsonObject>();
 			_partners = new Dictionary<int, string>();
+			Collection = new SortedDictionary<int, uint>();
+			Dragons = new SortedDictionary<int, uint>();
 			_nextEgid = 1;
 			FishNames = new Dictionary<int, string>();
-			Inbox = new List<string> { "NORRATRA__pearls_10_" + Created };
+			Inbox = new List<string> { "__pearls_10_" + Created };	// from the game: no sender
 			DecorationsOwned = new SortedDictionary<int, int>();
 			Friends = new Dictionary<string, string>();
 			SupportMessages = new JsonArray();
@@ -88,8 +91,8 @@ namespace GameServer
 				"boostA", BoostAgility, "boostS", BoostSpeed, "lastAskPlayerRateUsTime", 0, "zenPondVersion", ZenPondVersion);
 			inReply.Add(GameServerStandIn.Pair("fishList", new JsonArray(Fish.Values.Select(FishJson).ToArray()).ToJsonString()));
 			inReply.Add(GameServerStandIn.Pair("eggs", "[" + string.Join(",", Eggs.Values.Select(e => e.ToJsonString())) + "]"));
-			inReply.Add(GameServerStandIn.Pair("collection", Collection()));
-			inReply.Add(GameServerStandIn.Pair("dragons", "[]"));
+			inReply.Add(GameServerStandIn.Pair("collection", CollectionJson(Collection)));
+			inReply.Add(GameServerStandIn.Pair("dragons", CollectionJson(Dragons)));
 			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
 			inReply.Add(GameServerStandIn.Pair("FacebookUid", FacebookUid));
 			inReply.Add(GameServerStandIn.Pair("GooglePlayUid", string.Empty));
@@ -194,7 +197,7 @@ namespace GameServer
 			case "CHANGE_NAME": FishNames[int.Parse(parts[1])] = parts[2]; break;
 			case "CLAIM_ESSENCE": Essence += int.Parse(parts[1]); Awakens -= Awakens > 0 ? 1 : 0; break;	// the dragon's awakening that gathered them took an orb
 			case "CLAIM_FIRST_DECORATION": Own((int)_itemData["FirstFreeDecorationId"]); break;
-			case "CLAIM_INCENTIVISED_REWARD": ++RewardedAdViews; break;
+			case "CLAIM_INCENTIVISED_REWARD": ClaimIncentive(parts[1]); break;
 			case "NUKE_INBOX_ITEM": Inbox.Remove(rest); break;
 			case "NUKE_FISH": Fish.Remove(int.Parse(parts[1])); break;
 			case "CLAIM_INBOX_ITEM": ClaimInboxItem(rest, inReply); break;
@@ -217,6 +220,7 @@ namespace GameServer
 				{
 					int fid = _nextFid++;
 					Fish[fid] = fid + "~" + parts[3] + "~0";
+					Collect(Collection, "pattern", Fish[fid]);
 					claimed = "fish|SLOTS|" + Fish[fid];
 				}
 				else
@@ -244,6 +248,7 @@ namespace GameServer
 				break;
 			case "HCH":
 				Pearls -= int.Parse(inParts[3]);
+				Hatch(int.Parse(inParts[2]), inReply);
 				break;
 			case "DCO":
 				Essence -= int.Parse(inParts[3]);
@@ -281,6 +286,7 @@ namespace GameServer
 		{
 			int fid = _nextFid++;
 			Fish[fid] = FishString(fid, inPattern, inBase, inSpot, 0);
+			Collect(Collection, "pattern", Fish[fid]);
 			return fid;
 		}
 
@@ -365,6 +371,7 @@ namespace GameServer
 				CurrentFishId = CurrentFishId == fid ? Fish.Keys.FirstOrDefault() : CurrentFishId;
 				++Ascends;
 				GiveRewards("ascension");
+				Collect(Dragons, "dragon", string.Join("~", inKoi));
 				return;
 			}
 			string gems = (level + 1) + "-0";
@@ -414,17 +421,34 @@ namespace GameServer
 			DecorationsOwned[inDecoration] = count + 1;
 		}
 
-		// Each pattern's colours found ("pattern~hex mask"): a bit for each base and spot colour (4 x 8) of the koi held.
-		private string Collection()
+		// The koi's pattern and colours join the collection; the koi completing its pattern's common (spots 0-3) or rare
+		// (spots 4-7) colours gives that collection's reward, by the pattern's entry or the kind's default, as the game does.
+		private void Collect(SortedDictionary<int, uint> inCollection, string inKind, string inKoi)
 		{
-			SortedDictionary<int, uint> masks = new SortedDictionary<int, uint>();
-			foreach (string[] p in Fish.Values.Select(f => f.Split('~')).Where(p => p.Length > 3))
+			string[] p = inKoi.Split('~');
+			int pattern = int.Parse(p[1]), spot = int.Parse(p[3]);
+			uint mask, complete = spot >= 4 ? 0xf0f0f0f0 : 0x0f0f0f0f;
+			inCollection.TryGetValue(pattern, out mask);
+			inCollection[pattern] = mask | 1u << (int.Parse(p[2]) * 8 + spot);
+			if ((mask & complete) != complete && (inCollection[pattern] & complete) == complete)
 			{
-				uint mask;
-				masks.TryGetValue(int.Parse(p[1]), out mask);
-				masks[int.Parse(p[1])] = mask | 1u << (int.Parse(p[2]) * 8 + int.Parse(p[3]));
+				string name = inKind + (spot >= 4 ? "Rare" : "Common");
+				GiveRewards(_pondData["rewards"][name + pattern.ToString("00")] != null ? name + pattern.ToString("00") : name + "Default");
 			}
-			return new JsonArray(masks.Select(m => (JsonNode)(m.Key + "~" + m.Value.ToString("x"))).ToArray()).ToJsonString();
+		}
+
+		// Each pattern's colours found: "pattern~hex mask".
+		private static string CollectionJson(SortedDictionary<int, uint> inCollection)
+		{
+			return new JsonArray(inCollection.Select(m => (JsonNode)(m.Key + "~" + m.Value.ToString("x"))).ToArray()).ToJsonString();
+		}
+
+		// A watched video's reward: the pearls of the pearls list's entry of that incentive.
+		private void ClaimIncentive(string inIncentiveId)
+		{
+			JsonNode entry = _itemData["pearls"].AsArray().SelectMany(p => p.AsArray()).FirstOrDefault(e => (string)e["incentiveId"] == inIncentiveId);
+			Pearls += entry == null ? 0 : (int)entry["quantity"];
+			++RewardedAdViews;
 		}
 
 		private JsonNode FishJson(string inFish)

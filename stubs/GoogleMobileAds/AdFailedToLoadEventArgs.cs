@@ -5,7 +5,7 @@ namespace GoogleMobileAds.Api
 {
 	public class AdFailedToLoadEventArgs : EventArgs
 	{
-		// Every request of this stand-in goes unfilled.
+		// The answer to a request the ad network does not fill.
 		internal static readonly AdFailedToLoadEventArgs NoFill = new AdFailedToLoadEventArgs { Message = "No fill" };
 
 		public string Message { get; set; }

@@ -1,4 +1,5 @@
-// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): a banner that is never filled.
+// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): a banner; its request fills (unless a test has left ads
+// unfilled), and it shows or hides with nothing to draw.
 using System;
 
 namespace GoogleMobileAds.Api
@@ -16,7 +17,7 @@ namespace GoogleMobileAds.Api
 
 		public void LoadAd(AdRequest inRequest)
 		{
-			OnAdFailedToLoad?.Invoke(this, AdFailedToLoadEventArgs.NoFill);
+			AdRequest.Fill(this, OnAdLoaded, OnAdFailedToLoad);
 		}
 
 		public void Show()

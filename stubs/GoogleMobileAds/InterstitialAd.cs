@@ -1,10 +1,13 @@
-// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): an interstitial that is never filled.
+// Stand-in for Google Mobile Ads for Unity (GoogleMobileAds.Api): an interstitial. Its request fills (unless a test has
+// left ads unfilled); shown, it opens and the player closes it, which uses it up.
 using System;
 
 namespace GoogleMobileAds.Api
 {
 	public class InterstitialAd
 	{
+		private bool _loaded;
+
 		public InterstitialAd(string inAdUnitId)
 		{
 		}
@@ -17,20 +20,27 @@ namespace GoogleMobileAds.Api
 
 		public void LoadAd(AdRequest inRequest)
 		{
-			OnAdFailedToLoad?.Invoke(this, AdFailedToLoadEventArgs.NoFill);
+			_loaded = AdRequest.Fill(this, OnAdLoaded, OnAdFailedToLoad);
 		}
 
 		public bool IsLoaded()
 		{
-			return false;
+			return _loaded;
 		}
 
 		public void Show()
 		{
+			if (_loaded)
+			{
+				_loaded = false;
+				OnAdOpening?.Invoke(this, EventArgs.Empty);
+				OnAdClosed?.Invoke(this, EventArgs.Empty);
+			}
 		}
 
 		public void Destroy()
 		{
+			_loaded = false;
 		}
 	}
 }

@@ -208,4 +208,68 @@ public class EggTests : PondScene.Kept
 		Assert.NotNull( PondClass.Obj.PartnerFish );
 		TestGame.Server.Player.Eggs.Clear();
 	}
+
+	// The egg's details show (as its row in the eggs list opens them) and the player taps one of their buttons.
+	private static void TapInDetails( EggDataClass inEgg, string inButton )
+	{
+		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
+		details.SetContext( inEgg );
+		GameController.Obj.screenNavigator.Push( typeof( ScreenEggDetailsClass ) );
+		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
+		TestGame.Tap( (Component)Program.Field( details, inButton ) );
+	}
+
+	[Fact]
+	public void AnEggHatchedNowForPearlsHatchesAndTheServerTakesItsPrice()
+	{
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 0 );
+		PondScene.Enter( koi );
+		GameDataClass data = GameClass.Obj.GameData;
+		GameServer.GameServerPlayer server = TestGame.Server.Player;
+		data.PremiumCurrency = server.Pearls = 10;
+		EggDataClass egg = Held( 53, koi, koi, GameClass.Obj.ServerTimeNow - 2000 );	// 1600 s left: 3 pearls
+		TapInDetails( egg, "_buyHatchNowButton" );
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && PondClass.Obj.Egg.Mode == EggClass.EggMode.HATCH_TO_FISH, 60 ) );
+		Assert.Equal( 7, data.PremiumCurrency );
+		Assert.DoesNotContain( egg, data.EggList );
+
+		// The server hatches the egg as it hatches a ready one: the hatchling is kept, the egg gone and the price taken.
+		Assert.True( TestGame.RunUntil( () => data.FishList.Count == 2, 600 ) );
+		GeneticsClass hatchling = data.FishList[1];
+		Assert.Equal( "0~1~2", string.Join( "~", server.Fish[hatchling.Fid].Split( '~' ), 1, 3 ) );
+		Assert.False( server.Eggs.ContainsKey( 53 ) );
+		Assert.Equal( 7, server.Pearls );
+		server.Fish.Remove( hatchling.Fid );
+		Assert.True( TestGame.RunUntil( () => HatchAnimation() != null, 450 ) );
+		Hatch();
+		Assert.Null( PondClass.Obj.Egg );
+		Assert.DoesNotContain( AlertManager.Alerts, a => a.Title == "Connection failed" );
+	}
+
+	[Fact]
+	public void AHatchlingCompletingItsPatternsCollectionGivesItsRewardOnBothSides()
+	{
+		GeneticsClass koi = PondScene.Koi( 2, 1, 3, 3, 0 );	// a Showa of the one common colour its collection lacks
+		PondScene.Enter( koi );
+		GameDataClass data = GameClass.Obj.GameData;
+		GameServer.GameServerPlayer server = TestGame.Server.Player;
+		uint kept = server.Collection.GetValueOrDefault( 1 );
+		data.FishCollection[1] = server.Collection[1] = 0x0f0f0f0fu & ~( 1u << ( 3 * 8 + 3 ) );
+		int points = data.DragonPoints;
+		data.PremiumCurrency = server.Pearls = 10;
+		server.DragonPoints = points;
+		TapInDetails( Held( 54, koi, koi, GameClass.Obj.ServerTimeNow - 7201 ), "_hatchReadyKoiButton" );
+
+		// The server's hatchling completes the collection it keeps, which gives its reward; the game gives the same when the
+		// hatchling has swum off to its slot.
+		Assert.True( TestGame.RunUntil( () => data.PremiumCurrency == 13, 1500 ) );
+		Assert.Equal( points + 5, data.DragonPoints );
+		Assert.Equal( 13, server.Pearls );
+		Assert.Equal( points + 5, server.DragonPoints );
+		Assert.Contains( 2, data.CollectionsRecentlyCompleted );
+		server.Fish.Remove( data.FishList[1].Fid );
+		server.Collection[1] = kept;
+		data.DragonPoints = server.DragonPoints = points;
+		data.CollectionsRecentlyCompleted.Remove( 2 );
+	}
 }

@@ -1,7 +1,8 @@
-// Jobs 12 and 21: the day's reward and the video-ad reward (never filled here); egg-ready local notifications.
+// Jobs 12 and 21: the day's reward and the video-ad reward; egg-ready local notifications.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GoogleMobileAds.Api;
 using Prime31;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +26,7 @@ public class RewardsTests : IDisposable
 
 	public void Dispose()
 	{
+		AdRequest.Unfilled = false;
 		foreach( EggDataClass egg in _data.EggList.ToArray() )
 			_data.DeleteEgg( egg.Egid );
 		foreach( EggDataClass egg in _eggs )
@@ -66,24 +68,44 @@ public class RewardsTests : IDisposable
 	}
 
 	[Fact]
-	public void WithNoAdFilledTheVideoRewardIsNotGivenAndTheStoreWaitsForAVideo()
+	public void AVideoWatchedFromTheStoreGivesItsPearlsOnBothSidesAndWithNoAdFilledTheStoreWaitsForAVideo()
 	{
-		int pearls = _data.PremiumCurrency, views = TestGame.Server.Player.RewardedAdViews;
-		AdsManager.Obj.ForceLoadRewardVideo();	// as the game asks each interval; the ad network fills none
+		GameServer.GameServerPlayer server = TestGame.Server.Player;
+		int serverPearls = server.Pearls, views = server.RewardedAdViews;
+		AdsManager.Obj.ForceLoadRewardVideo();	// as the game asks each interval; the ad network fills it
+		Assert.True( AdsManager.Obj.RewardVideoAvailable() );
+
+		// The pearls store's video item: the video opens, plays to its end and closes; the game gives its pearls, thanks the
+		// player and claims them on its next tick.
+		ListItemPearlsClass video = ShopTests.OpenPearlsStore().First( i => (bool)Program.Field( i, "_isRewardVideoItem" ) );
+		int pearls = _data.PremiumCurrency;
+		TestGame.Tap( video.GetComponent<RipplingButtonClass>() );
+		PopupVideoAdWatchedClass thanks = GameController.Obj.GetPopup<PopupVideoAdWatchedClass>();
+		Assert.True( TestGame.RunUntil( () => thanks.isActiveAndEnabled && !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
+		Assert.Equal( "Thank you for watching a video.\nYou have earned 2 pearls.", Text( thanks, "_title" ) );
+		Assert.Equal( pearls + 2, _data.PremiumCurrency );
+		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
+		TestGame.Tap( (Component)Program.Field( thanks, "_noButton" ) );	// no other video later
+		GameClass.Obj.CommunicationsTickHandler();	// the game's next tick, as its timer sends it
+		Assert.True( TestGame.RunUntil( () => !thanks.isActiveAndEnabled && server.RewardedAdViews == views + 1, 600 ) );
+		Assert.Equal( serverPearls + 2, server.Pearls );
+		Assert.False( _data.WantToWatchAnotherVideoAd );
+		_data.WantToWatchAnotherVideoAd = true;
+
+		// With no ad filled, the next video never loads: the item says it waits for one and cannot be tapped; none shows.
+		AdRequest.Unfilled = true;
+		AdsManager.Obj.ForceLoadRewardVideo();
 		Engine.Frames( 2 );
 		Assert.False( AdsManager.Obj.RewardVideoAvailable() );
 		Assert.False( AdsManager.DidVideoAdsFailPotentiallyCuzOfPermissions );
 		Assert.Null( PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelIncentivisedAdsClass ) ) );
-
-		// The pearls store's video item says it waits for a video and cannot be tapped; no video shows.
-		ListItemPearlsClass video = ShopTests.OpenPearlsStore().First( i => (bool)Program.Field( i, "_isRewardVideoItem" ) );
 		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
 		Assert.False( video.GetComponent<RipplingButtonClass>().interactable );
 		Assert.False( AdsManager.Obj.TryShowRewardVideo() );	// as the pond's "Earn pearls" panel asks
 		Engine.Frames( 30 );
-		Assert.Equal( pearls, _data.PremiumCurrency );
-		Assert.Equal( views, TestGame.Server.Player.RewardedAdViews );
-		Assert.False( GameController.Obj.GetPopup<PopupVideoAdWatchedClass>().isActiveAndEnabled );
+		Assert.Equal( pearls + 2, _data.PremiumCurrency );
+		Assert.Equal( views + 1, server.RewardedAdViews );
+		Assert.False( thanks.isActiveAndEnabled );
 		Assert.Empty( Engine.Exceptions );
 	}
 

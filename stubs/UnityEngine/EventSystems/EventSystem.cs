@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.EventSystems): the current event system, its selection, the
-// pointers pressed on UI objects, and the UI raycast (a rect hit test over the raycast-target graphics).
+// Stand-in for the Unity engine (UnityEngine.EventSystems): the current event system, its selection (which a mouse press
+// elsewhere clears), the pointers pressed on UI objects, and the UI raycast (a rect hit test over the raycast-target graphics).
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -30,9 +30,26 @@ namespace UnityEngine.EventSystems
 		{
 			if( !_systems.Contains( this ) )
 				_systems.Add( this );
+			Engine.FrameStarted += Process;
 		}
 
-		protected override void OnDisable() { _systems.Remove( this ); }
+		protected override void OnDisable()
+		{
+			_systems.Remove( this );
+			Engine.FrameStarted -= Process;
+		}
+
+		// The input module's part, which runs before the scene's scripts update: a press of the mouse that is not on the
+		// selected object deselects it.
+		private void Process()
+		{
+			if( _selected == null || !Input.GetMouseButtonDown( 0 ) )
+				return;
+			List<RaycastResult> hits = new List<RaycastResult>();
+			RaycastAll( new PointerEventData( this ) { position = Input.mousePosition }, hits );
+			if( hits.Count == 0 || !hits[0].gameObject.transform.IsChildOf( _selected.transform ) )
+				_selected = null;
+		}
 
 		public void SetSelectedGameObject( GameObject selected ) { _selected = selected; }
 
