@@ -336,6 +336,8 @@ public static class MainScene
 			}
 			Program.SetField( screen, "_offspringsDiagram", Fill( diagram ) );
 		}
+		ScreenEggDetailsClass egg = Find<ScreenEggDetailsClass>();	// its Hatch Koi button sits in a holder shown once the egg is ready
+		Program.SetField( egg, "_hatchReadyKoiButton", Fill( Program.Child<RipplingButtonClass>( Program.Child<Transform>( egg.gameObject, "HatchReadyKoi" ).gameObject, "_hatchReadyKoiButton" ) ) );
 
 		ScreenZenPondClass zen = Find<ScreenZenPondClass>();
 		Transform panel = Program.Child<Transform>( zen.gameObject, "DecorationButtonPanel" );
@@ -418,6 +420,16 @@ public static class MainScene
 			RectTransform slot = Program.Child<RectTransform>( egg.gameObject, "_slotData" );
 			Program.SetField( egg, "_slotData", slot );
 			Program.SetField( egg, "_uiEgg", Fill( Program.Child<EggClass>( slot.gameObject, "Egg" ) ) );
+			// each label and the bar sit in the part that shows them: the empty slot, or the egg's slot's ready, countdown and progress parts
+			RectTransform empty = Program.Child<RectTransform>( egg.gameObject, "_slotEmpty" );
+			Program.SetField( egg, "_slotEmpty", empty );
+			Program.SetField( egg, "_emptyText", Part( typeof( Text ), empty.gameObject, "_emptyText" ) );
+			foreach( (string part, string shown, Type type) in new[] { ( "_slotDataReady", "_slotDataReadyText", typeof( Text ) ), ( "_slotDataCountdown", "_slotDataCountdownText", typeof( Text ) ), ( "_slotDataProgress", "_slotDataProgressBarGauge", typeof( Gauge ) ) } )
+			{
+				GameObject shows = Program.Child<Transform>( slot.gameObject, part ).gameObject;
+				Program.SetField( egg, part, shows );
+				Program.SetField( egg, shown, Part( type, shows, shown, true ) );
+			}
 			Fill( egg );
 			Program.SetField( egg, "_uiEgg", null );	// found in its slot once the slot shows an egg
 		}

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.UI;
+using lib.utils;
 using Xunit;
 
 // Jobs 3 and 4: breeding koi and laying eggs; incubating and hatching eggs, through the game server stand-in's answers
@@ -101,18 +104,69 @@ public class EggTests : PondScene.Kept
 		return egg;
 	}
 
+	// The eggs list as the menu's Eggs button opens it, once it has filled its eight items.
+	private static ListCollectionBaseClass EggsList()
+	{
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		nav.ResetStackToScreen( typeof( ScreenMainMenuClass ) );
+		Assert.True( TestGame.RunUntil( () => !nav.IsInTransition, 60 ) );
+		TestGame.Tap( (Component)Program.Field( nav.GetScreen<ScreenMainMenuClass>(), "_eggsButton" ) );
+		ScreenEggsClass list = nav.GetScreen<ScreenEggsClass>();
+		Assert.True( TestGame.RunUntil( () => nav.activeScreen == list && list.ListCollection.NumItemsWithData == GameClass.MAX_EGG_SLOTS, 200 ) );
+		Engine.Frame();
+		return list.ListCollection;
+	}
+
+	// The texts that the list's item at this index shows.
+	private static string[] Shown( ListCollectionBaseClass inList, int inIndex )
+	{
+		return inList.GetItem( inIndex ).GetComponentsInChildren<Text>().Select( t => t.text ).Where( t => t != "" ).ToArray();
+	}
+
+	// The egg details that a tap on the list's item at this index opens.
+	private static ScreenEggDetailsClass Details( ListCollectionBaseClass inList, int inIndex )
+	{
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		TestGame.Tap( inList.GetItem( inIndex ) );
+		Assert.True( TestGame.RunUntil( () => nav.activeScreen is ScreenEggDetailsClass && !nav.IsInTransition, 60 ) );
+		return (ScreenEggDetailsClass)nav.activeScreen;
+	}
+
+	// The eggs list shows an incubating egg with its time left, and beside it an egg laid since, ready, as Ready!; the
+	// incubating egg, tapped, opens its details counting down its hatch time and the price of hatching now.
+	[Fact]
+	public void TheEggsListShowsEachEggAndATappedEggsDetailsCountDown()
+	{
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
+		PondScene.Enter( koi );
+		GameClass.Obj.GameData.EggList.Clear();
+		EggDataClass incubating = Held( 53, koi, koi, GameClass.Obj.ServerTimeNow - 600 );
+		Assert.Equal( new[] { "Empty", "[2." }, Shown( EggsList(), 1 ) );
+		Held( 54, koi, koi, GameClass.Obj.ServerTimeNow - 3601 );
+		ListCollectionBaseClass list = EggsList();
+		Assert.Equal( new[] { "Hatch in " + Common.DelayToFullString( incubating.ClientSecondsRemainingUntilHatch + 1 ) + " ", "[1." }, Shown( list, 0 ) );
+		Assert.Equal( new[] { "Ready!", "[2." }, Shown( list, 1 ) );
+		Assert.Equal( new[] { "Empty", "[3." }, Shown( list, 2 ) );
+
+		ScreenEggDetailsClass details = Details( list, 0 );
+		Engine.Frame();
+		Text countdown = (Text)Program.Field( details, "_hatchCountdownLabel" );
+		Assert.True( countdown.gameObject.activeInHierarchy );
+		Assert.Equal( Common.DelayToFullString( incubating.ClientSecondsRemainingUntilHatch + 1 ), countdown.text );
+		Assert.Equal( "Hatch now for 5 ", ( (Text)Program.Field( details, "_buyHatchNowText" ) ).text );
+		TestGame.Server.Player.Eggs.Clear();
+	}
+
 	[Fact]
 	public void AReadyEggHatchesFromItsDetailsIntoAFishSlotTheServerKeeps()
 	{
 		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 ), mate = PondScene.Koi( 7, 1, 3, 5, 500 );
 		PondScene.Enter( koi );
 		GameDataClass data = GameClass.Obj.GameData;
+		data.EggList.Clear();
 		EggDataClass ready = Held( 51, koi, mate, GameClass.Obj.ServerTimeNow - 5401 );
-		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
-		details.SetContext( ready );
-		GameController.Obj.screenNavigator.PushScreen( details, true );
-		details.HatchReadyKoiButtonTriggered();
-		Assert.DoesNotContain( ready, data.EggList );
+		TestGame.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_hatchReadyKoiButton" ) );
+		Assert.True( TestGame.RunUntil( () => !data.EggList.Contains( ready ), 30 ) );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && PondClass.Obj.Egg.Mode == EggClass.EggMode.HATCH_TO_FISH, 60 ) );
 
 		// The server hatches the egg: the koi takes each of its pattern and colours from one parent or the other, and the
@@ -138,13 +192,14 @@ public class EggTests : PondScene.Kept
 	{
 		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
 		PondScene.Enter( koi );
+		GameClass.Obj.GameData.EggList.Clear();
 		EggDataClass egg = Held( 52, koi, koi, GameClass.Obj.ServerTimeNow );
-		ScreenEggDetailsClass details = GameController.Obj.GetScreen<ScreenEggDetailsClass>();
-		details.SetContext( egg );
-		GameController.Obj.screenNavigator.PushScreen( details, true );
-		details.ReleaseEggButtonTriggered();
-		AlertManager.Alerts.Find( a => a.Message.StartsWith( "This egg will be permanently removed" ) ).PressButton( "Yes" );
+		TestGame.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_releaseEggButton" ) );
+		Func<AlertClass> release = () => AlertManager.Alerts.Find( a => a.Message.StartsWith( "This egg will be permanently removed" ) );
+		Assert.True( TestGame.RunUntil( () => release() != null, 30 ) );
+		release().PressButton( "Yes" );
 		Assert.DoesNotContain( egg, GameClass.Obj.GameData.EggList );
+		PondScene.Start();	// back in the pond, its next tick takes the release to the server
 		Tick();
 		Assert.False( TestGame.Server.Player.Eggs.ContainsKey( 52 ) );
 	}

@@ -49,7 +49,7 @@ public class ListItemEggsClass : ListItemBaseClass
 			{
 				_eggData = lData.Egg;
 				_isEggReady = _eggData.ClientSecondsRemainingUntilHatch < 0;
-				_uiEgg = _slotData.GetComponentInChildren<EggClass>();
+				_uiEgg = _slotData.GetComponentInChildren<EggClass>(true);
 				_uiEgg.Initialise(_eggData, EggClass.EggMode.INCUBATING);
 				_uiEgg.alpha = 1.0f;
 			}
