@@ -273,16 +273,9 @@ namespace UnityEngine
 			Component c = obj as Component;
 			if( go != null )
 			{
-				foreach( Transform child in go.transform.children.ToArray() )
-					DestroyNow( child.gameObject );
-				bool active = go.activeInHierarchy;
-				foreach( Component gc in go.components.ToArray() )
-					Dispose( gc, active );
-				if( go.transform.parent != null )
-					go.transform.parent.children.Remove( go.transform );
-				go._destroyed = true;
-				_objects.Remove( go );
-				_dontDestroy.Remove( go );
+				if( go.activeInHierarchy )
+					ActiveChanged( go, false );	// the object and its children are disabled before any of them is destroyed
+				DestroyTree( go );
 			}
 			else if( c != null && !( c is Transform ) )
 			{
@@ -291,6 +284,19 @@ namespace UnityEngine
 			}
 			else if( c == null )
 				obj._destroyed = true;
+		}
+
+		private static void DestroyTree( GameObject go )
+		{
+			foreach( Transform child in go.transform.children.ToArray() )
+				DestroyTree( child.gameObject );
+			foreach( Component gc in go.components.ToArray() )
+				Dispose( gc, false );
+			if( go.transform.parent != null )
+				go.transform.parent.children.Remove( go.transform );
+			go._destroyed = true;
+			_objects.Remove( go );
+			_dontDestroy.Remove( go );
 		}
 
 		private static void Dispose( Component c, bool active )
