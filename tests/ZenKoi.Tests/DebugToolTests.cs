@@ -61,6 +61,31 @@ public class DebugToolTests : IDisposable
 		Assert.DoesNotContain( "After the error", Shown( "_guiLoggingString" ) );
 	}
 
+	// The overlay's code, 1 7 1 8 1 9, tapped on the screen as on a numpad of thirds (1 at the bottom left), shows its
+	// panel; tapped slower than its countdown, the code starts over.
+	[Fact]
+	public void TappingTheOverlaysCodeShowsItsPanel()
+	{
+		DebugToolOverlay.IsPanelActive = false;
+		foreach( int key in new[] { 1, 7, 1, 8, 1 } )
+			TapKey( key );
+		Engine.Frames( 90 );
+		TapKey( 9 );
+		Assert.False( DebugToolOverlay.IsPanelActive );
+		foreach( int key in new[] { 1, 7, 1, 8, 1, 9 } )
+			TapKey( key );
+		Assert.True( DebugToolOverlay.IsPanelActive );
+	}
+
+	private static void TapKey( int inKey )
+	{
+		Input.mousePosition = new Vector3( ( ( inKey - 1 ) % 3 + 0.5f ) * Screen.width / 3f, ( ( inKey - 1 ) / 3 + 0.5f ) * Screen.height / 3f, 0f );
+		Input.SetMouseButton( 0, true );
+		Engine.Frame();
+		Input.SetMouseButton( 0, false );
+		Engine.Frame();
+	}
+
 	private static string Shown( string inField )
 	{
 		return (string)typeof( DebugToolOverlay ).GetField( inField, BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );

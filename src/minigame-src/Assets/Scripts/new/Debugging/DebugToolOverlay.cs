@@ -84,6 +84,35 @@ public class DebugToolOverlay : MonoBehaviour
 	private void Start ()
 	{}
 
+	private void Update ()
+	{
+		if (_panelPasswordInput.Count > 0)
+		{
+			_panelCountDown -= Time.deltaTime;
+
+			if (_panelCountDown <= 0.0f)
+			{
+				_panelPasswordInput.Clear();
+				_panelCountDown = 3.0f;
+			}
+		}
+
+		if (Input.GetMouseButtonDown(0))
+		{
+			int tempInput = InputToNumpadInt();
+
+			_panelPasswordInput.Add(tempInput);
+			_detailedPanelPasswordInput.Add(tempInput);
+			_gameObjectsPanelPasswordInput.Add(tempInput);
+			_loggingPanelPasswordInput.Add(tempInput);
+
+			CheckInputToEnableDebug();
+			CheckInputToEnableDetailedDebug();
+			CheckInputToEnableGameObjectsDebug();
+			CheckInputToEnableLogging();
+		}
+	}
+
 
 	public static void CheckInputToEnableDetailedDebug()
 	{
