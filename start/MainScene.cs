@@ -338,6 +338,8 @@ public static class MainScene
 			}
 			Program.SetField( screen, "_offspringsDiagram", Fill( diagram ) );
 		}
+		ScreenEggDetailsClass eggDetails = Find<ScreenEggDetailsClass>();	// its Hatch Koi button sits in a panel that shows once the egg is ready
+		Program.SetField( eggDetails, "_hatchReadyKoiButton", Fill( Program.Child<RipplingButtonClass>( Program.Child<Transform>( eggDetails.gameObject, "HatchReadyKoiPanel" ).gameObject, "HatchReadyKoiButton" ) ) );
 
 		ScreenZenPondClass zen = Find<ScreenZenPondClass>();
 		Transform panel = Program.Child<Transform>( zen.gameObject, "DecorationButtonPanel" );
