@@ -31,15 +31,15 @@ public class GemTests : PondScene.Kept
 		Eat( 1, 5 );
 		Eat( 2, 3 );
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
-		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
-		Rows( popup )[0].CraftButton.onClick.Invoke();
+		PopupLevelUnlockClass popup = UiTests.Shown<PopupLevelUnlockClass>();
+		UiTests.Tap( Rows( popup )[0].CraftButton );
 		Assert.True( TestGame.RunUntil( () => Rows( popup )[1].Count02.text == "1/1", 60 ) );
-		Rows( popup )[1].CraftButton.onClick.Invoke();
+		UiTests.Tap( Rows( popup )[1].CraftButton );
 		AlertManager.Alerts.Find( a => a.Message.StartsWith( "You are about to Activate the final portal" ) )?.PressButton( "Yes" );	// a mate in the pond leaves
 		InfoPanelClass goTo = null;	// unless the koi is at the symbol, "Expand pond" shows: the player taps it and the koi swims there
 		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending || ( ( goTo = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelExpandPondClass ) ) ) != null && goTo.CurrentTransitionState == InfoPanelClass.TransitionState.Extended ), 600 ) );
-		goTo?.GetComponentInChildren<Button>().onClick.Invoke();
+		if( goTo != null )
+			UiTests.Tap( goTo.GetComponentInChildren<Button>() );
 		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending, 1200 ) );
 	}
 
@@ -54,20 +54,19 @@ public class GemTests : PondScene.Kept
 		Assert.True( gems.CanCraftRow( 0 ) );
 
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
-		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
+		PopupLevelUnlockClass popup = UiTests.Shown<PopupLevelUnlockClass>();
 		List<CraftPanelClass> rows = Rows( popup );
 		Assert.Equal( "5/5", rows[0].Count01.text );
 		Assert.Equal( "3/3", rows[0].Count02.text );
 		Assert.Equal( "0/1", rows[1].Count02.text );
 		Assert.Equal( "Activate", rows[1].CraftButton.name );
 
-		rows[0].CraftButton.onClick.Invoke();
+		UiTests.Tap( rows[0].CraftButton );
 		Assert.True( gems.IsRowCompleted( 0 ) );
 		Assert.Equal( 1, gems.ItemCollectedForRow( 1, true ) );
 		Assert.True( koi.Session.IsActionAlreadyAdded( "CRAFT|0" ) );
 		Assert.True( TestGame.RunUntil( () => rows[1].Count02.text == "1/1", 60 ) );
-		rows[1].CraftButton.onClick.Invoke();
+		UiTests.Tap( rows[1].CraftButton );
 		Assert.True( gems.PortalCrafted );
 
 		// The popup closes and the koi swims to the portal, which opens: the pond grows and the counts start over.
@@ -97,10 +96,9 @@ public class GemTests : PondScene.Kept
 		Assert.False( gems.CanCraftRow( 0 ) );
 
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
-		PopupLevelUnlockClass popup = GameController.Obj.GetPopup<PopupLevelUnlockClass>();
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
-		Rows( popup )[0].CraftButton.onClick.Invoke();
-		Rows( popup )[1].CraftButton.onClick.Invoke();
+		PopupLevelUnlockClass popup = UiTests.Shown<PopupLevelUnlockClass>();
+		UiTests.Tap( Rows( popup )[0].CraftButton );
+		UiTests.Tap( Rows( popup )[1].CraftButton );
 		Assert.Equal( new[] { "Cannot craft gem: You need to catch more prey", "Cannot activate symbol: You need to craft more gems" },
 			AlertManager.Alerts.GetRange( AlertManager.Alerts.Count - 2, 2 ).ConvertAll( a => a.Title + ": " + a.Message ) );
 		AlertManager.Alerts[AlertManager.Alerts.Count - 1].Close();
@@ -110,7 +108,7 @@ public class GemTests : PondScene.Kept
 		gems.AwardBonusGem( 1 );	// a gem found as treasure goes to the row that takes it
 		Assert.Equal( 1, gems.ItemCollectedForRow( 1, true ) );
 		Assert.Equal( gems.ToString(), new GemProgressDataClass( gems.ToString() ).ToString() );
-		popup.StartHide();
+		UiTests.Tap( popup.CloseButton );
 		Assert.True( TestGame.RunUntil( () => !popup.gameObject.activeSelf, 60 ) );
 	}
 }

@@ -11,7 +11,7 @@ public class KoiSlotsTests : System.IDisposable
 {
 	public KoiSlotsTests()
 	{
-		TestGame.Play();
+		ShopTests.PlayPastIntro();
 	}
 
 	// The slots and details are left: the pond shows over the main menu, as the game starts.
@@ -51,7 +51,7 @@ public class KoiSlotsTests : System.IDisposable
 		UiTests.Tap( ( (List<PulsingButtonClass>)Program.Field( details, "ProgressAddPoint" ) )[0] );
 		Assert.Equal( "<color=#FFFFFFFF>" + ( koi[0].AgilityAttribute.Value + 1 ) + "</color> / " + koi[0].AgilityAttribute.Cap, agility.text );
 		Assert.Equal( ( int.Parse( points ) - 1 ).ToString(), Label( details, "AbilityPointsLabel" ) );
-		UiTests.Tap( (Button)Program.Field( details, "AbilityPointsResetButton" ) );
+		UiTests.Tap( details, "AbilityPointsResetButton" );
 		Assert.Equal( shown, agility.text );
 		Assert.Equal( points, Label( details, "AbilityPointsLabel" ) );
 
@@ -61,12 +61,12 @@ public class KoiSlotsTests : System.IDisposable
 		InputField field = (InputField)Program.Field( details, "FishNameTextInput" );
 		UiTests.Tap( field );
 		field.text = "Goldie";
-		UiTests.Tap( (RipplingButtonClass)Program.Field( details, "PlayButton" ) );
+		UiTests.Tap( details, "PlayButton" );
 		Assert.Equal( "Goldie", Label( details, "FishNameLabel" ) );
 		Assert.Equal( "WhiteWhite Kohaku", Label( details, "FishNameSubLabel" ) );
 
 		// Chosen: the koi swims in the pond, and the new name reaches the server with the next communications tick.
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenPondClass, 300 ) );
+		UiTests.Shown<ScreenPondClass>();
 		Assert.Same( koi[0], data.CurrentPondFish );
 		Assert.Same( koi[0], PondClass.Obj.Fish.Genetics );
 		GameClass.Obj.CommunicationsTickHandler();
@@ -89,7 +89,7 @@ public class KoiSlotsTests : System.IDisposable
 
 		// Gifting asks for Facebook first, which cannot sign in here: the gifting screen is entered as the signed-in
 		// player would enter it.
-		details.GiftButtonTriggered();
+		UiTests.Tap( details, "GiftButton" );
 		Assert.Equal( "You need to connect to Facebook to gift koi. Connect now?", Answer( "No" ) );
 		ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
 		gifting.SetContext( spare );
@@ -99,11 +99,11 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.True( TestGame.RunUntil( () => ( item = friends.GetComponentsInChildren<ListItemAddFriendClass>().FirstOrDefault( i => ( (ListItemDataFriendClass)i.Data )?.UserProfile == friend ) ) != null, 300 ) );
 		Assert.Equal( spare.DisplayName, Label( gifting, "_giftNameLabelText" ) );
 
-		UiTests.Tap( (Button)Program.Field( item, "_actionButton" ) );
+		UiTests.Tap( item, "_actionButton" );
 		Assert.Equal( "The koi was successfully delivered", Answer( "Ok" ) );
 		Assert.DoesNotContain( spare, data.FishList );
 		Assert.False( TestGame.Server.Player.Fish.ContainsKey( spare.Fid ) );
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+		UiTests.Shown<ScreenFishSlotsClass>();
 	}
 
 	[Fact]
@@ -112,20 +112,20 @@ public class KoiSlotsTests : System.IDisposable
 		GameDataClass data = GameClass.Obj.GameData;
 		ScreenFishDetailsClass details = Details( Slot( data.GetFish( 1 ) ) );
 		bool last = data.FishList.Count == 1;
-		details.ReleaseButtonTriggered();
+		UiTests.Tap( details, "ReleaseButton" );
 		Assert.Equal( last ? "You cannot release your last koi!" : "You cannot release this Koi, it was a gift!", Answer( "Ok" ) );
-		details.GiftButtonTriggered();
+		UiTests.Tap( details, "GiftButton" );
 		Assert.Equal( last ? "You cannot give away your last koi!" : "You cannot give away this Koi, it was a gift!", Answer( "Ok" ) );
 
 		GeneticsClass hatched = Hatched();
 		details = Details( Slot( hatched ) );
-		details.GiftButtonTriggered();
+		UiTests.Tap( details, "GiftButton" );
 		Assert.Equal( "Only level 10 or lower koi can be gifted!", Answer( "Ok" ) );
-		details.ReleaseButtonTriggered();
+		UiTests.Tap( details, "ReleaseButton" );
 		Assert.Equal( "This koi will be permanently removed. Do you wish to release this koi?", Answer( "Yes" ) );
 		Assert.DoesNotContain( hatched, data.FishList );
 		Assert.NotSame( hatched, data.CurrentPondFish );
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+		UiTests.Shown<ScreenFishSlotsClass>();
 	}
 
 	// A koi hatched from an egg, given to the game as the server's hatch answer gives it and kept by the server, at a
@@ -152,7 +152,7 @@ public class KoiSlotsTests : System.IDisposable
 	// The koi chosen from its details swims in the pond.
 	private static void Choose( GeneticsClass inKoi )
 	{
-		( (RipplingButtonClass)Program.Field( Details( Slot( inKoi ) ), "PlayButton" ) ).onClick.Invoke();
+		UiTests.Tap( Details( Slot( inKoi ) ), "PlayButton" );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish != null && PondClass.Obj.Fish.Genetics == inKoi, 300 ) );
 	}
 
@@ -188,16 +188,12 @@ public class KoiSlotsTests : System.IDisposable
 		return GameClass.Obj.GameData.FriendsProfiles.Single( f => f.PlatformId == "koi-friend" );
 	}
 
-	// The slots screen, then the details of the koi in the given slot, tapped.
+	// The slots screen from the menu's My Koi, then the details of the koi in the given slot, tapped.
 	private static ScreenFishDetailsClass Details( int inSlot )
 	{
-		ScreenNavigator nav = GameController.Obj.screenNavigator;
-		ScreenFishSlotsClass slots = GameController.Obj.GetScreen<ScreenFishSlotsClass>();
-		nav.ResetStackToScreen( typeof( ScreenPondClass ) );
-		nav.Push( typeof( ScreenFishSlotsClass ) );
-		Assert.True( TestGame.RunUntil( () => slots.ListCollection.NumItemsWithData == GameClass.Obj.GameData.FishSlotCount + 1, 300 ) );
-		slots.ListCollection.GetItem( inSlot ).ButtonEvent.Invoke();
-		Assert.True( TestGame.RunUntil( () => !nav.IsInTransition && nav.activeScreen is ScreenFishDetailsClass, 300 ) );
-		return (ScreenFishDetailsClass)nav.activeScreen;
+		ScreenFishSlotsClass slots = UiTests.FromMenu<ScreenFishSlotsClass>( "_myKoiButton" );
+		Assert.True( TestGame.RunUntil( () => slots.ListCollection.NumItemsWithData == GameClass.Obj.GameData.FishSlotCount + 1 && slots.ListCollection.GetItem( inSlot ).alpha == 1f, 300 ) );
+		UiTests.Tap( slots.ListCollection.GetItem( inSlot ).GetComponent<Button>() );
+		return UiTests.Shown<ScreenFishDetailsClass>();
 	}
 }

@@ -5,23 +5,27 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection( "Played game" )]
-public class NewsTests
+public class NewsTests : IDisposable
 {
-	private readonly ScreenNavigator _navigator;
 	private readonly ScreenNewsClass _news;
 
 	public NewsTests()
 	{
-		TestGame.Play();
-		_navigator = GameController.Obj.screenNavigator;
+		ShopTests.PlayPastIntro();
 		_news = GameController.Obj.GetScreen<ScreenNewsClass>();
 		_news.ListCollection.RunTimeReset();
+	}
+
+	// The menu is left: the pond shows over it, as the game starts.
+	public void Dispose()
+	{
+		PondScene.Start();
 	}
 
 	[Fact]
 	public void NewsScreenListsTheServersNewsItems()
 	{
-		_navigator.Push( typeof( ScreenNewsClass ) );
+		Open();
 		Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2 && _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
 		Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
 		Assert.Equal( "2 March 2024", Label( 1, "_newsDateLabel" ) );
@@ -33,23 +37,22 @@ public class NewsTests
 	[Fact]
 	public void NewsThatCannotLoadGoesBackAndListedNewsShowsAgain()
 	{
-		ScreenPanelBaseClass before = _navigator.activeScreen;
 		int port = new Uri( TestGame.Server.RootURL ).Port;
 		TestGame.Server.Stop();
 		try
 		{
-			_navigator.Push( typeof( ScreenNewsClass ) );
+			Open();
 			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Connection failed" ), 300 ) );
 			Assert.Equal( 0, _news.ListCollection.Count );
 			AlertManager.Alerts.Find( a => a.Title == "Connection failed" ).PressButton( "Ok" );
-			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == before, 60 ) );
+			UiTests.Shown<ScreenMainMenuClass>();
 
 			TestGame.Server.Start( port );
-			_navigator.Push( typeof( ScreenNewsClass ) );
+			Open();
 			Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2, 300 ) );
 			Back();
 			TestGame.Server.Stop();
-			_navigator.Push( typeof( ScreenNewsClass ) );
+			Open();
 			Assert.True( TestGame.RunUntil( () => _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
 			Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
 			Assert.DoesNotContain( AlertManager.Alerts, a => a.Title == "Connection failed" );
@@ -67,9 +70,16 @@ public class NewsTests
 		return ( (Text)Program.Field( _news.ListCollection.GetItem( inItem ), inField ) ).text;
 	}
 
+	// The menu's News button.
+	private void Open()
+	{
+		Assert.Same( _news, UiTests.FromMenu<ScreenNewsClass>( "_footerNewsButton" ) );
+	}
+
+	// The news screen's back button, back to the menu.
 	private void Back()
 	{
-		_navigator.Pop( _news );
-		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && !_news.gameObject.activeSelf, 60 ) );
+		UiTests.TapTo<ScreenMainMenuClass>( _news, "_backButton" );
+		Assert.False( _news.gameObject.activeSelf );
 	}
 }

@@ -1,5 +1,5 @@
-// Jobs 9 and 10: the shop takes pearls or essence and gives boosts, koi and decorations; the pearls store opens with its
-// products and every purchase answers unpaid.
+// Jobs 9 and 10: the shop takes pearls and gives boosts and koi (ZenPondTests buy a decoration with essence); the pearls
+// store opens with its products and every purchase answers unpaid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,13 +39,9 @@ public class ShopTests : IDisposable
 	{
 		Pearls( 30 );
 		int boosts = _data.BoostSpeed, serverBoosts = _server.BoostSpeed;
-		ScreenShopBoostsClass boostsShop = GameController.Obj.GetScreen<ScreenShopBoostsClass>();
-		ScreenShopClass shop = Open<ScreenShopClass>();
+		ScreenShopClass shop = Shop();
 		Assert.All( new[] { "_shopEssencesButton", "_shopDecorationsButton" }, b => Assert.True( ( (Component)Program.Field( shop, b ) ).gameObject.activeInHierarchy ) );	// shown, their glows hidden
-		( (RipplingButtonClass)Program.Field( shop, "_shopBoostsButton" ) ).onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == boostsShop && !_nav.IsInTransition, 60 ) );
-		ListItemBaseClass item = Listed( boostsShop, 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
-		Tap( item.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		Asked( SpeedBoost( shop ), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
 		Assert.Equal( 25, _data.PremiumCurrency );
 		Assert.Equal( boosts + 1, _data.BoostSpeed );
 		Assert.StartsWith( "Your boosts can be applied to a Koi from the Koi Details screen.", Alert( "Purchase successful" ).Message );
@@ -61,14 +57,13 @@ public class ShopTests : IDisposable
 		// The koi's boost runs out with none held: "More Boost?" opens the speed boost shop.
 		_data.BoostSpeed = _server.BoostSpeed = 0;
 		PondClass.Obj.Fish.Boost( GeneticsClass.eSpeed, 2f );
-		Panel( typeof( InfoPanelBuySpeedBoostClass ) ).onClick.Invoke();
-		ScreenShopSpeedBoostClass shop = GameController.Obj.GetScreen<ScreenShopSpeedBoostClass>();
-		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == shop && !_nav.IsInTransition, 60 ) );
+		UiTests.Tap( Panel( typeof( InfoPanelBuySpeedBoostClass ) ) );
+		ScreenShopSpeedBoostClass shop = UiTests.Shown<ScreenShopSpeedBoostClass>();
 
 		// Leaving it with boosts held offers one: "Boost Again?" uses it, and the server takes it.
 		_data.BoostSpeed = _server.BoostSpeed = 2;
-		shop.BackButtonTriggeredHandler();
-		Panel( typeof( InfoPanelBoostSpeedAgainClass ) ).onClick.Invoke();
+		UiTests.Tap( shop, "_backButton" );
+		UiTests.Tap( Panel( typeof( InfoPanelBoostSpeedAgainClass ) ) );
 		Assert.Equal( 1, _data.BoostSpeed );
 		Assert.True( PondClass.Obj.Fish.SpeedGlowing );
 		GameClass.Obj.CommunicationsTickHandler();
@@ -85,41 +80,15 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void TooFewPearlsOrEssenceSaySoAndARandomKoiIsBoughtFromItsPattern()
+	public void ARandomKoiIsBoughtFromItsPattern()
 	{
-		// Too few pearls for a boost: the game says how many more are needed, and takes and gives nothing.
-		Pearls( 3 );
-		int boosts = _data.BoostSpeed;
-		ListItemBaseClass boost = Listed( Open<ScreenShopSpeedBoostClass>(), 1 )[0];
-		Tap( boost.GetComponent<RipplingButtonClass>(), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
-		AlertClass more = Alert( "You need more pearls" );
-		Assert.Equal( "You need 2 more pearls. Would you like to get more?", more.Message );
-		more.PressButton( "No" );
-		Assert.Equal( 3, _data.PremiumCurrency );
-		Assert.Equal( boosts, _data.BoostSpeed );
-
-		// Too little essence for a decoration says so; enough is taken and the decoration is the player's.
-		_data.EssenceCurrency = _server.Essence = 3;
-		Assert.False( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
-		Assert.Equal( "You need 2 more essence. Would you like to buy some essence?", Alert( "You need more essence" ).Message );
-		Alert( "You need more essence" ).PressButton( "No" );
-		_data.EssenceCurrency = _server.Essence = 8;
-		int owned = _server.DecorationsOwned.GetValueOrDefault( 1 );
-		Assert.True( GameShopClass.BuyEssenceItem( "DCO", "|1|5|essence", 5, 1 ) );
-		Assert.Equal( 3, _data.EssenceCurrency );
-		Assert.True( TestGame.RunUntil( () => _server.DecorationsOwned.GetValueOrDefault( 1 ) == owned + 1, 300 ) );
-		Assert.Equal( 3, _server.Essence );
-
-		// A random koi: the patterns the player has found list; one chosen, its common koi is bought and delivered.
+		// The patterns the player has found list; one chosen, its common koi is bought and delivered.
 		Pearls( 100 );
 		int koi = _server.Fish.Count;
-		ScreenShopRandomKoiClass randomKoi = GameController.Obj.GetScreen<ScreenShopRandomKoiClass>();
-		RipplingButtonClass common = (RipplingButtonClass)Program.Field( randomKoi, "_commonKoiButton" );
-		ListItemBaseClass pattern = Listed( Open<ScreenShopChooseNormalPatternClass>(), 1 )[0];
+		ListItemBaseClass pattern = Listed( UiTests.TapTo<ScreenShopChooseNormalPatternClass>( Shop(), "_shopRandomKoiButton" ), 1 )[0];
 		string name = FishNamesClass.PatternName( ( (ListItemDataShopItemClass)pattern.Data ).PatternIndex );
-		pattern.GetComponent<RipplingButtonClass>().onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == randomKoi && !_nav.IsInTransition, 60 ) );
-		Tap( common, "You are about to purchase a random common " + name + ".\nThe colour combination given will be random.\nDo you wish to proceed?" ).PressButton( "Yes" );
+		UiTests.Tap( pattern.GetComponent<RipplingButtonClass>() );
+		Asked( (Component)Program.Field( UiTests.Shown<ScreenShopRandomKoiClass>(), "_commonKoiButton" ), "You are about to purchase a random common " + name + ".\nThe colour combination given will be random.\nDo you wish to proceed?" ).PressButton( "Yes" );
 		Assert.Equal( 80, _data.PremiumCurrency );
 		Assert.True( TestGame.RunUntil( () => Alert( "Your new koi will be delivered to your Inbox." ) != null, 300 ) );
 		Alert( "Your new koi will be delivered to your Inbox." ).PressButton( "No" );
@@ -136,7 +105,7 @@ public class ShopTests : IDisposable
 		Assert.Equal( "pearls_100", Program.Field( item, "_productId" ) );
 		Assert.Equal( "$0.01", ( (UnityEngine.UI.Text)Program.Field( item, "_localPrice" ) ).text );
 		Assert.Equal( "100 pearls", ( (UnityEngine.UI.Text)Program.Field( item, "_textName" ) ).text );
-		Assert.Equal( "In-App Purchases", Tap( item.GetComponent<RipplingButtonClass>(), "In App Purchase not available (2)" ).Title );
+		Assert.Equal( "In-App Purchases", Asked( item, "In App Purchase not available (2)" ).Title );
 		Assert.False( AlertManager.IsWaitingForServer );
 		Engine.Frames( 30 );
 		Assert.Equal( pearls, _data.PremiumCurrency );
@@ -145,14 +114,19 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void TooFewPearlsOpenTheStoreWhichRefusesWithoutInternetOrAVerifiedReceipt()
+	public void TooFewPearlsSaySoAndOpenTheStoreWhichRefusesWithoutInternetOrAVerifiedReceipt()
 	{
-		// The player with too few pearls asks for more: the pearls popup opens with the store's products.
-		Pearls( 0 );
+		// Too few pearls for a boost: the game says how many more are needed and takes and gives nothing; the player asks
+		// for more, and the pearls popup opens with the store's products.
+		Pearls( 3 );
+		int boosts = _data.BoostSpeed;
 		PopupGetPearlsClass popup = GameController.Obj.GetPopup<PopupGetPearlsClass>();
 		ListControlGetPearlsClass list = (ListControlGetPearlsClass)Program.Field( popup, "_listControl" );
-		GameShopClass.NotEnoughPearlsAskBuyPearls( 5 );
-		Alert( "You need 5 more pearls." ).PressButton( "Yes" );
+		Asked( SpeedBoost( Shop() ), "Buy 1 Speed Boost?" ).PressButton( "Yes" );
+		Assert.Equal( "You need 2 more pearls. Would you like to get more?", Alert( "You need more pearls" ).Message );
+		Alert( "You need more pearls" ).PressButton( "Yes" );
+		Assert.Equal( 3, _data.PremiumCurrency );
+		Assert.Equal( boosts, _data.BoostSpeed );
 		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled && list.Count == 2, 120 ) );
 		Engine.Frames( 10 );
 
@@ -163,7 +137,7 @@ public class ShopTests : IDisposable
 		try
 		{
 			Assert.True( TestGame.RunUntil( () => !GameClass.Obj.InternetReachable, 60 ) );
-			Assert.Equal( "In App Purchase not available", Tap( item.GetComponent<RipplingButtonClass>(), "Please connect to the Internet for In App Purchase." ).Title );
+			Assert.Equal( "In App Purchase not available", Asked( item, "Please connect to the Internet for In App Purchase." ).Title );
 		}
 		finally
 		{
@@ -175,15 +149,15 @@ public class ShopTests : IDisposable
 		UnityEngine.Purchasing.StoreController.DeliverPurchase( "pearls_100", "{}" );
 		Assert.NotNull( Alert( "Transaction Failed" ) );
 		Engine.Frames( 30 );
-		Assert.Equal( 0, _data.PremiumCurrency );
-		Assert.Equal( 0, _server.Pearls );
+		Assert.Equal( 3, _data.PremiumCurrency );
+		Assert.Equal( 3, _server.Pearls );
 		Assert.Empty( Engine.Exceptions );
 	}
 
 	// The pearls store, opened from the shop: its list items once they show.
 	internal static ListItemPearlsClass[] OpenPearlsStore()
 	{
-		ListCollectionBaseClass list = Open<ScreenShopGetPearlsClass>().ListCollection;
+		ListCollectionBaseClass list = UiTests.TapTo<ScreenShopGetPearlsClass>( Shop(), "_shopPearlsButton" ).ListCollection;
 		Assert.True( TestGame.RunUntil( () => list.Count == 2, 120 ) );
 		Engine.Frames( 10 );
 		return list.GetComponentsInChildren<ListItemPearlsClass>();
@@ -206,13 +180,16 @@ public class ShopTests : IDisposable
 		_server.Pearls = inCount;
 	}
 
-	private static T Open<T>() where T : ScreenPanelBaseClass
+	// The shop, from the menu.
+	private static ScreenShopClass Shop()
 	{
-		ScreenNavigator nav = GameController.Obj.screenNavigator;
-		T screen = GameController.Obj.GetScreen<T>();
-		nav.Push( typeof( T ) );
-		Assert.True( TestGame.RunUntil( () => nav.activeScreen == screen && !nav.IsInTransition, 60 ) );
-		return screen;
+		return UiTests.FromMenu<ScreenShopClass>( "_shopButton" );
+	}
+
+	// The shop's boosts, listed: the speed boost's item.
+	private static ListItemBaseClass SpeedBoost( ScreenShopClass inShop )
+	{
+		return Listed( UiTests.TapTo<ScreenShopBoostsClass>( inShop, "_shopBoostsButton" ), 2 ).First( i => ( (ListItemDataShopItemClass)i.Data ).Id == "BS1" );
 	}
 
 	private static ListItemBaseClass[] Listed( ScreenPanelListClass inScreen, int inCount )
@@ -222,10 +199,10 @@ public class ShopTests : IDisposable
 		return Enumerable.Range( 0, inCount ).Select( i => inScreen.ListCollection.GetItem( i ) ).ToArray();
 	}
 
-	// A tap on a rippling button: its ripple runs, then its action, which shows the alert of this message.
-	private static AlertClass Tap( RipplingButtonClass inButton, string inAlertMessage )
+	// A tap on a button (a rippling one acts when its ripple ends) that shows the alert of this message.
+	private static AlertClass Asked( Component inButton, string inAlertMessage )
 	{
-		inButton.onClick.Invoke();
+		UiTests.Tap( inButton.GetComponent<UnityEngine.UI.Button>() );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Message == inAlertMessage ), 30 ) );
 		return AlertManager.Alerts.Last( a => a.Message == inAlertMessage );
 	}

@@ -9,12 +9,19 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection( "Played game" )]
-public class SupportTests
+public class SupportTests : IDisposable
 {
+	// The help screen and popups are left: the pond shows over the menu, as the game starts.
+	public void Dispose()
+	{
+		PondScene.Start();
+	}
+
 	[Fact]
 	public void ASupportMessageReachesTheServerAndTheHistoryLists()
 	{
-		TestGame.Play();
+		ShopTests.PlayPastIntro();
+		ScreenHelpClass help = UiTests.FromMenu<ScreenHelpClass>( "_footerHelpButton" );
 		PopupSupportClass support = GameController.Obj.GetPopup<PopupSupportClass>();
 		Text log = (Text)Program.Field( support, "_log" );
 		Button send = (Button)Program.Field( support, "_sendButton" );
@@ -26,7 +33,7 @@ public class SupportTests
 		server.SupportEmail = Base64.encode( "koi@example.com", true );
 		server.SupportMessages.Add( new JsonObject { ["admin"] = 1, ["text"] = Base64.encode( "Feed it worms.", true ), ["created"] = GameServer.GameServerPlayer.Now - 9000 } );
 		email.text = string.Empty;
-		support.Show();
+		UiTests.TapTo<PopupSupportClass>( help, "_supportButton" );
 		Assert.True( TestGame.RunUntil( () => log.text.Contains( "Feed it worms." ), 100 ) );
 		Assert.Contains( "Support (" + lib.utils.Common.DelayToString( 9000 ) + "):</size></color>\nFeed it worms.\n\n", log.text );
 		Assert.Equal( "koi@example.com", email.text );
@@ -35,9 +42,9 @@ public class SupportTests
 		// An empty message is not sent; a message is, and shows at once.
 		int count = server.SupportMessages.Count;
 		input.text = string.Empty;
-		send.onClick.Invoke();
+		UiTests.Tap( send );
 		input.text = "My koi will not eat.";
-		send.onClick.Invoke();
+		UiTests.Tap( send );
 		Assert.Equal( string.Empty, input.text );
 		Assert.EndsWith( "You (Recently):</size></color>\nMy koi will not eat.\n\n", log.text );
 		Assert.True( TestGame.RunUntil( () => server.SupportMessages.Count > count, 100 ) );
@@ -45,14 +52,14 @@ public class SupportTests
 		Assert.Equal( "My koi will not eat.", Base64.decode( (string)server.SupportMessages[count]["text"], true ) );
 
 		// Shown again, the history lists the messages, oldest first.
-		support.StartHide();
-		Engine.Frames( 20 );
+		UiTests.Tap( support.CloseButton );
+		UiTests.Shown<ScreenHelpClass>();
 		log.text = string.Empty;
-		support.Show();
+		UiTests.TapTo<PopupSupportClass>( help, "_supportButton" );
 		Assert.True( TestGame.RunUntil( () => log.text.Contains( "My koi will not eat." ), 100 ) );
 		Assert.True( log.text.IndexOf( "Feed it worms." ) < log.text.IndexOf( "My koi will not eat." ) );
-		support.StartHide();
-		Engine.Frames( 20 );
+		UiTests.Tap( support.CloseButton );
+		UiTests.Shown<ScreenHelpClass>();
 	}
 
 	[Fact]
@@ -67,8 +74,8 @@ public class SupportTests
 		GameClass.Obj.GetGamesFromLoggedInSocialIDs();
 		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled, 100 ) );
 		Assert.Equal( "No games found", title.text );
-		popup.StartHide();
-		Engine.Frames( 20 );
+		UiTests.Tap( popup.CloseButton );
+		Assert.True( TestGame.RunUntil( () => !popup.isActiveAndEnabled, 60 ) );
 
 		// A game played in the last five minutes is not offered; an older one is.
 		PopupRestoreGameClass.UpdateDataList( "1^5^7^60" );
@@ -87,7 +94,7 @@ public class SupportTests
 		bool started = false;
 		EventHandler restarted = ( o, e ) => started = true;
 		GameClass.Obj.StartGameEvent += restarted;
-		( (RipplingButtonClass)Program.Field( item, "_listItemButton" ) ).onClick.Invoke();
+		UiTests.Tap( item, "_listItemButton" );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Title == "Restore this game?" ), 100 ) );
 		AlertManager.Alerts.Last( a => a.Title == "Restore this game?" ).PressButton( "Yes" );
 		Assert.Contains( AlertManager.Alerts, a => a.Message == "Restoring Game..." );

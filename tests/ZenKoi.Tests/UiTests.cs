@@ -14,7 +14,6 @@ public class UiTests : IDisposable
 	private readonly ScreenNavigator _nav;
 	private readonly ScreenSettingsClass _settings;
 	private readonly ScreenCreditsClass _credits;
-	private readonly RipplingButtonClass _creditsBack;
 	private readonly PopupBaseClass _popup;
 	private readonly AlertClass[] _alerts = AlertManager.Alerts.ToArray();
 
@@ -26,7 +25,6 @@ public class UiTests : IDisposable
 		_nav = GameController.Obj.screenNavigator;
 		_settings = _nav.GetScreen<ScreenSettingsClass>();
 		_credits = _nav.GetScreen<ScreenCreditsClass>();
-		_creditsBack = (RipplingButtonClass)Program.Field( _credits, "_backButton" );
 		_popup = _nav.GetPopup<PopupVideoAdWatchedClass>();
 	}
 
@@ -74,9 +72,7 @@ public class UiTests : IDisposable
 		try
 		{
 			PondScene.Start();	// the pond as a player enters it (its header shows)
-			Assert.Same( pond, _nav.activeScreen );
-			( (RipplingButtonClass)Program.Field( pond, "_backButton" ) ).onClick.Invoke();
-			Assert.True( TestGame.RunUntil( () => _nav.activeScreen == menu && !_nav.IsInTransition, 60 ) );
+			Assert.Same( menu, TapTo<ScreenMainMenuClass>( pond, "_backButton" ) );
 			Assert.False( ( (Component)Program.Field( menu, "_zenPondGlow" ) ).gameObject.activeSelf );
 			Assert.True( ( (Component)Program.Field( menu, "_zenPondButton" ) ).gameObject.activeInHierarchy );
 			foreach( ScreenPanelBaseClass screen in GameController.Obj.GetComponentsInChildren<ScreenPanelBaseClass>( true ) )
@@ -92,6 +88,7 @@ public class UiTests : IDisposable
 				Engine.Frames( 40 );
 				Assert.True( TestGame.RunUntil( () => !awakening.activeSelf, 150 ) );
 				Assert.Same( screen, _nav.activeScreen );
+				Assert.True( screen.gameObject.activeInHierarchy, screen.GetType().Name + " is not shown" );
 				if( screen is ScreenEggsClass eggs )
 					Assert.Same( egg, eggs.ListCollection.GetItem( 0 ).GetComponentInChildren<EggClass>().Data );
 				_nav.Pop( screen );
@@ -106,8 +103,7 @@ public class UiTests : IDisposable
 			data.DeleteEgg( egg.Egid );
 			Program.SetField( data, "_lastAskPlayerRateUsTime", asked );
 		}
-		( (RipplingButtonClass)Program.Field( menu, "_toPondButton" ) ).onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == pond && !_nav.IsInTransition, 60 ) );
+		Assert.Same( pond, TapTo<ScreenPondClass>( menu, "_toPondButton" ) );
 		Assert.True( _nav.CheckPreviousScreenType( typeof( ScreenMainMenuClass ) ) );
 	}
 
@@ -130,8 +126,7 @@ public class UiTests : IDisposable
 		Assert.True( _input.enabled );
 
 		// The back button's ripple ends in a pop: the settings slide back in and the credits go.
-		_creditsBack.onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => !_nav.IsInTransition && _nav.activeScreen == _settings, 40 ) );
+		Assert.Same( _settings, TapTo<ScreenSettingsClass>( _credits, "_backButton" ) );
 		Assert.False( _credits.gameObject.activeSelf );
 		Assert.Equal( 0f, _settings.Position );
 
@@ -199,12 +194,12 @@ public class UiTests : IDisposable
 			Assert.True( info.GetComponent<Button>().interactable );
 
 			// The info button extends them all; the feedback panel tapped asks for feedback in an alert, which answers.
-			info.GetComponent<Button>().onClick.Invoke();
+			Tap( info.GetComponent<Button>() );
 			Assert.True( TestGame.RunUntil( () => !InfoPanelClass.IsProcessing, 120 ) );
 			Assert.Equal( InfoPanelClass.TransitionState.Extended, feedback.CurrentTransitionState );
-			feedback.GetComponent<Button>().onClick.Invoke();
+			Tap( feedback.GetComponent<Button>() );
+			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count > 0 && AlertManager.Alerts[AlertManager.Alerts.Count - 1].Buttons.Length == 3, 60 ) );
 			AlertClass alert = AlertManager.Alerts[AlertManager.Alerts.Count - 1];
-			Assert.Equal( 3, alert.Buttons.Length );
 			alert.PressButton( "Cancel" );
 			Assert.DoesNotContain( alert, AlertManager.Alerts );
 			Assert.True( TestGame.RunUntil( () => !feedback, 60 ) );
@@ -223,18 +218,23 @@ public class UiTests : IDisposable
 	[Fact]
 	public void WithoutInternetTheScreensSayTheConnectionFailedAndTheAlertAnswers()
 	{
+		GeneticsClass koi = GameClass.Obj.GameData.CurrentPondFish;
+		ScreenEggDetailsClass details = _nav.GetScreen<ScreenEggDetailsClass>();
+		details.SetContext( new EggDataClass( 1, koi, koi, GameClass.Obj.ServerTimeNow ) );	// an egg's details, as the eggs list opens them
+		_nav.Push( typeof( ScreenEggDetailsClass ) );
+		Shown<ScreenEggDetailsClass>();
 		NetworkReachability reachability = Application.internetReachability;
 		Application.internetReachability = NetworkReachability.NotReachable;
 		try
 		{
-			_nav.GetScreen<ScreenEggDetailsClass>().BuyHatchNowButtonTriggered();
+			Tap( details, "_buyHatchNowButton" );
+			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Connection failed" ), 60 ) );
 		}
 		finally
 		{
 			Application.internetReachability = reachability;
 		}
 		AlertClass alert = AlertManager.Alerts[AlertManager.Alerts.Count - 1];
-		Assert.Equal( "Connection failed", alert.Title );
 		Assert.Contains( "check your internet connection", alert.Message );
 		alert.PressButton( 0 );
 		Assert.DoesNotContain( alert, AlertManager.Alerts );
@@ -291,6 +291,35 @@ public class UiTests : IDisposable
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerDownHandler );
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerUpHandler );
 		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerClickHandler );
+	}
+
+	// A tap on the control that inOwner's field names.
+	internal static void Tap( Component inOwner, string inField )
+	{
+		Tap( (Component)Program.Field( inOwner, inField ) );
+	}
+
+	// The screen or popup of type T once it shows, its transition done.
+	internal static T Shown<T>() where T : ScreenPanelBaseClass
+	{
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		Assert.True( TestGame.RunUntil( () => nav.activeScreen is T && !nav.IsInTransition, 300 ), typeof( T ).Name + " does not show" );
+		return (T)nav.activeScreen;
+	}
+
+	// A tap on the button that inOwner's field names, which leads to the screen or popup of type T: that once it shows.
+	internal static T TapTo<T>( Component inOwner, string inField ) where T : ScreenPanelBaseClass
+	{
+		Tap( inOwner, inField );
+		return Shown<T>();
+	}
+
+	// The pond as the game starts it, over the menu: its back button leads to the menu, where the button that the menu's
+	// field names leads to the screen of type T.
+	internal static T FromMenu<T>( string inField ) where T : ScreenPanelBaseClass
+	{
+		PondScene.Start();
+		return TapTo<T>( TapTo<ScreenMainMenuClass>( GameController.Obj.GetScreen<ScreenPondClass>(), "_backButton" ), inField );
 	}
 
 	// Takes out of the event fields of inType (static, or inOwner's) the handlers of inTarget and of its class's lambdas.
