@@ -110,7 +110,7 @@ public class EggTests : PondScene.Kept
 		ScreenNavigator nav = GameController.Obj.screenNavigator;
 		nav.ResetStackToScreen( typeof( ScreenMainMenuClass ) );
 		Assert.True( TestGame.RunUntil( () => !nav.IsInTransition, 60 ) );
-		TestGame.Tap( (Component)Program.Field( nav.GetScreen<ScreenMainMenuClass>(), "_eggsButton" ) );
+		UiTests.Tap( (Component)Program.Field( nav.GetScreen<ScreenMainMenuClass>(), "_eggsButton" ) );
 		ScreenEggsClass list = nav.GetScreen<ScreenEggsClass>();
 		Assert.True( TestGame.RunUntil( () => nav.activeScreen == list && list.ListCollection.NumItemsWithData == GameClass.MAX_EGG_SLOTS, 200 ) );
 		Engine.Frame();
@@ -127,7 +127,7 @@ public class EggTests : PondScene.Kept
 	private static ScreenEggDetailsClass Details( ListCollectionBaseClass inList, int inIndex )
 	{
 		ScreenNavigator nav = GameController.Obj.screenNavigator;
-		TestGame.Tap( inList.GetItem( inIndex ) );
+		UiTests.Tap( inList.GetItem( inIndex ) );
 		Assert.True( TestGame.RunUntil( () => nav.activeScreen is ScreenEggDetailsClass && !nav.IsInTransition, 60 ) );
 		return (ScreenEggDetailsClass)nav.activeScreen;
 	}
@@ -165,7 +165,7 @@ public class EggTests : PondScene.Kept
 		GameDataClass data = GameClass.Obj.GameData;
 		data.EggList.Clear();
 		EggDataClass ready = Held( 51, koi, mate, GameClass.Obj.ServerTimeNow - 5401 );
-		TestGame.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_hatchReadyKoiButton" ) );
+		UiTests.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_hatchReadyKoiButton" ) );
 		Assert.True( TestGame.RunUntil( () => !data.EggList.Contains( ready ), 30 ) );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && PondClass.Obj.Egg.Mode == EggClass.EggMode.HATCH_TO_FISH, 60 ) );
 
@@ -194,7 +194,7 @@ public class EggTests : PondScene.Kept
 		PondScene.Enter( koi );
 		GameClass.Obj.GameData.EggList.Clear();
 		EggDataClass egg = Held( 52, koi, koi, GameClass.Obj.ServerTimeNow );
-		TestGame.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_releaseEggButton" ) );
+		UiTests.Tap( (Component)Program.Field( Details( EggsList(), 0 ), "_releaseEggButton" ) );
 		Func<AlertClass> release = () => AlertManager.Alerts.Find( a => a.Message.StartsWith( "This egg will be permanently removed" ) );
 		Assert.True( TestGame.RunUntil( () => release() != null, 30 ) );
 		release().PressButton( "Yes" );
@@ -271,7 +271,7 @@ public class EggTests : PondScene.Kept
 		details.SetContext( inEgg );
 		GameController.Obj.screenNavigator.Push( typeof( ScreenEggDetailsClass ) );
 		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
-		TestGame.Tap( (Component)Program.Field( details, inButton ) );
+		UiTests.Tap( (Component)Program.Field( details, inButton ) );
 	}
 
 	[Fact]

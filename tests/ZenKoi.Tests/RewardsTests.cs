@@ -79,13 +79,13 @@ public class RewardsTests : IDisposable
 		// player and claims them on its next tick.
 		ListItemPearlsClass video = ShopTests.OpenPearlsStore().First( i => (bool)Program.Field( i, "_isRewardVideoItem" ) );
 		int pearls = _data.PremiumCurrency;
-		TestGame.Tap( video.GetComponent<RipplingButtonClass>() );
+		UiTests.Tap( video.GetComponent<RipplingButtonClass>() );
 		PopupVideoAdWatchedClass thanks = GameController.Obj.GetPopup<PopupVideoAdWatchedClass>();
 		Assert.True( TestGame.RunUntil( () => thanks.isActiveAndEnabled && !GameController.Obj.screenNavigator.IsInTransition, 60 ) );
 		Assert.Equal( "Thank you for watching a video.\nYou have earned 2 pearls.", Text( thanks, "_title" ) );
 		Assert.Equal( pearls + 2, _data.PremiumCurrency );
 		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
-		TestGame.Tap( (Component)Program.Field( thanks, "_noButton" ) );	// no other video later
+		UiTests.Tap( (Component)Program.Field( thanks, "_noButton" ) );	// no other video later
 		GameClass.Obj.CommunicationsTickHandler();	// the game's next tick, as its timer sends it
 		Assert.True( TestGame.RunUntil( () => !thanks.isActiveAndEnabled && server.RewardedAdViews == views + 1, 600 ) );
 		Assert.Equal( serverPearls + 2, server.Pearls );
