@@ -1,16 +1,19 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): the one result kind this stand-in gives (cancelled or failed).
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): the answer to a call, as its raw JSON and its top-level entries.
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
 
 namespace Facebook.Unity
 {
 	internal class FacebookResult : ILoginResult, IGraphResult, IAppRequestResult
 	{
-		public FacebookResult(string inError, bool inCancelled)
+		public FacebookResult(string inError, bool inCancelled, JsonObject inAnswer = null)
 		{
 			Error = inError;
 			Cancelled = inCancelled;
-			RawResult = inCancelled ? "{\"cancelled\":true}" : string.Empty;
-			ResultDictionary = inCancelled ? new Dictionary<string, object> { { "cancelled", true } } : new Dictionary<string, object> { { "error", inError } };
+			JsonObject answer = inAnswer ?? (inCancelled ? new JsonObject { ["cancelled"] = true } : new JsonObject { ["error"] = inError });
+			RawResult = inError == null ? answer.ToJsonString() : string.Empty;
+			ResultDictionary = answer.ToDictionary(p => p.Key, p => (object)p.Value);
 		}
 
 		public string Error { get; }

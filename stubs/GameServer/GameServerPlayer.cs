@@ -30,6 +30,8 @@ namespace GameServer
 		public bool IsNew;
 		public int Created, Flags, DragonPoints, Pearls, Essence, Awakens, Ascends, RewardedAdViews, FishSlots, CurrentFishId, BoostAgility, BoostSpeed, ZenPondVersion;
 		public string Uid, FacebookUid, Achievements, ZenPondData, SupportEmail;
+		public string GooglePlayUid;
+		public int LastLogin;	// when the game last started with the player's data
 		public SortedDictionary<int, string> Fish;
 		public SortedDictionary<int, JsonObject> Eggs;
 		public Dictionary<int, string> FishNames;
@@ -62,6 +64,7 @@ namespace GameServer
 			Pearls = 20;
 			FishSlots = 3;
 			FacebookUid = Achievements = ZenPondData = SupportEmail = string.Empty;
+			GooglePlayUid = string.Empty;
 			Fish = new SortedDictionary<int, string>();
 			Eggs = new SortedDictionary<int, JsonObject>();
 			_partners = new Dictionary<int, string>();
@@ -82,6 +85,7 @@ namespace GameServer
 		{
 			inReply[0] = GameServerStandIn.Pair("result", IsNew && inMayBeNew ? "ok_newUser" : "ok");
 			IsNew = false;
+			LastLogin = Now;
 			string login = Login();
 			Add(inReply, "t", Now, "flags", Flags, "dp", DragonPoints, "pc", Pearls, "ec", Essence, "aw", Awakens, "asc", Ascends,
 				"travc", RewardedAdViews, "fishSlots", FishSlots, "currentFishID", CurrentFishId, "created", Created,
@@ -92,7 +96,7 @@ namespace GameServer
 			inReply.Add(GameServerStandIn.Pair("dragons", "[]"));
 			inReply.Add(GameServerStandIn.Pair("inboxData", string.Join("|", Inbox)));
 			inReply.Add(GameServerStandIn.Pair("FacebookUid", FacebookUid));
-			inReply.Add(GameServerStandIn.Pair("GooglePlayUid", string.Empty));
+			inReply.Add(GameServerStandIn.Pair("GooglePlayUid", GooglePlayUid));
 			inReply.Add(GameServerStandIn.Pair("friendsProfiles", new JsonArray(Friends.Select(p => (JsonNode)new JsonObject { ["PlatformId"] = p.Key, ["Uid"] = p.Value }).ToArray()).ToJsonString()));
 			inReply.Add(GameServerStandIn.Pair("achievements", Achievements));
 			inReply.Add(GameServerStandIn.Pair("login", login));
@@ -191,6 +195,7 @@ namespace GameServer
 			{
 			case "SET_USER_FLAGS": Flags = int.Parse(parts[1]); break;
 			case "SET_FACEBOOK_ID": FacebookUid = parts[1]; break;
+			case "SET_GPG_ID": GooglePlayUid = parts[1]; break;
 			case "CHANGE_NAME": FishNames[int.Parse(parts[1])] = parts[2]; break;
 			case "CLAIM_ESSENCE": Essence += int.Parse(parts[1]); Awakens -= Awakens > 0 ? 1 : 0; break;	// the dragon's awakening that gathered them took an orb
 			case "CLAIM_FIRST_DECORATION": Own((int)_itemData["FirstFreeDecorationId"]); break;
@@ -468,6 +473,13 @@ namespace GameServer
 					Friends.Remove(fbid);
 				}
 			}
+		}
+
+		// The games linked to the social ids kept for the player (its own, once it sent one): "uid^dragon points^pearls^seconds
+		// since the game last started with it", joined by "~".
+		public string GamesMatchingSocialIds()
+		{
+			return FacebookUid == string.Empty && GooglePlayUid == string.Empty ? string.Empty : Uid + "^" + DragonPoints + "^" + Pearls + "^" + (Now - LastLogin);
 		}
 
 		public string FriendsJson()

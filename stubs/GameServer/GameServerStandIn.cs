@@ -33,7 +33,7 @@ namespace GameServer
 				{ "CommunicationsTick", (f, r) => _player.ApplySessions(Field(f, "var4"), r) },
 				{ "ProcessInAppPurchase", RefusePurchase },
 				{ "SendGiftRequest", (f, r) => r[0] = Pair("result", _player.GiveFishToFriend(Field(f, "var4"), Field(f, "var5")) ? "ok" : "ok_fail_friendNotFound") },
-				{ "GetGamesMatchingSocialIDs", (f, r) => r.Add(Pair("list", string.Empty)) },
+				{ "GetGamesMatchingSocialIDs", (f, r) => r.Add(Pair("list", _player.GamesMatchingSocialIds())) },
 				{ "UpdateServerFriendsData", (f, r) => _player.UpdateFriends(Field(f, "var6"), Field(f, "var4"), Field(f, "var5"), r) },
 				{ "GetServerFriendsData", (f, r) => r.Add(Pair("friends", _player.FriendsJson())) },
 				{ "GetFriendsPond", (f, r) => _player.AddFriendsPond(Field(f, "var4"), r) },

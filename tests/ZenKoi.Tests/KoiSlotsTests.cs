@@ -1,5 +1,6 @@
 // Job 5: the koi slots list the player's koi; a koi's details show its stats and pattern name; a koi is renamed, chosen
 // for the pond, released, or gifted to a friend through the game server stand-in.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -63,8 +64,11 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.Equal( "Goldie", Base64.decode( name, true ) );
 	}
 
+	// Gifting asks for Facebook first, whose Yes signs in. The gifting screen lists the player's friends, then rows that
+	// open the add-friends popup: a Facebook friend added there is listed, and the koi gifted to it goes from the slots
+	// and from the server.
 	[Fact]
-	public void AKoiIsGiftedToAFriendThroughTheServer()
+	public void AKoiIsGiftedToAFacebookFriendAddedFromTheGiftingScreen()
 	{
 		GameDataClass data = GameClass.Obj.GameData;
 		if( PondClass.Obj.Fish == null )	// the first koi's intro breeding holds the pond's communications: another koi swims
@@ -72,26 +76,44 @@ public class KoiSlotsTests : System.IDisposable
 			Choose( Hatched() );
 		}
 		GeneticsClass spare = data.FishList.FirstOrDefault( f => f.Fid != 1 && f.Level <= 10 && TestGame.Server.Player.Fish.ContainsKey( f.Fid ) ) ?? BoughtKoi();
-		UserProfileClass friend = data.FriendsProfiles.FirstOrDefault( f => TestGame.Server.Player.Friends.ContainsKey( f.PlatformId ) ) ?? NewFriend();
 		ScreenFishDetailsClass details = Details( Slot( spare ) );
+		RipplingButtonClass gift = (RipplingButtonClass)Program.Field( details, "GiftButton" );
+		try
+		{
+			TestGame.Tap( gift );
+			Assert.Equal( "You need to connect to Facebook to gift koi. Connect now?", Answer( "Yes" ) );
+			Assert.True( FacebookClass.Obj.Connected );
+			Engine.Frames( 15 );
+			TestGame.Tap( gift );
+			ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
+			ListCollectionBaseClass friends = (ListCollectionBaseClass)Program.Field( gifting, "_listCollection" );
+			Func<Func<ListItemDataFriendClass, bool>, ListItemAddFriendClass> row = inWhich => friends.GetComponentsInChildren<ListItemAddFriendClass>().FirstOrDefault( i => i.Data != null && inWhich( (ListItemDataFriendClass)i.Data ) );
+			Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && row( d => d.UserProfile == null ) != null, 300 ) );
+			Assert.Equal( spare.DisplayName, Label( gifting, "_giftNameLabelText" ) );
+			TestGame.Tap( (Button)Program.Field( row( d => d.UserProfile == null ), "_actionButton" ) );
 
-		// Gifting asks for Facebook first, which cannot sign in here: the gifting screen is entered as the signed-in
-		// player would enter it.
-		details.GiftButtonTriggered();
-		Assert.Equal( "You need to connect to Facebook to gift koi. Connect now?", Answer( "No" ) );
-		ScreenGiftingKoiClass gifting = GameController.Obj.GetScreen<ScreenGiftingKoiClass>();
-		gifting.SetContext( spare );
-		GameController.Obj.screenNavigator.PushScreen( gifting );
-		ListCollectionBaseClass friends = (ListCollectionBaseClass)Program.Field( gifting, "_listCollection" );
-		ListItemAddFriendClass item = null;
-		Assert.True( TestGame.RunUntil( () => ( item = friends.GetComponentsInChildren<ListItemAddFriendClass>().FirstOrDefault( i => ( (ListItemDataFriendClass)i.Data )?.UserProfile == friend ) ) != null, 300 ) );
-		Assert.Equal( spare.DisplayName, Label( gifting, "_giftNameLabelText" ) );
+			PopupAddFriendsClass popup = GameController.Obj.GetPopup<PopupAddFriendsClass>();
+			ListItemAddFriendClass facebookFriend = null;
+			Assert.True( TestGame.RunUntil( () => ( facebookFriend = ( (ListCollectionBaseClass)Program.Field( popup, "_listCollection" ) ).GetComponentsInChildren<ListItemAddFriendClass>()
+				.FirstOrDefault( i => i.Data != null && ( (ListItemDataFriendClass)i.Data ).Id != ListCollectionFriendsClass.INVITE_FRIENDS_ID ) ) != null
+				&& !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen == popup, 300 ) );
+			ListItemDataFriendClass added = (ListItemDataFriendClass)facebookFriend.Data;
+			TestGame.Tap( (Button)Program.Field( facebookFriend, "_actionButton" ) );
+			Assert.Equal( "You have added\n" + added.Name, Answer( "Ok" ) );
+			Assert.True( TestGame.RunUntil( () => row( d => d.UserProfile?.PlatformId == added.Id ) != null && AlertManager.Alerts.Count == 0 && !GameController.Obj.screenNavigator.IsInTransition, 300 ) );
+			Assert.Equal( added.Name, Label( row( d => d.UserProfile?.PlatformId == added.Id ), "_friendNameLabel" ) );
 
-		item.ActionButtonHandler();
-		Assert.Equal( "The koi was successfully delivered", Answer( "Ok" ) );
-		Assert.DoesNotContain( spare, data.FishList );
-		Assert.False( TestGame.Server.Player.Fish.ContainsKey( spare.Fid ) );
-		Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+			TestGame.Tap( (Button)Program.Field( row( d => d.UserProfile?.PlatformId == added.Id ), "_actionButton" ) );
+			Assert.Equal( "The koi was successfully delivered", Answer( "Ok" ) );
+			Assert.DoesNotContain( spare, data.FishList );
+			Assert.False( TestGame.Server.Player.Fish.ContainsKey( spare.Fid ) );
+			Assert.Contains( added.Id, TestGame.Server.Player.Friends.Keys );
+			Assert.True( TestGame.RunUntil( () => !GameController.Obj.screenNavigator.IsInTransition && GameController.Obj.screenNavigator.activeScreen is ScreenFishSlotsClass, 300 ) );
+		}
+		finally
+		{
+			SocialTests.SignOut();
+		}
 	}
 
 	[Fact]
@@ -166,14 +188,6 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.NotNull( GameShopClass.BuyItem( "NKO", "|0", GameClass.Obj.ItemData["items"].Children.First( i => i["id"].Value == "NKO" )["price"].AsInt, -1, ServerInterfaceClass.DeliveryType.Guaranteed ) );
 		Assert.True( TestGame.RunUntil( () => data.FishList.Count > before.Count, 300 ) );
 		return data.FishList.Except( before ).Single();
-	}
-
-	// A friend added as the add-friends popup adds one: the server pairs the social id with a player.
-	private static UserProfileClass NewFriend()
-	{
-		GameFriendsClass.AddFriend( "koi-friend" );
-		Assert.StartsWith( "You have added", Answer( "Ok" ) );
-		return GameClass.Obj.GameData.FriendsProfiles.Single( f => f.PlatformId == "koi-friend" );
 	}
 
 	// The slots screen, then the details of the koi in the given slot, tapped.

@@ -59,6 +59,16 @@ public static class PondScene
 		Engine.Frame();
 	}
 
+	// The player's koi swims in the pond, past the first koi's intro (which holds the game's communications ticks).
+	public static void KoiSwims()
+	{
+		if( PondClass.Obj.Fish == null )
+		{
+			GameClass.Obj.GameData.CurrentPondFish.GainXp( 1 );
+			Start();
+		}
+	}
+
 	// A koi as the server sends it (fid~skin~base~spot~speed~agility~boosts~intelligence~xp~100~gifts~updated~gems~ascended).
 	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0" )
 	{

@@ -1,10 +1,10 @@
-// Job 13: friends and social: not signed in, the login panel and popup; server friends and their rank; add-friends lists; an inbox gift claimed.
+// Job 13: friends and social: signed out, the login panel and popup; signing in and out of Facebook and Google Play Games;
+// the server's friends ranked; a Facebook friend added from the add-friends popup; an inbox gift claimed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,54 +19,98 @@ public class SocialTests
 		_navigator = GameController.Obj.screenNavigator;
 	}
 
-	// The game starts signed in nowhere. A player over a day old is offered the login panel; it opens the login popup
-	// in save mode, where switching Facebook on asks Facebook, which answers cancelled: the popup says so, the switch
-	// goes back off and, closed, the popup leaves the game in the pond as it was.
+	// The game starts signed in nowhere. A player over a day old is offered the login panel (not one a day old); it opens
+	// the login popup in save mode, which, closed, leaves the game in the pond as it was. Opened again, its Facebook switch
+	// signs in as the stand-in's account, with the permissions asked. The settings' Google Play Games switch signs in too,
+	// which reports the dragon points score and the achievements done. The settings' switches sign out; the panel is no
+	// longer offered to a player with a social account.
 	[Fact]
-	public void NotSignedInTheLoginPanelOffersSignInAndTheGameGoesOn()
+	public void SignInFromTheAccountPopupAndTheSettings()
 	{
 		Assert.True( FacebookClass.Obj.Initialised );
 		Assert.False( FacebookClass.Obj.Connected );
 		Assert.False( GameServicesClass.Authenticated );
+		PondScene.KoiSwims();	// its info panels show
 		GameDataClass data = GameClass.Obj.GameData;
 		InfoPanelControllerClass panels = PondClass.Obj.InfoPanelController;
-		bool uiShown = panels.InfoPanelHolder.gameObject.activeSelf;
 		ScreenPanelBaseClass before = _navigator.activeScreen;
 		int created = data.UserCreatedTime;
 		PopupAccountLoginClass popup = GameController.Obj.GetPopup<PopupAccountLoginClass>();
+		CustomToggleButton facebook = (CustomToggleButton)Program.Field( popup, "_facebookToggle" );
 		try
 		{
-			panels.UiVisible = true;	// the pond's info panels show once the first koi has grown
-			Program.SetField( data, "_userCreatedTime", GameClass.Obj.ServerTimeNow - 2 * 86400 );
 			CheckLoginPanel();	// as the pond does when the game starts
-			InfoPanelClass panel = panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) );
-			Assert.True( TestGame.RunUntil( () => panel.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 100 ) );
-			panel.GetComponentInChildren<Button>().onClick.Invoke();
-			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == popup, 100 ) );
+			Assert.Null( panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) ) );
+			Program.SetField( data, "_userCreatedTime", GameClass.Obj.ServerTimeNow - 2 * 86400 );
+			OpenLoginPopupFromItsPanel( popup );
 			Assert.Equal( "Save Your Game", ( (Text)Program.Field( popup, "_title" ) ).text );
-			CustomToggleButton facebook = (CustomToggleButton)Program.Field( popup, "_facebookToggle" );
 			Assert.False( facebook.IsOn );
-			ExecuteEvents.Execute( facebook.gameObject, new PointerEventData( null ), ExecuteEvents.pointerDownHandler );
-			ExecuteEvents.Execute( facebook.gameObject, new PointerEventData( null ), ExecuteEvents.pointerUpHandler );
-			Assert.False( facebook.IsOn );
-			Assert.False( AlertManager.IsWaitingForServer );
-			AlertManager.Alerts.Single( a => a.Message == "Login failed." ).PressButton( "Ok" );
-
-			( (RipplingButtonClass)Program.Field( popup, "_backButton" ) ).onClick.Invoke();
+			TestGame.Tap( (RipplingButtonClass)Program.Field( popup, "_backButton" ) );
 			Func<AlertClass> warning = () => AlertManager.Alerts.Find( a => a.Message.StartsWith( "We are not responsible for any loss of game progress." ) );
 			Assert.True( TestGame.RunUntil( () => warning() != null, 60 ) );
 			warning().PressButton( "Ok" );
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == before, 100 ) );
 			Assert.Null( panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) ) );
 			Assert.False( FacebookClass.Obj.Connected || FacebookClass.Obj.Connecting );
+
+			OpenLoginPopupFromItsPanel( popup );
+			TestGame.Tap( facebook );
+			Assert.True( facebook.IsOn );
+			Assert.True( FacebookClass.Obj.Connected );
+			Assert.Equal( "Kai Tanaka", FacebookClass.Obj.MyName );
+			Assert.Equal( "f100000000000001", FacebookClass.Obj.Uid );
+			Assert.True( FacebookClass.Obj.HasPermission( "user_friends" ) );
+			AlertManager.Alerts.Single( a => a.Message == "You have successfully signed in." ).PressButton( "Ok" );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == before, 100 ) );
+
+			ScreenSettingsClass settings = GameController.Obj.GetScreen<ScreenSettingsClass>();
+			_navigator.ResetStackToScreen( typeof( ScreenSettingsClass ) );
+			CustomToggleButton playGames = (CustomToggleButton)Program.Field( settings, "_gameSocialPlatformToggle" );
+			Assert.True( ( (CustomToggleButton)Program.Field( settings, "_facebookToggle" ) ).IsOn );
+			Assert.False( playGames.IsOn );
+			TestGame.Tap( playGames );
+			Assert.True( GameServicesClass.Authenticated );
+			Assert.True( playGames.IsOn );
+			GooglePlayGames.PlayGamesPlatform platform = GooglePlayGames.PlayGamesPlatform.Instance;
+			Assert.Equal( data.DragonPoints, platform.Scores["leaderboard_dragon_points"] );
+			Assert.Equal( data.GetAchievementProgress( 0 ) == 1f, platform.Achievements.TryGetValue( "achievement_first_steps", out double done ) && done == 100 );
+
+			TestGame.Tap( (CustomToggleButton)Program.Field( settings, "_facebookToggle" ) );
+			TestGame.Tap( playGames );
+			Assert.False( FacebookClass.Obj.Connected || Facebook.Unity.FB.IsLoggedIn || GameServicesClass.Authenticated || playGames.IsOn );
+			CheckLoginPanel();
+			Assert.Null( panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) ) );
 			Engine.Frames( 30 );
 			Assert.Empty( Engine.Exceptions );
 		}
 		finally
 		{
 			Program.SetField( data, "_userCreatedTime", created );
-			panels.UiVisible = uiShown;
+			SignOut();
+			PondScene.Start();
 		}
+	}
+
+	// The login panel offered to a player over a day old, tapped: the login popup shows.
+	private void OpenLoginPopupFromItsPanel( PopupAccountLoginClass inPopup )
+	{
+		CheckLoginPanel();
+		InfoPanelClass panel = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) );
+		Assert.True( TestGame.RunUntil( () => panel.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 100 ) );
+		TestGame.Tap( panel.GetComponentInChildren<Button>() );
+		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == inPopup, 100 ) );
+	}
+
+	// Signed out of Facebook and Google Play Games, the player's social ids forgotten on both sides, as the game started.
+	internal static void SignOut()
+	{
+		if( FacebookClass.Obj.Connected )
+			FacebookClass.Obj.Disconnect();
+		if( GameServicesClass.Authenticated )
+			GameServicesClass.Disconnect();
+		TestGame.Server.Player.FacebookUid = TestGame.Server.Player.GooglePlayUid = string.Empty;
+		Program.SetField( GameClass.Obj.GameData, "_facebookUid", null );
+		Program.SetField( GameClass.Obj.GameData, "_gameServicesUid", null );
 	}
 
 	// A gift reaches the server's inbox; the game hears of it on its next communications tick, the new-gift
@@ -119,126 +163,66 @@ public class SocialTests
 		}
 	}
 
-	// A friend added (as the add-friends list's Add button does) is kept by the server and ranked by dragon points with
-	// the player; removed, it leaves the server and the list.
+	// Signed out, the friends screen asks to connect; its button signs in to Facebook, and the screen ranks the server's
+	// friends by dragon points with the player. Its Add row opens the add-friends popup, which lists after its invite row
+	// the Facebook friends not yet friends in the game, narrowed by the search. Add makes one a friend on the server, which
+	// the screen then ranks by its Facebook name; its delete button removes it from both.
 	[Fact]
-	public void ServerFriendsListAndRank()
+	public void SignedInTheFriendsScreenRanksTheServersFriendsAndOneIsAddedFromTheAddFriendsPopup()
 	{
 		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
-		GameDataClass data = GameClass.Obj.GameData;
-		int points = data.DragonPoints;
-		data.DragonPoints = points + 3;	// the player's dragon points rank it above friends with none
-		_navigator.Push( typeof( ScreenFriendsClass ) );
-		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-		Dictionary<string, string> friends = TestGame.Server.Player.Friends;
-		string fbid = "100" + friends.Count;
-		GameFriendsClass.AddFriend( fbid );
-		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
-		Assert.Equal( "f" + fbid, friends[fbid] );
-		AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
-		Assert.True( TestGame.RunUntil( () => screen.ListCollection.Count == friends.Count + 2, 300 ) );
-		ListItemDataRankingClass[] rows = Rows( screen );
-		Assert.Equal( Enumerable.Range( 1, friends.Count + 1 ), rows.Take( friends.Count + 1 ).OrderByDescending( r => r.Score ).Select( r => r.Id ) );
-		Assert.True( rows[0].IsPlayer );
-		Assert.Equal( points + 3, rows[0].Score );
-		Assert.Equal( "A friend", rows.Single( r => r.Uid == "f" + fbid ).Label );
-		Assert.True( rows.Last().HasAddButton );
-		Assert.Equal( friends.Count + "/20", ( (Text)Program.Field( screen, "_friendsCounterText" ) ).text );
-
-		ListItemBaseClass friend = Enumerable.Range( 0, rows.Length ).Select( i => screen.ListCollection.GetItem( i ) ).Single( i => i.Data == rows.Single( r => r.Uid == "f" + fbid ) );
-		( (Button)Program.Field( friend, "_deleteButton" ) ).onClick.Invoke();
-		AlertManager.Alerts.Single( a => a.Title == "Remove friend?" ).PressButton( "Yes" );
-		Assert.True( TestGame.RunUntil( () => !friends.ContainsKey( fbid ), 300 ) );
-		Assert.Equal( friends.Count + 2, screen.ListCollection.Count );
-		Assert.DoesNotContain( Rows( screen ), r => r.Uid == "f" + fbid );
-		Assert.Equal( friends.Count + "/20", ( (Text)Program.Field( screen, "_friendsCounterText" ) ).text );
-		_navigator.Pop( screen );
-		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-		data.DragonPoints = points;
-	}
-
-	// Not signed in: the friends screen's connect button and the add-friend row ask Facebook, which answers cancelled,
-	// and nothing changes; the login panel waits for a player over a day old with no social account.
-	[Fact]
-	public void NotSignedInFriendsAskToConnectAndTheLoginPanelWaits()
-	{
-		ScreenFriendsClass screen = GameController.Obj.GetScreen<ScreenFriendsClass>();
-		_navigator.Push( typeof( ScreenFriendsClass ) );
-		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-		RipplingButtonClass connect = (RipplingButtonClass)Program.Field( screen, "_connectFbButton" );
-		int cancelled = 0;
-		EventHandler answer = ( o, e ) => ++cancelled;
-		FacebookClass.Obj.FacebookConnectionCancelled += answer;
-		try
-		{
-			Assert.True( connect.gameObject.activeSelf );
-			connect.onClick.Invoke();
-			Assert.True( TestGame.RunUntil( () => cancelled == 1, 60 ) );
-			Assert.False( FacebookClass.Obj.Connected );
-			Assert.True( connect.gameObject.activeSelf );
-
-			( (ListItemRanking)screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ) ).ActionButtonHandler();
-			AlertManager.Alerts.Single( a => a.Message == "You need to connect to Facebook to add friends. Connect now?" ).PressButton( "Yes" );
-			Assert.Equal( 2, cancelled );
-			Engine.Frames( 20 );
-			Assert.False( GameController.Obj.GetPopup<PopupAddFriendsClass>().gameObject.activeSelf );
-			Assert.Same( screen, _navigator.activeScreen );
-		}
-		finally
-		{
-			FacebookClass.Obj.FacebookConnectionCancelled -= answer;
-		}
-		_navigator.Pop( screen );
-		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-
-		GameDataClass data = GameClass.Obj.GameData;
-		InfoPanelControllerClass panels = PondClass.Obj.InfoPanelController;
-		int created = data.UserCreatedTime;
-		try
-		{
-			CheckLoginPanel();	// a player not a day old
-			Assert.Null( panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) ) );
-			Program.SetField( data, "_userCreatedTime", GameClass.Obj.ServerTimeNow - 2 * 86400 );
-			Program.SetField( data, "_facebookUid", "555" );
-			CheckLoginPanel();
-			Assert.Null( panels.GetFirstInfoPanelOfType( typeof( InfoPanelAccountLoginClass ) ) );
-		}
-		finally
-		{
-			Program.SetField( data, "_userCreatedTime", created );
-			Program.SetField( data, "_facebookUid", null );
-		}
-	}
-
-	// The add-friends list holds the Facebook friends who are not yet friends in the game, narrowed by the search text,
-	// after the invite row.
-	[Fact]
-	public void AddFriendsListsFacebookFriendsNotYetFriendsMatchingTheSearch()
-	{
 		PopupAddFriendsClass popup = GameController.Obj.GetPopup<PopupAddFriendsClass>();
 		ListCollectionFriendsClass list = (ListCollectionFriendsClass)Program.Field( popup, "_listCollection" );
-		InputField search = (InputField)Program.Field( popup, "_searchFriendTextInput" );
-		List<UserProfileClass> facebook = FacebookClass.Obj.FriendsSocialDataList;
 		GameDataClass data = GameClass.Obj.GameData;
+		Dictionary<string, string> friends = TestGame.Server.Player.Friends;
+		int points = data.DragonPoints;
 		try
 		{
-			foreach( string name in new[] { "Anna", "Bob", "Joanna" } )
-				facebook.Add( new UserProfileClass { Name = name, PlatformId = "7" + name.Length, Uid = "f7" + name.Length } );
-			data.SaveFriendData( "f73", "73" );	// Bob plays and is a friend already
-			popup.Show();
+			data.DragonPoints = points + 3;	// the player's dragon points rank it above friends with none
+			_navigator.Push( typeof( ScreenFriendsClass ) );
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
-			Assert.Equal( new[] { "Anna", "Joanna" }, Listed( list ).Skip( 1 ) );
+			RipplingButtonClass connect = (RipplingButtonClass)Program.Field( screen, "_connectFbButton" );
+			TestGame.Tap( connect );
+			Assert.True( TestGame.RunUntil( () => !connect.gameObject.activeSelf && screen.ListCollection.Count == friends.Count + 2, 300 ) );
+			Assert.True( FacebookClass.Obj.Connected );
+			ListItemDataRankingClass[] rows = Rows( screen );
+			Assert.Equal( Enumerable.Range( 1, friends.Count + 1 ), rows.Take( friends.Count + 1 ).OrderByDescending( r => r.Score ).Select( r => r.Id ) );
+			Assert.True( rows[0].IsPlayer );
+			Assert.Equal( points + 3, rows[0].Score );
+			Assert.True( rows.Last().HasAddButton );
+
+			TestGame.Tap( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == popup, 100 ) );
+			string[] others = new[] { "Mina Sato", "Ren Ito", "Yuki Mori" }.Where( n => !data.FriendsProfiles.Exists( f => f.Name == n ) ).ToArray();
+			Assert.True( TestGame.RunUntil( () => Listed( list ).Skip( 1 ).SequenceEqual( others ), 60 ) );
 			Assert.StartsWith( "Invite more friends", Listed( list )[0] );
-			search.text = "JO";
-			Engine.Frames( 5 );
-			Assert.Equal( new[] { "Joanna" }, Listed( list ).Skip( 1 ) );
+			string name = others.Last();
+			( (InputField)Program.Field( popup, "_searchFriendTextInput" ) ).text = name.Substring( 0, 3 ).ToUpper();
+			Assert.True( TestGame.RunUntil( () => Listed( list ).Skip( 1 ).SequenceEqual( new[] { name } ), 60 ) );
+			ListItemAddFriendClass row = list.GetComponentsInChildren<ListItemAddFriendClass>().Single( i => ( (ListItemDataFriendClass)i.Data ).Name == name );
+			string fbid = ( (ListItemDataFriendClass)row.Data ).Id;
+			TestGame.Tap( (Button)Program.Field( row, "_actionButton" ) );
+			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
+			Assert.Equal( "f" + fbid, friends[fbid] );
+			Engine.Frames( 90 );	// the player reads the message
+			AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && Rows( screen ).Any( r => r?.Label == name ), 300 ) );
+			rows = Rows( screen );
+			Assert.Equal( friends.Count + 2, rows.Length );
+			Assert.Equal( friends.Count + "/20", ( (Text)Program.Field( screen, "_friendsCounterText" ) ).text );
+
+			ListItemBaseClass friend = Enumerable.Range( 0, rows.Length ).Select( i => screen.ListCollection.GetItem( i ) ).Single( i => ( (ListItemDataRankingClass)i.Data ).Label == name );
+			TestGame.Tap( (Button)Program.Field( friend, "_deleteButton" ) );
+			AlertManager.Alerts.Single( a => a.Title == "Remove friend?" ).PressButton( "Yes" );
+			Assert.True( TestGame.RunUntil( () => !friends.ContainsKey( fbid ), 300 ) );
+			Assert.DoesNotContain( Rows( screen ), r => r.Label == name );
+			Assert.Equal( friends.Count + "/20", ( (Text)Program.Field( screen, "_friendsCounterText" ) ).text );
 		}
 		finally
 		{
-			facebook.Clear();
-			data.RemoveFriendDataByUid( "f73" );
-			popup.StartHide();
-			TestGame.RunUntil( () => !_navigator.IsInTransition, 60 );
+			data.DragonPoints = points;
+			SignOut();
+			PondScene.Start();
 		}
 	}
 

@@ -1,5 +1,5 @@
-// Job 15 (server parts): a support message reaches the game server stand-in and the support history lists; a restore
-// asks the server for the chosen game and the game restarts with its data.
+// Job 15 (server parts): a support message reaches the game server stand-in and the support history lists; signed in,
+// a restore lists the player's game from the server and the game restarts with its data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,48 +55,58 @@ public class SupportTests
 		Engine.Frames( 20 );
 	}
 
+	// Restore, tapped in the settings while signed out, opens the login popup in restore mode. Its Facebook switch signs in:
+	// the game sends the account's id, which the server keeps, and asks for the games linked to it. The player's game
+	// (started ten minutes ago, not in the last five) is listed; chosen and confirmed, the server gives its data, the
+	// game's data is made anew from it and the game starts again.
 	[Fact]
-	public void ARestoreAsksTheServerAndTheGameRestartsWithTheGame()
+	public void RestoreFromTheLoginPopupsGameListRestartsTheGameWithIt()
 	{
 		TestGame.Play();
+		PondScene.KoiSwims();	// its communications ticks run
+		GameServer.GameServerPlayer server = TestGame.Server.Player;
+		ScreenNavigator nav = GameController.Obj.screenNavigator;
+		PopupAccountLoginClass login = GameController.Obj.GetPopup<PopupAccountLoginClass>();
 		PopupRestoreGameClass popup = GameController.Obj.GetPopup<PopupRestoreGameClass>();
-		Text title = (Text)Program.Field( popup, "_title" );
 		ListCollectionBaseClass list = (ListCollectionBaseClass)Program.Field( popup, "_listCollection" );
-
-		// The server finds no game for the player's social accounts.
-		GameClass.Obj.GetGamesFromLoggedInSocialIDs();
-		Assert.True( TestGame.RunUntil( () => popup.isActiveAndEnabled, 100 ) );
-		Assert.Equal( "No games found", title.text );
-		popup.StartHide();
-		Engine.Frames( 20 );
-
-		// A game played in the last five minutes is not offered; an older one is.
-		PopupRestoreGameClass.UpdateDataList( "1^5^7^60" );
-		Assert.False( PopupRestoreGameClass.HasData() );
-		PopupRestoreGameClass.UpdateDataList( "2^0^0^60~1^5^7^600" );
-		popup.Show();
-		ListItemAccountClass item = null;
-		Assert.True( TestGame.RunUntil( () => ( item = list.GetComponentsInChildren<ListItemAccountClass>().FirstOrDefault( i => i.Data != null && i.alpha == 1f ) ) != null, 100 ) );
-		Assert.Equal( "Choose a game to restore", title.text );
-		Assert.Single( list.GetComponentsInChildren<ListItemAccountClass>(), i => i.Data != null );
-		Assert.Equal( "7", ( (Text)Program.Field( item, "_pearlCountText" ) ).text );
-
-		// Restore, confirmed: the server gives the game's data, the game's data is made anew from it and the game starts again.
 		GameDataClass data = GameClass.Obj.GameData;
-		List<GeneticsClass> before = data.FishList.ToList();
-		bool started = false;
-		EventHandler restarted = ( o, e ) => started = true;
-		GameClass.Obj.StartGameEvent += restarted;
-		( (RipplingButtonClass)Program.Field( item, "_listItemButton" ) ).onClick.Invoke();
-		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Title == "Restore this game?" ), 100 ) );
-		AlertManager.Alerts.Last( a => a.Title == "Restore this game?" ).PressButton( "Yes" );
-		Assert.Contains( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
-		Assert.True( TestGame.RunUntil( () => started, 600 ) );
-		GameClass.Obj.StartGameEvent -= restarted;
-		Assert.DoesNotContain( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
-		Assert.Equal( TestGame.Server.Player.Pearls, data.PremiumCurrency );
-		Assert.Equal( TestGame.Server.Player.Fish.Keys, data.FishList.Select( f => f.Fid ).OrderBy( f => f ) );
-		Assert.Empty( before.Intersect( data.FishList ) );
-		Assert.False( popup.isActiveAndEnabled );
+		try
+		{
+			server.LastLogin = GameServer.GameServerPlayer.Now - 600;	// the game last started ten minutes ago
+			nav.ResetStackToScreen( typeof( ScreenSettingsClass ) );
+			TestGame.Tap( (Button)Program.Field( GameController.Obj.GetScreen<ScreenSettingsClass>(), "_restoreButton" ) );
+			Assert.True( TestGame.RunUntil( () => !nav.IsInTransition && nav.activeScreen == login, 100 ) );
+			Assert.Equal( "Restore Your Game", ( (Text)Program.Field( login, "_title" ) ).text );
+			TestGame.Tap( (CustomToggleButton)Program.Field( login, "_facebookToggle" ) );
+			ListItemAccountClass item = null;
+			Assert.True( TestGame.RunUntil( () => ( item = list.GetComponentsInChildren<ListItemAccountClass>().FirstOrDefault( i => i.Data != null && i.alpha == 1f ) ) != null, 300 ) );
+			Assert.Equal( "100000000000001", server.FacebookUid );
+			Assert.Equal( "Choose a game to restore", ( (Text)Program.Field( popup, "_title" ) ).text );
+			Assert.Single( list.GetComponentsInChildren<ListItemAccountClass>(), i => i.Data != null );
+			Assert.Equal( server.Pearls.ToString(), ( (Text)Program.Field( item, "_pearlCountText" ) ).text );
+			Assert.Equal( "Last played 10 minutes ago.", ( (Text)Program.Field( item, "_lastPlayedText" ) ).text );
+
+			List<GeneticsClass> before = data.FishList.ToList();
+			bool started = false;
+			EventHandler restarted = ( o, e ) => started = true;
+			GameClass.Obj.StartGameEvent += restarted;
+			TestGame.Tap( (RipplingButtonClass)Program.Field( item, "_listItemButton" ) );
+			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Title == "Restore this game?" ), 100 ) );
+			AlertManager.Alerts.Last( a => a.Title == "Restore this game?" ).PressButton( "Yes" );
+			Assert.Contains( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
+			Assert.True( TestGame.RunUntil( () => started, 600 ) );
+			GameClass.Obj.StartGameEvent -= restarted;
+			Assert.DoesNotContain( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
+			Assert.Equal( server.Pearls, data.PremiumCurrency );
+			Assert.Equal( server.Fish.Keys, data.FishList.Select( f => f.Fid ).OrderBy( f => f ) );
+			Assert.Empty( before.Intersect( data.FishList ) );
+			Assert.Equal( "100000000000001", data.ServerFacebookUid );
+			Assert.False( popup.isActiveAndEnabled );
+		}
+		finally
+		{
+			SocialTests.SignOut();
+			PondScene.Start();
+		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -77,5 +78,14 @@ public static class TestGame
 			Assert.Empty( Engine.Exceptions );
 		}
 		return inCondition();
+	}
+
+	// A player's tap on a shown object: pointer down, up and click, as the event system sends them.
+	public static void Tap( Component inTarget )
+	{
+		Assert.True( inTarget.gameObject.activeInHierarchy && ( !( inTarget is Selectable ) || ( (Selectable)inTarget ).IsInteractable() ), inTarget.name + " cannot be tapped" );
+		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerDownHandler );
+		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerUpHandler );
+		ExecuteEvents.Execute( inTarget.gameObject, new PointerEventData( null ), ExecuteEvents.pointerClickHandler );
 	}
 }

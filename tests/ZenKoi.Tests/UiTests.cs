@@ -94,7 +94,10 @@ public class UiTests : IDisposable
 				Assert.Same( screen, _nav.activeScreen );
 				if( screen is ScreenEggsClass eggs )
 					Assert.Same( egg, eggs.ListCollection.GetItem( 0 ).GetComponentInChildren<EggClass>().Data );
-				_nav.Pop( screen );
+				if( screen is PopupRestoreGameClass restore )
+					restore.StartHide();	// as the game closes it: the communications ticks it paused run again
+				else
+					_nav.Pop( screen );
 				Engine.Frames( 20 );
 				Assert.True( Engine.Exceptions.Count == 0, screen.GetType().Name + ": " + string.Join( "; ", Engine.Exceptions ) );
 				Assert.Same( menu, _nav.activeScreen );

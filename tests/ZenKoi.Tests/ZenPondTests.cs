@@ -51,11 +51,7 @@ public class ZenPondTests : IDisposable
 	private static ScreenZenPondClass Open()
 	{
 		TestGame.Play();
-		if( PondClass.Obj.Fish == null )
-		{
-			GameClass.Obj.GameData.CurrentPondFish.GainXp( 1 );
-			PondScene.Start();
-		}
+		PondScene.KoiSwims();
 		return GameController.Obj.GetScreen<ScreenZenPondClass>();
 	}
 
