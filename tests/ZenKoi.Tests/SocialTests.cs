@@ -145,7 +145,7 @@ public class SocialTests
 			.Single( i => ( (ListItemDataInboxItemClass)i.Data ).InboxItem.ToString() == gift );
 		Assert.Equal( "+5", ( (Text)Program.Field( item, "_inboxNonFishRewardCount" ) ).text );
 		int pearls = data.PremiumCurrency;
-		item.AcceptItemHandler();
+		UiTests.Tap( (Button)Program.Field( item, "_acceptButton" ) );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Congratulations!" ), 300 ) );
 		Assert.Equal( pearls + 5, data.PremiumCurrency );
 		Assert.Equal( data.PremiumCurrency, player.Pearls );
