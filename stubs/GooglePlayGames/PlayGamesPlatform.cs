@@ -44,20 +44,21 @@ namespace GooglePlayGames
 
 		public void ReportProgress(string inAchievementId, double inProgress, Action<bool> inCallback)
 		{
-			if (localUser.authenticated)
-			{
-				double kept;
-				Achievements[inAchievementId] = Achievements.TryGetValue(inAchievementId, out kept) ? Math.Max(kept, inProgress) : inProgress;
-			}
-			inCallback?.Invoke(localUser.authenticated);
+			Keep(Achievements, inAchievementId, inProgress, inCallback);
 		}
 
 		public void ReportScore(long inScore, string inBoard, Action<bool> inCallback)
 		{
-			if (localUser.authenticated)
+			Keep(Scores, inBoard, inScore, inCallback);
+		}
+
+		// While signed in, the best reported of each is kept and the report answered done.
+		private void Keep<T>(Dictionary<string, T> inKept, string inId, T inValue, Action<bool> inCallback) where T : IComparable<T>
+		{
+			T kept;
+			if (localUser.authenticated && (!inKept.TryGetValue(inId, out kept) || kept.CompareTo(inValue) < 0))
 			{
-				long kept;
-				Scores[inBoard] = Scores.TryGetValue(inBoard, out kept) ? Math.Max(kept, inScore) : inScore;
+				inKept[inId] = inValue;
 			}
 			inCallback?.Invoke(localUser.authenticated);
 		}
