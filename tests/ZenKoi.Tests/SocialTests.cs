@@ -113,8 +113,9 @@ public class SocialTests
 		Program.SetField( GameClass.Obj.GameData, "_gameServicesUid", null );
 	}
 
-	// A gift reaches the server's inbox; the game hears of it on its next communications tick, the new-gift
-	// panel takes the player to the inbox and the gift is accepted: the server gives it and the game adds it.
+	// Gifts reach the server's inbox; the game hears of them on its next communications tick, the new-gift
+	// panel takes the player to the inbox and a gift is accepted: the server gives it and the game adds it. A koi
+	// gift's row is deleted: the row goes and the server drops the gift.
 	[Fact]
 	public void GiftInTheInboxIsClaimed()
 	{
@@ -132,17 +133,20 @@ public class SocialTests
 		}
 		GameDataClass data = GameClass.Obj.GameData;
 		string gift = "LSG__pearls_5_" + GameServer.GameServerPlayer.Now;
+		string koi = "LSG__fish_" + data.FishList[0].ToSubString() + "_" + GameServer.GameServerPlayer.Now;
 		player.Inbox.Add( gift );
+		player.Inbox.Add( koi );
 		GameClass.Obj.CommunicationsTickHandler();	// the game's communications tick
 		InfoPanelClass panel = null;
 		Assert.True( TestGame.RunUntil( () => ( panel = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelNewGiftClass ) ) ) != null
 			&& panel.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 300 ) );
 		Assert.True( data.NewGift );
-		panel.GetComponentInChildren<Button>().onClick.Invoke();
+		UiTests.Tap( panel.GetComponentInChildren<Button>() );
 		ScreenInboxClass inbox = GameController.Obj.GetScreen<ScreenInboxClass>();
 		Assert.True( TestGame.RunUntil( () => inbox.ListCollection.Count == data.Inbox.length, 300 ) );
-		ListItemInboxItemClass item = (ListItemInboxItemClass)Enumerable.Range( 0, inbox.ListCollection.Count ).Select( i => inbox.ListCollection.GetItem( i ) )
-			.Single( i => ( (ListItemDataInboxItemClass)i.Data ).InboxItem.ToString() == gift );
+		Func<string, ListItemInboxItemClass> row = inGift => (ListItemInboxItemClass)Enumerable.Range( 0, inbox.ListCollection.Count ).Select( i => inbox.ListCollection.GetItem( i ) )
+			.Single( i => ( (ListItemDataInboxItemClass)i.Data ).InboxItem.ToString() == inGift );
+		ListItemInboxItemClass item = row( gift );
 		Assert.Equal( "+5", ( (Text)Program.Field( item, "_inboxNonFishRewardCount" ) ).text );
 		int pearls = data.PremiumCurrency;
 		UiTests.Tap( (Button)Program.Field( item, "_acceptButton" ) );
@@ -153,6 +157,12 @@ public class SocialTests
 		Assert.DoesNotContain( gift, data.Inbox.ToString() );
 		Assert.False( item );
 		AlertManager.Alerts.Find( a => a.Title == "Congratulations!" ).PressButton( "Ok" );
+		item = row( koi );
+		UiTests.Tap( item, "_deleteButton" );
+		AlertManager.Alerts.Last().PressButton( "Yes" );
+		Assert.True( TestGame.RunUntil( () => !item, 30 ) );
+		GameClass.Obj.CommunicationsTickHandler();
+		Assert.True( TestGame.RunUntil( () => !player.Inbox.Contains( koi ), 300 ) );
 		_navigator.Pop( inbox );
 		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
 		if( refreshed )	// back to the first koi's breeding, as the other played tests found the game
