@@ -24,6 +24,7 @@ namespace GameServer
 		private Dictionary<int, string> _partners;	// by the koi's fid: the partner offered to it
 		private int _nextFid;
 		private int _nextEgid;
+		private int _rewardedAdDay;	// the UTC day of the videos counted
 		private int _loginDays;
 		private int _lastLoginDay;
 
@@ -91,7 +92,7 @@ namespace GameServer
 			LastLogin = Now;
 			string login = Login();
 			Add(inReply, "t", Now, "flags", Flags, "dp", DragonPoints, "pc", Pearls, "ec", Essence, "aw", Awakens, "asc", Ascends,
-				"travc", RewardedAdViews, "fishSlots", FishSlots, "currentFishID", CurrentFishId, "created", Created,
+				"travc", TodaysRewardedAdViews, "fishSlots", FishSlots, "currentFishID", CurrentFishId, "created", Created,
 				"boostA", BoostAgility, "boostS", BoostSpeed, "lastAskPlayerRateUsTime", 0, "zenPondVersion", ZenPondVersion);
 			inReply.Add(GameServerStandIn.Pair("fishList", new JsonArray(Fish.Values.Select(FishJson).ToArray()).ToJsonString()));
 			inReply.Add(GameServerStandIn.Pair("eggs", "[" + string.Join(",", Eggs.Values.Select(e => e.ToJsonString())) + "]"));
@@ -448,12 +449,19 @@ namespace GameServer
 			return new JsonArray(inCollection.Select(m => (JsonNode)(m.Key + "~" + m.Value.ToString("x"))).ToArray()).ToJsonString();
 		}
 
+		// The videos watched today (a UTC day): the game allows a number a day.
+		private int TodaysRewardedAdViews
+		{
+			get { return Now / DAY_SECONDS == _rewardedAdDay ? RewardedAdViews : 0; }
+		}
+
 		// A watched video's reward: the pearls of the pearls list's entry of that incentive.
 		private void ClaimIncentive(string inIncentiveId)
 		{
 			JsonNode entry = _itemData["pearls"].AsArray().SelectMany(p => p.AsArray()).FirstOrDefault(e => (string)e["incentiveId"] == inIncentiveId);
 			Pearls += entry == null ? 0 : (int)entry["quantity"];
-			++RewardedAdViews;
+			RewardedAdViews = TodaysRewardedAdViews + 1;
+			_rewardedAdDay = Now / DAY_SECONDS;
 		}
 
 		private JsonNode FishJson(string inFish)
