@@ -32,6 +32,7 @@ public static class MainScene
 		Program.SetField( navigator, "_canvases", new[] { Controller.ScreenCanvas, Controller.PopupCanvas, Controller.NonFishPopupCanvas } );
 		Program.SetField( Controller, "_inputSystem", Program.Child<UnityEngine.EventSystems.EventSystem>( main, "EventSystem" ) );
 		Program.SetField( Controller, "_iapObj", Program.Child<IAP>( main, "IAP" ) );
+		main.AddComponent<AndroidBackButtonHandler>();	// the device's back button
 		Program.Child<Image>( Controller.ScreenCanvas.gameObject, "DamageFrame" ).gameObject.AddComponent<DamageFrameClass>();
 		GameObject debugTools = Program.Child<DebugToolOverlay>( main, "DebugTools" ).gameObject;	// the debug overlay and its tools, shown once switched on
 		debugTools.AddComponent<DebugToolMs>();

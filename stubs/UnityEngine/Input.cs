@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): input that the host or a test sets. A button pressed or released
-// with SetMouseButton counts as "Down"/"Up" during the next frame only.
+// with SetMouseButton, or a key pressed with PressKey, counts as "Down"/"Up" during the next frame only.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +11,11 @@ namespace UnityEngine
 		Stationary,
 		Ended,
 		Canceled
+	}
+
+	public enum KeyCode
+	{
+		Escape
 	}
 
 	public struct Touch
@@ -26,6 +31,7 @@ namespace UnityEngine
 		private static readonly int[] _changedFrame = { -1, -1, -1 };
 		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 		private static Touch[] _touches = new Touch[0];
+		private static readonly Dictionary<KeyCode, int> _keyDownFrame = new Dictionary<KeyCode, int>();
 
 		public static Vector3 mousePosition { get; set; }
 		public static bool touchSupported { get; set; } = true;
@@ -48,6 +54,10 @@ namespace UnityEngine
 			_held[button] = inDown;
 			_changedFrame[button] = Time.frameCount + 1;
 		}
+
+		public static bool GetKeyDown( KeyCode key ) { int frame; return _keyDownFrame.TryGetValue( key, out frame ) && frame == Time.frameCount; }
+
+		public static void PressKey( KeyCode key ) { _keyDownFrame[key] = Time.frameCount + 1; }
 
 		public static float GetAxis( string axisName ) { float v; return _axes.TryGetValue( axisName, out v ) ? v : 0f; }
 

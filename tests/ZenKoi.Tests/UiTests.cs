@@ -147,6 +147,16 @@ public class UiTests : IDisposable
 		Assert.Same( _settings, _nav.activeScreen );
 		Assert.True( _settings.gameObject.activeSelf );
 		Assert.Equal( 0, _nav.NumActivePopups );
+
+		// The device's back button goes back a screen, and on the main menu asks to quit.
+		_nav.Push( typeof( ScreenCreditsClass ) );
+		Shown<ScreenCreditsClass>();
+		Input.PressKey( KeyCode.Escape );
+		Assert.Same( _settings, Shown<ScreenSettingsClass>() );
+		_nav.ResetStackToScreen( typeof( ScreenMainMenuClass ) );
+		Input.PressKey( KeyCode.Escape );
+		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Quit Game?" ), 30 ) );
+		AlertManager.Alerts.FindLast( a => a.Title == "Quit Game?" ).PressButton( "No" );
 		Assert.Empty( Engine.Exceptions );
 	}
 
