@@ -66,7 +66,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 	// The colours screen's Awaken button plays the awakening, whose clip's events take Showa's dragon into the realm.
 	private static ScreenDragonPondClass Awaken()
 	{
-		Tap( Colours( 1, 1u ), "_awakenButton" );
+		UiTests.Tap( Colours( 1, 1u ), "_awakenButton" );
 		ScreenDragonPondClass screen = GameController.Obj.GetScreen<ScreenDragonPondClass>();
 		GameObject cutscene = ( (Animator)Program.Field( screen, "_dragonAwakenAnimation" ) ).gameObject;
 		Assert.True( cutscene.activeInHierarchy );
@@ -74,11 +74,6 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.Same( screen, Navigator.activeScreen );
 		Assert.Equal( 1, DragonPondClass.Obj.PlayerDragon.Genetics.SkinPatternIndex );
 		return screen;
-	}
-
-	private static void Tap( Component inScreen, string inButton )
-	{
-		( (Button)Program.Field( inScreen, inButton ) ).onClick.Invoke();
 	}
 
 	[Fact]
@@ -103,7 +98,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 
 		PopupShareClass share = GameController.Obj.GetPopup<PopupShareClass>();
 		Assert.True( TestGame.RunUntil( () => !Navigator.IsInTransition, 60 ) );
-		Tap( share, "_continueButton" );
+		UiTests.Tap( share, "_continueButton" );
 		PopupDragonRealmResults results = GameController.Obj.GetPopup<PopupDragonRealmResults>();
 		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + total, 600 ) );
 		Assert.Equal( 0, data.Awakens );
@@ -128,7 +123,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.True( back.activeSelf );
 
 		// Cancel: the realm was paused while asked (no time passes, the dragon holds still) and plays on.
-		Tap( screen, "_backButton" );
+		UiTests.Tap( screen, "_backButton" );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count == _alerts.Length + 1, 30 ) );
 		Assert.True( DragonPondClass.Paused );
 		Vector3 held = realm.PlayerDragon.transform.position;
@@ -140,7 +135,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.False( DragonPondClass.Paused );
 
 		// Ok: the results count the one essence gathered of all.
-		Tap( screen, "_backButton" );
+		UiTests.Tap( screen, "_backButton" );
 		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Count == _alerts.Length + 1, 30 ) );
 		AlertManager.Alerts.Last().PressButton( "Ok" );
 		PopupDragonRealmResults results = GameController.Obj.GetPopup<PopupDragonRealmResults>();
@@ -250,13 +245,13 @@ public class DragonTests : PondScene.Kept, IDisposable
 			Assert.Equal( "+5", ( (Image)Program.Field( rewards, "_rewardDragon" ) ).GetComponentInChildren<Text>().text );
 
 			// Kohaku's common item opens its colours, each a dragon collected; without an Awaken orb its button says so.
-			item( false ).ButtonEvent.Invoke();
+			UiTests.Tap( item( false ).GetComponent<Button>() );
 			ScreenDragonsColoursClass colours = GameController.Obj.GetScreen<ScreenDragonsColoursClass>();
 			Assert.True( TestGame.RunUntil( () => colours.ListCollection.Count == 16 && !Navigator.IsInTransition, 60 ) );
 			Assert.Equal( Enumerable.Repeat( ListItemDataColourClass.CollectionStatus.DRAGON_COLLECTED, 16 ),
 				colours.GetComponentsInChildren<ListItemDragonColourClass>().Select( c => ( (ListItemDataColourClass)c.Data ).CollectStatus ) );
 			data.Awakens = 0;
-			Tap( colours, "_awakenButton" );
+			UiTests.Tap( colours, "_awakenButton" );
 			Assert.Equal( "You need more Awaken Orbs", AlertManager.Alerts.Last().Title );
 			Navigator.Pop( colours, true );
 
@@ -266,7 +261,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 			Assert.Equal( "2", ( (Text)Program.Field( screen.CurrencyBox, "_label" ) ).text );
 			GameObject tooltip = screen.CurrencyBox.transform.Find( "Tooltip" ).gameObject;
 			Assert.False( tooltip.activeSelf );
-			screen.CurrencyBox.GetComponent<Button>().onClick.Invoke();
+			UiTests.Tap( screen.CurrencyBox.GetComponent<Button>() );
 			Assert.True( tooltip.activeSelf );
 		}
 		finally

@@ -57,11 +57,11 @@ public class RewardsTests : IDisposable
 		Assert.Equal( login[6] + "/" + login[7], Text( daily, "_weeklyDaysLeftText" ) );
 
 		// Claimed: the reward and the pearls held show, and no more are added.
-		claim.onClick.Invoke();
+		UiTests.Tap( claim );
 		Assert.True( TestGame.RunUntil( () => claimed.isActiveAndEnabled && !daily.isActiveAndEnabled, 60 ) );
 		Assert.Equal( "5 Pearls", Text( claimed, "_todaysRewardText" ) );
 		Assert.Equal( "Current Pearls: " + pearls, Text( claimed, "_todaysRewardCountText" ) );
-		next.onClick.Invoke();
+		UiTests.Tap( next );
 		Assert.True( TestGame.RunUntil( () => !claimed.isActiveAndEnabled, 60 ) );
 		Assert.Equal( pearls, _data.PremiumCurrency );
 		Assert.Empty( Engine.Exceptions );

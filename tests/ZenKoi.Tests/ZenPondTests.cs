@@ -72,9 +72,7 @@ public class ZenPondTests : IDisposable
 
 	private void Click( string inButton, Component inOf = null )
 	{
-		RipplingButtonClass button = (RipplingButtonClass)Program.Field( inOf ?? _screen, inButton );
-		Assert.True( button.gameObject.activeInHierarchy, inButton );
-		button.onClick.Invoke();
+		UiTests.Tap( inOf ?? _screen, inButton );
 		Engine.Frames( 15 );
 	}
 
@@ -118,7 +116,7 @@ public class ZenPondTests : IDisposable
 			.FirstOrDefault( i => i.Data is ListItemDataDecorationClass data && data.JsonData["index"].AsInt == LILY );
 		Assert.True( TestGame.RunUntil( () => listed() != null && !_nav.IsInTransition, 300 ) );
 		Engine.Frames( 10 );
-		listed().GetComponent<RipplingButtonClass>().onClick.Invoke();
+		UiTests.Tap( listed().GetComponent<RipplingButtonClass>() );
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 300 ) );
 		ZenPondDecorationDataClass lily = ZenPondClass.Obj.SelectedDecorationData;
 		Assert.Equal( LILY, lily.tid );
@@ -233,7 +231,8 @@ public class ZenPondTests : IDisposable
 		Drag( knob, centre + new Vector2( 0f, ( knob - centre ).magnitude * 0.6f ) );	// a quarter turn, a little smaller
 		Assert.Equal( 90f, lily.rotationInDegrees, 1 );
 		Assert.True( lily.scale < 1f );
-		_screen.BackButtonTriggeredHandler();	// while editing, back cancels the edit
+		Input.PressKey( KeyCode.Escape );	// while editing, the device's back button cancels the edit
+		Engine.Frames( 2 );
 		Assert.Same( _screen, _nav.activeScreen );
 		Assert.False( ZenPondTouchHandlerClass.IsEditing );
 		Assert.Equal( at, new Vector2( lily.x, lily.y ) );
