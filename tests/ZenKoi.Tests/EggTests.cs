@@ -95,6 +95,21 @@ public class EggTests : PondScene.Kept
 		TestGame.Server.Player.Eggs.Remove( egg.Data.Egid );
 	}
 
+	// The server's offer comes while the player is in the menus, the pond hidden: back in the pond, the partner woos the koi
+	// (swims to it).
+	[Fact]
+	public void APartnerOfferedWhileThePondIsHiddenWoosTheKoiInThePond()
+	{
+		PondScene.Enter( PondScene.Koi( 2, 0, 1, 2, 442 ) );
+		ScreenMainMenuClass menu = UiTests.TapTo<ScreenMainMenuClass>( GameController.Obj.GetScreen<ScreenPondClass>(), "_backButton" );
+		Assert.False( PondClass.Obj.gameObject.activeSelf );
+		Tick();
+		UiTests.TapTo<ScreenPondClass>( menu, "_toPondButton" );
+		PartnerFishClass partner = PondClass.Obj.PartnerFish;
+		Assert.Equal( PartnerFishClass.WOOING, partner.State );
+		Assert.True( TestGame.RunUntil( () => Vector2.Distance( new Vector2( partner.x, partner.y ), new Vector2( PondClass.Obj.Fish.x, PondClass.Obj.Fish.y ) ) < 200f, 600 ) );
+	}
+
 	// An egg the player holds, in the game's list and in the server's record.
 	private static EggDataClass Held( int inEgid, GeneticsClass inKoi, GeneticsClass inPartner, int inCreated )
 	{

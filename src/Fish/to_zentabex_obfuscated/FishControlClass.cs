@@ -75,7 +75,7 @@ public class FishControlClass : MovingObject {
 
         if(_meshRenderer == null)
         {
-            _meshRenderer = GetComponentInChildren<SkinnedMeshRenderer>();
+            _meshRenderer = GetComponentInChildren<SkinnedMeshRenderer>(true);
         }
 
         SetXY(inX, inY);
