@@ -276,7 +276,7 @@ public static class MainScene
 		return renderer.gameObject.AddComponent<T>();
 	}
 
-	// The koi pond, seen by the main camera, with its floor and the portal symbols its gems open.
+	// The koi pond, seen by the main camera, with its floor, the portal symbols its gems open and the flowers that bear its treasures.
 	private static PondClass Pond( GameObject inParent, Camera inCamera )
 	{
 		PondClass pond = Program.Child<PondClass>( inParent, "Pond" );
@@ -288,7 +288,24 @@ public static class MainScene
 		for( int i = 0; i < 2; ++i )
 			Fill( Program.Child<DecorationPondSymbolClass>( symbols, "Portal" + i ) );
 		Program.SetField( pond, "_symbolHolder", symbols );
+		GameObject flowers = Program.Child<Transform>( pond.gameObject, "Flowers" ).gameObject;
+		for( int i = 0; i < 3; ++i )
+			Flower( flowers, "Flower" + i );
+		Program.SetField( pond, "_flowerHolder", flowers );
+		foreach( string treasure in new[] { "SpeedEnergy", "AgilityEnergy", "PearlSparkle" } )	// the treasures a flower shows
+			Prefab<Animation>( treasure );
 		return Fill( pond );
+	}
+
+	// A treasure flower: its mesh drawn with its material; its opening clip shows the treasure it bears.
+	private static void Flower( GameObject inParent, string inName )
+	{
+		FlowerTreasureClass flower = Program.Child<FlowerTreasureClass>( inParent, inName );
+		SkinnedMeshRenderer mesh = Program.Child<SkinnedMeshRenderer>( flower.gameObject, "Mesh" );
+		mesh.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
+		Program.SetField( flower, "_flowerMesh", mesh );
+		flower.gameObject.AddComponent<Animation>().clip = Clip( "FlowerOpen", 1f, ( 0.5f, "ShowTreasure" ) );
+		Fill( flower );
 	}
 
 	// The zen pond: its boundary and caustics drawn by mesh renderers, eight decoration layers and the decoration

@@ -214,4 +214,23 @@ public class PondTests : PondScene.Kept
 		Assert.Equal( speed, koi.EffectiveMaxSpeed, 3 );
 		Assert.Equal( 0u, koi.Genetics.GetBoostSeconds( GeneticsClass.eSpeed ) );
 	}
+
+	[Fact]
+	public void TheFirstKoiSwimsToTheStartingSpeedBoostAFlowerShowsAndIsBoosted()
+	{
+		PondScene.Enter( PondScene.Koi( 1, 0, 0, 2, 0 ) );
+		ShopTests.PlayPastIntro();
+		PlayerFishClass koi = PondClass.Obj.Fish;
+		Assert.True( TestGame.RunUntil( () => PondClass.Obj.GetCurrentTime() >= 30000, 900 ) );	// it comes once the pond has run 30 s
+		FlowerTreasureClass flower = PondClass.Obj.GetHolder( PondClass.eHolder.Flower ).GetComponentsInChildren<FlowerTreasureClass>()[1];
+		bool shown = false;
+		for( int frame = 0; frame < 300 && !koi.SpeedGlowing; ++frame )
+		{
+			PondScene.Touch( flower.x, flower.y, true );
+			shown |= PondClass.Obj.GetHolder( PondClass.eHolder.Treasure ).transform.Find( "SpeedEnergy" ) != null;
+		}
+		Assert.True( shown && koi.SpeedGlowing );
+		Assert.InRange( koi.Genetics.GetBoostSeconds( GeneticsClass.eSpeed ), 29u, 30u );
+		Assert.Contains( "OPEN_TREASURE|1^1^2^", GameClass.Obj.GameData.CurrentSession.toJSON() );
+	}
 }
