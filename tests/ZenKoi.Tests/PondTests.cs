@@ -215,6 +215,23 @@ public class PondTests : PondScene.Kept
 		Assert.Equal( 0u, koi.Genetics.GetBoostSeconds( GeneticsClass.eSpeed ) );
 	}
 
+	// Held far past the pond's edge, the touch does not take the koi out of the pond: at the edge it turns back.
+	[Fact]
+	public void TheKoiTurnsBackAtThePondsEdge()
+	{
+		PondScene.Enter( PondScene.Koi( 1, 0, 0, 2, 0 ) );
+		ShopTests.PlayPastIntro();
+		PlayerFishClass koi = PondClass.Obj.Fish;
+		float limit = PondClass.Obj.WorldMoveLimit, farthest = 0f;
+		for( int frame = 0; frame < 600 && farthest < limit + 100f; ++frame )
+		{
+			PondScene.Touch( 2f * limit, 0f, true );
+			farthest = Mathf.Max( farthest, new Vector2( koi.x, koi.y ).magnitude );
+		}
+		PondScene.Touch( 0f, 0f, false );
+		Assert.InRange( farthest, limit, limit + 100f );
+	}
+
 	[Fact]
 	public void TheFirstKoiSwimsToTheStartingSpeedBoostAFlowerShowsAndIsBoosted()
 	{

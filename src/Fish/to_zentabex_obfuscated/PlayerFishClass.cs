@@ -13,6 +13,8 @@ public class PlayerFishClass : FishControlClass
 	private List<OrbClass> _orbs = new List<OrbClass>();
 	private bool _swimmingUpward;
 	private Vec2 _upwardTarget = new Vec2(0, 0);
+	private bool _outsideMoveLimit;
+	private Vec2 _boundaryTarget = new Vec2(0, 0);
 
 	public override void Initialise(GeneticsClass inGenetics, float inX, float inY, float inInitialOrientationInRadiansAnticlockwiseFrom3oClock = 0.0f)
 	{
@@ -169,6 +171,20 @@ public class PlayerFishClass : FishControlClass
 		{
 			inTap = _upwardTarget.Set(x, y + 1000.0f);
 			inPreyTouched = null;
+		}
+		float limit = PondClass.Obj.WorldMoveLimit;
+		if (x * x + y * y > limit * limit)	// past the pond's edge it sounds the boundary once and turns back through the middle
+		{
+			if (!_outsideMoveLimit)
+			{
+				AudioClass.Play(GameClass.BoundarySounds[Mathf.FloorToInt(UnityEngine.Random.value * GameClass.BoundarySounds.Length)]);
+			}
+			_outsideMoveLimit = true;
+			inTap = _boundaryTarget.Set(-x, -y);
+		}
+		else
+		{
+			_outsideMoveLimit = false;
 		}
 		base.FrameUpdate(inElapsedSeconds, inCurrentUpdateTick, inMouseButtonState, inTap, inPreyTouched);
 	}
