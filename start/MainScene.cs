@@ -362,7 +362,9 @@ public static class MainScene
 		SkinnedMeshRenderer mesh = Program.Child<SkinnedMeshRenderer>( flower.gameObject, "Mesh" );
 		mesh.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
 		Program.SetField( flower, "_flowerMesh", mesh );
-		flower.gameObject.AddComponent<Animation>().clip = Clip( "FlowerOpen", 1f, ( 0.5f, "ShowTreasure" ) );
+		Animation open = flower.gameObject.AddComponent<Animation>();	// played as the koi comes near
+		open.clip = Clip( "FlowerOpen", 1f, ( 0.5f, "ShowTreasure" ) );
+		open.playAutomatically = false;
 		Fill( flower );
 	}
 

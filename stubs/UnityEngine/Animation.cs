@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): legacy animation. The animation holds its default clip and those added
-// by name, and plays the default one as it is enabled. A played state's time runs at
+// by name, and plays the default one as it is enabled (unless it does not play automatically). A played state's time runs at
 // its speed; as it passes the events of its clip, they are sent to the object; at the clip's length the state stops
 // and rewinds, or a looping clip's state starts its next loop.
 using System;
@@ -64,6 +64,7 @@ namespace UnityEngine
 		private readonly List<string> _clipNames = new List<string>();
 
 		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
 
 		public void AddClip( AnimationClip clip, string newName )
 		{
@@ -120,7 +121,7 @@ namespace UnityEngine
 		// Enabled, the animation plays its default clip from its start.
 		internal void Restart()
 		{
-			if( clip != null )
+			if( clip != null && playAutomatically )
 			{
 				Stop();
 				Play();

@@ -81,7 +81,7 @@ public class DragonTests : PondScene.Kept, IDisposable
 	{
 		GameDataClass data = GameClass.Obj.GameData;
 		data.Awakens = 1;
-		int essenceBefore = data.EssenceCurrency;
+		int essenceBefore = data.EssenceCurrency, serverEssence = TestGame.Server.Player.Essence;
 		bool zoomedOut = false;
 		DragonPondClass.ZoomEventHandler onZoomOut = () => zoomedOut = true;
 		DragonPondClass.OnZoomOutComplete += onZoomOut;
@@ -103,7 +103,8 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + total, 600 ) );
 		Assert.Equal( 0, data.Awakens );
 		Assert.Equal( total + "/" + total, ( (Text)Program.Field( results, "_essenceCounterText" ) ).text );
-		Assert.True( data.CurrentSession.IsActionAlreadyAdded( "CLAIM_ESSENCE|" + total ) );
+		// The claim waits in the session for the game's next tick, or has reached the server with it already.
+		Assert.True( TestGame.RunUntil( () => data.CurrentSession.IsActionAlreadyAdded( "CLAIM_ESSENCE|" + total ) || TestGame.Server.Player.Essence == serverEssence + total, 60 ) );
 		Engine.Frame();
 		Assert.Equal( data.EssenceCurrency.ToString(), ( (Text)Program.Field( results.CurrencyBox, "_label" ) ).text );
 		Assert.False( realm.gameObject.activeSelf );
