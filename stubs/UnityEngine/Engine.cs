@@ -115,24 +115,22 @@ namespace UnityEngine
 			return list;
 		}
 
-		// Calls the method of that name, taking the value when one is given and the method takes it, else taking nothing.
-		internal static object Call( MonoBehaviour mb, string method, object value = null )
+		internal static object Call( MonoBehaviour mb, string method )
 		{
 			Type type = mb.GetType();
-			string key = type.FullName + ":" + method + ( value == null ? "" : ":" + value.GetType().FullName );
+			string key = type.FullName + ":" + method;
 			MethodInfo m;
 			if( !_methods.TryGetValue( key, out m ) )
 			{
 				for( Type t = type; m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
-					m = ( value == null ? null : t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { value.GetType() }, null ) )
-						?? t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null );
+					m = t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null );
 				_methods[key] = m;
 			}
 			if( m == null )
 				return null;
 			try
 			{
-				return m.Invoke( mb, m.GetParameters().Length == 0 ? null : new[] { value } );
+				return m.Invoke( mb, null );
 			}
 			catch( TargetInvocationException e )
 			{
@@ -145,7 +143,6 @@ namespace UnityEngine
 		internal static void Wake( Component c )
 		{
 			( c as Animator )?.Restart();
-			( c as Animation )?.Restart();
 			MonoBehaviour mb = c as MonoBehaviour;
 			if( mb == null || mb._awoken )
 				return;
@@ -161,8 +158,6 @@ namespace UnityEngine
 			{
 				if( nowActive && c is Animator animator )
 					animator.Restart();
-				if( nowActive && c is Animation animation )
-					animation.Restart();
 				MonoBehaviour mb = c as MonoBehaviour;
 				if( mb == null )
 					continue;

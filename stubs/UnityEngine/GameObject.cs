@@ -121,11 +121,11 @@ namespace UnityEngine
 
 		public bool CompareTag( string inTag ) { return tag == inTag; }
 
-		public void SendMessage( string methodName, object value = null )
+		public void SendMessage( string methodName )
 		{
 			foreach( Component c in components.ToArray() )
 				if( c is MonoBehaviour mb )
-					Engine.Call( mb, methodName, value );
+					Engine.Call( mb, methodName );
 		}
 
 		public static GameObject Find( string name )
