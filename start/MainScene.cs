@@ -40,8 +40,7 @@ public static class MainScene
 		Prefab<YieldEggAnimationClass>( "YieldEgg", egg => egg.gameObject.AddComponent<Animation>().clip = Clip( "YieldEgg", 2.2f, ( 0.9f, "RadialStartComplete" ), ( 2f, "RadialMidComplete" ) ) );
 		Prefab<Image>( "UiImage" ).gameObject.AddComponent<EasyMonoBehaviour>();
 		Prefab<EggClass>( "EggForScene" );
-		Prefab<PreyDartClass>( "PreyDart" );
-		Prefab<PreyJellyClass>( "PreyJelly" );
+		Preys();
 		Prefab<Image>( "UnlockPreyUI" );
 		Prefab<Image>( "UnlockPortalUI" );
 		Program.Child<Image>( Prefab<Image>( "UnlockGemUI" ).gameObject, "Symbol" );
@@ -128,6 +127,65 @@ public static class MainScene
 		foreach( GameObject boost in new[] { koi.speedParticle, koi.speedGlow, koi.agilityParticle, koi.agilityParticle2 } )
 			boost.AddComponent<ParticleSystem>();
 		_koi = koi;
+	}
+
+	// Each prey kind's prefab, named after its class: its Animation holds the looping clips its code plays by name (the
+	// first plays as it swims), and it has the parts its code reads.
+	private static void Preys()
+	{
+		Prey<PreyDartClass>( null, "DartFishAnimation" );
+		Prey<PreyDart2Class>( null, "DartFishAnimation" );
+		Prey<PreyDart3Class>( null, "DartFishwithFinAnimation" );
+		Prey<PreyJellyClass>( null, "JellyfishAnimation" );
+		Prey<PreyJelly2Class>( null, "JellyfishAnimation" );
+		Prey<PreyWormClass>( null );
+		Prey<PreyWorm2Class>( null );
+		Prey<PreyWorm3Class>( null );
+		Prey<PreyUpDownFishClass>( null, "UpDownFishAnimation" );
+		Prey<PreyTadpoleClass>( null, "TadpoleAnimation" );
+		Prey<PreyFroggyClass>( null, "FroggyAnimation" );
+		Prey<PreyStickyClass>( null, "PlanktonAnimation" );
+		Prey<PreySnowflakeClass>( null, "SnowflakeAnimation" );
+		Prey<PreyBoatmanClass>( null, "BoatmanAnimation" );
+		Prey<PreyAngelClass>( null, "AngelfishAnimation", "AngelfishAnimationFast" );
+		Prey<PreyHaloClass>( null, "Halofish_swim", "Halofish_swim_faster" );
+		Prey<PreyLeafClass>( leaf => Program.Child<SpriteRenderer>( leaf.gameObject, "Body" ), "LeaffishAnimation" );
+		Prey<PreyGoldieClass>( goldie => Program.Child<SpriteRenderer>( goldie.gameObject, "Body" ), "GoldieAnimation" );
+		Prey<PreyShieldClass>( shield =>	// the pieces of its head's shield
+		{
+			GameObject group = Program.Child<Transform>( shield.gameObject, "HeadPattern" ).gameObject;
+			Program.SetField( shield, "_headPatternGroup", group );
+			Program.SetField( shield, "_headPattern", Parts<EasyMonoBehaviour>( group.transform, "Piece", 5 ) );
+		}, "ShieldfishAnimation" );
+		Prey<PreyScarabClass>( scarab => scarab.gameObject.AddComponent<Animator>() );
+		Prey<PreyTeleportClass>( teleport => Program.SetField( teleport, "_animator", teleport.gameObject.AddComponent<Animator>() ) );
+		string[] puffer = { "Small_Swim", "Small_To_Big", "Big_Swim", "Big_To_Small" };
+		Action<PreyPufferClass> ends = p =>	// each clip tells the puffer, as it ends, which one ended (by its short name)
+		{
+			foreach( string name in puffer )
+				p.GetComponent<Animation>().GetClip( "Pufferfish_" + name ).AddEvent( new AnimationEvent { time = 1f, functionName = "AnimationCompleteCallback", stringParameter = name } );
+		};
+		Prey<PreyPufferClass>( ends, puffer.Select( n => "Pufferfish_" + n ).ToArray() );
+		Prey<PreyRedPufferClass>( ends, puffer.Select( n => "Pufferfish_" + n ).ToArray() );
+	}
+
+	private static T Prey<T>( Action<T> inParts, params string[] inClips ) where T : PreyBaseClass
+	{
+		return Prefab<T>( typeof( T ).Name.Replace( "Class", "" ), prey =>
+		{
+			if( inClips.Length > 0 )
+			{
+				Animation animation = prey.gameObject.AddComponent<Animation>();
+				foreach( string name in inClips )
+				{
+					AnimationClip clip = Clip( name, 1f );
+					clip.wrapMode = WrapMode.Loop;
+					animation.AddClip( clip, name );
+				}
+				animation.clip = animation.GetClip( inClips[0] );
+			}
+			inParts?.Invoke( prey );
+		} );
 	}
 
 	// The dragon realm: its holders, camera, click tap, space effects and stars, and the prefabs it spawns from.
@@ -304,7 +362,9 @@ public static class MainScene
 		SkinnedMeshRenderer mesh = Program.Child<SkinnedMeshRenderer>( flower.gameObject, "Mesh" );
 		mesh.sharedMaterial = new Material( Shader.Find( "Sprites/Default" ) );
 		Program.SetField( flower, "_flowerMesh", mesh );
-		flower.gameObject.AddComponent<Animation>().clip = Clip( "FlowerOpen", 1f, ( 0.5f, "ShowTreasure" ) );
+		Animation open = flower.gameObject.AddComponent<Animation>();	// played as the koi comes near
+		open.clip = Clip( "FlowerOpen", 1f, ( 0.5f, "ShowTreasure" ) );
+		open.playAutomatically = false;
 		Fill( flower );
 	}
 

@@ -1,15 +1,24 @@
-// Stand-in for the Unity engine (UnityEngine): legacy animation. A played state's time runs at its speed; as it
-// passes the events of its clip, they are sent to the object; at the clip's length the state stops and rewinds.
+// Stand-in for the Unity engine (UnityEngine): legacy animation. The animation holds its default clip and those added
+// by name, and plays the default one as it is enabled (unless it does not play automatically). A played state's time runs at
+// its speed; as it passes the events of its clip, they are sent to the object; at the clip's length the state stops
+// and rewinds, or a looping clip's state starts its next loop.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	public enum WrapMode
+	{
+		Default = 0,
+		Loop = 2
+	}
+
 	public sealed class AnimationClip : Object
 	{
 		private readonly List<AnimationEvent> _events = new List<AnimationEvent>();
 
 		public float length { get; set; } = 1f;
+		public WrapMode wrapMode { get; set; }
 
 		public void SampleAnimation( GameObject go, float time ) { }
 
@@ -20,7 +29,7 @@ namespace UnityEngine
 		{
 			foreach( AnimationEvent e in _events.ToArray() )
 				if( e.time > inFrom && e.time <= inTo && inTarget.activeInHierarchy )
-					inTarget.SendMessage( e.functionName );
+					inTarget.SendMessage( e.functionName, e.stringParameter );
 		}
 	}
 
@@ -51,8 +60,23 @@ namespace UnityEngine
 	{
 		[NonSerialized] private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
 		[NonSerialized] private AnimationState _current;
+		private readonly List<AnimationClip> _clips = new List<AnimationClip>();
+		private readonly List<string> _clipNames = new List<string>();
 
 		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
+
+		public void AddClip( AnimationClip clip, string newName )
+		{
+			_clips.Add( clip );
+			_clipNames.Add( newName );
+		}
+
+		public AnimationClip GetClip( string name )
+		{
+			int index = _clipNames.IndexOf( name );
+			return index >= 0 ? _clips[index] : clip != null && clip.name == name ? clip : null;
+		}
 
 		public AnimationState this[string name]
 		{
@@ -60,7 +84,7 @@ namespace UnityEngine
 			{
 				AnimationState state;
 				if( !_states.TryGetValue( name, out state ) )
-					_states[name] = state = new AnimationState { name = name, length = clip != null && clip.name == name ? clip.length : 1f };
+					_states[name] = state = new AnimationState { name = name, length = GetClip( name ) != null ? GetClip( name ).length : 1f };
 				return state;
 			}
 		}
@@ -94,16 +118,34 @@ namespace UnityEngine
 			_current = null;
 		}
 
+		// Enabled, the animation plays its default clip from its start.
+		internal void Restart()
+		{
+			if( clip != null && playAutomatically )
+			{
+				Stop();
+				Play();
+			}
+		}
+
 		internal void Step()
 		{
 			AnimationState state = _current;
 			if( state == null || !state._playing )
 				return;
+			AnimationClip played = GetClip( state.name );
 			float from = state._sentTime, to = state._sentTime = state.time;
-			if( clip != null && clip.name == state.name )
-				clip.SendEvents( gameObject, from, to );
+			played?.SendEvents( gameObject, from, to );
 			if( _current == state && state._playing && state.time >= state.length )
-				Stop();
+			{
+				if( played != null && played.wrapMode == WrapMode.Loop )
+				{
+					state.time %= state.length;
+					state._sentTime = 0f;	// the next loop's events from its start
+				}
+				else
+					Stop();
+			}
 		}
 	}
 }

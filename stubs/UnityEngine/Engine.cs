@@ -115,22 +115,24 @@ namespace UnityEngine
 			return list;
 		}
 
-		internal static object Call( MonoBehaviour mb, string method )
+		// Calls the method of that name, taking the value when one is given and the method takes it, else taking nothing.
+		internal static object Call( MonoBehaviour mb, string method, object value = null )
 		{
 			Type type = mb.GetType();
-			string key = type.FullName + ":" + method;
+			string key = type.FullName + ":" + method + ( value == null ? "" : ":" + value.GetType().FullName );
 			MethodInfo m;
 			if( !_methods.TryGetValue( key, out m ) )
 			{
 				for( Type t = type; m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
-					m = t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null );
+					m = ( value == null ? null : t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { value.GetType() }, null ) )
+						?? t.GetMethod( method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null );
 				_methods[key] = m;
 			}
 			if( m == null )
 				return null;
 			try
 			{
-				return m.Invoke( mb, null );
+				return m.Invoke( mb, m.GetParameters().Length == 0 ? null : new[] { value } );
 			}
 			catch( TargetInvocationException e )
 			{
@@ -143,6 +145,7 @@ namespace UnityEngine
 		internal static void Wake( Component c )
 		{
 			( c as Animator )?.Restart();
+			( c as Animation )?.Restart();
 			MonoBehaviour mb = c as MonoBehaviour;
 			if( mb == null || mb._awoken )
 				return;
@@ -158,6 +161,8 @@ namespace UnityEngine
 			{
 				if( nowActive && c is Animator animator )
 					animator.Restart();
+				if( nowActive && c is Animation animation )
+					animation.Restart();
 				MonoBehaviour mb = c as MonoBehaviour;
 				if( mb == null )
 					continue;

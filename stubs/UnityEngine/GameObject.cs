@@ -121,11 +121,11 @@ namespace UnityEngine
 
 		public bool CompareTag( string inTag ) { return tag == inTag; }
 
-		public void SendMessage( string methodName )
+		public void SendMessage( string methodName, object value = null )
 		{
 			foreach( Component c in components.ToArray() )
 				if( c is MonoBehaviour mb )
-					Engine.Call( mb, methodName );
+					Engine.Call( mb, methodName, value );
 		}
 
 		public static GameObject Find( string name )

@@ -23,18 +23,22 @@ public class GemTests : PondScene.Kept
 		return (List<CraftPanelClass>)Program.Field( inPopup, "_unlockEquationRowList" );
 	}
 
-	// The koi in the pond eats the prey of its level's gem, crafts the gem and with it the portal, and swims to the
-	// portal, which opens (or, the last, lets it ascend).
+	// The koi in the pond eats the prey of its level's gems, crafts the gems and with them the portal (the last row), and
+	// swims to the portal, which opens (or, the last, lets it ascend).
 	internal static void CraftAndOpenThePortal()
 	{
 		GemProgressDataClass gems = PondClass.Obj.Fish.Genetics.Gems;
-		Eat( 1, 5 );
-		Eat( 2, 3 );
+		int portal = gems.length - 1;
+		for( int row = 0; row < portal; ++row )
+			foreach( bool first in new[] { true, false } )
+				if( ( first || gems.RowHasSecond( row ) ) && gems.ItemTypeForRow( row, first ) == GemItemType.prey )
+					Eat( gems.ItemIDForRow( row, first ), gems.ItemCountForRow( row, first ) );
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
 		PopupLevelUnlockClass popup = UiTests.Shown<PopupLevelUnlockClass>();
-		UiTests.Tap( Rows( popup )[0].CraftButton );
-		Assert.True( TestGame.RunUntil( () => Rows( popup )[1].Count02.text == "1/1", 60 ) );
-		UiTests.Tap( Rows( popup )[1].CraftButton );
+		for( int row = 0; row < portal; ++row )
+			UiTests.Tap( Rows( popup )[row].CraftButton );
+		Assert.True( TestGame.RunUntil( () => Rows( popup )[portal].Count02.text == "1/1" && ( !gems.RowHasSecond( portal ) || Rows( popup )[portal].Count01.text == "1/1" ), 60 ) );
+		UiTests.Tap( Rows( popup )[portal].CraftButton );
 		AlertManager.Alerts.Find( a => a.Message.StartsWith( "You are about to Activate the final portal" ) )?.PressButton( "Yes" );	// a mate in the pond leaves
 		InfoPanelClass goTo = null;	// unless the koi is at the symbol, "Expand pond" shows: the player taps it and the koi swims there
 		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending || ( ( goTo = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelExpandPondClass ) ) ) != null && goTo.CurrentTransitionState == InfoPanelClass.TransitionState.Extended ), 600 ) );

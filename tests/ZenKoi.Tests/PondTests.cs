@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -70,9 +72,9 @@ public static class PondScene
 	}
 
 	// A koi as the server sends it (fid~skin~base~spot~speed~agility~boosts~intelligence~xp~100~gifts~updated~gems~ascended).
-	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0" )
+	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0", int inSpeed = 1 )
 	{
-		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~1^10^1~1^10^1~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
+		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~" + inSpeed + "^10^1~1^10^1~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
 	}
 
 	// Touches the pond at a point of the world (or lifts the finger) for one frame.
@@ -194,6 +196,33 @@ public class PondTests : PondScene.Kept
 		dart.Die();
 		Assert.False( koi.CanEat( dart, new lib.utils.Vec2( 0f, 0f ) ) );
 		Assert.DoesNotContain( dart, PondClass.Obj.PreyManager.InUsePreys );
+	}
+
+	[Fact]
+	public void EveryKindOfPreyOfEachPortalLevelSpawnsMovesByItsOwnRulesAndIsEaten()
+	{
+		for( int level = 2; level <= 8; ++level )	// level 1's dart and jelly: above
+		{
+			PondScene.Enter( PondScene.Koi( 2, 0, 1, 2, 30, level + "-0", 10 ) );	// a fast koi
+			PlayerFishClass koi = PondClass.Obj.Fish;
+			List<int> kinds = koi.Genetics.Gems.PreyIdList;	// the prey of the level's gem rows
+			Assert.True( TestGame.RunUntil( () => kinds.TrueForAll( k => FirstPrey( k ) != null ), 600 ), "level " + level );
+			foreach( int kind in kinds )
+			{
+				PreyBaseClass prey = PondClass.Obj.PreyManager.InUsePreys.Where( p => p.Type == kind && !p.IsDead ).OrderBy( p => Vector2.Distance( new Vector2( p.x, p.y ), new Vector2( koi.x, koi.y ) ) ).First();
+				Assert.Equal( "Prey" + PreyManagerClass.PreyNameFromPreyID( kind ) + "Class", prey.GetType().Name );
+				Vector2 at = new Vector2( prey.x, prey.y );
+				bool hid = false;	// inedible a while: puffed up, teleporting, withdrawn into its shell
+				for( int tap = 0; tap < 20 && !prey.IsDead && !hid; ++tap )	// the player taps it, again where it has got to
+				{
+					PondScene.Touch( prey.x, prey.y, true );
+					PondScene.Touch( prey.x, prey.y, false );
+					TestGame.RunUntil( () => ( hid = !prey.Edible ) || prey.IsDead, 100 );
+				}
+				Assert.NotEqual( at, new Vector2( prey.x, prey.y ) );
+				Assert.True( prey.IsDead || hid, prey.GetType().Name );	// eaten, unless its own rule kept it from the koi
+			}
+		}
 	}
 
 	[Fact]
