@@ -16,6 +16,7 @@ namespace UnityEngine
 		private static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
 		private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
 		internal static readonly HashSet<GameObject> _dontDestroy = new HashSet<GameObject>();
+		private static bool _quitSent;
 
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -80,6 +81,34 @@ namespace UnityEngine
 					if( o )
 						DestroyNow( o );
 				}
+			if( Application.hasQuit && !_quitSent )	// as Unity, at the end of the frame in which Application.Quit was called
+			{
+				_quitSent = true;
+				foreach( MonoBehaviour mb in Live() )
+					if( mb.isActiveAndEnabled )
+						Call( mb, "OnApplicationQuit" );
+			}
+		}
+
+		// The device's app goes to the background (true) or comes back (false): the active behaviours get OnApplicationPause.
+		public static void Pause( bool paused )
+		{
+			foreach( MonoBehaviour mb in Live() )
+			{
+				MethodInfo m = null;
+				for( Type t = mb.GetType(); m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
+					m = t.GetMethod( "OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof( bool ) }, null );
+				try
+				{
+					if( m != null && mb.isActiveAndEnabled )
+						m.Invoke( mb, new object[] { paused } );
+				}
+				catch( TargetInvocationException e )
+				{
+					Exceptions.Add( e.InnerException );
+					Debug.LogException( e.InnerException );
+				}
+			}
 		}
 
 		public static void Frames( int count )

@@ -30,21 +30,23 @@ public class LocTests
 		}
 	}
 
-	[Fact]
-	public void FrenchTextComesFromTheDownloadedFileAfterTheOfflineTable()
+	[Theory]
+	[InlineData( "fr-FR", "OK", "Actualités", "Oui" )]
+	[InlineData( "de-DE", "Ok", "Neuigkeiten", "Ja" )]
+	public void TextComesFromTheDownloadedFileAfterTheOfflineTable( string inLocale, string inOk, string inNews, string inYes )
 	{
 		TestGame.Boot();
-		OnDevice( "fr-FR", () =>
+		OnDevice( inLocale, () =>
 		{
 			Static( "_loadedForGetterSetterOnly" ).SetValue( null, false );
 			OfflineLoc.Initialise(); // as ZKGameInitialiser does before the server answers
-			Assert.Equal( "OK", Loc.T( "Ok", "IDS_OK" ) );
+			Assert.Equal( inOk, Loc.T( "Ok", "IDS_OK" ) );
 			Assert.Equal( "?????", Loc.T( "News", "IDS_NEWS_HEADER" ) );
 
 			Loc.Load( GameClass.ProcessServerFileLoadResult ); // as GameClass.LoadLoc does
 			Assert.True( TestGame.RunUntil( () => { System.Threading.Thread.Sleep( 2 ); return Loc.Loaded; }, 3000 ) ); // real time for the download
-			Assert.Equal( "Actualités", Loc.T( "News", "IDS_NEWS_HEADER" ) );
-			Assert.Equal( "Oui", Loc.T( "Yes" ) ); // the id made from the text: IDS_YES
+			Assert.Equal( inNews, Loc.T( "News", "IDS_NEWS_HEADER" ) );
+			Assert.Equal( inYes, Loc.T( "Yes" ) ); // the id made from the text: IDS_YES
 			Assert.Equal( "?????", Loc.T( "Ok", "IDS_OK" ) ); // the file replaced the offline table
 		} );
 	}

@@ -294,6 +294,38 @@ public class UiTests : IDisposable
 		Assert.Empty( Engine.Exceptions );
 	}
 
+	// The device's app sent to the background silences the game and sends its tick (the player's flags just set) at once;
+	// brought back, the sound and music are as the player's flags say.
+	[Fact]
+	public void PausingTheAppSilencesItAndSendsATickAndResumingGivesBackThePlayersSoundAndMusic()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		bool soundOn = AudioClass.SoundOn, musicOn = AudioClass.MusicOn;
+		int flags = data.PreferenceFlags, serverFlags = TestGame.Server.Player.Flags;
+		try
+		{
+			AudioClass.SoundOn = AudioClass.MusicOn = true;
+			Program.SetField( data, "_flags", 3 );
+			TestGame.Server.Player.Flags = -1;
+			GameClass.Obj.FlagMusic = false;	// SET_USER_FLAGS|1 in the open session
+			Engine.Pause( true );
+			Assert.False( AudioClass.SoundOn );
+			Assert.False( AudioClass.MusicOn );
+			Assert.True( System.Threading.SpinWait.SpinUntil( () => TestGame.Server.Player.Flags == 1, 3000 ) );	// no frame ran
+			Engine.Pause( false );
+			Assert.True( AudioClass.SoundOn );
+			Assert.False( AudioClass.MusicOn );
+		}
+		finally
+		{
+			AudioClass.SoundOn = soundOn;
+			AudioClass.MusicOn = musicOn;
+			Program.SetField( data, "_flags", flags );
+			TestGame.Server.Player.Flags = serverFlags;
+		}
+		Assert.Empty( Engine.Exceptions );
+	}
+
 	// A player's tap on a shown, interactable control, once the game takes input: pointer down, up and click.
 	internal static void Tap( Component inTarget )
 	{

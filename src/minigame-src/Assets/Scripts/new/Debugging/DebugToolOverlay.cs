@@ -79,6 +79,7 @@ public class DebugToolOverlay : MonoBehaviour
 	private void Awake ()
 	{
 		_obj = this;
+		_logFile = new FileInfo(Path.Combine(Application.persistentDataPath, _outputLogFileDestination));
 	}
 
 	private void Start ()
