@@ -94,21 +94,8 @@ namespace UnityEngine
 		public static void Pause( bool paused )
 		{
 			foreach( MonoBehaviour mb in Live() )
-			{
-				MethodInfo m = null;
-				for( Type t = mb.GetType(); m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
-					m = t.GetMethod( "OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof( bool ) }, null );
-				try
-				{
-					if( m != null && mb.isActiveAndEnabled )
-						m.Invoke( mb, new object[] { paused } );
-				}
-				catch( TargetInvocationException e )
-				{
-					Exceptions.Add( e.InnerException );
-					Debug.LogException( e.InnerException );
-				}
-			}
+				if( mb.isActiveAndEnabled )
+					Call( mb, "OnApplicationPause", paused );
 		}
 
 		public static void Frames( int count )

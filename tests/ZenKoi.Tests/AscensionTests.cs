@@ -16,7 +16,7 @@ public class AscensionTests : PondScene.Kept
 		GameServer.GameServerPlayer server = TestGame.Server.Player;
 		string serverKoi = server.Fish[1];
 		int[] serverKept = { server.Ascends, server.Awakens, server.Pearls, server.DragonPoints, data.Awakens, server.CurrentFishId };
-		GeneticsClass koi = PondScene.Koi( 1, 0, 1, 2, 948 );	// the first koi ascends past its second portal
+		GeneticsClass koi = PondScene.Koi( 1, 0, 1, 2, 948, "1-0", 10, 10 );	// the first koi, fast and agile, ascends past its second portal
 		PondScene.Enter( koi );
 		try
 		{

@@ -8,14 +8,68 @@ using Xunit;
 [Collection( "Played game" )]
 public class GemTests : PondScene.Kept
 {
-	private static void Eat( int inPreyType, int inCount )
+	// The koi eats prey of the kind, as the player has it eat them by tapping each, until the level's gems want no more of
+	// it. The game adds one prey of a random kind of the level's list each pond tick (half a second) while the pond holds
+	// fewer than its cap, and a prey leaves only when it dies; so while none of the kind swims, the player makes room by
+	// eating the prey nearest the koi. With at most three kinds a level, 60 ticks with room all miss the kind once in 10^10
+	// runs ((2/3)^60).
+	private static void Eat( int inPreyType )
 	{
-		for( int i = 0; i < inCount; ++i )
+		GemProgressDataClass gems = PondClass.Obj.Fish.Genetics.Gems;
+		for( int ticks = 0; gems.CountPreysRemaining( inPreyType ) > 0; )
 		{
-			PreyBaseClass prey = null;
-			Assert.True( TestGame.RunUntil( () => ( prey = PondClass.Obj.PreyManager.InUsePreys.Find( p => p.Type == inPreyType && !p.IsDead ) ) != null, 600 ) );
-			PondClass.Obj.Fish.Eat( prey );
+			ReleaseAnEggLaid();
+			PreyBaseClass prey = Nearest( p => p.Type == inPreyType );
+			if( prey != null )
+			{
+				TapToEat( prey );
+				continue;
+			}
+			Assert.True( ++ticks <= 60, "no prey " + inPreyType + " in 60 ticks" );
+			if( PondClass.Obj.PreyManager.InUsePreys.Count >= PreyManagerClass.MAX_PREYS_SIZE[PondClass.Obj.PondSizeIndex] )
+				TapToEat( Nearest( p => p.Edible ) );
+			TestGame.RunUntil( () => Nearest( p => p.Type == inPreyType ) != null, 16 );
 		}
+	}
+
+	private static PreyBaseClass Nearest( System.Predicate<PreyBaseClass> inWhich )
+	{
+		Vector2 koi = new Vector2( PondClass.Obj.Fish.x, PondClass.Obj.Fish.y );
+		PreyBaseClass nearest = null;
+		foreach( PreyBaseClass prey in PondClass.Obj.PreyManager.InUsePreys )
+			if( !prey.IsDead && inWhich( prey ) && ( nearest == null || Vector2.Distance( new Vector2( prey.x, prey.y ), koi ) < Vector2.Distance( new Vector2( nearest.x, nearest.y ), koi ) ) )
+				nearest = prey;
+		return nearest;
+	}
+
+	// The player taps the prey, again where it has got to, until it dies (its object goes back to its pool, to swim again
+	// as a new prey, perhaps in the same frame).
+	private static void TapToEat( PreyBaseClass inPrey )
+	{
+		bool died = false;
+		System.EventHandler dies = ( o, e ) => died = true;
+		inPrey.PreyDiedEvent += dies;
+		for( int tap = 0; tap < 20 && !died; ++tap )
+		{
+			ReleaseAnEggLaid();
+			PondScene.Touch( inPrey.x, inPrey.y, true );
+			PondScene.Touch( inPrey.x, inPrey.y, false );
+			TestGame.RunUntil( () => died, 100 );
+		}
+		inPrey.PreyDiedEvent -= dies;
+		Assert.True( died, inPrey.GetType().Name + " not eaten" );
+	}
+
+	// An adult koi's partner lays their egg while the koi feeds, and its popup pauses the pond: the player releases it.
+	private static void ReleaseAnEggLaid()
+	{
+		if( !( GameController.Obj.screenNavigator.activeScreen is PopupNewEggClass ) )
+			return;
+		UiTests.Tap( UiTests.Shown<PopupNewEggClass>(), "_releaseEggButton" );
+		AlertClass release = null;
+		Assert.True( TestGame.RunUntil( () => ( release = AlertManager.Alerts.Find( a => a.Message.StartsWith( "This egg will be permanently removed" ) ) ) != null, 100 ) );
+		release.PressButton( "Yes" );
+		Assert.True( TestGame.RunUntil( () => !PondClass.Paused, 300 ) );
 	}
 
 	private static List<CraftPanelClass> Rows( PopupLevelUnlockClass inPopup )
@@ -29,10 +83,8 @@ public class GemTests : PondScene.Kept
 	{
 		GemProgressDataClass gems = PondClass.Obj.Fish.Genetics.Gems;
 		int portal = gems.length - 1;
-		for( int row = 0; row < portal; ++row )
-			foreach( bool first in new[] { true, false } )
-				if( ( first || gems.RowHasSecond( row ) ) && gems.ItemTypeForRow( row, first ) == GemItemType.prey )
-					Eat( gems.ItemIDForRow( row, first ), gems.ItemCountForRow( row, first ) );
+		foreach( int kind in gems.PreyIdList )
+			Eat( kind );
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );
 		PopupLevelUnlockClass popup = UiTests.Shown<PopupLevelUnlockClass>();
 		for( int row = 0; row < portal; ++row )
@@ -42,7 +94,7 @@ public class GemTests : PondScene.Kept
 		AlertManager.Alerts.Find( a => a.Message.StartsWith( "You are about to Activate the final portal" ) )?.PressButton( "Yes" );	// a mate in the pond leaves
 		InfoPanelClass goTo = null;	// unless the koi is at the symbol, "Expand pond" shows: the player taps it and the koi swims there
 		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending || ( ( goTo = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelExpandPondClass ) ) ) != null && goTo.CurrentTransitionState == InfoPanelClass.TransitionState.Extended ), 600 ) );
-		if( goTo != null )
+		if( !gems.PortalOpened && !PondClass.Obj.IsAscending )	// the koi may have reached it before
 			UiTests.Tap( goTo.GetComponentInChildren<Button>() );
 		Assert.True( TestGame.RunUntil( () => gems.PortalOpened || PondClass.Obj.IsAscending, 1200 ) );
 	}
@@ -50,11 +102,11 @@ public class GemTests : PondScene.Kept
 	[Fact]
 	public void EatenPreyCraftAGemThatCraftsThePortalWhichOpensAndClearsTheCounts()
 	{
-		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442 );
+		GeneticsClass koi = PondScene.Koi( 2, 0, 1, 2, 442, "1-0", 10, 10 );	// a fast, agile koi: the player's taps catch its prey
 		PondScene.Enter( koi );
 		GemProgressDataClass gems = koi.Gems;
-		Eat( 1, 5 );
-		Eat( 2, 3 );
+		Eat( 1 );
+		Eat( 2 );
 		Assert.True( gems.CanCraftRow( 0 ) );
 
 		UiTests.Tap( PondClass.Obj.GemCraftingButtonController.GemCraftingButton );

@@ -72,9 +72,9 @@ public static class PondScene
 	}
 
 	// A koi as the server sends it (fid~skin~base~spot~speed~agility~boosts~intelligence~xp~100~gifts~updated~gems~ascended).
-	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0", int inSpeed = 1 )
+	public static GeneticsClass Koi( int inFid, int inSkin, int inBase, int inSpot, int inXp, string inGems = "1-0", int inSpeed = 1, int inAgility = 1 )
 	{
-		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~" + inSpeed + "^10^1~1^10^1~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
+		return GeneticsClass.MakeFromString( inFid + "~" + inSkin + "~" + inBase + "~" + inSpot + "~" + inSpeed + "^10^" + inSpeed + "~" + inAgility + "^10^" + inAgility + "~0^0^0~1^10^1~" + inXp + "~100~0~0~" + inGems + "~0" );
 	}
 
 	// Touches the pond at a point of the world (or lifts the finger) for one frame.
@@ -203,7 +203,7 @@ public class PondTests : PondScene.Kept
 	{
 		for( int level = 2; level <= 8; ++level )	// level 1's dart and jelly: above
 		{
-			PondScene.Enter( PondScene.Koi( 2, 0, 1, 2, 30, level + "-0", 10 ) );	// a fast koi
+			PondScene.Enter( PondScene.Koi( 2, 0, 1, 2, 30, level + "-0", 10, 10 ) );	// a fast, agile koi
 			PlayerFishClass koi = PondClass.Obj.Fish;
 			List<int> kinds = koi.Genetics.Gems.PreyIdList;	// the prey of the level's gem rows
 			Assert.True( TestGame.RunUntil( () => kinds.TrueForAll( k => FirstPrey( k ) != null ), 600 ), "level " + level );
