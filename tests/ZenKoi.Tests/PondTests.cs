@@ -209,9 +209,11 @@ public class PondTests : PondScene.Kept
 			Assert.True( TestGame.RunUntil( () => kinds.TrueForAll( k => FirstPrey( k ) != null ), 600 ), "level " + level );
 			foreach( int kind in kinds )
 			{
-				PreyBaseClass prey = PondClass.Obj.PreyManager.InUsePreys.Where( p => p.Type == kind && !p.IsDead ).OrderBy( p => Vector2.Distance( new Vector2( p.x, p.y ), new Vector2( koi.x, koi.y ) ) ).First();
+				// one about 150 from the koi: not in its mouth at once, and soon reached
+				PreyBaseClass prey = PondClass.Obj.PreyManager.InUsePreys.Where( p => p.Type == kind && !p.IsDead ).OrderBy( p => Mathf.Abs( Vector2.Distance( new Vector2( p.x, p.y ), new Vector2( koi.x, koi.y ) ) - 150f ) ).First();
 				Assert.Equal( "Prey" + PreyManagerClass.PreyNameFromPreyID( kind ) + "Class", prey.GetType().Name );
 				Vector2 at = new Vector2( prey.x, prey.y );
+				Assert.True( TestGame.RunUntil( () => at != new Vector2( prey.x, prey.y ), 300 ), prey.GetType().Name + " does not move" );	// still a while, perhaps (teleporting)
 				bool hid = false;	// inedible a while: puffed up, teleporting, withdrawn into its shell
 				for( int tap = 0; tap < 20 && !prey.IsDead && !hid; ++tap )	// the player taps it, again where it has got to
 				{
@@ -219,7 +221,6 @@ public class PondTests : PondScene.Kept
 					PondScene.Touch( prey.x, prey.y, false );
 					TestGame.RunUntil( () => ( hid = !prey.Edible ) || prey.IsDead, 100 );
 				}
-				Assert.NotEqual( at, new Vector2( prey.x, prey.y ) );
 				Assert.True( prey.IsDead || hid, prey.GetType().Name );	// eaten, unless its own rule kept it from the koi
 			}
 		}
