@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,6 +54,16 @@ public class DragonTests : PondScene.Kept, IDisposable
 		}, inMaxFrames );
 	}
 
+	// Runs frames until the server has acknowledged every session that claims essence: the game's next tick (a minute at
+	// most, PondData's normalQualityInterval) sends the open one, and the server answers on its own thread.
+	private static bool ClaimsReachTheServer()
+	{
+		GameDataClass data = GameClass.Obj.GameData;
+		Func<List<PondSessionClass>, bool> claims = inSessions => PondSessionClass.toJSON( inSessions ).Contains( "CLAIM_ESSENCE|" );
+		TestGame.RunUntil( () => !claims( data.SessionQueue ), 2000 );
+		return TestGame.RunUntilServer( () => !claims( data.SessionQueue ) && !claims( data.SentSessionQueue ), 30 );
+	}
+
 	// Opens a dragon collection's colours screen, as its item on the dragons screen does.
 	private static ScreenDragonsColoursClass Colours( int inPattern, uint inMask )
 	{
@@ -81,6 +92,8 @@ public class DragonTests : PondScene.Kept, IDisposable
 	{
 		GameDataClass data = GameClass.Obj.GameData;
 		data.Awakens = 1;
+		PondScene.KoiSwims();	// the game's ticks take the claims to the server
+		Assert.True( ClaimsReachTheServer() );	// an earlier test's, if any
 		int essenceBefore = data.EssenceCurrency, serverEssence = TestGame.Server.Player.Essence;
 		bool zoomedOut = false;
 		DragonPondClass.ZoomEventHandler onZoomOut = () => zoomedOut = true;
@@ -103,8 +116,8 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + total, 600 ) );
 		Assert.Equal( 0, data.Awakens );
 		Assert.Equal( total + "/" + total, ( (Text)Program.Field( results, "_essenceCounterText" ) ).text );
-		// The claim waits in the session for the game's next tick, or has reached the server with it already.
-		Assert.True( TestGame.RunUntil( () => data.CurrentSession.IsActionAlreadyAdded( "CLAIM_ESSENCE|" + total ) || TestGame.Server.Player.Essence == serverEssence + total, 60 ) );
+		Assert.True( ClaimsReachTheServer() );
+		Assert.Equal( serverEssence + total, TestGame.Server.Player.Essence );
 		Engine.Frame();
 		Assert.Equal( data.EssenceCurrency.ToString(), ( (Text)Program.Field( results.CurrencyBox, "_label" ) ).text );
 		Assert.False( realm.gameObject.activeSelf );
@@ -115,7 +128,9 @@ public class DragonTests : PondScene.Kept, IDisposable
 	{
 		GameDataClass data = GameClass.Obj.GameData;
 		data.Awakens = 1;
-		int essenceBefore = data.EssenceCurrency;
+		PondScene.KoiSwims();
+		Assert.True( ClaimsReachTheServer() );
+		int essenceBefore = data.EssenceCurrency, serverEssence = TestGame.Server.Player.Essence;
 		ScreenDragonPondClass screen = Awaken();
 		DragonPondClass realm = DragonPondClass.Obj;
 		GameObject back = ( (Button)Program.Field( screen, "_backButton" ) ).gameObject;
@@ -144,6 +159,8 @@ public class DragonTests : PondScene.Kept, IDisposable
 		Assert.Equal( "1/" + realm.NumTotalEssences, ( (Text)Program.Field( results, "_essenceCounterText" ) ).text );
 		Assert.Equal( 0, data.Awakens );
 		Assert.True( TestGame.RunUntil( () => data.EssenceCurrency == essenceBefore + 1, 300 ) );
+		Assert.True( ClaimsReachTheServer() );
+		Assert.Equal( serverEssence + 1, TestGame.Server.Player.Essence );
 	}
 
 	[Fact]

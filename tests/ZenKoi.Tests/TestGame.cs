@@ -78,4 +78,22 @@ public static class TestGame
 		}
 		return inCondition();
 	}
+
+	// Runs frames until a condition that waits on the server stand-in holds: the server answers each request on its own
+	// thread, in real time, however busy the machine. The frames run at the game's own pace, each a frame's time after the
+	// one before, so that the game's own waits for an answer time out no sooner than on a device; the wait ends after the
+	// given frames, but not before ten seconds have passed.
+	public static bool RunUntilServer( Func<bool> inCondition, int inMaxFrames )
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for( int frame = 0; frame < inMaxFrames || clock.Elapsed.TotalSeconds < 10; ++frame )
+		{
+			if( inCondition() )
+				return true;
+			Engine.Frame();
+			System.Threading.Thread.Sleep( Math.Max( 1, (int)( ( frame + 1 ) * Engine.FrameStep * 1000f - clock.ElapsedMilliseconds ) ) );
+			Assert.Empty( Engine.Exceptions );
+		}
+		return inCondition();
+	}
 }
