@@ -32,7 +32,7 @@ public class AscensionTests : PondScene.Kept
 			Assert.NotEqual( 0u, data.DragonCollection[0] & ( 1u << ( 1 * GeneticsClass.NUMBER_SPOT_COLOR + 2 ) ) );
 			Assert.Null( data.CurrentPondFish );
 			Assert.Equal( serverKept[4] + 1, data.Awakens );	// the ascension's reward holds an awaken orb
-			Assert.True( TestGame.RunUntil( () => Program.Field( PondClass.Obj, "_pendingAscensionMessage" ) == null, 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => Program.Field( PondClass.Obj, "_pendingAscensionMessage" ) == null, 300 ) );
 			Assert.Equal( new[] { serverKept[0] + 1, serverKept[1] + 1 }, new[] { server.Ascends, server.Awakens } );	// the server records it too
 			Assert.False( server.Fish.ContainsKey( 1 ) );
 			Assert.Empty( Engine.Exceptions );

@@ -30,7 +30,7 @@ public class EggTests : PondScene.Kept
 		QueuedServerMessageClass tick = GameClass.Obj.CommunicationsTickHandler();
 		bool answered = false;
 		tick.ServerResponseForQueuedMessage += ( o, e ) => answered = true;
-		Assert.True( TestGame.RunUntil( () => answered && NothingAwaited(), 600 ) );
+		Assert.True( TestGame.RunUntilServer( () => answered && NothingAwaited(), 600 ) );
 	}
 
 	// No message of the game waits to go to the server or for its answer.
@@ -58,7 +58,7 @@ public class EggTests : PondScene.Kept
 		// The koi passes halfway to its next level: the tick the game sends for it lays no egg while the partner woos.
 		int eggs = TestGame.Server.Player.Eggs.Count;
 		PondClass.Obj.Fish.Eat( prey );
-		Assert.True( TestGame.RunUntil( NothingAwaited, 600 ) );
+		Assert.True( TestGame.RunUntilServer( NothingAwaited, 600 ) );
 		Assert.Equal( eggs, TestGame.Server.Player.Eggs.Count );
 		Assert.Null( GameClass.Obj.GameData.NewEgg );
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.IsMating, 900 ) );
@@ -186,7 +186,7 @@ public class EggTests : PondScene.Kept
 
 		// The server hatches the egg: the koi takes each of its pattern and colours from one parent or the other, and the
 		// server keeps it in a slot of its own.
-		Assert.True( TestGame.RunUntil( () => data.FishList.Count == 2, 600 ) );
+		Assert.True( TestGame.RunUntilServer( () => data.FishList.Count == 2, 600 ) );
 		GeneticsClass hatchling = data.FishList[1];
 		Assert.Contains( hatchling.SkinPatternIndex, new[] { 0, 1 } );
 		Assert.Contains( hatchling.ColourBaseIndex, new[] { 1, 3 } );
@@ -304,7 +304,7 @@ public class EggTests : PondScene.Kept
 		Assert.DoesNotContain( egg, data.EggList );
 
 		// The server hatches the egg as it hatches a ready one: the hatchling is kept, the egg gone and the price taken.
-		Assert.True( TestGame.RunUntil( () => data.FishList.Count == 2, 600 ) );
+		Assert.True( TestGame.RunUntilServer( () => data.FishList.Count == 2, 600 ) );
 		GeneticsClass hatchling = data.FishList[1];
 		Assert.Equal( "0~1~2", string.Join( "~", server.Fish[hatchling.Fid].Split( '~' ), 1, 3 ) );
 		Assert.False( server.Eggs.ContainsKey( 53 ) );

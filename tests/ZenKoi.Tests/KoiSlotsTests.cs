@@ -72,7 +72,7 @@ public class KoiSlotsTests : System.IDisposable
 		Assert.Same( koi[0], PondClass.Obj.Fish.Genetics );
 		GameClass.Obj.CommunicationsTickHandler();
 		string name = null;
-		Assert.True( TestGame.RunUntil( () => TestGame.Server.Player.FishNames.TryGetValue( koi[0].Fid, out name ), 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => TestGame.Server.Player.FishNames.TryGetValue( koi[0].Fid, out name ), 300 ) );
 		Assert.Equal( "Goldie", Base64.decode( name, true ) );
 	}
 
@@ -112,7 +112,7 @@ public class KoiSlotsTests : System.IDisposable
 			ListItemDataFriendClass added = (ListItemDataFriendClass)facebookFriend.Data;
 			UiTests.Tap( facebookFriend, "_actionButton" );
 			Assert.Equal( "You have added\n" + added.Name, Answer( "Ok" ) );
-			Assert.True( TestGame.RunUntil( () => row( d => d.UserProfile?.PlatformId == added.Id ) != null && AlertManager.Alerts.Count == 0 && !GameController.Obj.screenNavigator.IsInTransition, 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => row( d => d.UserProfile?.PlatformId == added.Id ) != null && AlertManager.Alerts.Count == 0 && !GameController.Obj.screenNavigator.IsInTransition, 300 ) );
 			Assert.Equal( added.Name, Label( row( d => d.UserProfile?.PlatformId == added.Id ), "_friendNameLabel" ) );
 
 			UiTests.Tap( row( d => d.UserProfile?.PlatformId == added.Id ), "_actionButton" );
@@ -181,7 +181,7 @@ public class KoiSlotsTests : System.IDisposable
 	// The alert shown: its message, after pressing the given button.
 	private static string Answer( string inButton )
 	{
-		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Buttons.Length > 0 ), 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Any( a => a.Buttons.Length > 0 ), 300 ) );
 		AlertClass alert = AlertManager.Alerts.Last( a => a.Buttons.Length > 0 );
 		alert.PressButton( inButton );
 		return alert.Message;
@@ -198,7 +198,7 @@ public class KoiSlotsTests : System.IDisposable
 		GameDataClass data = GameClass.Obj.GameData;
 		List<GeneticsClass> before = data.FishList.ToList();
 		Assert.NotNull( GameShopClass.BuyItem( "NKO", "|0", GameClass.Obj.ItemData["items"].Children.First( i => i["id"].Value == "NKO" )["price"].AsInt, -1, ServerInterfaceClass.DeliveryType.Guaranteed ) );
-		Assert.True( TestGame.RunUntil( () => data.FishList.Count > before.Count, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => data.FishList.Count > before.Count, 300 ) );
 		return data.FishList.Except( before ).Single();
 	}
 

@@ -44,7 +44,7 @@ public class LocTests
 			Assert.Equal( "?????", Loc.T( "News", "IDS_NEWS_HEADER" ) );
 
 			Loc.Load( GameClass.ProcessServerFileLoadResult ); // as GameClass.LoadLoc does
-			Assert.True( TestGame.RunUntil( () => { System.Threading.Thread.Sleep( 2 ); return Loc.Loaded; }, 3000 ) ); // real time for the download
+			Assert.True( TestGame.RunUntilServer( () => Loc.Loaded, 300 ) );
 			Assert.Equal( inNews, Loc.T( "News", "IDS_NEWS_HEADER" ) );
 			Assert.Equal( inYes, Loc.T( "Yes" ) ); // the id made from the text: IDS_YES
 			Assert.Equal( "?????", Loc.T( "Ok", "IDS_OK" ) ); // the file replaced the offline table

@@ -26,7 +26,7 @@ public class NewsTests : IDisposable
 	public void NewsScreenListsTheServersNewsItems()
 	{
 		Open();
-		Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2 && _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => _news.ListCollection.Count == 2 && _news.ListCollection.GetItem( 1 ).alpha == 1f, 300 ) );
 		Assert.Equal( "Welcome to the pond", Label( 0, "_newsHeadingLabel" ) );
 		Assert.Equal( "2 March 2024", Label( 1, "_newsDateLabel" ) );
 		Assert.Equal( "Decorate your own pond and visit your friends' ponds.", Label( 1, "_newsBodyLabel" ) );
@@ -42,14 +42,14 @@ public class NewsTests : IDisposable
 		try
 		{
 			Open();
-			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Connection failed" ), 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Exists( a => a.Title == "Connection failed" ), 300 ) );
 			Assert.Equal( 0, _news.ListCollection.Count );
 			AlertManager.Alerts.Find( a => a.Title == "Connection failed" ).PressButton( "Ok" );
 			UiTests.Shown<ScreenMainMenuClass>();
 
 			TestGame.Server.Start( port );
 			Open();
-			Assert.True( TestGame.RunUntil( () => _news.ListCollection.Count == 2, 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => _news.ListCollection.Count == 2, 300 ) );
 			Back();
 			TestGame.Server.Stop();
 			Open();

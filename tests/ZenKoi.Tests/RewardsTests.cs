@@ -87,7 +87,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal( "Waiting for video", Text( video, "_longPriceOrVideoStatusText" ) );
 		UiTests.Tap( (Component)Program.Field( thanks, "_noButton" ) );	// no other video later
 		GameClass.Obj.CommunicationsTickHandler();	// the game's next tick, as its timer sends it
-		Assert.True( TestGame.RunUntil( () => !thanks.isActiveAndEnabled && server.RewardedAdViews == views + 1, 600 ) );
+		Assert.True( TestGame.RunUntilServer( () => !thanks.isActiveAndEnabled && server.RewardedAdViews == views + 1, 600 ) );
 		Assert.Equal( serverPearls + 2, server.Pearls );
 		Assert.False( _data.WantToWatchAnotherVideoAd );
 		_data.WantToWatchAnotherVideoAd = true;

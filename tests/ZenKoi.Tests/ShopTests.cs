@@ -46,7 +46,7 @@ public class ShopTests : IDisposable
 		Assert.Equal( boosts + 1, _data.BoostSpeed );
 		Assert.StartsWith( "Your boosts can be applied to a Koi from the Koi Details screen.", Alert( "Purchase successful" ).Message );
 		Alert( "Purchase successful" ).PressButton( "No" );
-		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == serverBoosts + 1, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => _server.BoostSpeed == serverBoosts + 1, 300 ) );
 		Assert.Equal( 25, _server.Pearls );
 		Assert.Empty( Engine.Exceptions );
 	}
@@ -67,7 +67,7 @@ public class ShopTests : IDisposable
 		Assert.Equal( 1, _data.BoostSpeed );
 		Assert.True( PondClass.Obj.Fish.SpeedGlowing );
 		GameClass.Obj.CommunicationsTickHandler();
-		Assert.True( TestGame.RunUntil( () => _server.BoostSpeed == 1, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => _server.BoostSpeed == 1, 300 ) );
 		Assert.Empty( Engine.Exceptions );
 	}
 
@@ -90,7 +90,7 @@ public class ShopTests : IDisposable
 		UiTests.Tap( pattern.GetComponent<RipplingButtonClass>() );
 		Asked( (Component)Program.Field( UiTests.Shown<ScreenShopRandomKoiClass>(), "_commonKoiButton" ), "You are about to purchase a random common " + name + ".\nThe colour combination given will be random.\nDo you wish to proceed?" ).PressButton( "Yes" );
 		Assert.Equal( 80, _data.PremiumCurrency );
-		Assert.True( TestGame.RunUntil( () => Alert( "Your new koi will be delivered to your Inbox." ) != null, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => Alert( "Your new koi will be delivered to your Inbox." ) != null, 300 ) );
 		Alert( "Your new koi will be delivered to your Inbox." ).PressButton( "No" );
 		Assert.Equal( 80, _server.Pearls );
 		Assert.Equal( koi + 1, _server.Fish.Count );
@@ -170,7 +170,7 @@ public class ShopTests : IDisposable
 		if( PondClass.Obj.Fish != null )
 			return;
 		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Egg != null && (bool)Program.Field( PondClass.Obj.Egg, "_hatchRequestPrepared" ), 3000 ) );
-		Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish != null, 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => PondClass.Obj.Fish != null, 300 ) );
 	}
 
 	// The player holds this many pearls (the server's record too).

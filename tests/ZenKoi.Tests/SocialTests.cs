@@ -128,7 +128,7 @@ public class SocialTests
 			fish[8] = "50";
 			player.Fish[player.CurrentFishId] = string.Join( "~", fish );
 			GameClass.Obj.RequestGameRefresh();
-			Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish != null, 600 ) );
+			Assert.True( TestGame.RunUntilServer( () => PondClass.Obj.Fish != null, 600 ) );
 			Engine.Frames( 30 );
 		}
 		GameDataClass data = GameClass.Obj.GameData;
@@ -138,7 +138,7 @@ public class SocialTests
 		player.Inbox.Add( koi );
 		GameClass.Obj.CommunicationsTickHandler();	// the game's communications tick
 		InfoPanelClass panel = null;
-		Assert.True( TestGame.RunUntil( () => ( panel = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelNewGiftClass ) ) ) != null
+		Assert.True( TestGame.RunUntilServer( () => ( panel = PondClass.Obj.InfoPanelController.GetFirstInfoPanelOfType( typeof( InfoPanelNewGiftClass ) ) ) != null
 			&& panel.CurrentTransitionState == InfoPanelClass.TransitionState.Extended, 300 ) );
 		Assert.True( data.NewGift );
 		UiTests.Tap( panel.GetComponentInChildren<Button>() );
@@ -150,7 +150,7 @@ public class SocialTests
 		Assert.Equal( "+5", ( (Text)Program.Field( item, "_inboxNonFishRewardCount" ) ).text );
 		int pearls = data.PremiumCurrency;
 		UiTests.Tap( (Button)Program.Field( item, "_acceptButton" ) );
-		Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Congratulations!" ), 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Exists( a => a.Title == "Congratulations!" ), 300 ) );
 		Assert.Equal( pearls + 5, data.PremiumCurrency );
 		Assert.Equal( data.PremiumCurrency, player.Pearls );
 		Assert.DoesNotContain( gift, player.Inbox );
@@ -162,14 +162,14 @@ public class SocialTests
 		AlertManager.Alerts.Last().PressButton( "Yes" );
 		Assert.True( TestGame.RunUntil( () => !item, 30 ) );
 		GameClass.Obj.CommunicationsTickHandler();
-		Assert.True( TestGame.RunUntil( () => !player.Inbox.Contains( koi ), 300 ) );
+		Assert.True( TestGame.RunUntilServer( () => !player.Inbox.Contains( koi ), 300 ) );
 		_navigator.Pop( inbox );
 		Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
 		if( refreshed )	// back to the first koi's breeding, as the other played tests found the game
 		{
 			player.Fish[player.CurrentFishId] = firstKoi;
 			GameClass.Obj.RequestGameRefresh();
-			Assert.True( TestGame.RunUntil( () => PondClass.Obj.Fish == null && !AlertManager.IsWaitingForServer, 600 ) );
+			Assert.True( TestGame.RunUntilServer( () => PondClass.Obj.Fish == null && !AlertManager.IsWaitingForServer, 600 ) );
 		}
 	}
 
@@ -193,7 +193,7 @@ public class SocialTests
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition, 60 ) );
 			RipplingButtonClass connect = (RipplingButtonClass)Program.Field( screen, "_connectFbButton" );
 			UiTests.Tap( connect );
-			Assert.True( TestGame.RunUntil( () => !connect.gameObject.activeSelf && screen.ListCollection.Count == friends.Count + 2, 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => !connect.gameObject.activeSelf && screen.ListCollection.Count == friends.Count + 2, 300 ) );
 			Assert.True( FacebookClass.Obj.Connected );
 			ListItemDataRankingClass[] rows = Rows( screen );
 			Assert.Equal( Enumerable.Range( 1, friends.Count + 1 ), rows.Take( friends.Count + 1 ).OrderByDescending( r => r.Score ).Select( r => r.Id ) );
@@ -212,7 +212,7 @@ public class SocialTests
 			ListItemAddFriendClass row = list.GetComponentsInChildren<ListItemAddFriendClass>().Single( i => ( (ListItemDataFriendClass)i.Data ).Name == name );
 			string fbid = ( (ListItemDataFriendClass)row.Data ).Id;
 			UiTests.Tap( (Button)Program.Field( row, "_actionButton" ) );
-			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
 			Assert.Equal( "f" + fbid, friends[fbid] );
 			Engine.Frames( 90 );	// the player reads the message
 			AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
@@ -224,7 +224,7 @@ public class SocialTests
 			ListItemBaseClass friend = Enumerable.Range( 0, rows.Length ).Select( i => screen.ListCollection.GetItem( i ) ).Single( i => ( (ListItemDataRankingClass)i.Data ).Label == name );
 			UiTests.Tap( (Button)Program.Field( friend, "_deleteButton" ) );
 			AlertManager.Alerts.Single( a => a.Title == "Remove friend?" ).PressButton( "Yes" );
-			Assert.True( TestGame.RunUntil( () => !friends.ContainsKey( fbid ), 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => !friends.ContainsKey( fbid ), 300 ) );
 			Assert.DoesNotContain( Rows( screen ), r => r.Label == name );
 			Assert.Equal( friends.Count + "/20", ( (Text)Program.Field( screen, "_friendsCounterText" ) ).text );
 		}

@@ -34,7 +34,7 @@ public class SupportTests : IDisposable
 		server.SupportMessages.Add( new JsonObject { ["admin"] = 1, ["text"] = Base64.encode( "Feed it worms.", true ), ["created"] = GameServer.GameServerPlayer.Now - 9000 } );
 		email.text = string.Empty;
 		UiTests.TapTo<PopupSupportClass>( help, "_supportButton" );
-		Assert.True( TestGame.RunUntil( () => log.text.Contains( "Feed it worms." ), 100 ) );
+		Assert.True( TestGame.RunUntilServer( () => log.text.Contains( "Feed it worms." ), 100 ) );
 		Assert.Contains( "Support (" + lib.utils.Common.DelayToString( 9000 ) + "):</size></color>\nFeed it worms.\n\n", log.text );
 		Assert.Equal( "koi@example.com", email.text );
 		Assert.True( send.interactable );
@@ -47,7 +47,7 @@ public class SupportTests : IDisposable
 		UiTests.Tap( send );
 		Assert.Equal( string.Empty, input.text );
 		Assert.EndsWith( "You (Recently):</size></color>\nMy koi will not eat.\n\n", log.text );
-		Assert.True( TestGame.RunUntil( () => server.SupportMessages.Count > count, 100 ) );
+		Assert.True( TestGame.RunUntilServer( () => server.SupportMessages.Count > count, 100 ) );
 		Assert.Equal( count + 1, server.SupportMessages.Count );
 		Assert.Equal( "My koi will not eat.", Base64.decode( (string)server.SupportMessages[count]["text"], true ) );
 
@@ -56,7 +56,7 @@ public class SupportTests : IDisposable
 		UiTests.Shown<ScreenHelpClass>();
 		log.text = string.Empty;
 		UiTests.TapTo<PopupSupportClass>( help, "_supportButton" );
-		Assert.True( TestGame.RunUntil( () => log.text.Contains( "My koi will not eat." ), 100 ) );
+		Assert.True( TestGame.RunUntilServer( () => log.text.Contains( "My koi will not eat." ), 100 ) );
 		Assert.True( log.text.IndexOf( "Feed it worms." ) < log.text.IndexOf( "My koi will not eat." ) );
 		UiTests.Tap( support.CloseButton );
 		UiTests.Shown<ScreenHelpClass>();
@@ -86,7 +86,7 @@ public class SupportTests : IDisposable
 			Assert.Equal( "Restore Your Game", ( (Text)Program.Field( login, "_title" ) ).text );
 			UiTests.Tap( login, "_facebookToggle" );
 			ListItemAccountClass item = null;
-			Assert.True( TestGame.RunUntil( () => ( item = list.GetComponentsInChildren<ListItemAccountClass>().FirstOrDefault( i => i.Data != null && i.alpha == 1f ) ) != null, 300 ) );
+			Assert.True( TestGame.RunUntilServer( () => ( item = list.GetComponentsInChildren<ListItemAccountClass>().FirstOrDefault( i => i.Data != null && i.alpha == 1f ) ) != null, 300 ) );
 			Assert.Equal( "100000000000001", server.FacebookUid );
 			Assert.Equal( "Choose a game to restore", ( (Text)Program.Field( popup, "_title" ) ).text );
 			Assert.Single( list.GetComponentsInChildren<ListItemAccountClass>(), i => i.Data != null );
@@ -98,10 +98,10 @@ public class SupportTests : IDisposable
 			EventHandler restarted = ( o, e ) => started = true;
 			GameClass.Obj.StartGameEvent += restarted;
 			UiTests.Tap( item, "_listItemButton" );
-			Assert.True( TestGame.RunUntil( () => AlertManager.Alerts.Any( a => a.Title == "Restore this game?" ), 100 ) );
+			Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Any( a => a.Title == "Restore this game?" ), 100 ) );
 			AlertManager.Alerts.Last( a => a.Title == "Restore this game?" ).PressButton( "Yes" );
 			Assert.Contains( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
-			Assert.True( TestGame.RunUntil( () => started, 600 ) );
+			Assert.True( TestGame.RunUntilServer( () => started, 600 ) );
 			GameClass.Obj.StartGameEvent -= restarted;
 			Assert.DoesNotContain( AlertManager.Alerts, a => a.Message == "Restoring Game..." );
 			Assert.Equal( server.Pearls, data.PremiumCurrency );

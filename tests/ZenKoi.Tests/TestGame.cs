@@ -38,12 +38,12 @@ public static class TestGame
 		string rootUrl = Server.RootURL;
 		Server.Stop();
 		Program.LoadLoadingScene( rootUrl );
-		Assert.True( RunUntil( () => AlertManager.Alerts.Count > 0, 600 ) );
+		Assert.True( RunUntilServer( () => AlertManager.Alerts.Count > 0, 600 ) );
 		AlertClass alert = AlertManager.Alerts[0];
 		AlertWhileServerDown = alert.Message;
 		Server.Start( new Uri( rootUrl ).Port );
 		alert.PressButton( 0 );
-		Assert.True( RunUntil( () => SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ).isLoaded, 3000 ) );
+		Assert.True( RunUntilServer( () => SceneManager.GetSceneByName( ZKGameInitialiser.MAIN_SCENE_NAME ).isLoaded, 3000 ) );
 	}
 
 	// The main scene built as the start builds it; runs frames until GameClass.StartGame has run.
@@ -56,10 +56,10 @@ public static class TestGame
 		GameClass.Obj.StartGameEvent += ( o, e ) => started = true;
 		MainScene.Build();
 		Func<AlertClass> purchasesNote = () => AlertManager.Alerts.Find( a => a.Title == "In-App Purchases" );
-		Assert.True( RunUntil( () => started || purchasesNote() != null, 3000 ), string.Join( "; ", AlertManager.Alerts.Select( a => a.Message ) ) );
+		Assert.True( RunUntilServer( () => started || purchasesNote() != null, 3000 ), string.Join( "; ", AlertManager.Alerts.Select( a => a.Message ) ) );
 		if( !started )	// a new player is told first that the game holds in-app purchases
 			purchasesNote().PressButton( 0 );
-		Assert.True( RunUntil( () => started, 300 ) );
+		Assert.True( RunUntilServer( () => started, 300 ) );
 		Engine.Frames( 10 );
 		Assert.Empty( Engine.Exceptions );
 	}

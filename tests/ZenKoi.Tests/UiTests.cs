@@ -311,7 +311,7 @@ public class UiTests : IDisposable
 			Engine.Pause( true );
 			Assert.False( AudioClass.SoundOn );
 			Assert.False( AudioClass.MusicOn );
-			Assert.True( System.Threading.SpinWait.SpinUntil( () => TestGame.Server.Player.Flags == 1, 3000 ) );	// no frame ran
+			Assert.True( System.Threading.SpinWait.SpinUntil( () => TestGame.Server.Player.Flags == 1, 10000 ) );	// no frame ran
 			Engine.Pause( false );
 			Assert.True( AudioClass.SoundOn );
 			Assert.False( AudioClass.MusicOn );

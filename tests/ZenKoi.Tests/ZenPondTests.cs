@@ -84,10 +84,9 @@ public class ZenPondTests : IDisposable
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 100 ) );
 	}
 
-	// Runs frames at a pace that the server stand-in's answers keep up with (a wait for the server times out in frames).
 	private static bool Wait( Func<bool> inCondition )
 	{
-		return TestGame.RunUntil( () => { System.Threading.Thread.Sleep( 9 ); return inCondition(); }, 1000 );
+		return TestGame.RunUntilServer( inCondition, 300 );
 	}
 
 	private static List<ZenPondDecorationDataClass> Saved()
