@@ -84,11 +84,6 @@ public class ZenPondTests : IDisposable
 		Assert.True( TestGame.RunUntil( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 100 ) );
 	}
 
-	private static bool Wait( Func<bool> inCondition )
-	{
-		return TestGame.RunUntilServer( inCondition, 300 );
-	}
-
 	private static List<ZenPondDecorationDataClass> Saved()
 	{
 		return ZenPondDecorationDataClass.MakeZenPondDecorationsFromServerData( TestGame.Server.Player.ZenPondVersion, TestGame.Server.Player.ZenPondData );
@@ -121,7 +116,7 @@ public class ZenPondTests : IDisposable
 		Assert.Equal( LILY, lily.tid );
 		Click( "_buyButton" );
 		AlertManager.Alerts.Last().PressButton( "Yes" );
-		Assert.True( Wait( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( LILY ) && TestGame.Server.Player.DecorationsOwned[LILY] == owned + 1 ) );
+		Assert.True( TestGame.RunUntilServer( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( LILY ) && TestGame.Server.Player.DecorationsOwned[LILY] == owned + 1, 300 ) );
 		Assert.Equal( essence - price, _data.EssenceCurrency );
 		Assert.Equal( serverEssence - price, TestGame.Server.Player.Essence );
 		Assert.Contains( lily, _data.ZenPondDecorationPlacements );
@@ -137,19 +132,19 @@ public class ZenPondTests : IDisposable
 		Assert.InRange( Vector2.Distance( to, new Vector2( lily.x, lily.y ) ), 0f, 1f );	// kept in whole units
 		Vector2 moved = new Vector2( lily.x, lily.y );
 		Click( "_backButton" );
-		Assert.True( Wait( () => SavedAt( moved ) ) );
+		Assert.True( TestGame.RunUntilServer( () => SavedAt( moved ), 300 ) );
 		Assert.Equal( _data.ZenPondDecorationPlacements.Count, Saved().Count );
 
 		// A friend added on the friends screen is ranked there; its row visits the friend's pond.
 		ScreenFriendsClass friends = GameController.Obj.GetScreen<ScreenFriendsClass>();
 		_nav.Push( typeof( ScreenFriendsClass ) );
 		GameFriendsClass.AddFriend( "zenpondfriend" );
-		Assert.True( Wait( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ) ) );
+		Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
 		AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
 		ListItemRanking row = null;
-		Assert.True( Wait( () => ( row = friends.GetComponentsInChildren<ListItemRanking>().FirstOrDefault( r => ( (ListItemDataRankingClass)r.Data ).Uid == "fzenpondfriend" ) ) != null ) );
+		Assert.True( TestGame.RunUntilServer( () => ( row = friends.GetComponentsInChildren<ListItemRanking>().FirstOrDefault( r => ( (ListItemDataRankingClass)r.Data ).Uid == "fzenpondfriend" ) ) != null, 300 ) );
 		UiTests.Tap( (UnityEngine.UI.Button)Program.Field( row, "_actionButton" ) );
-		Assert.True( Wait( () => _nav.activeScreen == _screen && !_nav.IsInTransition ) );
+		Assert.True( TestGame.RunUntilServer( () => _nav.activeScreen == _screen && !_nav.IsInTransition, 300 ) );
 		Assert.False( ScreenZenPondClass.IsInUserPond );
 		Assert.Null( ZenPondDecorationManagerClass.GetNearestDecorationFromPosition( moved ) );
 		Assert.False( _screen.CurrencyBox.gameObject.activeSelf );
@@ -172,7 +167,7 @@ public class ZenPondTests : IDisposable
 		_nav.Push( typeof( PopupUnlockMyPond ) );
 		Engine.Frames( 20 );
 		Click( "_continueButton", popup );
-		Assert.True( Wait( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( first ) && Saved().Any( d => d.tid == first ) ) );
+		Assert.True( TestGame.RunUntilServer( () => TestGame.Server.Player.DecorationsOwned.ContainsKey( first ) && Saved().Any( d => d.tid == first ), 300 ) );
 		Assert.Same( _screen, _nav.activeScreen );
 		Assert.Equal( first, ZenPondClass.Obj.SelectedDecorationData.tid );
 		Assert.Contains( ZenPondClass.Obj.SelectedDecorationData, _data.ZenPondDecorationPlacements );
@@ -239,7 +234,7 @@ public class ZenPondTests : IDisposable
 		Assert.Equal( 1f, lily.scale, 2 );
 
 		Click( "_backButton" );
-		Assert.True( Wait( () => SavedAt( at ) ) );
+		Assert.True( TestGame.RunUntilServer( () => SavedAt( at ), 300 ) );
 
 		EnterMyPond( null );
 		Touch( at, true );
@@ -248,7 +243,7 @@ public class ZenPondTests : IDisposable
 		Assert.DoesNotContain( lily, _data.ZenPondDecorationPlacements );
 		Assert.True( _data.HasMoreDecorationOfType( LILY ) );
 		Click( "_backButton" );
-		Assert.True( Wait( () => !SavedAt( at ) ) );
+		Assert.True( TestGame.RunUntilServer( () => !SavedAt( at ), 300 ) );
 		_data.DecorationsOwned[LILY]--;
 	}
 }
