@@ -58,10 +58,11 @@ public class ListItemPearlsClass : ListItemPremiumBaseClass
 	{
 		if (inData.Type == "incentivisedAds") {
 			_isRewardVideoItem = true;
-			AdsManager.Obj.OnVideoLoaded += (object x, System.EventArgs y) => { RefreshRewardVideoButton(false); };
-			AdsManager.Obj.OnVideoOpening += (object x, System.EventArgs y) => { RefreshRewardVideoButton(true); };
-			AdsManager.Obj.OnVideoClosed += (object x, System.EventArgs y) => { RefreshRewardVideoButton(false); };
-			AdsManager.Obj.OnVideoRewarded += (object x, System.EventArgs y) => { RefreshRewardVideoButton(false); };
+			RemoveRewardVideoHandlers();
+			AdsManager.Obj.OnVideoLoaded += RewardVideoStateChangedHandler;
+			AdsManager.Obj.OnVideoOpening += RewardVideoOpeningHandler;
+			AdsManager.Obj.OnVideoClosed += RewardVideoStateChangedHandler;
+			AdsManager.Obj.OnVideoRewarded += RewardVideoStateChangedHandler;
 
 			RipplingButton.RippleEndEvent = OnRewardVideoListItemTriggered;
 
@@ -158,6 +159,31 @@ public class ListItemPearlsClass : ListItemPremiumBaseClass
 	private void RewardVideoFailedToLoadHandler(AdRequestError inError)
 	{
 		RefreshRewardVideoButton(false);
+	}
+
+	private void RewardVideoStateChangedHandler(object inSender, System.EventArgs inArgs)
+	{
+		RefreshRewardVideoButton(false);
+	}
+
+	private void RewardVideoOpeningHandler(object inSender, System.EventArgs inArgs)
+	{
+		RefreshRewardVideoButton(true);
+	}
+
+	private void RemoveRewardVideoHandlers()
+	{
+		AdsManager.Obj.OnVideoLoaded -= RewardVideoStateChangedHandler;
+		AdsManager.Obj.OnVideoOpening -= RewardVideoOpeningHandler;
+		AdsManager.Obj.OnVideoClosed -= RewardVideoStateChangedHandler;
+		AdsManager.Obj.OnVideoRewarded -= RewardVideoStateChangedHandler;
+		AdsManager.Obj.OnVideoFailedToLoad -= RewardVideoFailedToLoadHandler;
+	}
+
+	private void OnDestroy()
+	{
+		if (_isRewardVideoItem)
+			RemoveRewardVideoHandlers();
 	}
 
 	public override void FadeIn()
