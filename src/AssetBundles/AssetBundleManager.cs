@@ -207,8 +207,8 @@ namespace AssetBundles
 		if (sabHandler != null)
 		{
 			// Remove the bundle so the client can request it again when they get the callback.
-			sabHandler(inFilename, assetBundle, inOutcome, inMsg);
 			_serverAssetBundleCallbacks.Remove(inFilename);
+			sabHandler(inFilename, assetBundle, inOutcome, inMsg);
 		}
 	}
 
@@ -281,7 +281,7 @@ namespace AssetBundles
         }
         else if (Application.isMobilePlatform || Application.isConsolePlatform)
         {
-            path										= Application.streamingAssetsPath;
+            path										= (Application.platform == RuntimePlatform.IPhonePlayer) ? "file://" + Application.streamingAssetsPath : Application.streamingAssetsPath;
             if (!path.EndsWith("/"))
             {
             	path									+= "/";
@@ -597,7 +597,7 @@ namespace AssetBundles
 		for(int i=sprites.Length-1; i>=0; --i)
 		{
 			Sprite								sprite								= sprites[i] as Sprite;
-			_spriteDictionary.Add(sprite.name, sprite);
+			_spriteDictionary[sprite.name]			= sprite;
 		}
 
 		// Clear ref and flag complete
