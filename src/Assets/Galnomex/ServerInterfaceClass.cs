@@ -886,7 +886,7 @@ public class ServerInterfaceClass
 	
 	private void SendSupportMessage_CompleteHandler( object o, EventArgs e )
 	{
-		Common_CompleteHandler( null, (URLLoader)o );
+		Common_CompleteHandler( "SendSupportMessage", (URLLoader)o );
 	}
 	
 	private void GetSupportHistory_CompleteHandler( object o, EventArgs e )
@@ -896,7 +896,7 @@ public class ServerInterfaceClass
 
 	private void SaveZenPond_CompleteHandler( object o, EventArgs e )
 	{
-		Common_CompleteHandler( null, (URLLoader)o );
+		Common_CompleteHandler( "SaveZenPond", (URLLoader)o );
 	}
 	
 	private void GetFriendsPond_CompleteHandler( object o, EventArgs e )
