@@ -386,7 +386,7 @@ public static class AudioClass
 				break;
 			case AudioClass.FIRST_GAME_START:
 			{
-				int											mState							= AudioClass.MUSIC_NONE;
+				int											mState							= AudioClass.MUSIC_START;
 				_musicState																= 
 				_lastMusicState															=
 				_lastPondMusicState														= mState;
