@@ -14,6 +14,11 @@ public class EssenceHeaderCounter : MonoBehaviour {
 		Essence.OnEssenceCollected += IncrementCurrentCount;
 	}
 
+	void OnDestroy() {
+		Essence.OnResetAndSpawn -= ResetEssence;
+		Essence.OnEssenceCollected -= IncrementCurrentCount;
+	}
+
 	private void ResetEssence(int inNumTotal) {
 		_numCurrent = 0;
 		_numTotal = inNumTotal;
