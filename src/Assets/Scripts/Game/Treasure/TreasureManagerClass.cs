@@ -98,6 +98,16 @@ public class TreasureManagerClass
 			
 			_treasureData	= _unclaimedTreasure;
 			_unclaimedTreasure = null;
+			if(_treasure == null)
+			{
+				if(treasureId == TREASURE_EGG)
+				{
+					OpenTreasure();
+				}
+				_treasureData				= null;
+				_treasureBearingFlower.Item = string.Empty;
+				_treasureBearingFlower		= null;
+			}
 			if (!GameClass.Obj.UsingLiveServer) lib.utils.Common.OutputAppendText("\n TreasureManagerClass.as::UnclaimedTreasure(): set to " + (_unclaimedTreasure == null ? "null" : _unclaimedTreasure), 16777216u);
 		}
 	}
