@@ -153,6 +153,7 @@ public partial class DragonAnimationClass : EasyMonoBehaviour {
 			_eyesClosedSpriteMeshInstance = _dragonRig.GetChild(0).GetChild(8).GetComponent<SpriteMeshInstance>();
 			_eyesOpenedSpriteMeshInstance = _dragonRig.GetChild(0).GetChild(9).GetComponent<SpriteMeshInstance>();
 
+			_bodySpriteMeshInstance.sharedMaterial = new Material(_bodySpriteMeshInstance.sharedMaterial);
 			_bodySpriteMeshInstance.sharedMaterial.SetColor("_BaseColor", baseColour);
 			_bodySpriteMeshInstance.sharedMaterial.SetColor("_SpotColor", spotColour);
 			_bodySpriteMeshInstance.sharedMaterial.SetTexture("_SpotTex", spotTex);
