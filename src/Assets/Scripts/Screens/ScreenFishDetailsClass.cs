@@ -314,7 +314,7 @@ public class ScreenFishDetailsClass : ScreenPanelBaseClass
 				string actionString = ("USE_BOOST|" + (inBoostType == 0 ? "AGILITY" : "SPEED") + "|" + _context.Fid ); 
 				gameData.CurrentSession.AddAction( actionString );
 				
-				if(System.Object.ReferenceEquals(PondClass.Obj.Fish.Genetics, _context) == true)
+				if(PondClass.Obj.Fish != null && System.Object.ReferenceEquals(PondClass.Obj.Fish.Genetics, _context) == true)
 				{
 					PondClass.Obj.Fish.Boost(inBoostType, PER_BOOST_DURATION);
 				}
