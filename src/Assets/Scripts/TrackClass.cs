@@ -43,7 +43,7 @@ public class TrackClass {
     }
 
     public void Synchronize(int inElapsedMilliseconds) {
-        if (_currentSoundIndex <= 0) {
+        if (_currentSoundIndex < 0) {
             _currentSoundIndex = _lastSoundIndex;
         }
         if (_currentSoundIndex <= 0) {
