@@ -171,6 +171,7 @@ public abstract class ListControlPremiumShopBaseClass : ListCollectionBaseClass
         {
             if (Count != RetrieveProductInfoFromJSON().Count && _isDataInitialised == true)
             {
+                RunTimeReset();
                 CompleteStoreSetup();
             }
         }
