@@ -20,6 +20,7 @@ public class ListItemAchievementsClass : ListItemBaseClass
 
     protected static Sprite _achievementLockedTexture;
     private Sprite _achievementSprite;
+    private string _achievementIcon;
 
     #endregion DATA_MEMBERS
 
@@ -73,9 +74,10 @@ public class ListItemAchievementsClass : ListItemBaseClass
             
             if (completed == true)
             {
-                if (_achievementSprite == null)
+                if (_achievementSprite == null || _achievementIcon != data.Icon)
                 {
                     _achievementSprite = AssetBundleManager.LoadSprite("zkassets", data.Icon, false);
+                    _achievementIcon = data.Icon;
                 }
                 
                 _achievementImage.sprite = _achievementSprite;
