@@ -12,7 +12,7 @@ using lib.locale ;
 public class ScreenFishSlotsClass : ScreenPanelListClass
 {
 	private int _currentAddingIndex ;
-	private int _firstEmptySlot ;
+	private int _firstEmptySlot = -1 ;
 	
 	
 	public override void SetActive ( bool inActive, Mode inMode )
@@ -20,7 +20,7 @@ public class ScreenFishSlotsClass : ScreenPanelListClass
 		base.SetActive ( inActive, inMode ) ;
 		if ( inActive ) {
 			_currentAddingIndex = 0 ;
-			_firstEmptySlot = 0 ;
+			_firstEmptySlot = -1 ;
 			_nextAddListItemIndex = 0 ;
 			
 			if ( GameClass.Obj.ServerPhp.WaitingForGuaranteedMessageResponse )
@@ -39,9 +39,9 @@ public class ScreenFishSlotsClass : ScreenPanelListClass
 	public void RefreshAfterNewFishAdded ()
 	{
 		StopListCoroutine () ;
-		if ( _firstEmptySlot != 0 ) {
+		if ( _firstEmptySlot != -1 ) {
 			_currentAddingIndex = _firstEmptySlot ;
-			_firstEmptySlot = 0 ;
+			_firstEmptySlot = -1 ;
 		} else {
 			_currentAddingIndex = _nextAddListItemIndex ;
 		}
@@ -68,7 +68,7 @@ public class ScreenFishSlotsClass : ScreenPanelListClass
 					fishData = new ListItemDataFishSlotClass ( fishSlotsData [ _nextAddListItemIndex ], true ) ;
 				} else {
 					fishData = new ListItemDataFishSlotClass ( null, true ) ;
-					if ( _firstEmptySlot == 0 ) {
+					if ( _firstEmptySlot == -1 ) {
 						_firstEmptySlot = _nextAddListItemIndex ;
 					}
 				}
@@ -123,6 +123,9 @@ public class ScreenFishSlotsClass : ScreenPanelListClass
 			AlertManager.ShowAlertOk ( Loc.T ( "You now have an additional free slot in your Koi List.", "IDS_NEW_SLOT_MESSAGE" ),
 										null, AlertClass.Type.ALERT_SUCCESS ) ;
 			var index = _nextAddListItemIndex - 1 ;
+			if ( _firstEmptySlot == -1 ) {
+				_firstEmptySlot = index ;
+			}
 			ListCollection.ReplaceData ( index, new ListItemDataFishSlotClass ( null, true ) ) ;
 			MakeOrRefreshListItem ( new ListItemDataFishSlotClass ( null, false ), true ) ;
 			++_nextAddListItemIndex ;
