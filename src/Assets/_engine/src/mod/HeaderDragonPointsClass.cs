@@ -9,6 +9,7 @@ public class HeaderDragonPointsClass : MonoBehaviour {
 	[SerializeField] private Text _tooltipText ;
 
 	public void Initialise() {
+		GameClass.Obj.GameData.EVENT_DRAGON_POINTS_UPDATE -= DragonPointsUpdateHandler ;
 		GameClass.Obj.GameData.EVENT_DRAGON_POINTS_UPDATE += DragonPointsUpdateHandler ;
 		DragonPointsUpdateHandler( this, null ) ;
 		
@@ -16,6 +17,7 @@ public class HeaderDragonPointsClass : MonoBehaviour {
 
 		// add show tooltip button
 		Button button = GetComponent<Button>();
+		button.onClick.RemoveListener( ShowToolTip );
 		button.onClick.AddListener( ShowToolTip );
 	}
 	
@@ -39,5 +41,9 @@ public class HeaderDragonPointsClass : MonoBehaviour {
 	
 	private void OnDisable(){
 		HideToolTip();
+	}
+	
+	private void OnDestroy(){
+		GameClass.Obj.GameData.EVENT_DRAGON_POINTS_UPDATE -= DragonPointsUpdateHandler ;
 	}
 } 
