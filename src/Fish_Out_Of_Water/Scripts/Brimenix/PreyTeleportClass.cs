@@ -203,10 +203,14 @@ public class PreyTeleportClass : PreyBaseClass
         float excludingInnerRangeMinThresholdDistY = Mathf.Abs(_pond.PondCamera._minY - PreyBaseClass._cachedFishPosition.y) / inMultiplerForMinDistFromFish;
         float excludingInnerRangeMaxThresholdDistX = Mathf.Abs(_pond.PondCamera._minX - PreyBaseClass._cachedFishPosition.x) / inMultiplierForMaxDistFromFish;
         float excludingInnerRangeMaxThresholdDistY = Mathf.Abs(_pond.PondCamera._minY - PreyBaseClass._cachedFishPosition.y) / inMultiplierForMaxDistFromFish;
+        float excludingInnerRangeMinThresholdDistUpperX = Mathf.Abs(_pond.PondCamera._maxX - PreyBaseClass._cachedFishPosition.x) / inMultiplerForMinDistFromFish;
+        float excludingInnerRangeMinThresholdDistUpperY = Mathf.Abs(_pond.PondCamera._maxY - PreyBaseClass._cachedFishPosition.y) / inMultiplerForMinDistFromFish;
+        float excludingInnerRangeMaxThresholdDistUpperX = Mathf.Abs(_pond.PondCamera._maxX - PreyBaseClass._cachedFishPosition.x) / inMultiplierForMaxDistFromFish;
+        float excludingInnerRangeMaxThresholdDistUpperY = Mathf.Abs(_pond.PondCamera._maxY - PreyBaseClass._cachedFishPosition.y) / inMultiplierForMaxDistFromFish;
 
         Vec2 teleportLocation = new Vec2(
-            GetRandomValueWithinRangeExcludingInnerRange(_pond.PondCamera._minX + excludingInnerRangeMaxThresholdDistX, _pond.PondCamera._maxX - excludingInnerRangeMaxThresholdDistX, PreyBaseClass._cachedFishPosition.x - excludingInnerRangeMinThresholdDistX, PreyBaseClass._cachedFishPosition.x + excludingInnerRangeMinThresholdDistX),
-            GetRandomValueWithinRangeExcludingInnerRange(_pond.PondCamera._minY + excludingInnerRangeMaxThresholdDistY, _pond.PondCamera._maxY - excludingInnerRangeMaxThresholdDistY, PreyBaseClass._cachedFishPosition.y - excludingInnerRangeMinThresholdDistY, PreyBaseClass._cachedFishPosition.y + excludingInnerRangeMinThresholdDistY)
+            GetRandomValueWithinRangeExcludingInnerRange(_pond.PondCamera._minX + excludingInnerRangeMaxThresholdDistX, _pond.PondCamera._maxX - excludingInnerRangeMaxThresholdDistUpperX, PreyBaseClass._cachedFishPosition.x - excludingInnerRangeMinThresholdDistX, PreyBaseClass._cachedFishPosition.x + excludingInnerRangeMinThresholdDistUpperX),
+            GetRandomValueWithinRangeExcludingInnerRange(_pond.PondCamera._minY + excludingInnerRangeMaxThresholdDistY, _pond.PondCamera._maxY - excludingInnerRangeMaxThresholdDistUpperY, PreyBaseClass._cachedFishPosition.y - excludingInnerRangeMinThresholdDistY, PreyBaseClass._cachedFishPosition.y + excludingInnerRangeMinThresholdDistUpperY)
             );
         
         return teleportLocation;
