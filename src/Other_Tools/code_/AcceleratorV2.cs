@@ -25,6 +25,7 @@ public class AcceleratorV2 : EasyMonoBehaviour {
     }
     _acceleratorX.Setup(inTarget.x, transform.localPosition.x, 0f, inAcceleration);
     _acceleratorY.Setup(inTarget.y, transform.localPosition.y, 0f, inAcceleration);
+    _reachedDestination = false;
 
     _onReachedDestination = inOnReachedDestination;
   }
@@ -38,6 +39,7 @@ public class AcceleratorV2 : EasyMonoBehaviour {
     transform.localPosition = inStart;
     _acceleratorX.Setup(inTarget.x, inStart.x, 0f, inAcceleration);
     _acceleratorY.Setup(inTarget.y, inStart.y, 0f, inAcceleration);
+    _reachedDestination = false;
 
     _onReachedDestination = inOnReachedDestination;
   }
