@@ -106,7 +106,7 @@ public class InboxClass
 			if(needsNewItem)
 			{
 				//new Item.
-				bool discardSkin = false;
+				bool discardSkin = (newItem.ToString() == string.Empty);
 
 				if (newItem.Type == InboxItemClass.ItemType.fish)
 				{
@@ -279,6 +279,7 @@ public class InboxItemClass
 		else 
 		{
 			// Unrecognised Type!
+			_type = (ItemType)(-1);
 			GameClass.HandleError("Unrecognised Inbox Item Type = " + typeStr, false);
 		}
 
