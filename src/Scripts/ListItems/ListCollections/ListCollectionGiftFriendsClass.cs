@@ -24,12 +24,12 @@ public class ListCollectionGiftFriendsClass : ListCollectionFriendsClass {
 			_currentUpdateIndex = i;
 
 			// Populate blanks until there are 20 items
-			while(_accumulatedUpdateCost < maxUpdateCost && this.NumItemsWithData < 20) {
+			while(_currentUpdateIndex >= _friendsList.Count && _accumulatedUpdateCost < maxUpdateCost && this.NumItemsWithData < 20) {
 				var numEmptyFriends = 20 - this.NumItemsWithData -1;
 				this.ShowAddFriendItem(numEmptyFriends, _defaultProfileSprite);
 			}
 
-			if(this.NumItemsWithData == 20) {
+			if(_currentUpdateIndex >= _friendsList.Count && this.NumItemsWithData >= 20) {
 				_isUpdating = false;
 				AdjustHeight();
 			}
