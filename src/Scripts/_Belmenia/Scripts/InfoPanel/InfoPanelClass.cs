@@ -274,8 +274,12 @@ public class InfoPanelClass : EasyMonoBehaviour
 
 	private void PanelClickedHandler()
 	{
-		if( CurrentTransitionState == TransitionState.Extended )
-			TriggerInfoPanel();
+		if( CurrentTransitionState != TransitionState.Extended )
+			return;
+		for( LinkedListNode<InfoPanelClass> node = ListNode != null && ListNode.List != null ? ListNode.List.First : null; node != null; node = node.Next )
+			if( node.Value.CurrentTransitionState == TransitionState.Extending )
+				return;
+		TriggerInfoPanel();
 	}
 
 	// The y of the panel's row when the list is extended: rows go down from the top, one panel high apart.
