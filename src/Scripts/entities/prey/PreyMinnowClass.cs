@@ -56,7 +56,7 @@ public class PreyMinnowClass : PreyBaseClass
 
 			PerformTurn(inElapsedSeconds);
 
-			if (_time_count_to_dart > _time_to_dart)
+			if (!_isDarting && _time_count_to_dart > _time_to_dart)
 			{
 				_isDarting = true;
 				_time_count_to_dart = 0;
