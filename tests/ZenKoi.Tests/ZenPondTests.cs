@@ -180,7 +180,7 @@ public class ZenPondTests : IDisposable
 	public void DecorationNotOwnedIsAPreviewWithItsDoublingPriceThatTooLittleEssenceCannotBuy()
 	{
 		int owned;
-		_data.DecorationsOwned.TryGetValue( LILY, out owned );
+		bool had = _data.DecorationsOwned.TryGetValue( LILY, out owned );
 		int price = Math.Min( 5 << owned, GameClass.Obj.ItemData["MaxDecoEssencePrice"].AsInt );
 		_data.EssenceCurrency = price - 1;
 		EnterMyPond( LILY );
@@ -199,6 +199,20 @@ public class ZenPondTests : IDisposable
 		Click( "_cancelButton" );
 		Assert.False( ZenPondTouchHandlerClass.IsEditing );
 		Assert.False( shown.gameObject.activeSelf );
+
+		// A player who owns many: the doubling stays at the cap and does not wrap round to a free price.
+		_data.DecorationsOwned[LILY] = 40;
+		try
+		{
+			Assert.Equal( GameClass.Obj.ItemData["MaxDecoEssencePrice"].AsInt, ZenPondDecorationManagerClass.GetEssencePriceAsInt( LILY ) );
+		}
+		finally
+		{
+			if( had )
+				_data.DecorationsOwned[LILY] = owned;
+			else
+				_data.DecorationsOwned.Remove( LILY );
+		}
 	}
 
 	[Fact]

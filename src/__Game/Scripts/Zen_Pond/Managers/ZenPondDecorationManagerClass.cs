@@ -204,6 +204,11 @@ public class ZenPondDecorationManagerClass : MonoBehaviour
             intPrice = inJson[DECO_ESSENCE_PRICE_KEY].AsInt;
             for (int i = 0; i < numberBought; ++i)
             {
+                if (intPrice.Value > int.MaxValue / 2)
+                {
+                    intPrice = int.MaxValue;
+                    break;
+                }
                 intPrice *= 2;
             }
 
