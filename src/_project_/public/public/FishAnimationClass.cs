@@ -61,7 +61,8 @@ public class FishAnimationClass : EasyMonoBehaviour {
 			bool isCorrectlyConstructed = bits.Length == 3;
 			int parsedSkinPatternIndex;
 			int parsedColourBaseIndex, parsedColourSpotIndex = -1;
-			if (int.TryParse(bits[0], out parsedSkinPatternIndex) &&
+			if (isCorrectlyConstructed &&
+				int.TryParse(bits[0], out parsedSkinPatternIndex) &&
 				int.TryParse(bits[1], out parsedColourBaseIndex) &&
 				int.TryParse(bits[2], out parsedColourSpotIndex) &&
 				DoesAssetBundleContainPattern(parsedSkinPatternIndex)
