@@ -192,7 +192,7 @@ public class PondSessionClass :ModelClass<PondSessionClass>
     {
         string lastAction = null;
         if (_actions.Count > 0) lastAction = _actions[_actions.Count - 1];
-        if (lastAction != null && inAction.IndexOf("CRAFT|") == 0 && lastAction.IndexOf(inAction) == 0)
+        if (lastAction != null && inAction.IndexOf("CRAFT|") == 0 && (lastAction == inAction || lastAction.IndexOf(inAction + "^") == 0))
         {
             string[] parts = lastAction.Split(new char[] {'^'}, 2);
             if (parts.Length == 1)
