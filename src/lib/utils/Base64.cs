@@ -89,13 +89,13 @@ public class Base64
 		char[] chars = data.ToCharArray();
 		int charsDecoded = chars.Length * 3 / 4;
 		
-		if (chars[chars.Length - 1] == '=') {
+		if (chars.Length >= 1 && chars[chars.Length - 1] == '=') {
 			charsDecoded--;
 		}
-		if (chars[chars.Length - 2] == '=') {
+		if (chars.Length >= 2 && chars[chars.Length - 2] == '=') {
 			charsDecoded--;
 		}
-		if (chars[chars.Length - 3] == '=') {
+		if (chars.Length >= 3 && chars[chars.Length - 3] == '=') {
 			charsDecoded--;
 		}
 		
