@@ -47,6 +47,8 @@ public class CustomToggleButton : Selectable
 
 	public override void OnPointerDown(UnityEngine.EventSystems.PointerEventData eventData)
 	{
+		if (!IsInteractable()) return;
+
 		AnimatorStateInfo curStateInfo = _animator.GetCurrentAnimatorStateInfo(0);
 
 		if (curStateInfo.shortNameHash == TOGGLE_ONPRESSED_STATE || curStateInfo.shortNameHash == TOGGLE_OFFPRESSED_STATE) return; // we don't want button presses which are already occuring to be stopped and trigger another
