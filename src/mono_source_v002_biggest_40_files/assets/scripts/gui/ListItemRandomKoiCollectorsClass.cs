@@ -56,6 +56,7 @@ public class ListItemRandomKoiCollectorsClass : ListItemRandomKoiBaseClass
 	private void CheckIfUnlocked()
 	{
 		ListItemDataShopItemClass data = (ListItemDataShopItemClass)Data;
+		_isUnlocked = false;
 		
 		uint[] fishCollection = GameClass.Obj.GameData.FishCollection;
 		if (fishCollection[data.PatternIndex] != 0u)
