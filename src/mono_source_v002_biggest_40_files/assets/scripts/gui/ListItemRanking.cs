@@ -43,6 +43,7 @@ public class ListItemRanking : ListItemFriendBaseClass
 				SetImage(data.ThumbnailUrl);
 			}
 			
+			_actionButton.gameObject.SetActive(true);
 			if (data.HasAddButton)
 			{
 				_actionButtonText.text = Loc.T("Add", "IDS_ADD");
