@@ -290,7 +290,7 @@ public class PopupRewardsClass : PopupBaseClass {
       PopupUnlockCollectorsPatternClass popup = GameController.Obj.GetPopup<PopupUnlockCollectorsPatternClass>();
       popup.SetContext(_context.PatternIndex, _context.IsRare, _context.Type, unlockTid, _context.BaseColorIndex, _context.SpotColorIndex);
 
-      if (contextType == "ascension") {
+      if (contextType == "ascension" || isDragon) {
         if (isDragon) {
           GameController.Obj.screenNavigator.RewriteStack(
             typeof(ScreenMainMenuClass), typeof(ScreenDragonsPatternsClass), typeof(ScreenDragonsColoursClass), typeof(PopupUnlockCollectorsPatternClass), typeof(PopupDragonCollectionRewardsClass)); 
