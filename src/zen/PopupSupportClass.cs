@@ -112,7 +112,7 @@ public class PopupSupportClass : PopupBaseClass {
 		URLVariables response = inEvent.data;
 		if (response.getSingleValue("result") == "ok") {
 			bool offline = false;
-			if(response.tryGetSingleBoolValue("offline", out offline)){
+			if(response.tryGetSingleBoolValue("offline", out offline) && offline){
 				AlertManager.ShowAlertOk(Loc.T("There is no connection to the Server at the moment. Please try again when you have a connection.", "IDS_SUPPORT_NO_CONNECTION_MESSAGE", new string[0]), 
 				                         null, AlertClass.Type.ALERT_INFO, StartHide);
 				return;
