@@ -2,7 +2,7 @@ using System.Linq;
 using Firebase.Analytics;
 using Xunit;
 
-// Job 19: game events reach analytics with their parameters, through FirebaseAnalyticsClass.
+// Game events reach analytics with their parameters, through FirebaseAnalyticsClass.
 public class AnalyticsTests
 {
 	private static AnalyticsRecord Last() { lock( FirebaseAnalytics.Records ) return FirebaseAnalytics.Records.Last(); }

@@ -2,7 +2,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Job 6 (the koi ascends): a koi that crafts and opens its portals ascends at its last, its cutscene plays and its dragon
+// The koi ascends: a koi that crafts and opens its portals ascends at its last, its cutscene plays and its dragon
 // is recorded, on the server too, with its reward.
 [Collection( "Played game" )]
 public class AscensionTests : PondScene.Kept

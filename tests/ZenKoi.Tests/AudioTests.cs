@@ -1,4 +1,4 @@
-// Job 18: sound and music; sound groups play by name, the music follows the game's triggers, the on/off flags hold.
+// Sound and music; sound groups play by name, the music follows the game's triggers, the on/off flags hold.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

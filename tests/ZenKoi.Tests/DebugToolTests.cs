@@ -1,4 +1,4 @@
-// Job 20: debug tools; the overlay shows the frame time, memory, scene and the game's debug output, and its switches act.
+// Debug tools; the overlay shows the frame time, memory, scene and the game's debug output, and its switches act.
 using System;
 using System.Reflection;
 using lib.Consts;

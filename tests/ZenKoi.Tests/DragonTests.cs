@@ -7,7 +7,7 @@ using SimpleJSON;
 using lib.utils;
 using Xunit;
 
-// Jobs 6 and 7: a koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
+// A koi's dragon is awakened into the dragon realm, gathers essences that light a constellation and
 // the results popup banks them; dragon and koi collections and achievements list their state and give their rewards.
 // They play the main scene from its main menu; the pond starts over when each is done.
 [Collection( "Played game" )]

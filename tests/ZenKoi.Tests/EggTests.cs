@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using lib.utils;
 using Xunit;
 
-// Jobs 3 and 4: breeding koi and laying eggs; incubating and hatching eggs, through the game server stand-in's answers
+// Breeding koi and laying eggs; incubating and hatching eggs, through the game server stand-in's answers
 // (partner, MATE, EGG) to the game's ticks.
 [Collection( "Played game" )]
 public class EggTests : PondScene.Kept

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 11: gem crafting. With the server's gems data, level 1 takes 5 of prey 1 and 3 of prey 2 to craft gem 1, and
+// Gem crafting. With the server's gems data, level 1 takes 5 of prey 1 and 3 of prey 2 to craft gem 1, and
 // gem 1 to craft the portal.
 [Collection( "Played game" )]
 public class GemTests : PondScene.Kept

@@ -1,4 +1,4 @@
-// Job 5: the koi slots list the player's koi; a koi's details show its stats and pattern name; a koi is renamed, chosen
+// The koi slots list the player's koi; a koi's details show its stats and pattern name; a koi is renamed, chosen
 // for the pond, released, or gifted to a friend through the game server stand-in.
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Reflection;
 using lib.locale;
 using Xunit;
 
-// Job 17: text in the player's language comes from the language file downloaded from the server, the offline table before it.
+// Text in the player's language comes from the language file downloaded from the server, the offline table before it.
 public class LocTests
 {
 	private static FieldInfo Static( string inName ) { return typeof( Loc ).GetField( inName, BindingFlags.NonPublic | BindingFlags.Static ); }

@@ -1,4 +1,4 @@
-// Job 14: news items download from the game server stand-in's news page and list on the news screen.
+// News items download from the game server stand-in's news page and list on the news screen.
 using System;
 using UnityEngine;
 using UnityEngine.UI;

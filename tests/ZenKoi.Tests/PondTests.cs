@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 2 (play the pond: steer the koi, chase and eat prey, grow and level up), and the pond's state the pond jobs share.
+// Playing the pond (steer the koi, chase and eat prey, grow and level up), and the pond's state the pond jobs share.
 public static class PondScene
 {
 	// The player's koi, the one in the pond, the eggs and the koi collection, put back when a test of the pond jobs is

@@ -1,4 +1,4 @@
-// Jobs 12 and 21: the day's reward and the video-ad reward; egg-ready local notifications.
+// The day's reward and the video-ad reward; egg-ready local notifications.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,8 +8,8 @@ using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
-// Server messages (jobs 1 and 10): requests go through ServerInterfaceClass's queue to the game server stand-in and their
-// answers come back to their handlers; server files (jobs 1 and 17) come from the CDN through WWWCacheLoader's disk cache.
+// Server messages: requests go through ServerInterfaceClass's queue to the game server stand-in and their
+// answers come back to their handlers; server files come from the CDN through WWWCacheLoader's disk cache.
 public class ServerMessageTests
 {
 	private static ServerInterfaceClass Php { get { return GameClass.Obj.ServerPhp; } }
@@ -128,7 +128,7 @@ public class ServerMessageTests
 	}
 }
 
-// A message the server misses waits in the played game's queue and goes again (job 10).
+// A message the server misses waits in the played game's queue and goes again.
 [Collection( "Played game" )]
 public class ServerRetryTests
 {

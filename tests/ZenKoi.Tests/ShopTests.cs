@@ -1,4 +1,4 @@
-// Jobs 9 and 10: the shop takes pearls and gives boosts and koi (ZenPondTests buy a decoration with essence); the pearls
+// The shop takes pearls and gives boosts and koi (ZenPondTests buy a decoration with essence); the pearls
 // store opens with its products and every purchase answers unpaid.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Job 13: friends and social: signed out, the login panel and popup; signing in and out of Facebook and Google Play Games;
+// Friends and social: signed out, the login panel and popup; signing in and out of Facebook and Google Play Games;
 // the server's friends ranked; a Facebook friend added from the add-friends popup; an inbox gift claimed.
 using System;
 using System.Collections.Generic;

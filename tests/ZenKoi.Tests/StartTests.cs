@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 1: the loading scene boots the game through the stand-in server to the main scene, and the game starts
+// The loading scene boots the game through the stand-in server to the main scene, and the game starts
 // with the server's player data; with the server down at first, the game shows its retry alert.
 [Collection( "Played game" )]
 public class StartTests

@@ -1,4 +1,4 @@
-// Job 15 (server parts): a support message reaches the game server stand-in and the support history lists; signed in,
+// Support, its server parts: a support message reaches the game server stand-in and the support history lists; signed in,
 // a restore lists the player's game from the server and the game restarts with its data.
 using System;
 using System.Collections.Generic;

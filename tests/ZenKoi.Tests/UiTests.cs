@@ -1,4 +1,4 @@
-// Jobs 16 and 15: menus and navigation (screens, popups, info panels, alerts); the settings' sound and music toggles.
+// Menus and navigation (screens, popups, info panels, alerts); the settings' sound and music toggles.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

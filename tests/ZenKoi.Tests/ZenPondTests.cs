@@ -1,4 +1,4 @@
-// Job 8: the zen pond (My Pond unlocks; decorations are bought, placed, moved, edited and saved; a friend's pond is visited).
+// The zen pond (My Pond unlocks; decorations are bought, placed, moved, edited and saved; a friend's pond is visited).
 using System;
 using System.Collections.Generic;
 using System.Linq;
