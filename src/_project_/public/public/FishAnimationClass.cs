@@ -195,41 +195,41 @@ public class FishAnimationClass : EasyMonoBehaviour {
 	}
 
 	public void UpdateAnimation(float inElapsedSeconds, int inCurrentUpdateTick, float inSpeed, float inSteerAngleRadians, bool inEyesForcedClosed = false) {
-		if (this._lastFrameHeadPosition.x == 3.40282347E+38f && this._lastFrameHeadPosition.y == 3.40282347E+38f) {
+		if (this._lastFrameHeadPosition.x == float.MaxValue && this._lastFrameHeadPosition.y == float.MaxValue) {
 			this._lastFrameHeadPosition.Set((Vector2) this.gameObject.transform.localPosition);
 		}
 		this._headMovementThisFrame.Set(this.gameObject.transform.localPosition.x - this._lastFrameHeadPosition.x, this.gameObject.transform.localPosition.y - this._lastFrameHeadPosition.y);
 		Transform[] bones = this.SkinRenderer.bones;
 		bones[0].transform.localRotation = this._q[0];
 		bones[0].transform.Rotate(this.swimAxis, Common.NormaliseAngleRadians(inSteerAngleRadians) * 57.295776f);
-		float num = Mathf.Clamp(inSpeed, MIN_VELOCITY_SWIMANIMATION, MAX_VELOCITY);
-		float num2 = Mathf.Min(Time.maximumDeltaTime, Time.deltaTime);
-		this._timeAccumulator += num2 * num / MAX_VELOCITY;
-		float num3 = Mathf.Abs(inSteerAngleRadians - this._lastSteerAngleRadians);
-		float num4 = Mathf.Clamp(num3 / 0.03f, 0f, 1f);
+		float swimSpeed = Mathf.Clamp(inSpeed, MIN_VELOCITY_SWIMANIMATION, MAX_VELOCITY);
+		float frameSeconds = Mathf.Min(Time.maximumDeltaTime, Time.deltaTime);
+		this._timeAccumulator += frameSeconds * swimSpeed / MAX_VELOCITY;
+		float steerChange = Mathf.Abs(inSteerAngleRadians - this._lastSteerAngleRadians);
+		float steerAmount = Mathf.Clamp(steerChange / 0.03f, 0f, 1f);
 		this._lastSteerAngleRadians = inSteerAngleRadians;
-		bool flag = true;
-		if (num4 > 0.7f) {
+		bool followBlended = true;
+		if (steerAmount > 0.7f) {
 			this._blendSwimFactor = 0f;
 		}
-		else if (num4 <= 0.7f && num4 >= 0.35f) {
+		else if (steerAmount <= 0.7f && steerAmount >= 0.35f) {
 			if (this._blendSwimFactor > 0f) {
-				this._blendSwimFactor -= 20f * num2;
+				this._blendSwimFactor -= 20f * frameSeconds;
 				this._blendSwimFactor = Mathf.Clamp(this._blendSwimFactor, 0f, 1f);
 			}
 		}
 		else if (this._blendSwimFactor < 1f) {
-			this._blendSwimFactor += 0.45f * num2;
+			this._blendSwimFactor += 0.45f * frameSeconds;
 			this._blendSwimFactor = Mathf.Clamp(this._blendSwimFactor, 0f, 1f);
-			flag = false;
+			followBlended = false;
 		}
-		float num6;
-		float num5 = inSteerAngleRadians;
+		float swimPhase;
+		float parentAngle = inSteerAngleRadians;
 		this._parentBonePosition.Copy(this._headMovementThisFrame);
 		for (int i = 1; i < this.numBones; i++) {
-			num6 = this._timeAccumulator * SWIMANIMATION_SPEED - i * 0.52f;
-			float num7 = SWIMANIMATION_MAGNITUDE_FACTOR * (1f + 0.0175f * Mathf.Pow((float)i, 2.6f)) * Mathf.Cos(num6);
-			if (flag) {
+			swimPhase = this._timeAccumulator * SWIMANIMATION_SPEED - i * 0.52f;
+			float swimRotation = SWIMANIMATION_MAGNITUDE_FACTOR * (1f + BODY_FLEX_FACTOR * Mathf.Pow(i, 2.6f)) * Mathf.Cos(swimPhase);
+			if (followBlended) {
 				this._currentBonePosition.Copy(this._lastFrameBonePositionsBlended[i]);
 			}
 			else {
@@ -237,31 +237,31 @@ public class FishAnimationClass : EasyMonoBehaviour {
 			}
 			this._boneDirection.Set(this._currentBonePosition.x - this._parentBonePosition.x, this._currentBonePosition.y - this._parentBonePosition.y).Normalize();
 			this._currentBonePosition.Set(this._parentBonePosition.x + this._boneDirection.x * this._boneLengths[i], this._parentBonePosition.y + this._boneDirection.y * this._boneLengths[i]);
-			float num8 = Mathf.Atan2(this._parentBonePosition.y - this._currentBonePosition.y, this._parentBonePosition.x - this._currentBonePosition.x);
-			float num9 = Common.NormaliseAngleRadians(num8 - num5);
-			float num10 = Mathf.Clamp(num9, -0.314159274f, ANGLE_LIMIT);
-			this._bonesRotation[i] = this._blendSwimFactor * num7 + (1f - this._blendSwimFactor) * num10;
+			float boneAngle = Mathf.Atan2(this._parentBonePosition.y - this._currentBonePosition.y, this._parentBonePosition.x - this._currentBonePosition.x);
+			float bendAngle = Common.NormaliseAngleRadians(boneAngle - parentAngle);
+			float clampedBendAngle = Mathf.Clamp(bendAngle, -ANGLE_LIMIT, ANGLE_LIMIT);
+			this._bonesRotation[i] = this._blendSwimFactor * swimRotation + (1f - this._blendSwimFactor) * clampedBendAngle;
 			bones[i].transform.localRotation = this._q[i];
 			bones[i].transform.Rotate(this.swimAxis, this._bonesRotation[i] * 57.295776f);
-			this._currentBonePosition.x = this._parentBonePosition.x - Mathf.Cos(num8) * this._boneLengths[i];
-			this._currentBonePosition.y = this._parentBonePosition.y - Mathf.Sin(num8) * this._boneLengths[i];
-			float num11 = Common.NormaliseAngleRadians(num5 + this._bonesRotation[i]);
-			this._currentBonePositionBlended.x = this._parentBonePosition.x - Mathf.Cos(num11) * this._boneLengths[i];
-			this._currentBonePositionBlended.y = this._parentBonePosition.y - Mathf.Sin(num11) * this._boneLengths[i];
+			this._currentBonePosition.x = this._parentBonePosition.x - Mathf.Cos(boneAngle) * this._boneLengths[i];
+			this._currentBonePosition.y = this._parentBonePosition.y - Mathf.Sin(boneAngle) * this._boneLengths[i];
+			float blendedAngle = Common.NormaliseAngleRadians(parentAngle + this._bonesRotation[i]);
+			this._currentBonePositionBlended.x = this._parentBonePosition.x - Mathf.Cos(blendedAngle) * this._boneLengths[i];
+			this._currentBonePositionBlended.y = this._parentBonePosition.y - Mathf.Sin(blendedAngle) * this._boneLengths[i];
 			this._lastFrameBonePositionsFlow[i].Set(this._currentBonePosition.x - this._headMovementThisFrame.x, this._currentBonePosition.y - this._headMovementThisFrame.y);
 			this._lastFrameBonePositionsBlended[i].Set(this._currentBonePositionBlended.x - this._headMovementThisFrame.x, this._currentBonePositionBlended.y - this._headMovementThisFrame.y);
-			num5 = num11;
+			parentAngle = blendedAngle;
 			this._parentBonePosition.Copy(this._currentBonePositionBlended);
 		}
 		if (this._boneMarkers != null) {
 			this.UpdateBoneMarkers();
 		}
-		this._tailTimeAccumulator += (this._blendSwimFactor * 0.8f + 0.2f) * num2 * num / MAX_VELOCITY;
-		num6 = this._tailTimeAccumulator * SWIMANIMATION_SPEED - this.numBones * 0.52f;
-		float num12 = Mathf.Sin(num6);
-		float num13 = num12 / Mathf.Abs(num12);
-		num12 = (Mathf.Abs(num12 * 0.7f) + 0.1f) * num13;
-		this.Tail.transform.localScale = Vector3.Scale(this._tailLocalScale, new Vector3(num12, 1f, 1f));
+		this._tailTimeAccumulator += (this._blendSwimFactor * 0.8f + 0.2f) * frameSeconds * swimSpeed / MAX_VELOCITY;
+		swimPhase = this._tailTimeAccumulator * SWIMANIMATION_SPEED - this.numBones * 0.52f;
+		float tailScaleX = Mathf.Sin(swimPhase);
+		float tailSide = tailScaleX / Mathf.Abs(tailScaleX);
+		tailScaleX = (Mathf.Abs(tailScaleX * 0.7f) + 0.1f) * tailSide;
+		this.Tail.transform.localScale = Vector3.Scale(this._tailLocalScale, new Vector3(tailScaleX, 1f, 1f));
 		this.Fin1.FrameUpdate();
 		this.Fin2.FrameUpdate();
 
