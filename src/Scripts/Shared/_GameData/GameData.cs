@@ -696,7 +696,7 @@ public class GameDataClass
                 result = rare ? COLLECTION_PATTERN_RARE_COMPLETE : COLLECTION_PATTERN_COMMON_COMPLETE;
             }
 
-            currentMask |= ((uint)1) << combo;
+            currentMask |= 1u << combo;
             _fishCollection[pattern] = currentMask;
 
             bool isEmpty = HaveEmptyCollection(pattern, rare, _fishCollection);
@@ -729,7 +729,7 @@ public class GameDataClass
 
             int combo = inGenetics.ColourBaseIndex * GeneticsClass.NUMBER_SPOT_COLOR + inGenetics.ColourSpotIndex;
 
-            currentMask |= ((uint)1) << combo;
+            currentMask |= 1u << combo;
             _dragonCollection[pattern] = currentMask;
 
             bool isCompleteNow = HaveCompletedCollection(pattern, rare, _dragonCollection);
@@ -755,7 +755,7 @@ public class GameDataClass
 
             int combo = inGenetics.ColourBaseIndex * GeneticsClass.NUMBER_SPOT_COLOR + inGenetics.ColourSpotIndex;
 
-            uint testMask = ((uint)1) << combo;
+            uint testMask = 1u << combo;
             bool result = (currentMask & testMask) != 0;
 			return result;
         }
@@ -773,7 +773,7 @@ public class GameDataClass
 
         int combo = inGenetics.ColourBaseIndex * GeneticsClass.NUMBER_SPOT_COLOR + inGenetics.ColourSpotIndex;
 
-        bool isComplete = HaveCompletedCollectionMask(currentMask | ((uint)1) << combo, rare);
+        bool isComplete = HaveCompletedCollectionMask(currentMask | (1u << combo), rare);
         bool result = (!wasComplete && isComplete);
         return result;
     }
