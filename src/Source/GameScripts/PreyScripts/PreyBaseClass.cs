@@ -263,11 +263,11 @@ public abstract class PreyBaseClass : MovingObject
 		do {
 			float x, y;
 			if (PondClass.TEST_ENVIRONMENT) {
-				x = (float)UnityEngine.Random.Range(-0.5f, 0.5f);
-				y = (float)UnityEngine.Random.Range(-0.5f, 0.5f);
+				x = UnityEngine.Random.Range(-0.5f, 0.5f);
+				y = UnityEngine.Random.Range(-0.5f, 0.5f);
 			} else {
-				x = (float)UnityEngine.Random.Range(-0.5f, 0.5f);
-				y = (float)UnityEngine.Random.Range(-0.5f, 0.5f);
+				x = UnityEngine.Random.Range(-0.5f, 0.5f);
+				y = UnityEngine.Random.Range(-0.5f, 0.5f);
 				x = x < 0 ? x - 0.7f : x + 0.7f;
 				y = y < 0 ? y - 0.6f : y + 0.6f;
 			}
@@ -418,7 +418,7 @@ public abstract class PreyBaseClass : MovingObject
 			_vectorToFish.Set(_pond.Fish.x - x, _pond.Fish.y - y);
 			float vectorToFishLength = _vectorToFish.length;
 			if (vectorToFishLength <= _attributes.distance_detect) {
-				float magniture_Inversely_Proportional = (float)(1 - vectorToFishLength / _attributes.distance_detect);
+				float magniture_Inversely_Proportional = 1 - vectorToFishLength / _attributes.distance_detect;
 				_vectorToFish.Normalize().Scale(_targetingFish).Scale(magniture_Inversely_Proportional);
 			} else {
 				_vectorToFish.Set(0, 0);
@@ -470,7 +470,7 @@ public abstract class PreyBaseClass : MovingObject
 			_vectorToStingingPlant.Set(nearestStingingPlant.x - x, nearestStingingPlant.y - y);
 			float vectorToStingingPlantLength = _vectorToStingingPlant.length;
 			if (vectorToStingingPlantLength <= _attributes.distance_detect) {
-				_vectorToStingingPlant.Normalize().Scale(_targetingStingingPlant).Scale((float)(1 - vectorToStingingPlantLength / _attributes.distance_detect));
+				_vectorToStingingPlant.Normalize().Scale(_targetingStingingPlant).Scale(1 - vectorToStingingPlantLength / _attributes.distance_detect);
 				_stingingPlace = nearestStingingPlant;
 			} else {
 				_vectorToStingingPlant.Set(0, 0);
@@ -482,7 +482,7 @@ public abstract class PreyBaseClass : MovingObject
 			_vectorToHidingPlant.Set(nearestHidingPlant.x - x, nearestHidingPlant.y - y);
 			float vectorToHidingPlantLength = _vectorToHidingPlant.length;
 			if (vectorToHidingPlantLength <= _attributes.distance_detect) {
-				_vectorToHidingPlant.Normalize().Scale(_targetingHidingPlant).Scale((float)(1 - vectorToHidingPlantLength / _attributes.distance_detect));
+				_vectorToHidingPlant.Normalize().Scale(_targetingHidingPlant).Scale(1 - vectorToHidingPlantLength / _attributes.distance_detect);
 				_hidingPlace = nearestHidingPlant;
 			} else {
 				_vectorToHidingPlant.Set(0, 0);
