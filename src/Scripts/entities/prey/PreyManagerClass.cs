@@ -36,7 +36,7 @@ public class PreyManagerClass
 	public static void InitialisePreyPools(PondClass inPond)
 	{
 		//if player dies we still have the pools, so they don't need to get made again
-		if (_preyPools != null && _preyData != null)
+		if (_preyPools != null)
 		{
 			return;
 		}
@@ -61,12 +61,6 @@ public class PreyManagerClass
 			JSONNode preyData = preysIdsArray[i];
 			int id = preyData["id"].AsInt;
 			_preyData[id] = preyData;
-		}
-
-		//pools survive a dispose, only the cached prey data needed rebuilding
-		if (_preyPools != null)
-		{
-			return;
 		}
 
 		//Get the number of worlds with levels
@@ -419,7 +413,6 @@ public class PreyManagerClass
 			this.InUsePreys[i].Die();
 		}
 		this._inUsePreys = null;
-		_preyData = null;
 	}
 
 	private void PreyDiedHandler (object sender, System.EventArgs e)
