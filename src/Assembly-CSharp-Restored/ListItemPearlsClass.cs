@@ -76,7 +76,6 @@ public class ListItemPearlsClass : ListItemPremiumBaseClass
 				"Watch videos",
 				"IDS_INFO_PANEL_EARN_PEARLS_DESCRIPTION") + ")";
 
-			AdsManager.Obj.OnVideoFailedToLoad -= RewardVideoFailedToLoadHandler;
 			AdsManager.Obj.OnVideoFailedToLoad += RewardVideoFailedToLoadHandler;
 		} else {
 			base.SetupListItemUsingType (inData);
