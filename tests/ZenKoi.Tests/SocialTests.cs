@@ -206,6 +206,19 @@ public class SocialTests
 			string[] others = new[] { "Mina Sato", "Ren Ito", "Yuki Mori" }.Where( n => !data.FriendsProfiles.Exists( f => f.Name == n ) ).ToArray();
 			Assert.True( TestGame.RunUntil( () => Listed( list ).Skip( 1 ).SequenceEqual( others ), 60 ) );
 			Assert.StartsWith( "Invite more friends", Listed( list )[0] );
+			// Offline, an add only says so and closes the popup, over a list that shows again when the screen is entered again
+			Application.internetReachability = NetworkReachability.NotReachable;
+			UiTests.Tap( (Button)Program.Field( list.GetComponentsInChildren<ListItemAddFriendClass>()[1], "_actionButton" ) );
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			AlertManager.Alerts.Single( a => a.Title == "Cannot add friend" ).PressButton( "Ok" );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == screen, 100 ) );
+			UiTests.Tap( screen, "_backButton" );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen != screen, 100 ) );
+			_navigator.Push( typeof( ScreenFriendsClass ) );
+			Assert.True( TestGame.RunUntilServer( () => !_navigator.IsInTransition
+				&& ( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) ).IsInteractable(), 300 ) );
+			UiTests.Tap( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) );
+			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == popup, 100 ) );
 			string name = others.Last();
 			( (InputField)Program.Field( popup, "_searchFriendTextInput" ) ).text = name.Substring( 0, 3 ).ToUpper();
 			Assert.True( TestGame.RunUntil( () => Listed( list ).Skip( 1 ).SequenceEqual( new[] { name } ), 60 ) );
@@ -215,7 +228,7 @@ public class SocialTests
 			Assert.True( TestGame.RunUntilServer( () => AlertManager.Alerts.Exists( a => a.Title == "Success!" ), 300 ) );
 			Assert.Equal( "f" + fbid, friends[fbid] );
 			Engine.Frames( 90 );	// the player reads the message
-			AlertManager.Alerts.Find( a => a.Title == "Success!" ).PressButton( "Ok" );
+			AlertManager.Alerts.Single( a => a.Title == "Success!" ).PressButton( "Ok" );	// once, though the offline add came first
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && Rows( screen ).Any( r => r?.Label == name ), 300 ) );
 			rows = Rows( screen );
 			Assert.Equal( friends.Count + 2, rows.Length );

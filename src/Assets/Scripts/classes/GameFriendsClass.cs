@@ -15,9 +15,6 @@ public static class GameFriendsClass
 
 	public static void AddFriend(string inFriendSocialId)
 	{
-		GameClass.Obj.GameData.EVENT_FRIEND_DATA_UPDATED += FriendAddedHandler;
-		GameClass.Obj.GameData.EVENT_FRIEND_NOT_PLAYER += FriendNotPlayerHandler;
-
 		if(Application.internetReachability == NetworkReachability.NotReachable)
 		{
 			string title = Loc.T("Cannot add friend", "IDS_ADD_FRIEND_UNAVAILABLE_TITLE");
@@ -26,6 +23,8 @@ public static class GameFriendsClass
 			return;
 		}
 
+		GameClass.Obj.GameData.EVENT_FRIEND_DATA_UPDATED += FriendAddedHandler;
+		GameClass.Obj.GameData.EVENT_FRIEND_NOT_PLAYER += FriendNotPlayerHandler;
 		AlertManager.ShowWaitingForServerAlert(Loc.T("Retrieving friends data...", "IDS_WFS_GET_FRIENDS_DATA"), null, 10.0f);
 		GameClass.Obj.ServerPhp.UpdateServerFriendsDataAdd(inFriendSocialId);
 	}
