@@ -102,6 +102,7 @@ public class PlayerDragonClass : DragonControlClass {
 		}
 		effectObj.expiry = (uint)(DragonPondClass.Obj.GetCurrentTime() + (durationMS * 1000));
 		effectObj.removeCallbackData = null;
+		_effects.AddEffect(effectObj);
 	}
 
 	public bool SpeedGlowing {
