@@ -186,6 +186,7 @@ public class SocialTests
 		GameDataClass data = GameClass.Obj.GameData;
 		Dictionary<string, string> friends = TestGame.Server.Player.Friends;
 		int points = data.DragonPoints;
+		Button AddRow() => (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" );	// the list rebuilds its rows
 		try
 		{
 			data.DragonPoints = points + 3;	// the player's dragon points rank it above friends with none
@@ -201,7 +202,7 @@ public class SocialTests
 			Assert.Equal( points + 3, rows[0].Score );
 			Assert.True( rows.Last().HasAddButton );
 
-			UiTests.Tap( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) );
+			UiTests.Tap( AddRow() );
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == popup, 100 ) );
 			string[] others = new[] { "Mina Sato", "Ren Ito", "Yuki Mori" }.Where( n => !data.FriendsProfiles.Exists( f => f.Name == n ) ).ToArray();
 			Assert.True( TestGame.RunUntil( () => Listed( list ).Skip( 1 ).SequenceEqual( others ), 60 ) );
@@ -215,9 +216,8 @@ public class SocialTests
 			UiTests.Tap( screen, "_backButton" );
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen != screen, 100 ) );
 			_navigator.Push( typeof( ScreenFriendsClass ) );
-			Assert.True( TestGame.RunUntilServer( () => !_navigator.IsInTransition
-				&& ( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) ).IsInteractable(), 300 ) );
-			UiTests.Tap( (Button)Program.Field( screen.ListCollection.GetItem( screen.ListCollection.Count - 1 ), "_actionButton" ) );
+			Assert.True( TestGame.RunUntilServer( () => !_navigator.IsInTransition && AddRow().IsInteractable(), 300 ) );
+			UiTests.Tap( AddRow() );
 			Assert.True( TestGame.RunUntil( () => !_navigator.IsInTransition && _navigator.activeScreen == popup, 100 ) );
 			string name = others.Last();
 			( (InputField)Program.Field( popup, "_searchFriendTextInput" ) ).text = name.Substring( 0, 3 ).ToUpper();
